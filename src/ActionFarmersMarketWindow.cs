@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour of its own; everything comes from BaseWindow.
+/// </summary>
+public class ActionFarmersMarketWindow : BaseWindow
+{
+
+}

@@ -1,0 +1,24 @@
+public class DefaultPaymentCheckResult : IPaymentCheckResult
+{
+    private IPaymentCheckItem _item;
+
+    public DefaultPaymentCheckResult(IPaymentCheckItem item)
+    {
+        _item = item;
+    }
+
+    public PaymentCheckResultCode GetCode()
+    {
+        return PaymentCheckResultCode.Success;
+    }
+
+    public IPaymentCheckItem GetItem()
+    {
+        return _item;
+    }
+
+    public string GetResponceString()
+    {
+        return string.Empty;
+    }
+}

@@ -1,0 +1,179 @@
+using UnityEngine;
+
+/// <summary>
+/// A scrolling list of languages that opens at the current one. Picking a language saves it and
+/// reopens Settings.
+/// </summary>
+public class MultiLanguageSelectWindow : BaseInfoWindow
+{
+    public tk2dUIItem UpButton;
+    public tk2dUIItem DownButton;
+
+    public GameObject containerToScroll;
+    public tk2dUIScrollableArea scrolableArea;
+
+    public int buttonSize;
+
+    public tk2dUIItem[] buttons;
+
+    private float activeTransform;
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+
+        SetLanguagePage();
+
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i].OnClickUIItem += OnLanguageButtonPressed;
+        }
+
+        UpButton.OnClickUIItem += OnUpButtonPressed;
+        DownButton.OnClickUIItem += OnDownButtonPressed;
+
+        foreach (var text in windowTexts)
+        {
+            text.GetComponent<TextMeshController>().ChangeFontOfText();
+        }
+    }
+
+
+        void SetContainerTransform(float setPos)
+        {
+            // Moves the content by setPos and clamps y to the range 0 to activeTransform. For
+            // example, y 50 moved by -80 snaps to 0.
+            float result = containerToScroll.transform.localPosition.y + setPos;
+            if (result < 0)
+            {
+                containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, 0, containerToScroll.transform.localPosition.z);
+                return;
+            }
+
+            if (result > activeTransform)
+            {
+                containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, activeTransform, containerToScroll.transform.localPosition.z);
+                return;
+            }
+            containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, containerToScroll.transform.localPosition.y + setPos, containerToScroll.transform.localPosition.z);
+        }
+
+
+
+        void SetLanguagePage()
+    {
+         // The largest scroll offset, content length minus visible length. It is set before the Up
+         // and Down handlers are attached, so their clamp has its bound.
+         activeTransform = scrolableArea.ContentLength - scrolableArea.VisibleAreaLength;
+
+        // Integer division drops the half, so a buttonSize of 75 gives 37.
+        float TempVal = buttonSize/2;
+
+
+        // These are offsets from the current position, not absolute positions. With buttonSize 80,
+        // EN moves 40, ES 120 and FR 520. IT, PT and TR add the full range and so clamp to the
+        // end. Unlisted languages do not scroll.
+        switch (UserDataHolder.Options.Language)
+            {
+                case LangType.RU:
+                    SetContainerTransform(0);
+                    break;
+
+                case LangType.EN:
+                {
+                    SetContainerTransform(TempVal);
+                    break;
+                }
+
+                case LangType.ES:
+                {
+                    SetContainerTransform(TempVal + buttonSize);
+                    break;
+
+                }
+
+                case LangType.AR:
+                {
+                    SetContainerTransform( TempVal + buttonSize * 2);
+                    break;
+
+                }
+
+                case LangType.JA:
+                {
+                    SetContainerTransform( TempVal + buttonSize * 3);
+                    break;
+
+                }
+
+                case LangType.KR:
+                {
+                    SetContainerTransform( TempVal + buttonSize * 4);
+                    break;
+
+                }
+                case LangType.DE:
+                {
+                    SetContainerTransform( TempVal + buttonSize * 5);
+                    break;
+                }
+                case LangType.FR:
+                {
+                    SetContainerTransform( TempVal + buttonSize * 6);
+                    break;
+                }
+                case LangType.IT:
+                    SetContainerTransform(activeTransform);
+                    break;
+
+                case LangType.PT:
+                    SetContainerTransform(activeTransform);
+                    break;
+
+                case LangType.TR:
+                    SetContainerTransform(activeTransform);
+                    break;
+            }
+    
+
+
+    }
+
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i].OnClickUIItem -= OnLanguageButtonPressed;
+        }
+
+        UpButton.OnClickUIItem -= OnUpButtonPressed;
+        DownButton.OnClickUIItem -= OnDownButtonPressed;
+    }
+
+    private void OnUpButtonPressed(tk2dUIItem obj)
+    {
+
+        // Each press moves one button height and is clamped like any other move.
+        SetContainerTransform(-buttonSize);
+    }
+
+    private void OnDownButtonPressed(tk2dUIItem obj)
+    {
+        SetContainerTransform(buttonSize);
+    }
+
+    private void OnLanguageButtonPressed(tk2dUIItem obj)
+    {
+        LangType chosenLang = obj.gameObject.GetComponent<LanguageButton>().language;
+
+        LangManager.ChangeLanguage(chosenLang);
+        // What is saved is the language LangManager ends up with, not necessarily the one clicked.
+        UserDataHolder.Options.Language = LangManager.CurrentLanguage;
+        UserDataHolder.SaveOptions();
+
+        OnWindowClose();
+        AppController.GetInstance().WindowsController.ShowWindow(WindowType.Settings);
+    }
+}

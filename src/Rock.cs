@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members of its own; all behaviour comes from MovingItem.
+/// </summary>
+public class Rock : MovingItem
+{
+}
