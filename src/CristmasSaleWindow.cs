@@ -81,7 +81,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		PurchaseButton.OnClickUIItem += OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem += OnShareButtonPressed;
 		sw.OnPostFinished += OnPostFinished;
-		ShopController.OnItemPurchaseSucceded += OnItemPurchased;
+		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded += OnItemPurchased;
 		foreach (GameObject it in windowTexts)
 		{
 			it.GetComponent<TextMeshController>().ChangeFontOfText();
@@ -95,7 +95,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		PurchaseButton.OnClickUIItem -= OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem -= OnShareButtonPressed;
 		sw.OnPostFinished -= OnPostFinished;
-		ShopController.OnItemPurchaseSucceded -= OnItemPurchased;
+		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded -= OnItemPurchased;
 	}
 
 	private void OnItemPurchased(PurchaseData data)

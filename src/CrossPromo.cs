@@ -76,6 +76,7 @@ public class CrossPromo : MonoBehaviour
         }
 
         DontDestroyOnLoad(gameObject);
+        PromoUrl = new JSON(Resources.Load<TextAsset>("Configuration").text).ToString("cross_promo_url");
 
         // The last loader to run Awake becomes Instance.
         Instance = this;
@@ -288,8 +289,8 @@ public class CrossPromo : MonoBehaviour
     private IEnumerator TryLoadBanner(JSON banner)
     {
         var bannerPath = banner.ToJSON("DisplayInfo").ToString("path");
-        // "https:" is prefixed, so CDNBaseUrl is read as having no scheme.
-        var bannerUrl = "https:" + _cachedClientInfo.ToString("CDNBaseUrl") + bannerPath;
+        // PromoUrl's scheme is prefixed, so CDNBaseUrl is read as having no scheme.
+        var bannerUrl = new Uri(PromoUrl).Scheme + ":" + _cachedClientInfo.ToString("CDNBaseUrl") + bannerPath;
 
         // Slashes are flattened so every banner is a single file in crosspromo/. For example,
         // "/a/b.jpg" becomes "-a-b.jpg".

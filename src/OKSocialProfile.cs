@@ -40,5 +40,12 @@ public class OKSocialProfile : SocialProfile
     country = userInfo.location.country;
     pic128x128 = userInfo.pic128x128;
     age = userInfo.age;
+    // The game reads every profile through SocialProfile's members.
+    Uid = uid;
+    FirstName = first_name;
+    PictureUrl = pic128x128;
+    Country = country;
+    Age = (int)age;
+    Sex = gender == "female" ? 1 : (gender == "male" ? 2 : 0);
   }
 }

@@ -37,6 +37,15 @@ public class PaymentController : MonoBehaviour
     public event Action<bool> OnPurchase;
     public event Action<bool> OnQueryInventorySucceded;
 
+    /// <summary>
+    /// The purchase event of the shop in use, for windows that wait for their own item.
+    /// </summary>
+    public event Action<PurchaseData> OnShopItemPurchaseSucceded
+    {
+        add { _shopController.OnItemPurchaseSucceded += value; }
+        remove { _shopController.OnItemPurchaseSucceded -= value; }
+    }
+
     private const string OPEN_IAB = "open_iab";
     private const string PAYMENT = "payment";
 

@@ -150,7 +150,7 @@ public class SelectableItem : MovingItem {
 
             if (this is Tile) {
                 var t = this as Tile;
-                if (t.GetSuperType() != SuperItemType.Empty) {
+                if (t.GetSuperType() != FigureType.Simple) {
                     t.SpriteSuperIndicatior.gameObject.SetActive(true);
                 }
             }

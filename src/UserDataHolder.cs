@@ -217,6 +217,20 @@ public class UserDataHolder
 		Debug.Log("VIDEO REWRD " + adCounter);
 		int coinsInUserDataBeforeAward = _userData.Coins;
 
+		if (results == AdRewardResults.Coins)
+		{
+			_userData.Coins += 50;
+			WriteUserData();
+			FireOnCoinsChangedEvent(coinsInUserDataBeforeAward);
+			SendAdAwardData(adCounter);
+		}
+
+		if (results == AdRewardResults.Lives)
+		{
+			RestoreLive();
+			SendVideoGiftLivesData();
+		}
+
 		if (results == AdRewardResults.Moves)
 		{
 			SendVideoGiftMovesData();
@@ -334,6 +348,64 @@ public class UserDataHolder
 			_userData.OnGooglePlayGames = value;
 			UserDataHolder.WriteUserData();
 		}
+	}
+
+	/// <summary>
+	/// The Christmas and Valentine sale windows: the offer was shared, the pack was bought; once
+	/// both are true the share bonus is paid by Consume...SaleBonus.
+	/// </summary>
+	public static bool IsChristmasSaleShared
+	{
+		get { return _userData.ChristmasSaleShared; }
+		set
+		{
+			_userData.ChristmasSaleShared = value;
+			WriteUserData();
+		}
+	}
+
+	public static bool IsChristmasSalePurchased
+	{
+		get { return _userData.ChristmasSalePurchased; }
+	}
+
+	public static void ConsumeCristmasSaleBonus()
+	{
+		_userData.Coins += 1500;
+		WriteUserData();
+	}
+
+	public static bool IsValentineSaleShared
+	{
+		get { return _userData.ValentineSaleShared; }
+		set
+		{
+			_userData.ValentineSaleShared = value;
+			WriteUserData();
+		}
+	}
+
+	public static bool IsValentineSalePurchased
+	{
+		get { return _userData.ValentineSalePurchased; }
+	}
+
+	public static void ConsumeValentineSaleBonus()
+	{
+		_userData.Coins += 300;
+		WriteUserData();
+	}
+
+	/// <summary>
+	/// Remembers that the cross promotion of this type was shown to its end.
+	/// </summary>
+	public static void ConsumeCrossPromo(CrossPromoType type)
+	{
+		if (!_userData.ConsumedCrossPromos.Contains((int)type))
+		{
+			_userData.ConsumedCrossPromos.Add((int)type);
+		}
+		WriteUserData();
 	}
 
 	public static void TryGiveGoogleAchievementForSeasons()
@@ -1604,6 +1676,14 @@ public class UserDataHolder
 					_userData.LastPurchaseTime = DateTime.Now;
 					break;
 				}
+			case PurchaseType.CristmasSale:
+			case PurchaseType.CristmasSaleBonus:
+				_userData.ChristmasSalePurchased = true;
+				goto default;
+			case PurchaseType.ValentineSale:
+			case PurchaseType.ValentineSaleBonus:
+				_userData.ValentineSalePurchased = true;
+				goto default;
 			default:
 				{
 					// Only this path saves directly, using the coin table below.
@@ -1666,6 +1746,10 @@ public class UserDataHolder
 			case PurchaseType.Action3: return 700;
 			case PurchaseType.Action4: return 3500;
 			case PurchaseType.ActionVip2: return 25000;
+			case PurchaseType.CristmasSale: return 7000;
+			case PurchaseType.CristmasSaleBonus: return 8500;
+			case PurchaseType.ValentineSale: return 3000;
+			case PurchaseType.ValentineSaleBonus: return 3300;
 			case PurchaseType.PlantTreeSale: return 6000;
 			case PurchaseType.PlantTreeSaleBonus: return 7000;
 			case PurchaseType.ParentsDaySale3k: return 3500;
@@ -1736,6 +1820,14 @@ public class UserDataHolder
 			OnCoinsChanged();
 			GoogleAchievementsCoinsSpent(previousSum, _userData.Coins);
 		}
+	}
+
+	/// <summary>
+	/// For coins changed by a call that did not report them, e.g. ConsumeCristmasSaleBonus.
+	/// </summary>
+	public static void FireOnCoinsChangedEvent()
+	{
+		FireOnCoinsChangedEvent(_userData.Coins);
 	}
 
 	/// <summary>

@@ -37,7 +37,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 		PurchaseButton.OnClickUIItem += OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem += OnShareButtonPressed;
 		sw.OnPostFinished += OnPostFinished;
-		ShopController.OnItemPurchaseSucceded += OnItemPurchased;
+		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded += OnItemPurchased;
 		// Empty entries in windowTexts are skipped here.
 		foreach (GameObject it in windowTexts)
 		{
@@ -55,7 +55,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 		PurchaseButton.OnClickUIItem -= OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem -= OnShareButtonPressed;
 		sw.OnPostFinished -= OnPostFinished;
-		ShopController.OnItemPurchaseSucceded -= OnItemPurchased;
+		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded -= OnItemPurchased;
 	}
 
 	private void OnItemPurchased(PurchaseData data)

@@ -12,7 +12,7 @@ namespace FlowerEvent
 		private const int SECRET_KEY = 0X36;
 		private const string FLOWER_EVENT_DATA_KEY = "FlowerEventData";
 		private const string FLOWER_EVENT_SETTINGS_PATH = "FlowerEvent";
-		private const string REQUEST_URL = "http://203.0.113.10:15234";
+		private static readonly string REQUEST_URL = new JsonObject.JSON(Resources.Load<TextAsset>("Configuration").text).ToString("flower_event_url");
 
 		public FlowerEventData Data;
 

@@ -1,6 +1,7 @@
 using JsonObject;
 using PlayerData;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -50,6 +51,12 @@ public class UserData
     public bool CanShowFodderSale;
     public int FodderSaleSeasonNumber;
 
+    public bool ChristmasSaleShared;
+    public bool ChristmasSalePurchased;
+    public bool ValentineSaleShared;
+    public bool ValentineSalePurchased;
+    public List<int> ConsumedCrossPromos;
+
     public bool SeasonBagsTutorialDone;
     public bool SeasonQuestTutorialDone;
     public bool InfoAcornToStoneDone;
@@ -98,6 +105,12 @@ public class UserData
     private const string NEED_TO_GIVE_DS_BONUS = "need_to_give_ds_bonus";
 
     private const string LAST_PURCHASE_TIME = "last_purchase_time";
+
+    private const string CHRISTMAS_SALE_SHARED = "christmas_sale_shared";
+    private const string CHRISTMAS_SALE_PURCHASED = "christmas_sale_purchased";
+    private const string VALENTINE_SALE_SHARED = "valentine_sale_shared";
+    private const string VALENTINE_SALE_PURCHASED = "valentine_sale_purchased";
+    private const string CONSUMED_CROSS_PROMOS = "consumed_cross_promos";
 
     private const string SEASON_BAGS_TUTORIAL_DONE = "season_bags_tutorial_done";
     private const string SEASON_QUEST_TUTORIAL_DONE = "season_quest_tutorial_done";
@@ -219,6 +232,7 @@ public class UserData
         
         SeasonBagsTutorialDone = false;
         SeasonQuestTutorialDone = false;
+        ConsumedCrossPromos = new List<int>();
 
         InstallAtVersion = new Version();
         LastPathNotesVersion = new Version();
@@ -273,6 +287,12 @@ public class UserData
         SeasonBagsTutorialDone = userDataJson.ToBoolean(SEASON_BAGS_TUTORIAL_DONE);
         SeasonQuestTutorialDone = userDataJson.ToBoolean(SEASON_QUEST_TUTORIAL_DONE);
         InfoAcornToStoneDone = userDataJson.ToBoolean(INFO_ACORN_TO_STONE_DONE);
+
+        ChristmasSaleShared = userDataJson.ToBoolean(CHRISTMAS_SALE_SHARED);
+        ChristmasSalePurchased = userDataJson.ToBoolean(CHRISTMAS_SALE_PURCHASED);
+        ValentineSaleShared = userDataJson.ToBoolean(VALENTINE_SALE_SHARED);
+        ValentineSalePurchased = userDataJson.ToBoolean(VALENTINE_SALE_PURCHASED);
+        ConsumedCrossPromos = new List<int>(userDataJson.ToArray<int>(CONSUMED_CROSS_PROMOS));
 
         ViralTractorCrewID1 = userDataJson.ToString(VIRAL_TRACTOR_CREW_ID1);
         ViralTractorCrewID2 = userDataJson.ToString(VIRAL_TRACTOR_CREW_ID2);
@@ -409,6 +429,12 @@ public class UserData
         userInfoJson.fields.Add(SEASON_BAGS_TUTORIAL_DONE, SeasonBagsTutorialDone);
         userInfoJson.fields.Add(SEASON_QUEST_TUTORIAL_DONE, SeasonQuestTutorialDone);
         userInfoJson.fields.Add(INFO_ACORN_TO_STONE_DONE, InfoAcornToStoneDone);
+
+        userInfoJson.fields.Add(CHRISTMAS_SALE_SHARED, ChristmasSaleShared);
+        userInfoJson.fields.Add(CHRISTMAS_SALE_PURCHASED, ChristmasSalePurchased);
+        userInfoJson.fields.Add(VALENTINE_SALE_SHARED, ValentineSaleShared);
+        userInfoJson.fields.Add(VALENTINE_SALE_PURCHASED, ValentineSalePurchased);
+        userInfoJson.fields.Add(CONSUMED_CROSS_PROMOS, ConsumedCrossPromos.ToArray());
 
         userInfoJson.fields.Add(VIRAL_TRACTOR_CREW_ID1, ViralTractorCrewID1);
         userInfoJson.fields.Add(VIRAL_TRACTOR_CREW_ID2, ViralTractorCrewID2);

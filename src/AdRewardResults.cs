@@ -1,0 +1,10 @@
+/// <summary>
+/// What a watched ad gives.
+/// </summary>
+public enum AdRewardResults
+{
+    Coins,
+    Lives,
+    Moves,
+    Supertile
+}

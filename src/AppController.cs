@@ -1,0 +1,235 @@
+using System;
+using System.Collections;
+using Data.Seasons;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The object the engine starts. It lives across scenes, holds the game's controllers, loads the
+/// options, the language and the player's data, moves the life and unlimited timers once a second
+/// and loads the "map" and "game" scenes.
+/// </summary>
+public class AppController : MonoBehaviour
+{
+	private static AppController _instance;
+
+	/// <summary>
+	/// Turns on the test cheats (the preview copy of the progress). It must not change while the
+	/// player's data is loaded, because UserData decides on it in its constructor.
+	/// </summary>
+	public bool EnableTestCheats = false;
+
+	public int currentSeason;
+	public int currentLevel;
+
+	public event Action OnApplicationUnpause;
+
+	public WindowsController WindowsController { get; private set; }
+	public PaymentController PaymentController { get; private set; }
+	public SocialWorker SocialWorker { get; private set; }
+	public AdHelper AdHelper { get; private set; }
+	public AnalyticsSender AnalyticsSender { get; private set; }
+	public AvatarLoader AvatarLoader { get; private set; }
+	public GoogleGameCenterController GoogleGameCenterController { get; private set; }
+	public TestCheatsHelper TestCheatsHelper { get; private set; }
+
+	private AudioSource _musicSource;
+
+	public static AppController GetInstance()
+	{
+		return _instance;
+	}
+
+	public static AnalyticsSender GetAnalyticsSender()
+	{
+		return _instance.AnalyticsSender;
+	}
+
+	/// <summary>
+	/// The controllers come first, since loading the player's data already reports to analytics
+	/// and to Play Games; the social worker reads the saved social data, so it is initialised after
+	/// the load.
+	/// </summary>
+	void Awake()
+	{
+		_instance = this;
+		DontDestroyOnLoad(gameObject);
+
+		WindowsController = gameObject.AddComponent<WindowsController>();
+		TestCheatsHelper = new TestCheatsHelper();
+		AnalyticsSender = gameObject.AddComponent<AnalyticsSender>();
+		AdHelper = gameObject.AddComponent<AdHelper>();
+		GoogleGameCenterController = gameObject.AddComponent<GoogleGameCenterController>();
+		PaymentController = gameObject.AddComponent<PaymentController>();
+		AvatarLoader = gameObject.AddComponent<AvatarLoader>();
+		SocialWorker = gameObject.AddComponent<SocialWorker>();
+		if (SocialWorker.SocketWorker == null)
+		{
+			SocialWorker.SocketWorker = gameObject.AddComponent<SocketWorker>();
+		}
+		if (SocialWorker.odnoklassnikiSDKHelper == null)
+		{
+			SocialWorker.odnoklassnikiSDKHelper = gameObject.AddComponent<OdnoklassnikiSDKHelper>();
+		}
+		_musicSource = gameObject.AddComponent<AudioSource>();
+
+		UserDataHolder.LoadOptions();
+		LangManager.ChangeLanguage(UserDataHolder.Options.Language);
+		ReportMusicSettingsChanges();
+
+		bool isFirstLaunch = !PlayerPrefsSaver.IsHaveUserData();
+		UserDataHolder.LoadUserData();
+		UserDataHolder.UpdateSalesAnalyticsSession();
+		ViralController.Init();
+
+		PaymentController.TryInit();
+		GoogleGameCenterController.InitGooglePlayGames();
+		GoogleGameCenterController.TryLoginGooglePlayGames(isFirstLaunch);
+
+		SocialWorker.Init();
+		if (SocialWorker.WasLoginedBefore())
+		{
+			SocialWorker.StartSyncroinzation();
+		}
+		SocialWorker.GetRealTime();
+		SocialWorker.MobileGetSpentCoinsGroupMessageRequests();
+
+		GameObject flowerEvent = new GameObject("FlowerEventController");
+		DontDestroyOnLoad(flowerEvent);
+		flowerEvent.AddComponent<FlowerEvent.FlowerEventController>().Init();
+		new GameObject("CrossPromoLoader").AddComponent<CrossPromo>().Init();
+
+		StartCoroutine(TimersCoroutine());
+		LoadSceneAsync("map");
+	}
+
+	/// <summary>
+	/// Readable number counted from 1 over all seasons of 20 levels: season 1, level 4 is 25.
+	/// </summary>
+	public int GetCurrentReadableLevelNubmer()
+	{
+		return currentSeason * 20 + currentLevel + 1;
+	}
+
+	public SeasonLevel LoadLevel(int season, int level)
+	{
+		// One JSON file a level: src/Resources/Levels/season_S_level_L.json.
+		TextAsset asset = Resources.Load<TextAsset>(string.Format("Levels/season_{0}_level_{1}", season, level));
+		return Newtonsoft.Json.JsonConvert.DeserializeObject<SeasonLevel>(asset.text);
+	}
+
+	/// <summary>
+	/// Spends the life of the level chosen in currentSeason/currentLevel and loads its field.
+	/// </summary>
+	public void StartBattle()
+	{
+		UserDataHolder.StartBattle();
+		AdHelper.ReportSessionStarted();
+		LoadSceneAsync("game");
+	}
+
+	/// <summary>
+	/// On the next frame the objects of the current scene are unloaded, then the new scene's own
+	/// objects are created.
+	/// </summary>
+	public void LoadSceneAsync(string sceneName)
+	{
+		StartCoroutine(LoadSceneCoroutine(sceneName));
+	}
+
+	private IEnumerator LoadSceneCoroutine(string sceneName)
+	{
+		yield return SceneManager.LoadSceneAsync(sceneName);
+
+		switch (sceneName)
+		{
+			case "map":
+				CreateMapScene();
+				break;
+			case "game":
+				CreateGameScene();
+				break;
+		}
+	}
+
+	/// <summary>
+	/// The map's own code is not part of the game's files: the map is the start window of the
+	/// furthest opened level.
+	/// </summary>
+	private void CreateMapScene()
+	{
+		OpenedLevelData openedLevel = UserDataHolder.GetOpenedLevel();
+		currentSeason = openedLevel.OpenedSeason;
+		currentLevel = openedLevel.OpenedLevel;
+		WindowsController.SetWindowPoint(null);
+		new GameObject("LevelStartWindow").AddComponent<LevelStartWindow>();
+
+		if (FlowerEvent.FlowerEventController.Instance != null)
+		{
+			FlowerEvent.FlowerEventController.Instance.TryToOpenEventInfoWindow();
+		}
+	}
+
+	private void CreateGameScene()
+	{
+		FieldScene.Create(currentSeason, currentLevel, LoadLevel(currentSeason, currentLevel));
+	}
+
+	public void ReportMusicSettingsChanges()
+	{
+		_musicSource.mute = !UserDataHolder.Options.Music;
+	}
+
+	/// <summary>
+	/// Once a second: the life timer and the unlimited time move on. A life is due once the timer
+	/// has run a full interval; CalcualteLives adds it from the clock. Unlimited lives end when
+	/// their time is used up.
+	/// </summary>
+	private IEnumerator TimersCoroutine()
+	{
+		while (true)
+		{
+			yield return new WaitForSeconds(1f);
+
+			UserDataHolder.IncreaseTimer();
+			UserDataHolder.IncreaseTimers();
+
+			if (UserDataHolder.GetLives() < 5 && UserDataHolder.GetTimer() >= 1800)
+			{
+				UserDataHolder.CalcualteLives();
+			}
+
+			if (UserDataHolder.GetLocalUnlimUnlimStatus() && UserDataHolder.GetLocalUnlimAppEndUnlimTime().TotalSeconds <= 0)
+			{
+				UserDataHolder.ClearLocalUnlimStatusThroughMap();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Leaving saves when the unlimited time was last counted; coming back counts the days, lives
+	/// and unlimited time that passed meanwhile.
+	/// </summary>
+	void OnApplicationPause(bool paused)
+	{
+		if (paused)
+		{
+			UserDataHolder.RefreshLocalUnlimLastEnterTime();
+			return;
+		}
+
+		UserDataHolder.RefreshDataAfterUnpause();
+		UserDataHolder.TryReplaceLocalUnlimPurcahaseTime();
+		ViralController.RefreshDataAfterUnpause();
+
+		if (OnApplicationUnpause != null)
+		{
+			OnApplicationUnpause();
+		}
+	}
+
+	void OnApplicationQuit()
+	{
+		UserDataHolder.RefreshLocalUnlimLastEnterTime();
+	}
+}

@@ -1,0 +1,6 @@
+public enum CabbageButterflyAnimationState
+{
+    Idle,
+    Fly,
+    Boom
+}

@@ -1,0 +1,6 @@
+public enum CreekPortalType
+{
+    None,
+    In,
+    Out
+}

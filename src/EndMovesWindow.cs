@@ -1,0 +1,76 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Shown when the moves run out: buy more moves for coins (the coins are taken here) and go on,
+/// or give up. The callback gets Continue after a purchase and Loose when the player gives up.
+/// </summary>
+public class EndMovesWindow : BaseInfoWindow
+{
+	public tk2dUIItem BuyButton;
+
+	public TextMeshController Message;
+
+	public TextMeshController Price;
+
+	private int _stepsPrice;
+
+	private Action<EndMovesWindowResut> _callback;
+
+	public void Init(LooseReason reason, int stepsPrice, int stepsCount, int purchaseCount, Action<EndMovesWindowResut> callback)
+	{
+		_stepsPrice = stepsPrice;
+		_callback = callback;
+		switch (reason)
+		{
+			case LooseReason.Steps:
+				Message.Text = string.Format(LangManager.GetText(LangElement.EndMovesMessage), stepsCount, stepsPrice);
+				break;
+		}
+		Message.Commit();
+		Price.Text = stepsPrice.ToString();
+		Price.Commit();
+	}
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+	}
+
+	private void OnBuyButtonPressed(tk2dUIItem obj)
+	{
+		if (UserDataHolder.CheckCoins(_stepsPrice))
+		{
+			UserDataHolder.BuyMoves(_stepsPrice);
+			CloseWindow(EndMovesWindowResut.Continue);
+		}
+		else
+		{
+			// The window stays, so the player can still give up.
+			UserDataHolder.UpdatePlayerAnalyticsFailedBuyMoves();
+			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
+			Message.Commit();
+		}
+	}
+
+	protected override void OnButtonClosePressed(tk2dUIItem obj)
+	{
+		CloseWindow(EndMovesWindowResut.Loose);
+	}
+
+	private void CloseWindow(EndMovesWindowResut result)
+	{
+		OnWindowClose();
+		if (_callback != null)
+		{
+			_callback(result);
+		}
+	}
+}

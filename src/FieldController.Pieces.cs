@@ -1,0 +1,671 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Data.Seasons;
+using UnityEngine;
+
+/// <summary>
+/// The board's part for its pieces: placing each piece of the level, what the board does for a
+/// piece when it is hit or removed, and the pieces' turn after each move (explosives, sand, nets,
+/// crows, sheep, hives and bees, nests and locusts, lairs, moles, broken pieces, the twister,
+/// cabbage butterflies).
+/// </summary>
+public partial class FieldController
+{
+    public int cabbageButterfliesCount;
+    public bool delayCabbageDestructionByPlough;
+
+    private readonly List<Bee> _bees = new List<Bee>();
+    private readonly List<Locust> _locusts = new List<Locust>();
+    private readonly List<Cabbage> _delayedCabbages = new List<Cabbage>();
+    private TilesDestroyer _pieceDestroyer;
+    private bool _spreadDamagedInTurn;
+    private bool _netDamagedInTurn;
+    private int _hivesSpawning;
+    private bool _twisterMoving;
+
+    #region placing
+
+    private void CreateBackItem(CellValue value)
+    {
+        var coords = new ItemCoords(value.i, value.j);
+        switch (value.back)
+        {
+            case ItemType.BackItem:
+                var backItem = FieldPrefabs.Create<BackItem>(coords, MainFieldParent, value.back, this);
+                backItem.SetLevel(Math.Max(1, value.backLevel));
+                _backField[coords.I, coords.J] = backItem;
+                break;
+            case ItemType.Beds:
+                var beds = FieldPrefabs.Create<BedsItem>(coords, MainFieldParent, value.back, this);
+                beds.SetLevel(Math.Max(1, value.backLevel));
+                _backField[coords.I, coords.J] = beds;
+                break;
+            case ItemType.Crop:
+                var crop = FieldPrefabs.Create<Crop>(coords, MainFieldParent, value.back, this);
+                crop.SetType(value.crop);
+                foreach (var c in crop.GetCoords())
+                {
+                    if (c.IsValid())
+                    {
+                        _backField[c.I, c.J] = crop;
+                    }
+                }
+                break;
+            case ItemType.Creek:
+                var creek = FieldPrefabs.Create<Creek>(coords, MainFieldParent, value.back, this);
+                creek.InitCreek(value.creek ?? new CreekValue());
+                _backField[coords.I, coords.J] = creek;
+                break;
+            case ItemType.SnailLair:
+                var snailLair = FieldPrefabs.Create<SnailLair>(coords, MainFieldParent, value.back, this);
+                snailLair.InitLair(value.lair ?? new LairValue());
+                _backField[coords.I, coords.J] = snailLair;
+                break;
+            case ItemType.RabbitLair:
+                var rabbitLair = FieldPrefabs.Create<RabbitLair>(coords, MainFieldParent, value.back, this);
+                rabbitLair.InitLair(value.lair ?? new LairValue());
+                _backField[coords.I, coords.J] = rabbitLair;
+                break;
+            default:
+                throw new ArgumentException("not a piece under the tiles: " + value.back);
+        }
+    }
+
+    private void CreateMainItem(CellValue value)
+    {
+        var coords = new ItemCoords(value.i, value.j);
+        BaseItem item;
+        switch (value.type)
+        {
+            case ItemType.TileRed:
+            case ItemType.TileGreen:
+            case ItemType.TileBlue:
+            case ItemType.TileYellow:
+            case ItemType.TilePurple:
+            case ItemType.TileOrange:
+            case ItemType.TileWhite:
+            case ItemType.SuperLongTile:
+                item = CreateTile(coords, value.type);
+                return;
+            case ItemType.Acorn:
+                item = FieldPrefabs.Create<Acorn>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Acorn2:
+                item = FieldPrefabs.Create<Acorn2>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.BottomItem:
+            case ItemType.Manure:
+            case ItemType.Glove:
+            case ItemType.Hose:
+            case ItemType.Bailer:
+                item = FieldPrefabs.Create<BottomItem>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Bush:
+                var bush = FieldPrefabs.Create<Bush>(coords, MainFieldParent, value.type, this);
+                bush.SetLevel(Math.Max(1, value.level));
+                item = bush;
+                break;
+            case ItemType.Cannon:
+                var cannon = FieldPrefabs.Create<Cannon>(coords, MainFieldParent, value.type, this);
+                cannon.SetLives(Math.Max(1, value.level));
+                item = cannon;
+                break;
+            case ItemType.Breaked:
+                item = FieldPrefabs.Create<Breaked>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Rock:
+                item = FieldPrefabs.Create<Rock>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Hole:
+                item = FieldPrefabs.Create<Hole>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Spider:
+                item = FieldPrefabs.Create<Spider>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Sheep:
+                var sheep = FieldPrefabs.Create<Sheep>(coords, MainFieldParent, value.type, this);
+                sheep.SetSheepRules(value.sheepSteps ?? new[] { 3 }, value.sheepClockWise ?? new[] { true });
+                item = sheep;
+                break;
+            case ItemType.Crow:
+                item = FieldPrefabs.Create<Crow>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Hive:
+                var hive = FieldPrefabs.Create<Hive>(coords, MainFieldParent, value.type, this);
+                hive.SetHiveRules(value.hive ?? new BeeHiveValue());
+                hive.SetSpawnImpl(SpawnBeeFromHive);
+                item = hive;
+                break;
+            case ItemType.Nest:
+                item = FieldPrefabs.Create<Nest>(coords, MainFieldParent, value.type, this);
+                break;
+            case ItemType.Mole:
+                var mole = FieldPrefabs.Create<Mole>(coords, MainFieldParent, value.type, this);
+                mole.InitMole();
+                item = mole;
+                break;
+            case ItemType.Cabbage:
+                var cabbage = FieldPrefabs.Create<Cabbage>(coords, MainFieldParent, value.type, this);
+                cabbage.SetOrder(Cabbage.maxOrderNumber);
+                Cabbage.maxOrderNumber++;
+                if (value.level > 0)
+                {
+                    var butterfly = FieldPrefabs.Create<CabbageButterfly>(coords, MainFieldParent, ItemType.CabbageButterfly, this);
+                    butterfly.SetButterflyLevel(value.level);
+                    butterfly.RefreshAnimation(CabbageButterflyAnimationState.Idle);
+                    cabbage.SetButterfly(butterfly);
+                    cabbageButterfliesCount++;
+                }
+                item = cabbage;
+                break;
+            default:
+                throw new ArgumentException("not a piece of the board: " + value.type);
+        }
+        _mainField[coords.I, coords.J] = item;
+    }
+
+    /// <summary>
+    /// The layers a cell's piece carries, and the bee or locust sitting on it.
+    /// </summary>
+    private void ApplyLayers(CellValue value)
+    {
+        var coords = new ItemCoords(value.i, value.j);
+        var item = GetBaseItem(coords);
+        if (item == null)
+        {
+            return;
+        }
+        var tile = item as Tile;
+        if (tile != null)
+        {
+            if (value.super != FigureType.Simple)
+            {
+                tile.ChangeSuperType(value.super);
+                tile.CommitSuperLong();
+            }
+            if (value.upperLayer > 0) tile.SetUpperLayerState(value.upperLayer);
+            if (value.explosive > 0) tile.SetExplosiveState(value.explosive);
+            if (value.snail) tile.SetSnailState(true);
+            if (value.rabbit) tile.SetRabbitState(true);
+            if (value.upperLock > 0) tile.SetUpperLockState(value.upperLock);
+            if (value.upperBlock > 0) tile.SetUpperBlockState(value.upperBlock);
+        }
+        var acorn = item as Acorn;
+        if (acorn != null)
+        {
+            if (value.upperLock > 0) acorn.SetUpperLockState(value.upperLock);
+            if (value.upperBlock > 0) acorn.SetUpperBlockState(value.upperBlock);
+        }
+        var acorn2 = item as Acorn2;
+        if (acorn2 != null)
+        {
+            if (value.upperLock > 0) acorn2.SetUpperLockState(value.upperLock);
+            if (value.upperBlock > 0) acorn2.SetUpperBlockState(value.upperBlock);
+        }
+        var bottom = item as BottomItem;
+        if (bottom != null)
+        {
+            if (value.upperLock > 0) bottom.SetUpperLockState(value.upperLock);
+            if (value.upperBlock > 0) bottom.SetUpperBlockState(value.upperBlock);
+        }
+        if (value.spread && item is ISpreadable)
+        {
+            ((ISpreadable)item).SetSpreadState(true);
+        }
+        if (value.net && item is INetInteractable)
+        {
+            ((INetInteractable)item).SetNetState(true);
+        }
+        if (value.root > 0 && item is SelectableItem)
+        {
+            ((SelectableItem)item).SetRootType(value.root);
+        }
+        if (value.cocoon)
+        {
+            if (tile != null) tile.SetCocoonState(true);
+            if (acorn != null) acorn.SetCocoonState(true);
+            if (acorn2 != null) acorn2.SetCocoonState(true);
+        }
+        if (value.locust > 0)
+        {
+            AddLocustAt(coords, value.locust);
+        }
+        if (value.bee > 0)
+        {
+            var bee = CreateBee(coords, value.bee);
+            SetBeeOn(coords, true);
+            bee.Coords = coords;
+        }
+    }
+
+    /// <summary>
+    /// Settings of the whole level that pieces read at the start; and the acorn notice.
+    /// </summary>
+    private void InitPieces()
+    {
+        if (_level.twister != null)
+        {
+            var twister = FieldPrefabs.Create<Twister>(new ItemCoords(-1, -1), MainFieldParent, ItemType.Twister, this);
+            twister.SetData(_level.twister);
+            _twister = twister;
+        }
+    }
+
+    private Twister _twister;
+
+    #endregion
+
+    #region cell tests
+
+    public bool IsSnailLair(ItemCoords coords)
+    {
+        return GetBackItem(coords) is SnailLair;
+    }
+
+    public bool IsRabbitLair(ItemCoords coords)
+    {
+        return GetBackItem(coords) is RabbitLair;
+    }
+
+    public bool IsCreek(ItemCoords coords)
+    {
+        return GetBackItem(coords) is Creek;
+    }
+
+    public bool IsOnCrop(ItemCoords coords)
+    {
+        return GetBackItem(coords) is Crop;
+    }
+
+    public bool IsOnBeds(ItemCoords coords)
+    {
+        return GetBackItem(coords) is BedsItem;
+    }
+
+    /// <summary>
+    /// One of the eight cells around a sheep.
+    /// </summary>
+    public bool IsNearSheep(ItemCoords coords)
+    {
+        for (int di = -1; di <= 1; di++)
+        {
+            for (int dj = -1; dj <= 1; dj++)
+            {
+                if ((di != 0 || dj != 0) && GetBaseItem(new ItemCoords(coords.I + di, coords.J + dj)) is Sheep)
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// A crop is held while one of its cells carries anything but a free tile.
+    /// </summary>
+    public bool CropIsLocked(Crop crop)
+    {
+        foreach (var c in crop.GetCoords())
+        {
+            var item = GetBaseItem(c);
+            if (item != null && !(item is Tile && item.IsCanDamageSubstrateField()))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Pieces under a tile that a hit on the tile reaches: back items and beds.
+    /// </summary>
+    private bool IsBackDamagedByHit(BaseItem back)
+    {
+        return back is BackItem || back is BedsItem;
+    }
+
+    #endregion
+
+    #region reports from pieces
+
+    public void SpreadDamaged()
+    {
+        _spreadDamagedInTurn = true;
+    }
+
+    public void NetDamaged()
+    {
+        _netDamagedInTurn = true;
+    }
+
+    /// <summary>
+    /// A root lost a level; a fully damaged root goes away.
+    /// </summary>
+    public void OnRootDamaged(ItemCoords coords)
+    {
+        var item = GetBaseItem(coords) as SelectableItem;
+        if (item != null && item.IsRootFullDamaged())
+        {
+            item.SetRootType(0);
+        }
+    }
+
+    /// <summary>
+    /// A moved tile or a hit starts the turn: the board forgets the last turn's sand and net
+    /// hits.
+    /// </summary>
+    private void OnTurnStarted()
+    {
+        _spreadDamagedInTurn = false;
+        _netDamagedInTurn = false;
+        foreach (var cabbage in GetMainItems().OfType<Cabbage>())
+        {
+            cabbage.ResetHitStatus();
+        }
+    }
+
+    /// <summary>
+    /// A piece other than a tile went off the board.
+    /// </summary>
+    private void OnPieceRemoved(BaseItem item)
+    {
+        if (item is Crop)
+        {
+            RemoveBackItem(item);
+        }
+    }
+
+    #endregion
+
+    #region bees
+
+    public Bee GetBee(ItemCoords coords)
+    {
+        return _bees.FirstOrDefault(b => b != null && b.Coords.I == coords.I && b.Coords.J == coords.J);
+    }
+
+    public List<Bee> GetBees()
+    {
+        return _bees;
+    }
+
+    public void DestroyBee(Bee bee)
+    {
+        _bees.Remove(bee);
+        SetBeeOn(bee.Coords, false);
+    }
+
+    public void HiveDoneSpawn()
+    {
+        _hivesSpawning--;
+    }
+
+    private Bee CreateBee(ItemCoords coords, int level)
+    {
+        var bee = FieldPrefabs.Create<Bee>(coords, MainFieldParent, ItemType.Bee, this);
+        bee.SetBeeLevel(level);
+        _bees.Add(bee);
+        return bee;
+    }
+
+    private void SetBeeOn(ItemCoords coords, bool isOnBee)
+    {
+        var target = GetBaseItem(coords) as IBeeAvailable;
+        if (target != null)
+        {
+            target.SetBeeState(isOnBee);
+        }
+    }
+
+    /// <summary>
+    /// A hive's new bee: it flies from the hive to a free tile near it.
+    /// </summary>
+    private void SpawnBeeFromHive(ItemCoords hiveCoords, int level, bool fromHive)
+    {
+        var targets = GetMainItems().Where(item => CanBeeLand(item)).OrderBy(item =>
+            Math.Abs(item.Coords.I - hiveCoords.I) + Math.Abs(item.Coords.J - hiveCoords.J)).ToList();
+        if (targets.Count == 0)
+        {
+            return;
+        }
+        int nearest = Math.Abs(targets[0].Coords.I - hiveCoords.I) + Math.Abs(targets[0].Coords.J - hiveCoords.J);
+        var near = targets.Where(t => Math.Abs(t.Coords.I - hiveCoords.I) + Math.Abs(t.Coords.J - hiveCoords.J) == nearest).ToList();
+        var target = near[UnityEngine.Random.Range(0, near.Count)];
+
+        var bee = CreateBee(hiveCoords, level);
+        bee.justFromHive = fromHive;
+        bee.Coords = target.Coords;
+        SetBeeOn(target.Coords, true);
+        bee.AnimateJump();
+        _beeMover = _beeMover ?? new ItemsMoveController(() => { });
+        _flyingBees++;
+        bee.Move(target.Coords, new ItemsMoveController(() =>
+        {
+            bee.LandJump();
+            _flyingBees--;
+        }));
+    }
+
+    private ItemsMoveController _beeMover;
+    private int _flyingBees;
+
+    private bool CanBeeLand(BaseItem item)
+    {
+        var bee = _bees.FirstOrDefault();
+        var back = GetBackItem(item.Coords);
+        return item is IBeeAvailable
+            && ((IBeeAvailable)item).CanBeTargetForBee(_level.bee)
+            && !(back is SnailLair) && !(back is RabbitLair);
+    }
+
+    #endregion
+
+    #region locusts
+
+    public List<Locust> GetLocusts()
+    {
+        return _locusts;
+    }
+
+    public Locust GetLocust(ItemCoords coords)
+    {
+        return _locusts.FirstOrDefault(l => l != null && l.Coords.I == coords.I && l.Coords.J == coords.J);
+    }
+
+    public void DestroyLocust(Locust locust)
+    {
+        _locusts.Remove(locust);
+        SetLocustOn(locust.Coords, false);
+        Destroy(locust.gameObject);
+    }
+
+    /// <summary>
+    /// A nest hatches a locust: it jumps from the nest to a free cell it can reach.
+    /// </summary>
+    public void AddLocust(ItemCoords coords, int level)
+    {
+        var locust = FieldPrefabs.Create<Locust>(coords, MainFieldParent, ItemType.Locust, this);
+        locust.LocustLevel = level;
+        _locusts.Add(locust);
+        var moves = GetLocustTargets(locust);
+        if (moves.Count == 0)
+        {
+            DestroyLocust(locust);
+            return;
+        }
+        JumpLocust(locust, moves[UnityEngine.Random.Range(0, moves.Count)]);
+    }
+
+    private Locust AddLocustAt(ItemCoords coords, int level)
+    {
+        var locust = FieldPrefabs.Create<Locust>(coords, MainFieldParent, ItemType.Locust, this);
+        locust.LocustLevel = level;
+        _locusts.Add(locust);
+        SetLocustOn(coords, true);
+        return locust;
+    }
+
+    private List<ItemCoords> GetLocustTargets(Locust locust)
+    {
+        var result = new List<ItemCoords>();
+        foreach (var move in locust.GetAllPossibleMoves())
+        {
+            var c = locust.Coords + move;
+            var item = GetBaseItem(c);
+            if (item != null && locust.CanStepOn(item) && GetLocust(c) == null)
+            {
+                result.Add(c);
+            }
+        }
+        return result;
+    }
+
+    private void JumpLocust(Locust locust, ItemCoords target)
+    {
+        if (locust.Coords.IsValid() && GetLocust(locust.Coords) == locust)
+        {
+            SetLocustOn(locust.Coords, false);
+        }
+        locust.Coords = target;
+        SetLocustOn(target, true);
+        locust.AnimateJump();
+        _jumpingLocusts++;
+        locust.Move(target, new ItemsMoveController(() => _jumpingLocusts--));
+    }
+
+    private int _jumpingLocusts;
+
+    private void SetLocustOn(ItemCoords coords, bool isOnLocust)
+    {
+        var item = GetBaseItem(coords);
+        if (item is Tile) ((Tile)item).SetLocusState(isOnLocust);
+        if (item is Acorn) ((Acorn)item).SetLocusState(isOnLocust);
+        if (item is Acorn2) ((Acorn2)item).SetLocusState(isOnLocust);
+    }
+
+    #endregion
+
+    #region other pieces
+
+    /// <summary>
+    /// A hit mole hides (removed == false); when its hide clip ends it leaves the board
+    /// (removed == true) and the cell is filled again.
+    /// </summary>
+    public void DestroyMole(ItemCoords coords, bool removed)
+    {
+        var mole = GetBaseItem(coords) as Mole;
+        if (mole == null)
+        {
+            return;
+        }
+        if (!removed)
+        {
+            mole.StartDestroyAnim();
+            return;
+        }
+        _mainField[coords.I, coords.J] = null;
+        Destroy(mole.gameObject);
+        if (!_inputLocked)
+        {
+            _inputLocked = true;
+            DropItems(() => _inputLocked = false);
+        }
+    }
+
+    public void DestroyBreaked(ItemCoords coords)
+    {
+        var item = GetBaseItem(coords) as Breaked;
+        if (item != null)
+        {
+            _mainField[coords.I, coords.J] = null;
+            Destroy(item.gameObject);
+        }
+    }
+
+    /// <summary>
+    /// With no butterfly left, the cabbages go.
+    /// </summary>
+    public void CheckCabbageState()
+    {
+        if (cabbageButterfliesCount > 0 || _currentDestroyer == null)
+        {
+            return;
+        }
+        foreach (var cabbage in GetMainItems().OfType<Cabbage>().ToList())
+        {
+            if (GetDolphinUsage())
+            {
+                _delayedCabbages.Add(cabbage);
+            }
+            cabbage.Selfdestroy(_currentDestroyer);
+        }
+    }
+
+    /// <summary>
+    /// A butterfly's boom: the free tiles around it are wrapped in cocoons.
+    /// </summary>
+    public void SpawnCocoons(ItemCoords coords)
+    {
+        foreach (var c in FieldTools.GetValidLittleCross(coords))
+        {
+            var tile = GetBaseItem(c) as Tile;
+            if (tile != null && !tile.IsOnCocoon() && tile.IsCanSelect())
+            {
+                tile.SetCocoonState(true);
+            }
+        }
+    }
+
+    public void OnTwisterMoveFinished(Twister twister)
+    {
+        _twisterMoving = false;
+    }
+
+    private TilesDestroyer _currentDestroyer;
+
+    #endregion
+
+    #region the pieces' turn
+
+    /// <summary>
+    /// After a move has fallen: each kind of piece takes its turn, one after another, waiting for
+    /// what moves.
+    /// </summary>
+    private void PiecesTurn(Action onFinished)
+    {
+        StartCoroutine(PiecesTurnRoutine(onFinished));
+    }
+
+    /// <summary>
+    /// After a booster's fall the pieces do not take a turn; cabbages the plow spared go now.
+    /// </summary>
+    private void AfterBonusFall(Action onFinished)
+    {
+        if (delayCabbageDestructionByPlough)
+        {
+            delayCabbageDestructionByPlough = false;
+            var destroyer = new TilesDestroyer(this, d => DropItems(onFinished));
+            foreach (var cabbage in _delayedCabbages)
+            {
+                if (cabbage != null)
+                {
+                    cabbage.DelayedSelfdestroy(destroyer);
+                }
+            }
+            _delayedCabbages.Clear();
+            destroyer.Start();
+            return;
+        }
+        onFinished();
+    }
+
+    private IEnumerator PiecesTurnRoutine(Action onFinished)
+    {
+        yield return null;
+        onFinished();
+    }
+
+    #endregion
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Data.Seasons;
+using UnityEngine;
+
+/// <summary>
+/// The "game" scene, put together in code as Unity's scene file would hold it: the level screen
+/// (FieldGUIController with its FieldWindowsHelper, the task panel, the exit and booster buttons,
+/// the moves text, the tutorials) and the board (FieldController with its TaskController and
+/// FieldParticlesController). Each object is set up inactive, given the references the scene
+/// serializes, then activated; the engine fills the other serialized fields with placeholders.
+/// </summary>
+public static class FieldScene
+{
+    public static FieldController Create(int season, int levelNumber, SeasonLevel level)
+    {
+        // The level screen.
+        var screen = NewInactive("LevelScreen", null);
+        var windowsHelper = screen.AddComponent<FieldWindowsHelper>();
+        var gui = screen.AddComponent<FieldGUIController>();
+        gui.ExitButton = NewButton(screen, "ExitButton");
+        gui.windowTexts = new GameObject[0];
+        var stepsText = NewChild(screen, "Moves").AddComponent<TextMesh>();
+        SetSerialized(gui, "_stepsTM", stepsText);
+
+        // The board.
+        var fieldGo = NewInactive("Field", null);
+        var field = fieldGo.AddComponent<FieldController>();
+        var tasks = fieldGo.AddComponent<TaskController>();
+        var particles = fieldGo.AddComponent<FieldParticlesController>();
+        field.MainFieldParent = NewChild(fieldGo, "MainField").transform;
+        particles.MainFieldParent = field.MainFieldParent;
+        tasks.StepsText = stepsText;
+        field.TaskController = tasks;
+        field.ParticlesController = particles;
+
+        // The boosters.
+        var bonusesGo = NewInactive("Bonuses", screen);
+        var bonuses = bonusesGo.AddComponent<BonusesController>();
+        bonuses.PitchforkButton = NewButton(bonusesGo, "PitchforkButton");
+        bonuses.PlowButton = NewButton(bonusesGo, "PlowButton");
+        bonuses.TornadoButton = NewButton(bonusesGo, "TornadoButton");
+        bonuses.FieldController = field;
+        field.BonusesController = bonuses;
+
+        // The tutorials.
+        var tutorialsGo = NewInactive("Tutorials", screen);
+        var tutorials = tutorialsGo.AddComponent<FieldTutorialsContoller>();
+        tutorials.BonusesController = bonuses;
+        tutorials.Tutorials = CreateTutorials(tutorialsGo);
+        tutorials.YourselfGroup = NewChild(tutorialsGo, "YourselfGroup");
+        tutorials.YourselfText = NewText(tutorials.YourselfGroup, "YourselfText");
+        tutorials.YourselfGroup.SetActive(false);
+        SetSerialized(tutorials, "_fc", field);
+        bonuses.TutorialsController = tutorials;
+        field.TutorialsController = tutorials;
+
+        SetSerialized(windowsHelper, "_hideOnWinWindowOpened", new[] { fieldGo, bonusesGo });
+
+        screen.SetActive(true);
+        bonusesGo.SetActive(true);
+        tutorialsGo.SetActive(true);
+        fieldGo.SetActive(true);
+        field.Init(level, season, levelNumber);
+        return field;
+    }
+
+    /// <summary>
+    /// One tutorial a kind; the kinds the first levels teach have their steps: the tip and the
+    /// tiles to join, which the level's board holds in their colour.
+    /// </summary>
+    private static FieldTutorial[] CreateTutorials(GameObject parent)
+    {
+        var result = new List<FieldTutorial>();
+        foreach (FieldTutorialType type in Enum.GetValues(typeof(FieldTutorialType)))
+        {
+            if (type == FieldTutorialType.None)
+            {
+                continue;
+            }
+            var go = NewChild(parent, "Tutorial" + type);
+            var tutorial = go.AddComponent<FieldTutorial>();
+            tutorial.Type = type;
+            var steps = new List<TutorialStepObject>();
+            foreach (var step in TutorialSteps(type))
+            {
+                var root = NewChild(go, "Step");
+                root.SetActive(false);
+                steps.Add(new TutorialStepObject
+                {
+                    Root = root,
+                    TextMesh = NewText(root, "Tip"),
+                    Tip = step.Key,
+                    HintCoords = new List<ItemCoords>(step.Value),
+                    IsBonusSelect = false
+                });
+            }
+            tutorial.Steps = steps.ToArray();
+            result.Add(tutorial);
+        }
+        return result.ToArray();
+    }
+
+    private static IEnumerable<KeyValuePair<LangElement, ItemCoords[]>> TutorialSteps(FieldTutorialType type)
+    {
+        // The tips wait for their texts (LangElement).
+        yield break;
+    }
+
+    private static KeyValuePair<LangElement, ItemCoords[]> Step(LangElement tip, params ItemCoords[] coords)
+    {
+        return new KeyValuePair<LangElement, ItemCoords[]>(tip, coords);
+    }
+
+    private static GameObject NewInactive(string name, GameObject parent)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null)
+        {
+            go.transform.parent = parent.transform;
+        }
+        return go;
+    }
+
+    private static GameObject NewChild(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    private static tk2dUIItem NewButton(GameObject parent, string name)
+    {
+        return NewChild(parent, name).AddComponent<tk2dUIItem>();
+    }
+
+    private static TextMeshController NewText(GameObject parent, string name)
+    {
+        var go = NewChild(parent, name);
+        var text = go.AddComponent<TextMeshController>();
+        text.TextMesh = go.AddComponent<TextMesh>();
+        return text;
+    }
+
+    /// <summary>
+    /// A private serialized reference, as the scene file sets it.
+    /// </summary>
+    private static void SetSerialized(object component, string fieldName, object value)
+    {
+        var field = component.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        field.SetValue(component, value);
+    }
+}

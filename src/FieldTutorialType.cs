@@ -1,0 +1,41 @@
+/// <summary>
+/// Tutorials of the level screen, spelled as FieldTutorialsContoller lists them.
+/// </summary>
+public enum FieldTutorialType
+{
+    None,
+    ThreeInLine,
+    FourInLine,
+    BreakStoneBlock,
+    Cross,
+    FiveInLine,
+    Mixer,
+    UpperLock,
+    BonusSingle,
+    Down,
+    BonusLine,
+    Acorn,
+    Crop,
+    Сreek,
+    Bush,
+    Rabbits,
+    Explosive,
+    TileBreaker2,
+    CabbageButterfly2,
+    Spread,
+    Locust,
+    TileBreaker,
+    Spider,
+    Spider2,
+    Mole,
+    Root,
+    Gun,
+    Rock,
+    CabbageButterfly,
+    Snail,
+    Crow,
+    Sheep,
+    Bee,
+    Stone,
+    Crop2
+}

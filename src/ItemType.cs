@@ -1,0 +1,47 @@
+/// <summary>
+/// What stands on a board cell. Empty is a cell that is not part of the board; WormFly is a
+/// cell the spread cannot pass.
+/// </summary>
+public enum ItemType
+{
+    Empty,
+    TileRed,
+    TileGreen,
+    TileBlue,
+    TileYellow,
+    TilePurple,
+    TileOrange,
+    TileWhite,
+    SuperLongTile,
+    WormFly,
+    Acorn,
+    Acorn2,
+    BottomItem,
+    Manure,
+    Glove,
+    Hose,
+    Bailer,
+    BackItem,
+    Beds,
+    Bush,
+    Cannon,
+    Breaked,
+    Rock,
+    Hole,
+    Spider,
+    Net,
+    Sheep,
+    Crow,
+    Bee,
+    Hive,
+    Locust,
+    Nest,
+    Mole,
+    RabbitLair,
+    SnailLair,
+    Cabbage,
+    CabbageButterfly,
+    Crop,
+    Creek,
+    Twister
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Keys of PostWallData.AdditionalData.
+/// </summary>
+public enum AdditionalPostDataType
+{
+    AppTitle
+}

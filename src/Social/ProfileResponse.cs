@@ -1,0 +1,7 @@
+/// <summary>
+/// Answer of Integration.GetUserProfile: the profile of the logged-in user.
+/// </summary>
+public class ProfileResponse : BaseResponse
+{
+    public SocialProfile Profile;
+}

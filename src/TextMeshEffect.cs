@@ -1,0 +1,6 @@
+public enum TextMeshEffect
+{
+	None,
+	Outline,
+	Shadow
+}

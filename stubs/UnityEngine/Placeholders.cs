@@ -1,0 +1,152 @@
+// Stand-in for what Unity fills from prefabs and scenes: blank placeholders for a game
+// component's serialized fields (prefabs and scenes are not written here).
+//
+// THE RULE (one rule for every class). Right before a game component's Awake (which, as in Unity,
+// runs when the component is added to an active object, or else when its object is first
+// activated, so code that fills fields of an inactive object first keeps its values), every field that
+// Unity would serialize (public non-static non-readonly, or [SerializeField]; not [NonSerialized]),
+// declared in the component's class or its game base classes, that is still null gets:
+//   - GameObject: a new active child GameObject named like the field;
+//   - Transform: that child's Transform;
+//   - any other non-abstract Component type (engine, tk2d and other stand-ins, and the game's own
+//     view components): that child carrying a component of the field's type;
+//   - an array of those types: PLACEHOLDER_ARRAY_LENGTH (3) such children, named "field[i]"; 3 is
+//     the smallest length that the code's fixed indexes need (taskCells[2], Checked[2], _columns[2],
+//     Jar1[2], ...);
+//   - string: "", an array of any other element type: an empty array, List<T>: an empty list,
+//     AnimationCurve: an empty curve (as Unity deserializes them).
+// Not filled: fields whose type is one of the game's controllers that the program itself creates
+// and hands over (AppController and what it holds, the "game" scene's FieldController and the
+// level screen components that the scene gives it): the names in HandedOver below. They stay null
+// until the program sets them, as Unity's own scene objects would not carry them either.
+// Only game components are filled (stand-in components need no prefab). Against recursion a type
+// is not filled inside a placeholder of the same type, and placeholders go at most
+// MAX_DEPTH levels deep.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Placeholders
+	{
+		public const int PLACEHOLDER_ARRAY_LENGTH = 3;
+		private const int MAX_DEPTH = 3;
+
+		private static readonly HashSet<string> HandedOver = new HashSet<string>
+		{
+			"AppController", "WindowsController", "PaymentController", "SocialWorker", "SocketWorker",
+			"FieldController", "TaskController", "BonusesController", "FieldParticlesController",
+			"FieldTutorialsContoller",
+		};
+
+		// Placeholder components and the types of the placeholders above them.
+		private static readonly Dictionary<Component, HashSet<Type>> _ancestry = new Dictionary<Component, HashSet<Type>>(ReferenceEqualityComparer.Instance);
+
+		internal static void Fill(Component c)
+		{
+			Type type = c.GetType();
+			if (Cloner.IsStandIn(type) || c is Transform)
+			{
+				return;
+			}
+			_ancestry.TryGetValue(c, out HashSet<Type> above);
+			_ancestry.Remove(c);
+			above = above ?? new HashSet<Type>();
+			foreach (FieldInfo f in Cloner.InstanceFields(type, typeof(MonoBehaviour)))
+			{
+				if (!Cloner.IsSerialized(f) || f.GetValue(c) != null)
+				{
+					continue;
+				}
+				object value = Blank(c, f.Name, f.FieldType, above);
+				if (value != null)
+				{
+					f.SetValue(c, value);
+				}
+			}
+		}
+
+		private static bool IsObjectType(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
+
+		private static object Blank(Component owner, string name, Type t, HashSet<Type> above)
+		{
+			if (t == typeof(string))
+			{
+				return "";
+			}
+			if (t == typeof(AnimationCurve))
+			{
+				return new AnimationCurve();
+			}
+			if (t.IsArray)
+			{
+				Type e = t.GetElementType();
+				if (!IsObjectType(e))
+				{
+					return Array.CreateInstance(e, 0);
+				}
+				if (!Fillable(owner, e, above))
+				{
+					return null;
+				}
+				Array array = Array.CreateInstance(e, PLACEHOLDER_ARRAY_LENGTH);
+				for (int i = 0; i < array.Length; i++)
+				{
+					array.SetValue(Make(owner, name + "[" + i + "]", e, above), i);
+				}
+				return array;
+			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				return Activator.CreateInstance(t);
+			}
+			if (IsObjectType(t) && Fillable(owner, t, above))
+			{
+				return Make(owner, name, t, above);
+			}
+			return null;
+		}
+
+		private static bool Fillable(Component owner, Type t, HashSet<Type> above)
+		{
+			if (t.IsAbstract || t.IsInterface || t.ContainsGenericParameters)
+			{
+				return false;
+			}
+			if (!Cloner.IsStandIn(t) && HandedOver.Contains(t.Name))
+			{
+				return false;
+			}
+			if (above.Count >= MAX_DEPTH || above.Contains(t) || t == owner.GetType())
+			{
+				return false;
+			}
+			return true;
+		}
+
+		private static object Make(Component owner, string name, Type t, HashSet<Type> above)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParentSilently(owner.transform);
+			if (t == typeof(GameObject))
+			{
+				return go;
+			}
+			if (t == typeof(Transform))
+			{
+				return go.transform;
+			}
+			Component c = go.AddComponentInternal(t);
+			var chain = new HashSet<Type>(above) { owner.GetType() };
+			_ancestry[c] = chain;
+			if (go.activeInHierarchy)
+			{
+				Engine.AwakeAndEnable(c);
+			}
+			return c;
+		}
+	}
+}

@@ -1,0 +1,348 @@
+// Stand-in for the Unity engine's platform services: Application (a desktop player, so the code's
+// desktop branches run), Screen, SystemInfo, Input (mouse and keys set by the host), Time (driven
+// by Engine.Tick), PlayerPrefs (one JSON file under Application.persistentDataPath), Debug (to
+// stderr), Caching, the Android Java bridge (absent on a desktop player) and the enums the files use.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		WindowsEditor = 7,
+		IPhonePlayer = 8,
+		Android = 11,
+		LinuxPlayer = 13,
+		LinuxEditor = 16,
+		WP8Player = 20,
+	}
+
+	public enum NetworkReachability
+	{
+		NotReachable,
+		ReachableViaCarrierDataNetwork,
+		ReachableViaLocalAreaNetwork,
+	}
+
+	public enum SystemLanguage
+	{
+		English = 10,
+		French = 14,
+		German = 15,
+		Italian = 21,
+		Japanese = 22,
+		Portuguese = 28,
+		Russian = 30,
+		Spanish = 34,
+		Unknown = 43,
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		Space = 32,
+	}
+
+	public static class Application
+	{
+		private static string _persistentDataPath;
+
+		private static RuntimePlatform? _platform;
+
+		/// <summary>The desktop player of the machine this runs on; a test may set another
+		/// platform (Engine.Reset puts the desktop one back).</summary>
+		public static RuntimePlatform platform
+		{
+			get
+			{
+				if (_platform.HasValue)
+				{
+					return _platform.Value;
+				}
+				if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+				{
+					return RuntimePlatform.WindowsPlayer;
+				}
+				if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+				{
+					return RuntimePlatform.OSXPlayer;
+				}
+				return RuntimePlatform.LinuxPlayer;
+			}
+			set { _platform = value; }
+		}
+
+		public static bool isEditor => false;
+		public static bool isMobilePlatform => false;
+		public static string version => "1.0";
+		public static string identifier => "com.example.farmgame";
+		public static string productName => "FarmGame";
+
+		/// <summary>The stand-in has a working network stack: reachable over the local network.</summary>
+		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+
+		public static SystemLanguage systemLanguage => SystemLanguage.English;
+
+		/// <summary>$GAME_DATA_DIR, or a folder under the temp dir when it is unset; created on first use.</summary>
+		public static string persistentDataPath
+		{
+			get
+			{
+				if (_persistentDataPath == null)
+				{
+					string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+					if (string.IsNullOrEmpty(dir))
+					{
+						dir = Path.Combine(Path.GetTempPath(), "farmgame-data");
+					}
+					Directory.CreateDirectory(dir);
+					_persistentDataPath = dir;
+				}
+				return _persistentDataPath;
+			}
+		}
+
+		public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+		public static string dataPath => AppContext.BaseDirectory;
+
+		/// <summary>The name of the scene that SceneManager last loaded.</summary>
+		public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
+
+		/// <summary>URLs that the game opens (a browser or store page); the stand-in logs and keeps them.</summary>
+		public static readonly List<string> OpenedUrls = new List<string>();
+
+		public static void OpenURL(string url)
+		{
+			OpenedUrls.Add(url);
+			Debug.Log("[Application] OpenURL " + url);
+		}
+
+		public static void Quit()
+		{
+			Debug.Log("[Application] Quit");
+		}
+
+		internal static void ResetState()
+		{
+			_persistentDataPath = null;
+			_platform = null;
+			OpenedUrls.Clear();
+		}
+	}
+
+	public static class Screen
+	{
+		public static int width = 1280;
+		public static int height = 720;
+	}
+
+	public static class SystemInfo
+	{
+		/// <summary>A stable id for this machine and data folder.</summary>
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				using (var sha = System.Security.Cryptography.SHA1.Create())
+				{
+					byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Application.persistentDataPath));
+					return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+				}
+			}
+		}
+
+		public static string deviceModel => "Desktop";
+		public static string operatingSystem => RuntimeInformation.OSDescription;
+	}
+
+	/// <summary>Game time, advanced by Engine.Tick.</summary>
+	public static class Time
+	{
+		// Kept as a double so that many small steps add up without drift.
+		internal static double Elapsed;
+
+		public static float time => (float)Elapsed;
+		public static float deltaTime { get; internal set; }
+		public static float unscaledDeltaTime => deltaTime;
+		public static float realtimeSinceStartup => time;
+		public static float timeSinceLevelLoad => time;
+		public static int frameCount { get; internal set; }
+		public static float timeScale = 1f;
+		public static float fixedDeltaTime = 0.02f;
+	}
+
+	/// <summary>
+	/// Mouse and keys as the host sets them. A button set down reads GetMouseButtonDown during the
+	/// next frame only, and GetMouseButtonUp likewise after it is set up.
+	/// </summary>
+	public static class Input
+	{
+		private static readonly bool[] _held = new bool[3];
+		private static readonly bool[] _downPending = new bool[3];
+		private static readonly bool[] _upPending = new bool[3];
+		private static readonly bool[] _down = new bool[3];
+		private static readonly bool[] _up = new bool[3];
+		private static readonly HashSet<KeyCode> _keysPending = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
+
+		public static Vector3 mousePosition;
+
+		public static void SetMouseButton(int button, bool down)
+		{
+			if (_held[button] == down)
+			{
+				return;
+			}
+			_held[button] = down;
+			if (down)
+			{
+				_downPending[button] = true;
+			}
+			else
+			{
+				_upPending[button] = true;
+			}
+		}
+
+		/// <summary>Reports GetKeyDown(key) during the next frame.</summary>
+		public static void PressKey(KeyCode key)
+		{
+			_keysPending.Add(key);
+		}
+
+		public static bool GetMouseButton(int button) => _held[button] || _down[button];
+		public static bool GetMouseButtonDown(int button) => _down[button];
+		public static bool GetMouseButtonUp(int button) => _up[button];
+		public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
+
+		// Called by Engine.Tick at the start of a frame.
+		internal static void BeginFrame()
+		{
+			for (int i = 0; i < _held.Length; i++)
+			{
+				_down[i] = _downPending[i];
+				_up[i] = _upPending[i];
+				_downPending[i] = false;
+				_upPending[i] = false;
+			}
+			_keysDown.Clear();
+			_keysDown.UnionWith(_keysPending);
+			_keysPending.Clear();
+		}
+
+		internal static void ResetState()
+		{
+			Array.Clear(_held);
+			Array.Clear(_downPending);
+			Array.Clear(_upPending);
+			Array.Clear(_down);
+			Array.Clear(_up);
+			_keysPending.Clear();
+			_keysDown.Clear();
+			mousePosition = Vector3.zero;
+		}
+	}
+
+	/// <summary>
+	/// Key/value settings kept in one JSON file (PlayerPrefs.json) under Application.persistentDataPath,
+	/// written on every Set and Save.
+	/// </summary>
+	public static class PlayerPrefs
+	{
+		private static Dictionary<string, object> _values;
+
+		private static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+		private static Dictionary<string, object> Values
+		{
+			get
+			{
+				if (_values == null)
+				{
+					_values = File.Exists(FilePath)
+						? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) ?? new Dictionary<string, object>()
+						: new Dictionary<string, object>();
+				}
+				return _values;
+			}
+		}
+
+		public static bool HasKey(string key) => Values.ContainsKey(key);
+
+		public static string GetString(string key) => GetString(key, "");
+		public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+		public static int GetInt(string key) => GetInt(key, 0);
+		public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : Values.TryGetValue(key, out v) && v is int i ? i : defaultValue;
+		public static float GetFloat(string key) => GetFloat(key, 0f);
+		public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue;
+
+		public static void SetString(string key, string value) { Values[key] = value; Save(); }
+		public static void SetInt(string key, int value) { Values[key] = (long)value; Save(); }
+		public static void SetFloat(string key, float value) { Values[key] = (double)value; Save(); }
+
+		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+		public static void DeleteAll() { Values.Clear(); Save(); }
+
+		public static void Save()
+		{
+			File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
+		}
+
+		// Forget the loaded values (the file stays); the next call reads the file again.
+		internal static void ResetState()
+		{
+			_values = null;
+		}
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message) => Console.Error.WriteLine(message);
+		public static void Log(object message, Object context) => Console.Error.WriteLine(message);
+		public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
+		public static void LogWarning(object message, Object context) => Console.Error.WriteLine("Warning: " + message);
+		public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
+		public static void LogError(object message, Object context) => Console.Error.WriteLine("Error: " + message);
+		public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
+		public static void LogException(Exception exception, Object context) => LogException(exception);
+		public static void LogFormat(string format, params object[] args) => Console.Error.WriteLine(format, args);
+	}
+
+	/// <summary>The stand-in keeps no download cache: every WWW.LoadFromCacheOrDownload downloads.</summary>
+	public static class Caching
+	{
+		public static bool IsVersionCached(string url, int version) => false;
+	}
+
+	/// <summary>
+	/// The Android Java bridge. A desktop player has no Java VM, so creating one throws, as Unity does
+	/// off Android; the files call it only on Android or inside try/catch.
+	/// </summary>
+	public class AndroidJavaObject : IDisposable
+	{
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			throw new Exception("AndroidJavaObject " + className + ": no Java VM on a desktop player");
+		}
+
+		public void Call(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
+		public T Call<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
+		public void CallStatic(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
+		public T CallStatic<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
+		public T Get<T>(string fieldName) => throw new Exception("no Java VM on a desktop player");
+		public T GetStatic<T>(string fieldName) => throw new Exception("no Java VM on a desktop player");
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}

@@ -1,0 +1,141 @@
+// Stand-in for the Unity engine's WWW and WWWForm: real HTTP through HttpClient. The request starts
+// at once; isDone turns true when the answer (or the error) is in, which the frame loop polls for a
+// coroutine that yields the WWW.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		private readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
+
+		public Dictionary<string, string> headers { get; } = new Dictionary<string, string>();
+
+		public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
+
+		/// <summary>The fields url-encoded, as Unity sends a form without files.</summary>
+		public byte[] data
+		{
+			get
+			{
+				var sb = new StringBuilder();
+				foreach (var f in _fields)
+				{
+					if (sb.Length > 0)
+					{
+						sb.Append('&');
+					}
+					sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value));
+				}
+				return Encoding.UTF8.GetBytes(sb.ToString());
+			}
+		}
+	}
+
+	public class WWW : IDisposable
+	{
+		private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+		private readonly Task _task;
+		private byte[] _bytes;
+		private string _error;
+		private Texture2D _texture;
+
+		public WWW(string url) : this(url, null, null) { }
+
+		public WWW(string url, WWWForm form) : this(url, form.data, new Dictionary<string, string>(form.headers) { ["Content-Type"] = "application/x-www-form-urlencoded" }) { }
+
+		public WWW(string url, byte[] postData) : this(url, postData, null) { }
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			_task = Send(url, postData, headers);
+		}
+
+		public string url { get; }
+
+		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
+
+		private async Task Send(string address, byte[] postData, Dictionary<string, string> headers)
+		{
+			try
+			{
+				var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, address);
+				string contentType = "application/x-www-form-urlencoded";
+				if (headers != null)
+				{
+					foreach (var h in headers)
+					{
+						if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase))
+						{
+							contentType = h.Value;
+						}
+						else
+						{
+							request.Headers.TryAddWithoutValidation(h.Key, h.Value);
+						}
+					}
+				}
+				if (postData != null)
+				{
+					request.Content = new ByteArrayContent(postData);
+					request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+				}
+				using (HttpResponseMessage response = await Client.SendAsync(request).ConfigureAwait(false))
+				{
+					_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+					if (!response.IsSuccessStatusCode)
+					{
+						_error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				_error = e is TaskCanceledException ? "Request timeout" : e.GetBaseException().Message;
+				_bytes = new byte[0];
+			}
+		}
+
+		public bool isDone => _task.IsCompleted;
+
+		/// <summary>Null while running and on success, else the error message.</summary>
+		public string error => isDone ? _error : null;
+
+		public byte[] bytes => isDone ? _bytes : new byte[0];
+		public string text => isDone && _bytes != null ? Encoding.UTF8.GetString(_bytes) : "";
+		public float progress => isDone ? 1f : 0f;
+
+		/// <summary>A blank texture of the downloaded image's size.</summary>
+		public Texture2D texture
+		{
+			get
+			{
+				if (_texture == null)
+				{
+					_texture = new Texture2D(2, 2);
+					if (isDone && _bytes != null)
+					{
+						_texture.LoadImage(_bytes);
+					}
+				}
+				return _texture;
+			}
+		}
+
+		/// <summary>Unity bundle files can't be read here: null, as Unity gives for data that is no bundle.</summary>
+		public AssetBundle assetBundle => null;
+
+		public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "").Replace("%20", "+");
+		public static string UnEscapeURL(string s) => Uri.UnescapeDataString((s ?? "").Replace('+', ' '));
+
+		public void Dispose()
+		{
+		}
+	}
+}

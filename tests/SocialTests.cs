@@ -1,0 +1,153 @@
+// Social jobs through the SocialWorker that the game creates, with the game server stand-in
+// running on the configured port: login with sync, friends' scores for a level, a failed login, a
+// share.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+public class SocialTests : IDisposable
+{
+	public SocialTests()
+	{
+		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
+		Servers.GameServer.Start(config.ToInt("game_server_port"));
+	}
+
+	public void Dispose()
+	{
+		Servers.GameServer.Stop();
+	}
+
+	private static LoginResponse Login(SocialWorker socialWorker, SocialNetworkType type)
+	{
+		LoginResponse result = null;
+		socialWorker.Login(type, r => result = r);
+		Assert.True(TestSupport.RunUntil(() => result != null), "no login answer");
+		return result;
+	}
+
+	/// <summary>
+	/// Another device of the same player (or a friend) syncing one level's result to the server.
+	/// </summary>
+	private static void SyncFromAnotherDevice(string ppid, int season, int level, int score, int stars)
+	{
+		var message = new AuthenticationMessage();
+		message.@params.type = "ok_mobile";
+		message.@params.ppid = ppid;
+		message.@params.seasons = new ServerDataModel.LevelsComplete[season + 1];
+		message.@params.seasons[season] = new ServerDataModel.LevelsComplete();
+		message.@params.seasons[season].levels[level] = new ServerDataModel.Level { score = score, stars = stars };
+
+		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
+		using (var client = new TcpClient(config.ToString("game_server_host"), config.ToInt("game_server_port")))
+		using (var stream = client.GetStream())
+		using (var writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true })
+		using (var reader = new StreamReader(stream))
+		{
+			writer.WriteLine(message.ToJsonString());
+			Assert.Contains("\"success\":true", reader.ReadLine());
+		}
+	}
+
+	[Fact]
+	public void LoginSyncsProgressWithServer()
+	{
+		var app = TestSupport.Start();
+		var socialWorker = app.SocialWorker;
+
+		var first = Login(socialWorker, SocialNetworkType.OK);
+		Assert.Equal(10, first.Code);
+		Assert.True(first.IsTakeReward);
+		Assert.Equal(SocialNetworkType.OK, socialWorker.GetCurrentType());
+		Assert.True(socialWorker.IsLogined());
+		string uid = socialWorker.GetCurrentSocialProfile().Uid;
+		Assert.Equal(first.UserId, uid);
+
+		// A result synced from elsewhere comes down at the next login; no second reward.
+		var loggedOut = false;
+		socialWorker.Logout(() => loggedOut = true);
+		Assert.True(TestSupport.RunUntil(() => loggedOut));
+		Assert.False(socialWorker.IsLogined());
+		SyncFromAnotherDevice(uid, 0, 4, 1234, 2);
+		Assert.Equal(0, UserDataHolder.GetScoreForLevel(0, 4));
+
+		var second = Login(socialWorker, SocialNetworkType.OK);
+		Assert.Equal(10, second.Code);
+		Assert.False(second.IsTakeReward);
+		Assert.Equal(1234, UserDataHolder.GetScoreForLevel(0, 4));
+		Assert.Equal(2, UserDataHolder.GetStarsForLevel(0, 4));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void FriendsScoresForLevelComeFromServer()
+	{
+		var app = TestSupport.Start();
+		var socialWorker = app.SocialWorker;
+		Assert.Equal(10, Login(socialWorker, SocialNetworkType.OK).Code);
+
+		var friends = socialWorker.Get50AppFriends();
+		Assert.True(friends.Count >= 2, "the OK test user needs app friends");
+		SyncFromAnotherDevice(friends[0].Uid, 1, 3, 700, 3);
+		SyncFromAnotherDevice(friends[1].Uid, 1, 2, 900, 3);
+
+		FriendsLevelScore received = null;
+		socialWorker.OnFriendScoreRecieved += s => received = s;
+		socialWorker.GetFriendsScore(1, 3);
+		Assert.True(TestSupport.RunUntil(() => received != null), "no friends' scores");
+
+		Assert.Equal(1, received.Season);
+		Assert.Equal(3, received.Level);
+		var friend = Assert.Single(received.Friends);
+		Assert.Equal(friends[0].Uid, friend.profile.Uid);
+		Assert.Equal(700, friend.Score);
+		Assert.Same(received, socialWorker.GetCachedFriendsScore(1, 3));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LoginToNetworkWithoutAdapterFails()
+	{
+		var app = TestSupport.Start();
+		var socialWorker = app.SocialWorker;
+		bool? loginFinished = null;
+		socialWorker.OnLoginFinished += ok => loginFinished = ok;
+
+		var response = Login(socialWorker, SocialNetworkType.VK);
+
+		Assert.NotEqual(10, response.Code);
+		Assert.False(loginFinished);
+		Assert.False(socialWorker.IsLogined());
+		Assert.Equal(SocialNetworkType.None, socialWorker.GetCurrentType());
+		Assert.True(socialWorker.IsReady());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void ShareReachesOkDialogAndReportsBack()
+	{
+		var app = TestSupport.Start();
+		var socialWorker = app.SocialWorker;
+		Assert.Equal(10, Login(socialWorker, SocialNetworkType.OK).Code);
+
+		var post = new PostWallData("message", "http://ok.ru/game/gardengame", PostWallPictures.GetEllavexOKPost());
+		bool? posted = null;
+		PostWallData postedData = null;
+		socialWorker.OnPostFinished += (ok, data) => { posted = ok; postedData = data; };
+		socialWorker.PostWall(post);
+
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("WebViewObject") != null), "no OK post dialog");
+		Assert.False(socialWorker.IsReady());
+		Assert.True(TestSupport.RunUntil(() => posted != null), "no post answer");
+
+		Assert.True(posted);
+		Assert.Same(post, postedData);
+		Assert.True(socialWorker.IsReady());
+		Assert.Null(TestSupport.FindActive("WebViewObject"));
+		Assert.Null(Engine.LastException);
+	}
+}

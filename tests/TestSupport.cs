@@ -1,0 +1,75 @@
+// Test helpers: a fresh engine, a temporary player folder, the start as the host does it, frames.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestSupport
+{
+	public const float Step = 1f / 30f;
+
+	/// <summary>Clears the engine and points GAME_DATA_DIR at a new empty folder.</summary>
+	public static string Fresh()
+	{
+		Engine.Reset();
+		var dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		return dir;
+	}
+
+	/// <summary>Starts the game as the host does (the engine creates AppController) and runs a second.</summary>
+	public static AppController Start(bool freshData = true)
+	{
+		if (freshData)
+		{
+			Fresh();
+		}
+		else
+		{
+			Engine.Reset();
+		}
+		var app = new GameObject("AppController").AddComponent<AppController>();
+		Run(1f);
+		return app;
+	}
+
+	public static void Run(float seconds)
+	{
+		for (float t = 0f; t < seconds - 0.0001f; t += Step)
+		{
+			Engine.Tick(Step);
+		}
+	}
+
+	/// <summary>Runs frames until the condition holds; false when it still fails after maxSeconds.</summary>
+	public static bool RunUntil(Func<bool> condition, float maxSeconds = 10f)
+	{
+		for (float t = 0f; t < maxSeconds; t += Step)
+		{
+			if (condition())
+			{
+				return true;
+			}
+			Engine.Tick(Step);
+		}
+		return condition();
+	}
+
+	public static GameObject FindActive(string name)
+	{
+		return Engine.Objects.LastOrDefault(go => go != null && go.activeInHierarchy && go.name == name);
+	}
+
+	/// <summary>Clicks the active button named name, as the host's click does, and runs one frame.</summary>
+	public static void Click(string name)
+	{
+		var button = Engine.Objects.LastOrDefault(go => go != null && go.activeInHierarchy && go.name == name && go.GetComponent<tk2dUIItem>() != null);
+		Assert.True(button != null, "no active button " + name);
+		button.GetComponent<tk2dUIItem>().SimulateClick();
+		Run(Step);
+	}
+}
