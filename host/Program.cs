@@ -137,10 +137,13 @@ public static class Program
 			throw new ArgumentException("no class " + words[1]);
 		}
 		var window = new GameObject(words[1]).AddComponent(type);
-		var init = type.GetMethods().FirstOrDefault(m => m.Name == "Init" && m.GetParameters().Length == words.Length - 2);
+		int count = words.Length - 2;
+		var init = type.GetMethods().FirstOrDefault(m => m.Name == "Init" && m.GetParameters().Length >= count
+			&& m.GetParameters().Skip(count).All(p => p.IsOptional));
 		if (init != null)
 		{
-			var values = init.GetParameters().Select((p, k) => Convert(words[k + 2], p.ParameterType)).ToArray();
+			var values = init.GetParameters()
+				.Select((p, k) => k < count ? Convert(words[k + 2], p.ParameterType) : p.DefaultValue).ToArray();
 			init.Invoke(window, values);
 		}
 	}

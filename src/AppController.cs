@@ -147,6 +147,8 @@ public class AppController : MonoBehaviour
 				CreateMapScene();
 				break;
 			case "game":
+				// A new game: moves may be asked of friends again.
+				ViralController.playerAskedMovesInCurrentGame = false;
 				CreateGameScene();
 				break;
 		}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Social;
 
 /// <summary>
 /// Sale offer window: the player can buy the coin pack, share the offer for bonus coins, or both,

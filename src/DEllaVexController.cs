@@ -30,6 +30,16 @@ public class DEllaVexController : MonoBehaviour
 
  public void Init()
  {
+  // With no prefab, a blank EntryGO is made into the row prefab that the rows are copied from: a
+  // DEllaVexEntry with its collider and button, kept inactive as a prefab is not in the scene.
+  if (EntryGO.GetComponent<DEllaVexEntry>() == null)
+  {
+   EntryGO.SetActive(false);
+   EntryGO.AddComponent<BoxCollider>();
+   EntryGO.AddComponent<tk2dUIItem>();
+   EntryGO.AddComponent<DEllaVexEntry>();
+  }
+
   // On the first call the list is still null. The catch handles that case.
   try{
    if(ellaVexButtons.Count != 0)
@@ -84,6 +94,7 @@ public class DEllaVexController : MonoBehaviour
  DEllaVexEntry InstatiateSingleEntry(int x, int y, int placement, EllaVexPersonData item)
  {
   var addedGameObject = GameObject.Instantiate(EntryGO) as GameObject;
+  addedGameObject.SetActive(true);
   addedGameObject.transform.parent = ContainerArea.transform;
   addedGameObject.transform.localPosition = new Vector3(x, y, entrysZAxis);
 
@@ -137,6 +148,7 @@ public class DEllaVexController : MonoBehaviour
  DEllaVexEntry InstatiateSingleDummy(int x, int y)
  {
   var addedGameObject = GameObject.Instantiate(EntryGO) as GameObject;
+  addedGameObject.SetActive(true);
   addedGameObject.transform.parent = ContainerArea.transform;
   addedGameObject.transform.localPosition = new Vector3(x, y, entrysZAxis);
 

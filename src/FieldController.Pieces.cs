@@ -367,6 +367,17 @@ public partial class FieldController
     }
 
     /// <summary>
+    /// A piece next to the player's chain: a nest disturbed by it skips its next turn.
+    /// </summary>
+    private void OnPieceNearChain(BaseItem item)
+    {
+        if (item is Nest)
+        {
+            ((Nest)item).SkipNextTurn();
+        }
+    }
+
+    /// <summary>
     /// A piece other than a tile went off the board.
     /// </summary>
     private void OnPieceRemoved(BaseItem item)
@@ -420,44 +431,42 @@ public partial class FieldController
     }
 
     /// <summary>
-    /// A hive's new bee: it flies from the hive to a free tile near it.
+    /// A hive's new bee: it flies from the hive to the nearest cell it can land on.
     /// </summary>
     private void SpawnBeeFromHive(ItemCoords hiveCoords, int level, bool fromHive)
     {
-        var targets = GetMainItems().Where(item => CanBeeLand(item)).OrderBy(item =>
-            Math.Abs(item.Coords.I - hiveCoords.I) + Math.Abs(item.Coords.J - hiveCoords.J)).ToList();
-        if (targets.Count == 0)
-        {
-            return;
-        }
-        int nearest = Math.Abs(targets[0].Coords.I - hiveCoords.I) + Math.Abs(targets[0].Coords.J - hiveCoords.J);
-        var near = targets.Where(t => Math.Abs(t.Coords.I - hiveCoords.I) + Math.Abs(t.Coords.J - hiveCoords.J) == nearest).ToList();
-        var target = near[UnityEngine.Random.Range(0, near.Count)];
-
         var bee = CreateBee(hiveCoords, level);
         bee.justFromHive = fromHive;
+        var targets = GetMainItems().Where(item => GetBee(item.Coords) == null
+            && bee.CanStepOn(item, GetBackItem(item.Coords), _level.bee)).ToList();
+        if (targets.Count == 0)
+        {
+            _bees.Remove(bee);
+            Destroy(bee.gameObject);
+            return;
+        }
+        int nearest = targets.Min(t => Distance(t.Coords, hiveCoords));
+        var near = targets.Where(t => Distance(t.Coords, hiveCoords) == nearest).ToList();
+        var target = near[UnityEngine.Random.Range(0, near.Count)];
+
         bee.Coords = target.Coords;
         SetBeeOn(target.Coords, true);
         bee.AnimateJump();
-        _beeMover = _beeMover ?? new ItemsMoveController(() => { });
         _flyingBees++;
-        bee.Move(target.Coords, new ItemsMoveController(() =>
+        var mover = new ItemsMoveController(() =>
         {
             bee.LandJump();
             _flyingBees--;
-        }));
+        });
+        mover.Move(bee, target.Coords);
+        mover.Start();
     }
 
-    private ItemsMoveController _beeMover;
     private int _flyingBees;
 
-    private bool CanBeeLand(BaseItem item)
+    private static int Distance(ItemCoords a, ItemCoords b)
     {
-        var bee = _bees.FirstOrDefault();
-        var back = GetBackItem(item.Coords);
-        return item is IBeeAvailable
-            && ((IBeeAvailable)item).CanBeTargetForBee(_level.bee)
-            && !(back is SnailLair) && !(back is RabbitLair);
+        return Math.Abs(a.I - b.I) + Math.Abs(a.J - b.J);
     }
 
     #endregion
@@ -532,7 +541,9 @@ public partial class FieldController
         SetLocustOn(target, true);
         locust.AnimateJump();
         _jumpingLocusts++;
-        locust.Move(target, new ItemsMoveController(() => _jumpingLocusts--));
+        var mover = new ItemsMoveController(() => _jumpingLocusts--);
+        mover.Move(locust, target);
+        mover.Start();
     }
 
     private int _jumpingLocusts;
@@ -562,9 +573,11 @@ public partial class FieldController
         }
         if (!removed)
         {
+            _molesHiding.Add(mole);
             mole.StartDestroyAnim();
             return;
         }
+        _molesHiding.Remove(mole);
         _mainField[coords.I, coords.J] = null;
         Destroy(mole.gameObject);
         if (!_inputLocked)
@@ -623,6 +636,44 @@ public partial class FieldController
         _twisterMoving = false;
     }
 
+    /// <summary>
+    /// The twister flies to a tile it may move (its rules weigh colours and super tiles) and
+    /// throws it to the place of another such tile, which takes the first one's place.
+    /// </summary>
+    private IEnumerator TwisterTurn()
+    {
+        if (_twister == null)
+        {
+            yield break;
+        }
+        var candidates = GetMainItems().Where(Twister.CanJump).ToList();
+        if (candidates.Count < 2)
+        {
+            yield break;
+        }
+        var picked = _twister.GetRandomTile(candidates);
+        if (picked == null)
+        {
+            yield break;
+        }
+        candidates.Remove(picked);
+        var other = candidates[UnityEngine.Random.Range(0, candidates.Count)];
+        _twister.SetTargetCoords(picked.Coords);
+        _twisterMoving = true;
+        yield return WaitMoves(mover => mover.Move(_twister, picked.Coords));
+        yield return WaitMoves(mover =>
+        {
+            var a = picked.Coords;
+            var b = other.Coords;
+            _mainField[a.I, a.J] = other;
+            _mainField[b.I, b.J] = picked;
+            picked.Coords = b;
+            other.Coords = a;
+            mover.Move((MovingItem)picked, b);
+            mover.Move((MovingItem)other, a);
+        });
+    }
+
     private TilesDestroyer _currentDestroyer;
 
     #endregion
@@ -663,8 +714,425 @@ public partial class FieldController
 
     private IEnumerator PiecesTurnRoutine(Action onFinished)
     {
-        yield return null;
+        if (ExplosivesTurn())
+        {
+            // An explosive went off: the level is lost, the board stays as it is.
+            onFinished();
+            yield break;
+        }
+        SpreadTurn();
+        NetTurn();
+        CrowsTurn();
+        yield return SheepTurn();
+        yield return HivesTurn();
+        yield return LocustsTurn();
+        yield return LairsTurn();
+        BreakedTurn();
+        MolesTurn();
+        yield return ButterfliesTurn();
+        CreeksTurn();
+        yield return TwisterTurn();
+        while (_molesHiding.Count > 0)
+        {
+            yield return null;
+        }
+        yield return Refill();
         onFinished();
+    }
+
+    /// <summary>
+    /// Waits for the items that the given moves send on their way.
+    /// </summary>
+    private IEnumerator WaitMoves(Action<ItemsMoveController> moves)
+    {
+        bool done = false;
+        var mover = new ItemsMoveController(() => done = true);
+        moves(mover);
+        mover.Start();
+        while (!done)
+        {
+            yield return null;
+        }
+    }
+
+    /// <summary>
+    /// Fills the cells that pieces left empty during their turn.
+    /// </summary>
+    private IEnumerator Refill()
+    {
+        bool empty = false;
+        for (int i = 0; i < SIZE; i++)
+        {
+            for (int j = 0; j < SIZE; j++)
+            {
+                empty |= _isCell[i, j] && _mainField[i, j] == null;
+            }
+        }
+        if (!empty)
+        {
+            yield break;
+        }
+        bool done = false;
+        DropItems(() => done = true);
+        while (!done)
+        {
+            yield return null;
+        }
+    }
+
+    /// <summary>
+    /// Explosive tiles count a move down. One that reaches zero goes off and loses the level,
+    /// unless the player's coins pay the bribe that gives it five more moves.
+    /// </summary>
+    private bool ExplosivesTurn()
+    {
+        foreach (var tile in GetMainItems().OfType<Tile>().Where(t => t.IsExplosive()).ToList())
+        {
+            if (!tile.DecreaseExplosive())
+            {
+                continue;
+            }
+            if (UserDataHolder.TryToConsumeBribeForExplosives())
+            {
+                UserDataHolder.bribeExplosiveTimes++;
+                tile.IncreaseExplosive();
+            }
+            else
+            {
+                tile.explosionApprove = true;
+                SoundManager.PlaySound(SoundType.ExplosionBomb);
+                TaskController.LooseByExplosion();
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// After a move in which no sand was hit, the sand takes one free neighbour.
+    /// </summary>
+    private void SpreadTurn()
+    {
+        if (_spreadDamagedInTurn)
+        {
+            return;
+        }
+        var targets = new List<ISpreadable>();
+        foreach (var source in GetMainItems().Where(item => item is ISpreadable && ((ISpreadable)item).IsOnSpread()))
+        {
+            targets.AddRange(FieldTools.GetTypedLittleCross<ISpreadable>(_mainField, source.Coords)
+                .Where(t => t.CanBeTargetForSpread(_level.spread) && !targets.Contains(t)));
+        }
+        if (targets.Count > 0)
+        {
+            targets[UnityEngine.Random.Range(0, targets.Count)].SetSpreadState(true);
+        }
+    }
+
+    /// <summary>
+    /// After a move in which no net was torn, the net (or a spider) weaves over one neighbour
+    /// that it can catch.
+    /// </summary>
+    private void NetTurn()
+    {
+        if (_netDamagedInTurn)
+        {
+            return;
+        }
+        var sources = GetMainItems().Where(item => item is INetInteractable && ((INetInteractable)item).CanBeSourceForNet()
+            || item is Spider).ToList();
+        var targets = new List<INetInteractable>();
+        foreach (var source in sources)
+        {
+            targets.AddRange(FieldTools.GetTypedLittleCross<INetInteractable>(_mainField, source.Coords)
+                .Where(t => t.CanBeTargetForNet() && (!(t is Tile) || Net.CanCatch((Tile)t)) && !targets.Contains(t)));
+        }
+        if (targets.Count == 0)
+        {
+            return;
+        }
+        targets[UnityEngine.Random.Range(0, targets.Count)].SetNetState(true, true);
+        foreach (var spider in sources.OfType<Spider>())
+        {
+            spider.PlayWeaverAnim();
+        }
+    }
+
+    /// <summary>
+    /// A crow not hit again in this turn gets its life back; the next turn starts unbeaten.
+    /// </summary>
+    private void CrowsTurn()
+    {
+        foreach (var crow in GetMainItems().OfType<Crow>().ToList())
+        {
+            crow.RecoverCrow();
+            crow.SetNotBeatenState();
+        }
+    }
+
+    /// <summary>
+    /// A sheep whose count runs out spins the free tiles of the eight cells around it one place
+    /// on, the way its rule says.
+    /// </summary>
+    private IEnumerator SheepTurn()
+    {
+        var spins = new List<KeyValuePair<Sheep, bool>>();
+        foreach (var sheep in GetMainItems().OfType<Sheep>().ToList())
+        {
+            if (sheep.SheepTurn())
+            {
+                spins.Add(new KeyValuePair<Sheep, bool>(sheep, sheep.ClockWiseRotation()));
+            }
+        }
+        if (spins.Count == 0)
+        {
+            yield break;
+        }
+        yield return WaitMoves(mover =>
+        {
+            foreach (var spin in spins)
+            {
+                RotateAround(spin.Key.Coords, spin.Value, mover);
+            }
+        });
+    }
+
+    private void RotateAround(ItemCoords center, bool clockWise, ItemsMoveController mover)
+    {
+        var ring = new[] { new ItemCoords(-1, -1), new ItemCoords(0, -1), new ItemCoords(1, -1), new ItemCoords(1, 0),
+            new ItemCoords(1, 1), new ItemCoords(0, 1), new ItemCoords(-1, 1), new ItemCoords(-1, 0) }
+            .Select(offset => center + offset)
+            .Where(c => c.IsValid() && _mainField[c.I, c.J] is Tile && CanFall(_mainField[c.I, c.J]))
+            .ToList();
+        if (!clockWise)
+        {
+            ring.Reverse();
+        }
+        if (ring.Count < 2)
+        {
+            return;
+        }
+        var tiles = ring.Select(c => (Tile)_mainField[c.I, c.J]).ToList();
+        for (int k = 0; k < tiles.Count; k++)
+        {
+            var target = ring[(k + 1) % ring.Count];
+            _mainField[target.I, target.J] = tiles[k];
+            tiles[k].Coords = target;
+            mover.Move(tiles[k], target);
+        }
+    }
+
+    /// <summary>
+    /// Hives whose count is reached release a bee, within the level's bee cap.
+    /// </summary>
+    private IEnumerator HivesTurn()
+    {
+        foreach (var hive in GetMainItems().OfType<Hive>().ToList())
+        {
+            if (hive.UpdateHiveSpawn(_bees.Count + _hivesSpawning))
+            {
+                _hivesSpawning++;
+                hive.SpawnBee();
+            }
+        }
+        while (_hivesSpawning > 0 || _flyingBees > 0)
+        {
+            yield return null;
+        }
+    }
+
+    /// <summary>
+    /// Nests count their turn (one that was disturbed skips it) and hatch; then every locust
+    /// jumps to a cell it can reach.
+    /// </summary>
+    private IEnumerator LocustsTurn()
+    {
+        var jumping = _locusts.ToList();
+        foreach (var nest in GetMainItems().OfType<Nest>().ToList())
+        {
+            nest.NestStep();
+        }
+        foreach (var locust in jumping)
+        {
+            if (locust == null || !_locusts.Contains(locust))
+            {
+                continue;
+            }
+            var moves = GetLocustTargets(locust);
+            if (moves.Count > 0)
+            {
+                JumpLocust(locust, moves[UnityEngine.Random.Range(0, moves.Count)]);
+            }
+        }
+        while (_jumpingLocusts > 0)
+        {
+            yield return null;
+        }
+    }
+
+    /// <summary>
+    /// Lairs whose count is reached turn the plain tile on them into a rabbit or a snail of a
+    /// colour of their own. Rabbits beyond what the goals still ask for do not count.
+    /// </summary>
+    private IEnumerator LairsTurn()
+    {
+        int animating = 0;
+        for (int j = 0; j < SIZE; j++)
+        {
+            for (int i = 0; i < SIZE; i++)
+            {
+                var tile = _mainField[i, j] as Tile;
+                var rabbitLair = _backField[i, j] as RabbitLair;
+                if (rabbitLair != null && rabbitLair.CheckCanSpawn() && tile != null && tile.IsSimpleTile() && !tile.IsRabbitBlockerTile())
+                {
+                    int rabbits = GetMainItems().OfType<Tile>().Count(t => t.IsTileRabbit() && t.rabbitTaskCounting);
+                    tile.Type = rabbitLair.ChooseColor();
+                    tile.SetRabbitState(true);
+                    tile.rabbitTaskCounting = rabbits < RabbitLair.MaxTaskRabbits(TaskController.GetTasks());
+                    rabbitLair.WasSpawned();
+                    animating++;
+                    rabbitLair.AnimateSpawnLair(tile, () => animating--);
+                }
+                var snailLair = _backField[i, j] as SnailLair;
+                if (snailLair != null && tile != null && tile.IsSimpleTile()
+                    && snailLair.CheckSpawn(GetMainItems().OfType<Tile>().Count(t => t.IsTileSnail())))
+                {
+                    tile.Type = snailLair.ChooseColor();
+                    tile.SetSnailState(true);
+                    snailLair.WasSpawned();
+                    snailLair.AnimateLair();
+                }
+            }
+        }
+        while (animating > 0)
+        {
+            yield return null;
+        }
+    }
+
+    private void BreakedTurn()
+    {
+        foreach (var breaked in GetMainItems().OfType<Breaked>().ToList())
+        {
+            breaked.BreakedStep();
+        }
+    }
+
+    /// <summary>
+    /// While the goals still ask for moles and none is out, a mole comes up in place of a plain
+    /// tile.
+    /// </summary>
+    private void MolesTurn()
+    {
+        if (TaskController.GetTaskCount(TaskType.Mole) <= 0 || GetMainItems().Any(item => item is Mole))
+        {
+            return;
+        }
+        var tiles = GetMainItems().Where(item => Mole.CanDestroy(item, _level.mole)).ToList();
+        if (tiles.Count == 0)
+        {
+            return;
+        }
+        var tile = (Tile)tiles[UnityEngine.Random.Range(0, tiles.Count)];
+        var coords = tile.Coords;
+        _mainField[coords.I, coords.J] = null;
+        tile.Deactivate(_poolParent);
+        _tilesPool.Add(tile);
+        var mole = FieldPrefabs.Create<Mole>(coords, MainFieldParent, ItemType.Mole, this);
+        mole.InitMole();
+        _mainField[coords.I, coords.J] = mole;
+    }
+
+    private readonly HashSet<Mole> _molesHiding = new HashSet<Mole>();
+
+    /// <summary>
+    /// A butterfly whose cabbage was not hit in this move flies on to the next free cabbage;
+    /// where it lands, it booms and wraps the tiles around in cocoons.
+    /// </summary>
+    private IEnumerator ButterfliesTurn()
+    {
+        var cabbages = GetMainItems().OfType<Cabbage>().OrderBy(c => c.GetOrderNumber()).ToList();
+        var flights = new List<KeyValuePair<CabbageButterfly, Cabbage>>();
+        foreach (var cabbage in cabbages)
+        {
+            if (!cabbage.ContainsButterfly() || cabbage.WasDamaged())
+            {
+                continue;
+            }
+            int index = cabbages.IndexOf(cabbage);
+            Cabbage target = null;
+            for (int k = 1; k < cabbages.Count && target == null; k++)
+            {
+                var next = cabbages[(index + k) % cabbages.Count];
+                if (!next.ContainsButterfly() && !flights.Any(f => f.Value == next))
+                {
+                    target = next;
+                }
+            }
+            if (target == null)
+            {
+                continue;
+            }
+            var butterfly = cabbage.GetButterfly();
+            cabbage.TakeOFFButterfly();
+            flights.Add(new KeyValuePair<CabbageButterfly, Cabbage>(butterfly, target));
+        }
+        if (flights.Count == 0)
+        {
+            yield break;
+        }
+        yield return WaitMoves(mover =>
+        {
+            foreach (var flight in flights)
+            {
+                flight.Key.needToMove = true;
+                flight.Value.SetButterfly(flight.Key);
+                mover.Move(flight.Key, flight.Value.Coords);
+            }
+        });
+    }
+
+    /// <summary>
+    /// Leaves drift one cell down their creek; through a portal they come out at its twin.
+    /// </summary>
+    private void CreeksTurn()
+    {
+        var creeks = new List<Creek>();
+        foreach (var item in _backField)
+        {
+            if (item is Creek && !creeks.Contains((Creek)item))
+            {
+                creeks.Add((Creek)item);
+            }
+        }
+        var moves = new List<KeyValuePair<GameObject, Creek>>();
+        foreach (var creek in creeks.Where(c => c.GetLeaf() != null))
+        {
+            var next = NextCreek(creek, creeks);
+            if (next != null && next != creek)
+            {
+                moves.Add(new KeyValuePair<GameObject, Creek>(creek.DetachLeaf(), next));
+            }
+        }
+        foreach (var move in moves)
+        {
+            move.Value.AttachLeaf(move.Key);
+        }
+    }
+
+    private static Creek NextCreek(Creek creek, List<Creek> creeks)
+    {
+        if (creek.PortalType == CreekPortalType.In)
+        {
+            var exit = creeks.FirstOrDefault(c => c.PortalType == CreekPortalType.Out && c.PortalGroup == creek.PortalGroup);
+            if (exit != null)
+            {
+                return exit;
+            }
+        }
+        var group = creeks.Where(c => c.Group == creek.Group).OrderBy(c => c.Step).ToList();
+        var following = group.FirstOrDefault(c => c.Step > creek.Step);
+        return following ?? group.FirstOrDefault();
     }
 
     #endregion

@@ -61,6 +61,7 @@ public partial class FieldController : MonoBehaviour
         _season = season;
         _levelNumber = levelNumber;
         _colors = new WeightedRandom<ColorType>(level.colors);
+        Cabbage.maxOrderNumber = 0;
 
         if (MainFieldParent == null)
         {
@@ -535,8 +536,13 @@ public partial class FieldController : MonoBehaviour
         var chainType = chain.Select(t => t.Type).FirstOrDefault(t => t != ItemType.SuperLongTile);
         bool withSuperLong = chain.Any(t => t.Type == ItemType.SuperLongTile);
 
+        // The tutorial's hint is done with: its next step gives the next one.
+        ForceHintItems(null);
+
         var destroyer = new TilesDestroyer(this, OnMoveDamageFinished);
         var hit = new HashSet<BaseItem>();
+        _hitsOfDestroyer[destroyer] = hit;
+        _currentDestroyer = destroyer;
         foreach (var tile in chain)
         {
             if (tile == center)
@@ -574,6 +580,7 @@ public partial class FieldController : MonoBehaviour
                 if (near != null && !hit.Contains(near))
                 {
                     hit.Add(near);
+                    OnPieceNearChain(near);
                     destroyer.DamageAsNearItem(near);
                 }
             }
@@ -936,6 +943,7 @@ public partial class FieldController : MonoBehaviour
         });
         var hit = new HashSet<BaseItem>();
         _hitsOfDestroyer[destroyer] = hit;
+        _currentDestroyer = destroyer;
         if (type == BonusTypes.SingleTile)
         {
             _hoopUsage = true;

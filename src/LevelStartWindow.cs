@@ -418,6 +418,7 @@ public class LevelStartWindow : BaseLevelWindow {
         {
             LoginOptions options = new LoginOptions();
             options.SocialNetwork = type;
+            _socialWorker.Login(options.SocialNetwork, response => OnLoginDialogueClosed());
         }
 
     }

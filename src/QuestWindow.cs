@@ -451,6 +451,7 @@ public class QuestWindow : BaseWindow
 		{
 			LoginOptions loginOptions = new LoginOptions();
 			loginOptions.SocialNetwork = type;
+			AppController.GetInstance().SocialWorker.Login(loginOptions.SocialNetwork, response => OnLoginFinished());
 		}
 	}
 

@@ -254,6 +254,8 @@ public class SocialWorker : MonoBehaviour
 
     public void Login(SocialNetworkType type, Action<LoginResponse> callback)
     {
+        callback = ShowLoginResult(type, callback);
+
         // Logging in to a different network than the stored one logs out the stored one first. The
         // same network, or no stored network, skips this step.
         if (GetCurrentType() != type)
@@ -290,6 +292,26 @@ public class SocialWorker : MonoBehaviour
             response.Code = CODE_NO_INTERNET;
             OnQueryFailed(callback, response,false);
         }
+    }
+
+    /// <summary>
+    /// A login the user started ends in a window: AuthSucessWindow (with the first login's reward)
+    /// or AuthFailWindow, whose retry logs in again. A cancel shows nothing.
+    /// </summary>
+    private Action<LoginResponse> ShowLoginResult(SocialNetworkType type, Action<LoginResponse> callback)
+    {
+        return delegate (LoginResponse response)
+        {
+            if (response.Code == 10)
+            {
+                new GameObject("AuthSucessWindow").AddComponent<AuthSucessWindow>().Init(response.IsTakeReward);
+            }
+            else if (response.Code != CODE_USER_CANCEL && response.Code != -13)
+            {
+                new GameObject("AuthFailWindow").AddComponent<AuthFailWindow>().Init(type, delegate { Login(type, callback); }, null);
+            }
+            callback(response);
+        };
     }
 
     public void StartSyncroinzation()

@@ -358,6 +358,20 @@ public class TaskController : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// An explosive went off: the level is lost.
+    /// </summary>
+    public void LooseByExplosion()
+    {
+        if (_isEnded)
+        {
+            return;
+        }
+        _isEnded = true;
+        _field.OnLevelEnded();
+        _windowsHelper.ShowLooseWindows(true);
+    }
+
     private IEnumerator WinAfterStars()
     {
         while (StarEmmiter != null && StarEmmiter.GetStarsInFlight() > 0)

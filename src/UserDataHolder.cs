@@ -1013,6 +1013,7 @@ public class UserDataHolder
 		_userData.Lives = 5;
 		CalcualteLives();
 		_userData.Coins -= 300;
+		WriteUserData();
 		FireOnCoinsChangedEvent(oldGold);
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Social;
 
 /// <summary>
 /// Valentine version of the sale window; the share bonus here is 300 coins on a 3000-coin pack, and

@@ -101,6 +101,7 @@ public class WindowsController : MonoBehaviour
 		window.transform.position = new Vector3(point.x, point.y, point.z - 10f * (_openedWindows.Count + 1));
 		_openedWindows.Add(window);
 		RefreshShadow();
+		WindowPrefabs.Complete(window);
 	}
 
 	public void CloseWindow(BaseWindow window)

@@ -62,6 +62,7 @@ public class SocialTests : IDisposable
 		var first = Login(socialWorker, SocialNetworkType.OK);
 		Assert.Equal(10, first.Code);
 		Assert.True(first.IsTakeReward);
+		Assert.NotNull(TestSupport.FindActive("AuthSucessWindow"));
 		Assert.Equal(SocialNetworkType.OK, socialWorker.GetCurrentType());
 		Assert.True(socialWorker.IsLogined());
 		string uid = socialWorker.GetCurrentSocialProfile().Uid;
@@ -124,6 +125,7 @@ public class SocialTests : IDisposable
 		Assert.False(socialWorker.IsLogined());
 		Assert.Equal(SocialNetworkType.None, socialWorker.GetCurrentType());
 		Assert.True(socialWorker.IsReady());
+		Assert.NotNull(TestSupport.FindActive("AuthFailWindow"));
 		Assert.Null(Engine.LastException);
 	}
 

@@ -44,6 +44,11 @@ public class SocketWorker : MonoBehaviour
         _connector.Close();
     }
 
+    private void OnDestroy()
+    {
+        CloseConnection();
+    }
+
     public void Sync(AuthenticationMessage message, Action<string> callback)
     {
         Send(message.ToJsonString(), callback);

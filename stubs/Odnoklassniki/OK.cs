@@ -1,10 +1,10 @@
 // Stand-in for the Odnoklassniki (OK.ru) SDK for Unity (namespaces Odnoklassniki and
 // Odnoklassniki.HTTP): OK, OKUserInfo and its Field names, OKRequestCallback, Method, Response.
 // There is no OK server here: Init and Auth log in the local test user of the data file
-// Odnoklassniki/ok_test_user.json (beside the stubs assembly), and the API answers
-// "users.getCurrentUser" and "friends.get", GetAppUsers (friends with has_app) and GetInfo from
-// that file. The invite and suggest dialogs answer as a user who sent them. Answers come in the
-// next step of the frame loop, as from the network.
+// Odnoklassniki/ok_test_user.json (beside the stubs assembly); the API answers
+// "users.getCurrentUser", "friends.get" and the sdk.* reports, and GetAppUsers (friends with
+// has_app) and GetInfo answer from that file. The invite and suggest dialogs answer as a user
+// who sent them. Answers come in the next step of the frame loop, as from the network.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -209,6 +209,16 @@ namespace Odnoklassniki
 			else if (query == "friends.get")
 			{
 				response.Array = new ArrayList(_friends.Select(f => (string)f[OKUserInfo.Field.uid]).ToList());
+			}
+			else if (query == "sdk.reportStats" || query == "sdk.reportPayment")
+			{
+				Debug.Log("[OK] " + query + ": " + string.Join(", ", args.Select(a => a.Key + "=" + a.Value)));
+				response.Object = new Dictionary<string, object> { { "success", true } };
+			}
+			else if (query == "sdk.getInstallSource")
+			{
+				// Not installed from OK's platform.
+				response.Object = new Dictionary<string, object> { { "source", 0 } };
 			}
 			else
 			{

@@ -98,7 +98,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				Component copy = go.AddComponentInternal(c.GetType());
+				Component copy = go.AddComponentRaw(c.GetType());
 				if (c is Behaviour b)
 				{
 					((Behaviour)copy).SetEnabledSilently(b.enabled);

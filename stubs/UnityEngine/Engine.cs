@@ -98,8 +98,9 @@ namespace UnityEngine
 		/// <summary>Live GameObjects in creation order.</summary>
 		public static IEnumerable<GameObject> Objects => _objects.Where(g => !g.IsDestroyed).ToList();
 
-		internal static IEnumerable<GameObject> LiveObjects => _objects.Where(g => !g.IsDestroyed && !g.MarkedForDestroy).ToList();
-		internal static IEnumerable<Component> LiveComponents => _components.Where(c => !c.IsDestroyed && !c.gameObject.MarkedForDestroy).ToList();
+		// As in Unity, an object that Destroy marked is still found until the end of the frame.
+		internal static IEnumerable<GameObject> LiveObjects => _objects.Where(g => !g.IsDestroyed).ToList();
+		internal static IEnumerable<Component> LiveComponents => _components.Where(c => !c.IsDestroyed).ToList();
 
 		internal static void Register(GameObject go) => _objects.Add(go);
 		internal static void Register(Component c) => _components.Add(c);
@@ -419,10 +420,6 @@ namespace UnityEngine
 				Debug.LogError("Destroying the Transform component is not allowed");
 				return;
 			}
-			if (delay <= 0f && obj is GameObject go)
-			{
-				go.MarkedForDestroy = true;
-			}
 			_toDestroy.Add((obj, Time.time + delay));
 		}
 
@@ -436,34 +433,48 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>OnDisable and OnDestroy on every component of the object and its children, then gone.</summary>
+		/// <summary>OnDisable on every component of the object and its children, then OnDestroy on
+		/// each (they can still reach each other meanwhile), then gone.</summary>
 		internal static void DestroyNow(Object obj)
 		{
-			if (obj is null || obj.IsDestroyed)
+			if (obj is null || obj.IsDestroyed || obj.Destroying)
 			{
 				return;
 			}
+			obj.Destroying = true;
 			if (obj is GameObject go)
 			{
 				var all = go.transform.SelfAndDescendants().ToList();
+				var components = all.SelectMany(g => g.Components).ToList();
 				foreach (GameObject g in all)
 				{
-					foreach (Component c in g.Components.ToList())
-					{
-						DestroyComponent(c);
-					}
+					g.Destroying = true;
+				}
+				foreach (Component c in components)
+				{
+					Disable(c);
+				}
+				foreach (Component c in components)
+				{
+					CallOnDestroy(c);
+				}
+				foreach (Component c in components)
+				{
+					Forget(c);
 				}
 				go.transform.DetachFromParent();
 				foreach (GameObject g in all)
 				{
 					g.IsDestroyed = true;
-					_objects.Remove(g);
+					_objects.RemoveAll(o => ReferenceEquals(o, g));
 				}
 			}
 			else if (obj is Component c)
 			{
-				DestroyComponent(c);
-				c.gameObject.Components.Remove(c);
+				Disable(c);
+				CallOnDestroy(c);
+				Forget(c);
+				c.gameObject.Components.RemoveAll(o => ReferenceEquals(o, c));
 			}
 			else
 			{
@@ -471,28 +482,32 @@ namespace UnityEngine
 			}
 		}
 
-		private static void DestroyComponent(Component c)
+		private static void Disable(Component c)
 		{
-			if (c.IsDestroyed)
-			{
-				return;
-			}
-			if (c.EnableCalled)
+			if (c.EnableCalled && !c.IsDestroyed)
 			{
 				c.EnableCalled = false;
 				Call(c, "OnDisable");
 			}
-			if (c.Awoken && c is MonoBehaviour)
+		}
+
+		private static void CallOnDestroy(Component c)
+		{
+			if (c.Awoken && c is MonoBehaviour && !c.IsDestroyed)
 			{
 				Call(c, "OnDestroy");
 			}
+		}
+
+		private static void Forget(Component c)
+		{
 			if (c is MonoBehaviour mb)
 			{
 				StopAllCoroutines(mb);
 				CancelInvoke(mb, null);
 			}
 			c.IsDestroyed = true;
-			_components.Remove(c);
+			_components.RemoveAll(o => ReferenceEquals(o, c));
 		}
 
 		// ---- coroutines -----------------------------------------------------------------------

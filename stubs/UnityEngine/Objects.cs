@@ -18,6 +18,8 @@ namespace UnityEngine
 		// Set once the object is really gone (end of frame after Destroy, or DestroyImmediate);
 		// from then on it compares equal to null, as in Unity.
 		internal bool IsDestroyed;
+		// Set while its OnDisable/OnDestroy run, against destroying it twice.
+		internal bool Destroying;
 
 		public virtual string name
 		{
@@ -28,6 +30,8 @@ namespace UnityEngine
 		public int GetInstanceID() => _instanceId;
 
 		public override string ToString() => name + " (" + GetType().FullName + ")";
+		// As in Unity, a destroyed object equals null (and another destroyed object); the engine's
+		// own lists therefore compare by reference.
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && IsDestroyed;
 		public override int GetHashCode() => _instanceId;
 
@@ -117,7 +121,6 @@ namespace UnityEngine
 		private bool _activeSelf = true;
 		internal readonly List<Component> Components = new List<Component>();
 		internal bool DontDestroy;
-		internal bool MarkedForDestroy;
 
 		public GameObject() : this("New Game Object") { }
 
@@ -125,7 +128,7 @@ namespace UnityEngine
 		{
 			this.name = name;
 			Engine.Register(this);
-			AddComponentInternal(typeof(Transform));
+			AddComponentRaw(typeof(Transform));
 		}
 
 		public GameObject(string name, params Type[] components) : this(name)
@@ -192,24 +195,49 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-		/// <summary>Adds the component; on an active object its Awake and OnEnable run at once, Start
-		/// before its first Update.</summary>
+		/// <summary>Adds the component (after the components its [RequireComponent] names, when
+		/// missing); on an active object their Awake and OnEnable run at once, Start before their
+		/// first Update.</summary>
 		public Component AddComponent(Type type)
 		{
-			Component c = AddComponentInternal(type);
+			var added = new List<Component>();
+			Component c = AddComponentInternal(type, added);
 			if (activeInHierarchy)
 			{
-				Engine.AwakeAndEnable(c);
+				foreach (Component a in added)
+				{
+					Engine.AwakeAndEnable(a);
+				}
 			}
 			return c;
 		}
 
-		internal Component AddComponentInternal(Type type)
+		// Adds the component and the ones it requires, no messages; every new one goes into added.
+		internal Component AddComponentInternal(Type type, List<Component> added)
 		{
 			if (type == typeof(Transform) && Components.Count > 0)
 			{
 				return transform;
 			}
+			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type required in new[] { rc.m_Type0, rc.m_Type1 })
+				{
+					if (required != null && GetComponent(required) == null)
+					{
+						// A required base type (Renderer) gets the concrete one Unity would add.
+						AddComponentInternal(required == typeof(Renderer) || required.IsAbstract ? typeof(MeshRenderer) : required, added);
+					}
+				}
+			}
+			Component c = AddComponentRaw(type);
+			added?.Add(c);
+			return c;
+		}
+
+		// Just the component (Instantiate copies a component list that already holds what is required).
+		internal Component AddComponentRaw(Type type)
+		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.Attach(this);
 			Components.Add(c);
@@ -357,12 +385,22 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject => _gameObject;
-		public Transform transform => _gameObject.transform;
+		public Transform transform => _gameObject?.transform;
 
 		public override string name
 		{
-			get { return _gameObject.name; }
-			set { _gameObject.name = value; }
+			get { return _gameObject != null ? _gameObject.name : base.name; }
+			set
+			{
+				if (_gameObject != null)
+				{
+					_gameObject.name = value;
+				}
+				else
+				{
+					base.name = value;
+				}
+			}
 		}
 
 		public string tag
@@ -496,7 +534,7 @@ namespace UnityEngine
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;
 			bool was = gameObject.activeInHierarchy;
-			_parent?.Children.Remove(this);
+			_parent?.Children.RemoveAll(c => ReferenceEquals(c, this));
 			_parent = p;
 			p?.Children.Add(this);
 			if (worldPositionStays)
@@ -642,12 +680,12 @@ namespace UnityEngine
 		{
 			if (_parent != null)
 			{
-				_parent.Children.Remove(this);
+				_parent.Children.RemoveAll(c => ReferenceEquals(c, this));
 				_parent.Children.Insert(Math.Min(index, _parent.Children.Count), this);
 			}
 		}
 
-		public int GetSiblingIndex() => _parent == null ? 0 : _parent.Children.IndexOf(this);
+		public int GetSiblingIndex() => _parent == null ? 0 : _parent.Children.FindIndex(c => ReferenceEquals(c, this));
 
 		public void DetachChildren()
 		{
@@ -675,7 +713,7 @@ namespace UnityEngine
 		// Used by Instantiate and the placeholders while they build objects: no messages yet.
 		internal void SetParentSilently(Transform p)
 		{
-			_parent?.Children.Remove(this);
+			_parent?.Children.RemoveAll(c => ReferenceEquals(c, this));
 			_parent = p;
 			p?.Children.Add(this);
 		}
@@ -683,7 +721,7 @@ namespace UnityEngine
 		// Used by Engine when an object is destroyed.
 		internal void DetachFromParent()
 		{
-			_parent?.Children.Remove(this);
+			_parent?.Children.RemoveAll(c => ReferenceEquals(c, this));
 			_parent = null;
 		}
 	}

@@ -57,7 +57,7 @@ namespace UnityEngine
 			above = above ?? new HashSet<Type>();
 			foreach (FieldInfo f in Cloner.InstanceFields(type, typeof(MonoBehaviour)))
 			{
-				if (!Cloner.IsSerialized(f) || f.GetValue(c) != null)
+				if (Cloner.IsStandIn(f.DeclaringType) || !Cloner.IsSerialized(f) || f.GetValue(c) != null)
 				{
 					continue;
 				}
@@ -139,12 +139,19 @@ namespace UnityEngine
 			{
 				return go.transform;
 			}
-			Component c = go.AddComponentInternal(t);
+			var added = new List<Component>();
+			Component c = go.AddComponentInternal(t, added);
 			var chain = new HashSet<Type>(above) { owner.GetType() };
-			_ancestry[c] = chain;
+			foreach (Component a in added)
+			{
+				_ancestry[a] = chain;
+			}
 			if (go.activeInHierarchy)
 			{
-				Engine.AwakeAndEnable(c);
+				foreach (Component a in added)
+				{
+					Engine.AwakeAndEnable(a);
+				}
 			}
 			return c;
 		}

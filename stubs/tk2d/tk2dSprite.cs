@@ -64,6 +64,7 @@ public static class tk2dSystem
 	}
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	private string _spriteName = string.Empty;

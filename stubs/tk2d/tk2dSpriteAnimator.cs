@@ -10,6 +10,7 @@ public class tk2dSpriteAnimationClip
 	public string name;
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dSpriteAnimator : MonoBehaviour
 {
 	/// <summary>Length of every clip in seconds of game time.</summary>

@@ -1,0 +1,111 @@
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// What a window's prefab holds beyond the placeholders that the engine gives its serialized
+/// fields: the text objects of its text lists, the children that the code finds by name, the
+/// components it gets from a plain GameObject field, and the values of its serialized value arrays.
+/// WindowsController applies it to each window as it is created, before its OnEnable.
+/// </summary>
+public static class WindowPrefabs
+{
+	public static void Complete(BaseWindow window)
+	{
+		AddTextsToTextLists(window);
+
+		LevelStartWindow levelStart = window as LevelStartWindow;
+		if (levelStart != null)
+		{
+			for (int i = 0; i < levelStart.taskSpritesGO.Length; i++)
+			{
+				Require<tk2dSprite>(levelStart.taskSpritesGO[i]);
+				Child(levelStart.taskSpritesGO[i], "target" + (i + 1) + "Checked");
+			}
+			Require<tk2dSprite>(Child(levelStart.FBbutton2.gameObject, "Sprite"));
+		}
+
+		AdWindowController adWindow = window as AdWindowController;
+		if (adWindow != null)
+		{
+			Require<GUILocalizedText>(adWindow.headerText.gameObject);
+			Require<tk2dSprite>(adWindow.rewardImage);
+		}
+
+		AuthSucessWindow authSucessWindow = window as AuthSucessWindow;
+		if (authSucessWindow != null)
+		{
+			// The message's place without and with the first-login reward.
+			SetField(authSucessWindow, "_mainMessagePosition", new[] { new Vector3(0f, 0f, -1f), new Vector3(0f, 40f, -1f) });
+		}
+
+		FlowerEvent.FlowerEventRewardWindow flowerRewardWindow = window as FlowerEvent.FlowerEventRewardWindow;
+		if (flowerRewardWindow != null)
+		{
+			// Where the rewards fly to, for two, three and four rewards in a row.
+			flowerRewardWindow.endPoints = new[]
+			{
+				new Vector3(-100f, -150f, -1f), new Vector3(100f, -150f, -1f),
+				new Vector3(-200f, -150f, -1f), new Vector3(0f, -150f, -1f), new Vector3(200f, -150f, -1f),
+				new Vector3(-300f, -150f, -1f), new Vector3(-100f, -150f, -1f), new Vector3(100f, -150f, -1f), new Vector3(300f, -150f, -1f),
+			};
+			flowerRewardWindow.maxHeight = new[] { 150f, 150f, 150f, 180f, 150f, 150f, 180f, 180f, 150f };
+			flowerRewardWindow.delay = 0.5f;
+			flowerRewardWindow.animationDuration = 1f;
+			flowerRewardWindow.upMoveDuration = 0.4f;
+		}
+	}
+
+	/// <summary>
+	/// Every GameObject array named ...Texts (windowTexts, TaskTexts, GetButtonTexts) lists text
+	/// objects, each with its TextMeshController.
+	/// </summary>
+	private static void AddTextsToTextLists(BaseWindow window)
+	{
+		for (System.Type type = window.GetType(); type != typeof(BaseWindow); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.FieldType != typeof(GameObject[]) || !field.Name.EndsWith("Texts"))
+				{
+					continue;
+				}
+				GameObject[] texts = (GameObject[])field.GetValue(window);
+				if (texts == null)
+				{
+					continue;
+				}
+				foreach (GameObject text in texts)
+				{
+					if (text != null)
+					{
+						Require<TextMeshController>(text).TryFindTextMesh();
+					}
+				}
+			}
+		}
+	}
+
+	private static T Require<T>(GameObject go) where T : Component
+	{
+		T component = go.GetComponent<T>();
+		return component != null ? component : go.AddComponent<T>();
+	}
+
+	private static GameObject Child(GameObject parent, string name)
+	{
+		Transform child = parent.transform.Find(name);
+		if (child != null)
+		{
+			return child.gameObject;
+		}
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		go.transform.localPosition = Vector3.zero;
+		return go;
+	}
+
+	private static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+	}
+}

@@ -1,0 +1,106 @@
+// Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
+// the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
+// ad gives its reward; each cross promotion banner is shown once a day.
+using System;
+using System.IO;
+using System.Linq;
+using FlowerEvent;
+using UnityEngine;
+using Xunit;
+
+public class EventsTests : IDisposable
+{
+	public EventsTests()
+	{
+		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
+		Servers.FlowerEventServer.Start(new Uri(config.ToString("flower_event_url")).Port);
+		Servers.CrossPromoServer.Start(new Uri(config.ToString("cross_promo_url")).Port);
+	}
+
+	public void Dispose()
+	{
+		Servers.FlowerEventServer.Stop();
+		Servers.CrossPromoServer.Stop();
+	}
+
+	private static void WinNewLevel(int level)
+	{
+		UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = level, Stars = 3, Points = 30000 });
+	}
+
+	[Fact]
+	public void FlowerEventMovesOnWithWonLevelsAndPaysTheCheckpoint()
+	{
+		TestSupport.Start();
+		// The server's event has a week left; the event opens after level 10.
+		Assert.True(TestSupport.RunUntil(() => FlowerEventController.Instance.GetTimeLeft().TotalDays > 6), "no running event");
+		UserDataHolder.Cheat(12);
+		Assert.True(FlowerEventController.Instance.IsEventAvailable);
+		var firstCheckpoint = FlowerEventController.Instance.GetCheckpointsInfo()[0];
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		Assert.False(UserDataHolder.GetLocalUnlimUnlimStatus());
+
+		for (int i = 1; i < firstCheckpoint.level; i++)
+		{
+			WinNewLevel(11 + i);
+		}
+		Assert.Equal(pitchforks, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+
+		WinNewLevel(11 + firstCheckpoint.level);
+		Assert.Equal(pitchforks + firstCheckpoint.rewards[FlowerEventRewardType.Pitchfork], UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.True(UserDataHolder.GetLocalUnlimUnlimStatus(), "no unlimited time");
+
+		// A level won again does not move the event on.
+		WinNewLevel(11 + firstCheckpoint.level);
+		Assert.Equal(pitchforks + firstCheckpoint.rewards[FlowerEventRewardType.Pitchfork], UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void WatchedAdGivesCoins()
+	{
+		TestSupport.Start();
+		int coins = UserDataHolder.GetCoins();
+		AdRewardResults? rewarded = null;
+		bool finished = false;
+
+		new GameObject("AdWindowController").AddComponent<AdWindowController>().Init(AdRewardResults.Coins, (result, ok) => { rewarded = result; finished = ok; });
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("AdButton");
+		Assert.Equal(coins, UserDataHolder.GetCoins());
+
+		Assert.True(TestSupport.RunUntil(() => rewarded != null), "the ad did not end");
+		Assert.True(finished);
+		Assert.Equal(AdRewardResults.Coins, rewarded);
+		Assert.Equal(coins + 50, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	/// <summary>Starts the game on the same data and shows the cross promotion once it has a banner.</summary>
+	private static string ShowCrossPromo(bool freshData)
+	{
+		TestSupport.Start(freshData);
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible || CrossPromo.Instance.NoMoreToday), "no banner answer");
+		if (CrossPromo.Instance.NoMoreToday)
+		{
+			return null;
+		}
+		new GameObject("CrossPromoWindow").AddComponent<CrossPromoWindow>().Init(null);
+		TestSupport.Run(TestSupport.Step);
+		return CrossPromo.Instance.BundleId;
+	}
+
+	[Fact]
+	public void EachCrossPromoBannerIsShownOnceADay()
+	{
+		string first = ShowCrossPromo(true);
+		string second = ShowCrossPromo(false);
+		string third = ShowCrossPromo(false);
+
+		Assert.NotNull(first);
+		Assert.NotNull(second);
+		Assert.NotEqual(first, second);
+		Assert.Null(third);
+		Assert.Null(Engine.LastException);
+	}
+}

@@ -1,0 +1,274 @@
+// Player jobs through the game as the engine starts it: the start and the saved player, lives,
+// unlimited lives, coins and boosters, daily gift, bags and the next level, language and settings,
+// the viral quest.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayerTests
+{
+	/// <summary>
+	/// Moves a time saved in the player's data by the given seconds, as if that much clock time
+	/// had passed while the game was closed.
+	/// </summary>
+	private static void ShiftSavedTime(string key, double seconds)
+	{
+		string json = PlayerPrefs.GetString("user_data");
+		var match = Regex.Match(json, "\"" + key + "\":\"([^\"]+)\"");
+		Assert.True(match.Success, "no " + key + " in the saved data");
+		DateTime time = DateTime.ParseExact(match.Groups[1].Value, UserData.TIME_PATTERN, CultureInfo.InvariantCulture);
+		string shifted = time.AddSeconds(seconds).ToString(UserData.TIME_PATTERN);
+		PlayerPrefs.SetString("user_data", json.Replace(match.Value, "\"" + key + "\":\"" + shifted + "\""));
+		PlayerPrefs.Save();
+	}
+
+	private static LevelEndData Win(int season, int level, int stars)
+	{
+		return new LevelEndData { IsWin = true, Season = season, LevelNumber = level, Stars = stars, Points = 1000 * stars };
+	}
+
+	[Fact]
+	public void StartCreatesThePlayerAndTheNextStartFindsIt()
+	{
+		var app = TestSupport.Start();
+
+		Assert.Equal("map", SceneManager.GetActiveScene().name);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<LevelStartWindow>());
+		Assert.Equal(0, app.currentLevel);
+		Assert.Equal(5, UserDataHolder.GetLives());
+		Assert.Equal(150, UserDataHolder.GetCoins());
+		Assert.Equal(1, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.True(UserDataHolder.IsSeasonOpened(0));
+		Assert.False(UserDataHolder.IsSeasonOpened(1));
+		Assert.True(PlayerPrefsSaver.IsHaveUserData());
+
+		UserDataHolder.EndBattle(Win(0, 0, 3));
+
+		app = TestSupport.Start(freshData: false);
+		Assert.Equal("map", SceneManager.GetActiveScene().name);
+		Assert.Equal(3, UserDataHolder.GetStarsForLevel(0, 0));
+		Assert.Equal(1, app.currentLevel);
+	}
+
+	[Fact]
+	public void LifeIsSpentAndComesBackAfter1800Seconds()
+	{
+		TestSupport.Start();
+
+		TestSupport.Click("playButton");
+		Assert.Equal(4, UserDataHolder.GetLives());
+		float timer = UserDataHolder.GetTimer();
+		TestSupport.Run(10f);
+		Assert.True(UserDataHolder.GetTimer() >= timer + 9f, "the life timer does not move with the frames");
+
+		ShiftSavedTime("live_time", -1000);
+		TestSupport.Start(freshData: false);
+		Assert.Equal(4, UserDataHolder.GetLives());
+
+		ShiftSavedTime("live_time", -801);
+		TestSupport.Start(freshData: false);
+		Assert.Equal(5, UserDataHolder.GetLives());
+	}
+
+	[Fact]
+	public void LivesAreRestoredForCoins()
+	{
+		TestSupport.Start();
+		UserDataHolder.Award(new[] { new RewardData(1000) });
+		UserDataHolder.StartBattle();
+		UserDataHolder.StartBattle();
+		Assert.Equal(3, UserDataHolder.GetLives());
+
+		UserDataHolder.RestoreLives();
+
+		TestSupport.Start(freshData: false);
+		Assert.Equal(5, UserDataHolder.GetLives());
+		Assert.Equal(850, UserDataHolder.GetCoins());
+	}
+
+	[Fact]
+	public void UnlimitedLivesLastTheirTimeAndEnd()
+	{
+		TestSupport.Start();
+		UserDataHolder.Award(new[] { new RewardData(60, true) });
+		Assert.True(UserDataHolder.GetLocalUnlimUnlimStatus());
+
+		UserDataHolder.StartBattle();
+		Assert.Equal(5, UserDataHolder.GetLives());
+
+		TestSupport.Run(62f);
+		Assert.False(UserDataHolder.GetLocalUnlimUnlimStatus());
+		UserDataHolder.StartBattle();
+		Assert.Equal(4, UserDataHolder.GetLives());
+	}
+
+	[Fact]
+	public void BoostersAreBoughtWithCoinsAndUsed()
+	{
+		TestSupport.Start();
+		new GameObject("BuyBonusWindow").AddComponent<BuyBonusWindow>();
+		TestSupport.Run(TestSupport.Step);
+
+		// A tornado costs 200 and the new player has 150 coins.
+		TestSupport.Click("BuyTornadoButton");
+		Assert.Equal(150, UserDataHolder.GetCoins());
+		Assert.Equal(1, UserDataHolder.GetBonus(BonusTypes.Mixer));
+
+		UserDataHolder.Award(new[] { new RewardData(1000) });
+		TestSupport.Click("BuyTornadoButton");
+		Assert.Equal(950, UserDataHolder.GetCoins());
+		Assert.Equal(2, UserDataHolder.GetBonus(BonusTypes.Mixer));
+
+		UserDataHolder.UseBonus(BonusTypes.Mixer);
+		TestSupport.Start(freshData: false);
+		Assert.Equal(1, UserDataHolder.GetBonus(BonusTypes.Mixer));
+		Assert.Equal(950, UserDataHolder.GetCoins());
+	}
+
+	[Fact]
+	public void DailyGiftFollowsTheSevenDayCycle()
+	{
+		TestSupport.Start();
+		Assert.Equal(0, UserDataHolder.GetEverdayGiftData());
+		Assert.Equal(10, UserDataHolder.ConsumeEveryDayGift(0).Coins);
+		Assert.Equal(160, UserDataHolder.GetCoins());
+		Assert.Equal(-1, UserDataHolder.GetEverdayGiftData());
+
+		var expected = new[] { 2, 3, 4, 5, 6, 0 };
+		foreach (int day in expected.Prepend(1))
+		{
+			// The next day: the visit saved the day before.
+			ShiftSavedTime("visit_time", -24 * 3600);
+			TestSupport.Start(freshData: false);
+			Assert.Equal(day, UserDataHolder.GetEverdayGiftData());
+			UserDataHolder.ConsumeEveryDayGift(day);
+		}
+		// Day 2 gave its 5 moves to the next level, day 4 a pitchfork, day 6 a plow.
+		Assert.Equal(2, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Equal(2, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+
+		// A day missed starts the cycle again.
+		ShiftSavedTime("visit_time", -3 * 24 * 3600);
+		TestSupport.Start(freshData: false);
+		Assert.Equal(0, UserDataHolder.GetEverdayGiftData());
+	}
+
+	[Fact]
+	public void WinsOpenTheNextLevelAndTheBags()
+	{
+		TestSupport.Start();
+
+		EndBattleResult result = UserDataHolder.EndBattle(Win(0, 0, 3));
+		Assert.True(result.IsFirstWin);
+		Assert.True(result.IsNewLevel);
+		Assert.Equal(1, UserDataHolder.GetOpenedLevel().OpenedLevel);
+		Assert.Equal(1, UserDataHolder.GetNextLevel(0, 0).NextLevel);
+
+		// 7 levels of 3 stars cross 20 stars: bag 0 gives 100 coins once.
+		for (int level = 1; level < 6; level++)
+		{
+			Assert.Equal(-1, UserDataHolder.EndBattle(Win(0, level, 3)).GetOpenedBagIndex());
+		}
+		result = UserDataHolder.EndBattle(Win(0, 6, 3));
+		Assert.Equal(0, result.GetOpenedBagIndex());
+		Assert.Equal(250, UserDataHolder.GetCoins());
+		Assert.Equal(-1, UserDataHolder.EndBattle(Win(0, 6, 3)).GetOpenedBagIndex());
+		Assert.Equal(250, UserDataHolder.GetCoins());
+		Assert.Equal(7, UserDataHolder.GetOpenedLevel().OpenedLevel);
+
+		// The last level of a season leads into the next season only once it is opened.
+		NextLevelData next = UserDataHolder.GetNextLevel(0, 19);
+		Assert.True(next.IsNextSeasonLocked);
+		UserDataHolder.OpenSeason(1);
+		next = UserDataHolder.GetNextLevel(0, 19);
+		Assert.Equal(1, next.NextSeason);
+		Assert.Equal(0, next.NextLevel);
+	}
+
+	[Fact]
+	public void LanguageWindowsChangeAndSaveTheLanguageAndTextsFollow()
+	{
+		TestSupport.Start();
+		// A text on screen, tagged as its prefab is.
+		var label = new GameObject("Label");
+		label.tag = "localizedText";
+		label.AddComponent<TextMesh>();
+		label.AddComponent<TextMeshController>();
+		label.AddComponent<GUILocalizedText>().Element = LangElement.victoryDialogTitleStart;
+		TestSupport.Run(TestSupport.Step);
+		LangManager.ChangeLanguage(LangType.EN);
+		Assert.Equal("Level {0}", label.GetComponent<TextMesh>().text);
+
+		var select = new GameObject("LanguageSelectWindow").AddComponent<LanguageSelectWindow>();
+		select.buttons[0].gameObject.AddComponent<LanguageButton>().language = LangType.RU;
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("buttons[0]");
+		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
+		Assert.Equal("Уровень {0}", label.GetComponent<TextMesh>().text);
+
+		var multi = new GameObject("MultiLanguageSelectWindow").AddComponent<MultiLanguageSelectWindow>();
+		multi.buttons[1].gameObject.AddComponent<LanguageButton>().language = LangType.DE;
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("buttons[1]");
+		Assert.Equal(LangType.DE, LangManager.CurrentLanguage);
+		Assert.Equal(LangType.DE, UserDataHolder.Options.Language);
+
+		var selection = new GameObject("LanguageSelectionWindow").AddComponent<LanguageSelectionWindow>();
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("_buttonRu");
+		Assert.Equal(LangType.RU, LangManager.CurrentLanguage);
+		Assert.Equal("Уровень {0}", label.GetComponent<TextMesh>().text);
+
+		TestSupport.Start(freshData: false);
+		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
+		Assert.Equal(LangType.RU, LangManager.CurrentLanguage);
+		Assert.Equal("Очки: {0}", LangManager.GetText(LangElement.ulw_score));
+	}
+
+	[Fact]
+	public void SettingsTogglesAreSaved()
+	{
+		TestSupport.Start();
+		var panel = new GameObject("SettingsPanel").AddComponent<SettingsPanelController>();
+		TestSupport.Run(TestSupport.Step);
+		Assert.False(panel.MusicLine.activeSelf);
+
+		TestSupport.Click("MusicButton");
+		TestSupport.Click("SoundButton");
+		Assert.True(panel.MusicLine.activeSelf);
+		Assert.True(panel.SoundLine.activeSelf);
+		Assert.True(TestSupport.FindActive("AppController").GetComponent<AudioSource>().mute);
+
+		TestSupport.Start(freshData: false);
+		Assert.False(UserDataHolder.Options.Music);
+		Assert.False(UserDataHolder.Options.Sound);
+		Assert.True(TestSupport.FindActive("AppController").GetComponent<AudioSource>().mute);
+	}
+
+	[Fact]
+	public void ViralQuestCountsLevelsAndLimitsRequests()
+	{
+		TestSupport.Start();
+		for (int level = 0; level < 4; level++)
+		{
+			UserDataHolder.EndBattle(Win(0, level, 1));
+		}
+		ViralDataModel.ViralQuestData quest = ViralController.CheckViralQuest();
+		Assert.Equal(4, quest.LevelsCount);
+		Assert.False(quest.Levels);
+		Assert.False(quest.AlreadyCompleted);
+
+		Assert.True(ViralController.IsCanSendLiveRequest());
+		ViralController.ReportLiveRequestSended();
+		ViralController.ReportQuestRewardToken();
+
+		TestSupport.Start(freshData: false);
+		Assert.False(ViralController.IsCanSendLiveRequest());
+		Assert.True(ViralController.CheckViralQuest().AlreadyCompleted);
+	}
+}

@@ -1,0 +1,99 @@
+// Purchase jobs through the PaymentController that the game creates, with the billing stand-in:
+// an unpaid purchase fails and credits nothing; a purchase the test itself makes paid is checked,
+// consumed and credited once; a failed check credits nothing.
+using System;
+using System.Linq;
+using OnePF;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests
+{
+	/// <summary>Opens the offer window for the pack, as the game does, and presses its buy button.</summary>
+	private static void BuyFromOfferWindow(PurchaseType type)
+	{
+		new GameObject("ActionWindow").AddComponent<ActionWindow>().Init(type);
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("PurchaseButton");
+		TestSupport.Run(1f);
+	}
+
+	private static bool IsWindowShown<T>() where T : Component
+	{
+		return Engine.Objects.Any(go => go != null && go.activeInHierarchy && go.GetComponent<T>() != null);
+	}
+
+	[Fact]
+	public void UnpaidPurchaseShowsFailureAndKeepsCoins()
+	{
+		TestSupport.Start();
+		int coins = UserDataHolder.GetCoins();
+
+		BuyFromOfferWindow(PurchaseType.CoinsPack1);
+
+		Assert.True(IsWindowShown<InfoWindow>(), "no purchase-failed window");
+		Assert.False(IsWindowShown<RewardWindow>());
+		Assert.Equal(coins, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void PaidPurchaseIsCheckedConsumedAndCreditedOnce()
+	{
+		var app = TestSupport.Start();
+		int coins = UserDataHolder.GetCoins();
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		int tornados = UserDataHolder.GetBonus(BonusTypes.Mixer);
+		Assert.False(UserDataHolder.GetLocalUnlimUnlimStatus());
+		PurchaseData purchased = null;
+		app.PaymentController.OnShopItemPurchaseSucceded += data => purchased = data;
+
+		OpenIAB.PayNextPurchaseForTest();
+		BuyFromOfferWindow(PurchaseType.SalePack2);
+
+		Assert.NotNull(purchased);
+		Assert.True(purchased.Checked);
+		Assert.Equal(PaymentCheckResultCode.Success, purchased.CheckResult.GetCode());
+		Assert.True(IsWindowShown<RewardWindow>(), "no reward window");
+		Assert.Equal(coins + 2000, UserDataHolder.GetCoins());
+		Assert.Equal(pitchforks + 3, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Equal(tornados + 1, UserDataHolder.GetBonus(BonusTypes.Mixer));
+		Assert.True(UserDataHolder.GetLocalUnlimUnlimStatus(), "no unlimited time");
+
+		// Consumed: asking the store for owned purchases again brings nothing more.
+		Assert.True(app.PaymentController.RestorePurchases());
+		TestSupport.Run(1f);
+		Assert.Equal(coins + 2000, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void FailedCheckCreditsNothing()
+	{
+		// On Android PaymentChecker checks through GooglePlayPaymentCheck, whose TestFail makes the
+		// check answer "item not valid".
+		TestSupport.Fresh();
+		Application.platform = RuntimePlatform.Android;
+		GooglePlayPaymentCheck.TestFail = true;
+		try
+		{
+			var app = new GameObject("AppController").AddComponent<AppController>();
+			TestSupport.Run(1f);
+			int coins = UserDataHolder.GetCoins();
+			PurchaseData purchased = null;
+			app.PaymentController.OnShopItemPurchaseSucceded += data => purchased = data;
+
+			OpenIAB.PayNextPurchaseForTest();
+			BuyFromOfferWindow(PurchaseType.CoinsPack2);
+
+			Assert.Null(purchased);
+			Assert.False(IsWindowShown<RewardWindow>());
+			Assert.Equal(coins, UserDataHolder.GetCoins());
+		}
+		finally
+		{
+			GooglePlayPaymentCheck.TestFail = false;
+			Engine.Reset();
+		}
+	}
+}
