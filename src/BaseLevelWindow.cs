@@ -50,6 +50,7 @@ public class BaseLevelWindow : BaseWindow
 	protected void RefreshEllaVex()
 	{
 		EllaVexPersonData player = new EllaVexPersonData();
+		player.Name = string.Empty;
 		SocialProfile profile = _socialWorker.GetCurrentSocialProfile();
 		if (profile != null)
 		{

@@ -56,6 +56,10 @@ public partial class FieldController
             case ItemType.Creek:
                 var creek = FieldPrefabs.Create<Creek>(coords, MainFieldParent, value.back, this);
                 creek.InitCreek(value.creek ?? new CreekValue());
+                if (!value.leaf)
+                {
+                    Destroy(creek.DetachLeaf());
+                }
                 _backField[coords.I, coords.J] = creek;
                 break;
             case ItemType.SnailLair:
@@ -319,11 +323,16 @@ public partial class FieldController
     }
 
     /// <summary>
-    /// Pieces under a tile that a hit on the tile reaches: back items and beds.
+    /// A hit on a cell reaches the piece under its piece when nothing covers that one: back items
+    /// and beds; a crop when the piece lets the ground be hit and no cell of the crop is held.
     /// </summary>
-    private bool IsBackDamagedByHit(BaseItem back)
+    private bool IsBackDamagedByHit(BaseItem main, BaseItem back)
     {
-        return back is BackItem || back is BedsItem;
+        if (back is Crop)
+        {
+            return (main == null || main.IsCanDamageSubstrateField()) && !CropIsLocked((Crop)back);
+        }
+        return (back is BackItem || back is BedsItem) && (main == null || main.IsCanDamageBackField());
     }
 
     #endregion
@@ -624,7 +633,7 @@ public partial class FieldController
         foreach (var c in FieldTools.GetValidLittleCross(coords))
         {
             var tile = GetBaseItem(c) as Tile;
-            if (tile != null && !tile.IsOnCocoon() && tile.IsCanSelect())
+            if (tile != null && CanFall(tile))
             {
                 tile.SetCocoonState(true);
             }

@@ -595,7 +595,7 @@ public partial class FieldController : MonoBehaviour
     {
         var main = _mainField[coords.I, coords.J];
         var back = _backField[coords.I, coords.J];
-        if (back != null && !hit.Contains(back) && (main == null || main.IsCanDamageBackField()) && IsBackDamagedByHit(back))
+        if (back != null && !hit.Contains(back) && IsBackDamagedByHit(main, back))
         {
             hit.Add(back);
             destroyer.Damage(back);
@@ -665,9 +665,11 @@ public partial class FieldController : MonoBehaviour
     /// </summary>
     private void RemoveDestroyed(TilesDestroyer destroyer)
     {
+        // A piece may already have destroyed its object after its report (a crop, a boot): its
+        // cell is freed all the same.
         foreach (var item in destroyer.Destroyed)
         {
-            if (item == null)
+            if (ReferenceEquals(item, null))
             {
                 continue;
             }
@@ -676,7 +678,7 @@ public partial class FieldController : MonoBehaviour
             {
                 continue;
             }
-            if (_mainField[c.I, c.J] == item)
+            if (ReferenceEquals(_mainField[c.I, c.J], item))
             {
                 _mainField[c.I, c.J] = null;
                 if (item is Tile)
@@ -690,13 +692,13 @@ public partial class FieldController : MonoBehaviour
                 else
                 {
                     OnPieceRemoved(item);
-                    if (item is Cannon)
+                    if (item is Cannon && item != null)
                     {
                         Destroy(item.gameObject);
                     }
                 }
             }
-            else if (_backField[c.I, c.J] == item)
+            else if (ReferenceEquals(_backField[c.I, c.J], item))
             {
                 OnPieceRemoved(item);
                 RemoveBackItem(item);
@@ -919,6 +921,7 @@ public partial class FieldController : MonoBehaviour
         _selectionMode = false;
         _inputLocked = true;
         TilesDestroyedInTurn = 0;
+        ForceHintItems(null);
         if (TutorialsController != null)
         {
             TutorialsController.OnBonuseUseStarted();

@@ -81,6 +81,11 @@ public static class FieldPrefabs
             bottom.SpreadGraphics = NewSprite(go, "SpreadGraphics").gameObject;
             bottom.SpreadGraphics.SetActive(false);
         }
+        var sheep = item as Sheep;
+        if (sheep != null)
+        {
+            sheep.directionArrowGO = NewSprite(go, "directionArrowGO").gameObject;
+        }
         var butterfly = item as CabbageButterfly;
         if (butterfly != null)
         {
@@ -89,6 +94,14 @@ public static class FieldPrefabs
         }
 
         go.SetActive(true);
+        // The creek's portal mask draws with a renderer of its own.
+        foreach (var mask in go.GetComponentsInChildren<tk2dUIMask>(true))
+        {
+            if (mask.GetComponent<Renderer>() == null)
+            {
+                mask.gameObject.AddComponent<MeshRenderer>();
+            }
+        }
         item.Init(coords, parent, type, field);
         return item;
     }

@@ -31,6 +31,13 @@ public static class FieldScene
         var particles = fieldGo.AddComponent<FieldParticlesController>();
         field.MainFieldParent = NewChild(fieldGo, "MainField").transform;
         particles.MainFieldParent = field.MainFieldParent;
+        // The particle systems the effects index: four for the sand and the aquarium, six shells.
+        particles.Jar1 = NewParticles(fieldGo, "Jar1", 3);
+        particles.Jar2 = NewParticles(fieldGo, "Jar2", 3);
+        particles.Aquarium1 = NewParticles(fieldGo, "Aquarium1", 4);
+        particles.Aquarium2 = NewParticles(fieldGo, "Aquarium2", 4);
+        particles.Conch = NewParticles(fieldGo, "Conch", 6);
+        particles.Spread = NewParticles(fieldGo, "Spread", 4);
         tasks.StepsText = stepsText;
         field.TaskController = tasks;
         field.ParticlesController = particles;
@@ -104,8 +111,34 @@ public static class FieldScene
 
     private static IEnumerable<KeyValuePair<LangElement, ItemCoords[]>> TutorialSteps(FieldTutorialType type)
     {
-        // The tips wait for their texts (LangElement).
-        yield break;
+        switch (type)
+        {
+            case FieldTutorialType.ThreeInLine:
+                yield return Step(LangElement.tutorial_three_in_line, new ItemCoords(2, 4), new ItemCoords(3, 4), new ItemCoords(4, 4));
+                break;
+            case FieldTutorialType.FourInLine:
+                yield return Step(LangElement.tutorial_four_in_line, new ItemCoords(2, 5), new ItemCoords(3, 5), new ItemCoords(4, 5), new ItemCoords(5, 5));
+                break;
+            case FieldTutorialType.BreakStoneBlock:
+                yield return Step(LangElement.tutorial_break_stone_block, new ItemCoords(2, 4), new ItemCoords(3, 4), new ItemCoords(4, 4));
+                break;
+            case FieldTutorialType.Cross:
+                yield return Step(LangElement.tutorial_cross, new ItemCoords(2, 4), new ItemCoords(3, 4), new ItemCoords(4, 4), new ItemCoords(4, 5));
+                break;
+            case FieldTutorialType.FiveInLine:
+                yield return Step(LangElement.tutorial_five_in_line, new ItemCoords(1, 5), new ItemCoords(2, 5), new ItemCoords(3, 5), new ItemCoords(4, 5), new ItemCoords(5, 5));
+                break;
+            case FieldTutorialType.UpperLock:
+                yield return Step(LangElement.tutorial_upper_lock);
+                break;
+            case FieldTutorialType.Mixer:
+                yield return Step(LangElement.tutorial_mixer);
+                break;
+            case FieldTutorialType.BonusSingle:
+                yield return Step(LangElement.tutorial_bonus_single);
+                yield return Step(LangElement.tutorial_bonus_single, new ItemCoords(3, 3));
+                break;
+        }
     }
 
     private static KeyValuePair<LangElement, ItemCoords[]> Step(LangElement tip, params ItemCoords[] coords)
@@ -129,6 +162,16 @@ public static class FieldScene
         var go = new GameObject(name);
         go.transform.parent = parent.transform;
         return go;
+    }
+
+    private static ParticleSystem[] NewParticles(GameObject parent, string name, int count)
+    {
+        var result = new ParticleSystem[count];
+        for (int i = 0; i < count; i++)
+        {
+            result[i] = NewChild(parent, name + "[" + i + "]").AddComponent<ParticleSystem>();
+        }
+        return result;
     }
 
     private static tk2dUIItem NewButton(GameObject parent, string name)

@@ -68,5 +68,13 @@ public enum LangElement
 	AcornToStoneMessage,
 	SettingsHeader,
 	InviteHeader,
-	AuthHeader
+	AuthHeader,
+	tutorial_three_in_line,
+	tutorial_four_in_line,
+	tutorial_break_stone_block,
+	tutorial_cross,
+	tutorial_five_in_line,
+	tutorial_upper_lock,
+	tutorial_mixer,
+	tutorial_bonus_single
 }

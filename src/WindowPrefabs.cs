@@ -24,6 +24,19 @@ public static class WindowPrefabs
 			Require<tk2dSprite>(Child(levelStart.FBbutton2.gameObject, "Sprite"));
 		}
 
+		if (window is LevelStartWindow || window is WinLevelWindow)
+		{
+			AddFlowerEventPanel((BaseLevelWindow)window);
+		}
+
+		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow)
+		{
+			// These have no code of their own: the prefab's close button sends the close to the
+			// window.
+			tk2dUIItem closeButton = Require<tk2dUIItem>(Child(window.gameObject, "CloseButton"));
+			closeButton.OnClick += () => AppController.GetInstance().WindowsController.CloseWindow(window);
+		}
+
 		AdWindowController adWindow = window as AdWindowController;
 		if (adWindow != null)
 		{
@@ -52,6 +65,8 @@ public static class WindowPrefabs
 			flowerRewardWindow.delay = 0.5f;
 			flowerRewardWindow.animationDuration = 1f;
 			flowerRewardWindow.upMoveDuration = 0.4f;
+			// The take button shows once the chest has given out the rewards.
+			flowerRewardWindow.getRewardButton.gameObject.SetActive(false);
 		}
 	}
 
@@ -83,6 +98,21 @@ public static class WindowPrefabs
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The level windows carry the flower event's panel, which knows its window. The field is set
+	/// before the panel's Awake, as the prefab's reference would be.
+	/// </summary>
+	private static void AddFlowerEventPanel(BaseLevelWindow window)
+	{
+		GameObject panel = new GameObject("FlowerEventGUIController");
+		panel.SetActive(false);
+		panel.transform.parent = window.transform;
+		panel.transform.localPosition = Vector3.zero;
+		FlowerEvent.FlowerEventGUIController gui = panel.AddComponent<FlowerEvent.FlowerEventGUIController>();
+		SetField(gui, "_levelWindow", window);
+		panel.SetActive(true);
 	}
 
 	private static T Require<T>(GameObject go) where T : Component

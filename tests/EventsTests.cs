@@ -23,15 +23,20 @@ public class EventsTests : IDisposable
 		Servers.CrossPromoServer.Stop();
 	}
 
-	private static void WinNewLevel(int level)
+	private static EndBattleResult WinNewLevel(int level)
 	{
-		UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = level, Stars = 3, Points = 30000 });
+		return UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = level, Stars = 3, Points = 30000 });
+	}
+
+	private static bool IsShown(string name)
+	{
+		return TestSupport.FindActive(name) != null;
 	}
 
 	[Fact]
 	public void FlowerEventMovesOnWithWonLevelsAndPaysTheCheckpoint()
 	{
-		TestSupport.Start();
+		var app = TestSupport.Start();
 		// The server's event has a week left; the event opens after level 10.
 		Assert.True(TestSupport.RunUntil(() => FlowerEventController.Instance.GetTimeLeft().TotalDays > 6), "no running event");
 		UserDataHolder.Cheat(12);
@@ -46,9 +51,18 @@ public class EventsTests : IDisposable
 		}
 		Assert.Equal(pitchforks, UserDataHolder.GetBonus(BonusTypes.SingleTile));
 
-		WinNewLevel(11 + firstCheckpoint.level);
+		var result = WinNewLevel(11 + firstCheckpoint.level);
 		Assert.Equal(pitchforks + firstCheckpoint.rewards[FlowerEventRewardType.Pitchfork], UserDataHolder.GetBonus(BonusTypes.SingleTile));
 		Assert.True(UserDataHolder.GetLocalUnlimUnlimStatus(), "no unlimited time");
+
+		// The win window's flower panel plays the progress, then the checkpoint's chest opens.
+		app.WindowsController.ShowWindow<WinLevelWindow>(WindowType.WinLevel).Init(result);
+		Assert.True(TestSupport.RunUntil(() => IsShown("openChestButton")), "no chest window");
+		Assert.False(IsShown("getRewardButton"));
+		TestSupport.Click("openChestButton");
+		Assert.True(TestSupport.RunUntil(() => IsShown("getRewardButton")), "the chest did not open");
+		TestSupport.Click("getRewardButton");
+		Assert.False(IsShown("getRewardButton"));
 
 		// A level won again does not move the event on.
 		WinNewLevel(11 + firstCheckpoint.level);

@@ -164,4 +164,516 @@ public class FieldTests
 			&& go.GetComponent<TextMesh>().text == "2" && go.transform.parent != null && go.transform.parent.GetComponent<TaskPanelNode>() != null);
 		Assert.Equal(3 * TaskController.POINTS_PER_TILE, field.TaskController.GetPoints());
 	}
+
+	// ---- the board pieces (issue 7): small levels of red tiles, where any chain will do ----
+
+	private static CellValue At(int i, int j)
+	{
+		return new CellValue { i = i, j = j };
+	}
+
+	/// <summary>
+	/// An all-red board with the pieces given; a large red goal keeps the level going.
+	/// </summary>
+	private static FieldController PlayPieces(TaskType? goal, params CellValue[] items)
+	{
+		var tasks = new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } };
+		if (goal.HasValue)
+		{
+			tasks[goal.Value] = 1;
+		}
+		var level = Level(Full, tasks, 50, ColorType.Red);
+		level.items = items.ToList();
+		return Play(level);
+	}
+
+	private static void Move(FieldController field, params int[] cells)
+	{
+		Chain(field, cells);
+		Assert.True(Settle(field), "the board did not settle");
+	}
+
+	/// <summary>
+	/// A four-chain along the bottom row leaves a line tile at (3, 7); a chain up from it fires
+	/// the lightning along the bottom row.
+	/// </summary>
+	private static void LightningAlongBottomRow(FieldController field)
+	{
+		Move(field, 0, 7, 1, 7, 2, 7, 3, 7);
+		Assert.Equal(FigureType.LongHorizontal, ((Tile)field.GetBaseItem(new ItemCoords(3, 7))).GetSuperType());
+		Move(field, 3, 7, 3, 6, 3, 5);
+	}
+
+	private static T Piece<T>(FieldController field, int i, int j) where T : BaseItem
+	{
+		return field.GetBaseItem(new ItemCoords(i, j)) as T;
+	}
+
+	[Fact]
+	public void LockOpensOnlyFromADirectHit()
+	{
+		var locked = At(6, 7);
+		locked.upperLock = 1;
+		var field = PlayPieces(null, locked);
+		var tile = Piece<Tile>(field, 6, 7);
+		Assert.False(tile.IsCanSelect());
+		Move(field, 4, 7, 5, 7, 5, 6);
+		Assert.True(tile.IsUpperLocked());
+		LightningAlongBottomRow(field);
+		Assert.False(tile.IsUpperLocked());
+		Assert.Same(tile, Piece<Tile>(field, 6, 7));
+	}
+
+	[Fact]
+	public void CrateBreaksLevelByLevelFromChainsBeside()
+	{
+		var crate = At(0, 6);
+		crate.upperBlock = 2;
+		var field = PlayPieces(null, crate);
+		var tile = Piece<Tile>(field, 0, 6);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(1, tile.GetUpperBlockState());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.False(tile.IsInUpperBlock());
+		Assert.True(tile.IsCanSelect());
+	}
+
+	[Fact]
+	public void WormAndRedBugGoWithTheirTile()
+	{
+		var worm = At(1, 7);
+		worm.upperLayer = 1;
+		var bug = At(2, 7);
+		bug.upperLayer = 2;
+		var field = PlayPieces(null, worm, bug);
+		Assert.True(Piece<Tile>(field, 1, 7).IsWithWorm());
+		Assert.True(Piece<Tile>(field, 2, 7).IsWithRedBug());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.False(Piece<Tile>(field, 1, 7).IsHaveUpperLayer());
+		Assert.False(Piece<Tile>(field, 2, 7).IsHaveUpperLayer());
+		Assert.Equal(996, field.TaskController.GetTaskCount(TaskType.TileRed));
+	}
+
+	[Fact]
+	public void SandSpreadsAfterAMoveThatMissesIt()
+	{
+		var sand = At(0, 0);
+		sand.spread = true;
+		var field = PlayPieces(null, sand);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Assert.Equal(2, field.GetMainItems().OfType<Tile>().Count(t => t.IsOnSpread()));
+		// A chain beside the new sand clears it, and the sand does not spread in that move.
+		Move(field, 1, 1, 2, 1, 3, 1);
+		Assert.Single(field.GetMainItems().OfType<Tile>(), t => t.IsOnSpread());
+		Assert.True(Piece<Tile>(field, 0, 0).IsOnSpread());
+	}
+
+	[Fact]
+	public void NetGrowsOverAFreeTileAndTearsOnAHit()
+	{
+		var net = At(7, 0);
+		net.net = true;
+		var field = PlayPieces(null, net);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(2, field.GetMainItems().OfType<Tile>().Count(t => t.IsOnNet()));
+	}
+
+	[Fact]
+	public void CocoonOpensFromAChainBeside()
+	{
+		var cocoon = At(0, 6);
+		cocoon.cocoon = true;
+		var field = PlayPieces(null, cocoon);
+		var tile = Piece<Tile>(field, 0, 6);
+		Assert.True(tile.IsOnCocoon());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.False(tile.IsOnCocoon());
+		Assert.Equal(ItemType.TileRed, tile.Type);
+	}
+
+	[Fact]
+	public void RootGoesAfterThreeChainsBeside()
+	{
+		var root = At(0, 6);
+		root.root = 2;
+		var field = PlayPieces(null, root);
+		var tile = Piece<Tile>(field, 0, 6);
+		for (int k = 0; k < 3; k++)
+		{
+			Assert.True(tile.IsOnRoot());
+			Move(field, 0, 7, 1, 7, 2, 7);
+		}
+		Assert.False(tile.IsOnRoot());
+	}
+
+	[Fact]
+	public void ExplosiveCountsDownAndTheBribeDelaysIt()
+	{
+		var bomb = At(7, 0);
+		bomb.explosive = 2;
+		var field = PlayPieces(null, bomb);
+		var tile = Piece<Tile>(field, 7, 0);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(1, tile.GetExplosiveSteps());
+		UserDataHolder.CoinsCheat();
+		int coins = UserDataHolder.GetCoins();
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(5, tile.GetExplosiveSteps());
+		Assert.Equal(coins - 300, UserDataHolder.GetCoins());
+		Assert.False(field.TaskController.IsEnded());
+	}
+
+	[Fact]
+	public void StoneBreaksOnlyFromADirectHit()
+	{
+		var stone = At(5, 7);
+		stone.type = ItemType.Acorn;
+		var field = PlayPieces(TaskType.Acorn, stone);
+		Move(field, 4, 7, 4, 6, 5, 6);
+		Assert.IsType<Acorn>(Piece<BaseItem>(field, 5, 7));
+		LightningAlongBottomRow(field);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Acorn));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 5, 7));
+	}
+
+	[Fact]
+	public void AcornBreaksFromAChainBeside()
+	{
+		var acorn = At(1, 6);
+		acorn.type = ItemType.Acorn2;
+		var field = PlayPieces(TaskType.Acorn2, acorn);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Acorn2));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 6));
+	}
+
+	[Fact]
+	public void BottomItemLosesItsLayerThenIsCollected()
+	{
+		var boot = At(5, 7);
+		boot.type = ItemType.BottomItem;
+		boot.upperBlock = 1;
+		var field = PlayPieces(TaskType.Boot, boot);
+		var item = Piece<BottomItem>(field, 5, 7);
+		Move(field, 4, 7, 4, 6, 4, 5);
+		Assert.False(item.IsInUpperBlock());
+		LightningAlongBottomRow(field);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Boot));
+	}
+
+	[Fact]
+	public void SheepSpinsTheTilesAroundIt()
+	{
+		var rows = new[] { "rgb.....", "w.y.....", "opy.....", "........", "........", "........", "........", "........" };
+		var level = Level(rows, new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } }, 50, ColorType.Red);
+		var sheep = At(1, 1);
+		sheep.type = ItemType.Sheep;
+		sheep.sheepSteps = new[] { 1 };
+		sheep.sheepClockWise = new[] { true };
+		level.items.Add(sheep);
+		var field = Play(level);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Assert.Equal(ItemType.TileRed, Piece<Tile>(field, 1, 0).Type);
+		Assert.Equal(ItemType.TileGreen, Piece<Tile>(field, 2, 0).Type);
+		Assert.Equal(ItemType.TileWhite, Piece<Tile>(field, 0, 0).Type);
+		Assert.IsType<Sheep>(Piece<BaseItem>(field, 1, 1));
+	}
+
+	[Fact]
+	public void CrowRecoversUnlessHitAgainNextMove()
+	{
+		var crow = At(1, 6);
+		crow.type = ItemType.Crow;
+		var field = PlayPieces(TaskType.Crow, crow);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Crow>(Piece<BaseItem>(field, 1, 6));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Crow));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 6));
+	}
+
+	[Fact]
+	public void HiveReleasesABeeThatLandsOnATile()
+	{
+		var hive = At(0, 0);
+		hive.type = ItemType.Hive;
+		hive.hive = new BeeHiveValue { player_moves = 1, weightBee1 = 1f };
+		var field = PlayPieces(TaskType.Bee, hive);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Assert.Single(field.GetBees());
+		var bee = field.GetBees()[0];
+		var tile = Piece<Tile>(field, bee.Coords.I, bee.Coords.J);
+		Assert.True(tile.IsOnBee());
+		Assert.False(tile.IsCanSelect());
+	}
+
+	[Fact]
+	public void BeeOnTheRowDiesFromTheLightning()
+	{
+		var bee = At(6, 7);
+		bee.bee = 1;
+		var field = PlayPieces(TaskType.Bee, bee);
+		Assert.True(Piece<Tile>(field, 6, 7).IsOnBee());
+		LightningAlongBottomRow(field);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Bee));
+		Assert.Empty(field.GetBees());
+		Assert.False(Piece<Tile>(field, 6, 7).IsOnBee());
+	}
+
+	[Fact]
+	public void NestHatchesALocustEveryThirdMove()
+	{
+		var nest = At(7, 0);
+		nest.type = ItemType.Nest;
+		var field = PlayPieces(TaskType.Locust, nest);
+		for (int k = 0; k < 3; k++)
+		{
+			Assert.Empty(field.GetLocusts());
+			Move(field, 0, 7, 1, 7, 2, 7);
+		}
+		Assert.Single(field.GetLocusts());
+		var locust = field.GetLocusts()[0];
+		Assert.True(Piece<Tile>(field, locust.Coords.I, locust.Coords.J).IsOnLocust());
+	}
+
+	[Fact]
+	public void LocustJumpsEachMoveAndDiesFromALightning()
+	{
+		var locust = At(6, 7);
+		locust.locust = 1;
+		var field = PlayPieces(TaskType.Locust, locust);
+		Move(field, 0, 7, 1, 7, 2, 7, 3, 7);
+		var jumped = field.GetLocusts()[0].Coords;
+		Assert.Equal(1, System.Math.Abs(jumped.I - 6) + System.Math.Abs(jumped.J - 7));
+		Assert.True(Piece<Tile>(field, jumped.I, jumped.J).IsOnLocust());
+		Assert.False(Piece<Tile>(field, 6, 7).IsOnLocust());
+	}
+
+	[Fact]
+	public void RabbitLairReleasesARabbitThatCountsWhenCollected()
+	{
+		var lair = At(0, 7);
+		lair.back = ItemType.RabbitLair;
+		lair.lair = new LairValue { steep = 1, movesMode = true };
+		lair.lair.weights[ColorType.Red] = 1f;
+		var field = PlayPieces(TaskType.RabbitAll, lair);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Assert.True(TestSupport.RunUntil(() => Piece<Tile>(field, 0, 7).IsTileRabbit()));
+		Move(field, 0, 7, 0, 6, 0, 5);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.RabbitAll));
+	}
+
+	[Fact]
+	public void SnailLairReleasesASnailAfterDestroyedTiles()
+	{
+		var lair = At(0, 7);
+		lair.back = ItemType.SnailLair;
+		lair.lair = new LairValue { steep = 3 };
+		lair.lair.weights[ColorType.Red] = 1f;
+		var field = PlayPieces(TaskType.Snail, lair);
+		Move(field, 5, 7, 6, 7, 7, 7);
+		Assert.True(Piece<Tile>(field, 0, 7).IsTileSnail());
+		Move(field, 0, 7, 0, 6, 0, 5);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Snail));
+	}
+
+	[Fact]
+	public void MoleHidesWhenHitAndItsCellRefills()
+	{
+		var mole = At(1, 6);
+		mole.type = ItemType.Mole;
+		var tasks = new Dictionary<TaskType, int> { { TaskType.TileRed, 999 }, { TaskType.Mole, 2 } };
+		var level = Level(Full, tasks, 50, ColorType.Red);
+		level.items.Add(mole);
+		var field = Play(level);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(1, field.TaskController.GetTaskCount(TaskType.Mole));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 6));
+		// The goal still wants one: a mole comes up again in place of a tile.
+		Assert.Single(field.GetMainItems().OfType<Mole>());
+	}
+
+	[Fact]
+	public void TwisterThrowsATileToAnotherPlace()
+	{
+		var rows = new[] { "bbbbbbbb", "bbbbbbbb", "bbbbbbbb", "bbbbbbbb", "bbbbbbbb", "bbbbbbbb", "bbbbbbbb", "gggggggg" };
+		var level = Level(rows, new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } }, 50, ColorType.Blue);
+		level.twister = new TwisterValue { active = true, green = 1f };
+		var field = Play(level);
+		Move(field, 0, 0, 1, 0, 2, 0);
+		// The twister weighs green only: it flew to a green tile of the bottom row and threw it.
+		var twister = Find<Twister>();
+		Assert.Equal(BaseItem.GetLocalPosition(new ItemCoords(0, 7)).y, twister.transform.localPosition.y);
+		Assert.Equal(8, field.GetTileCount(ItemType.TileGreen));
+		Assert.True(Enumerable.Range(0, 8).Count(i => Piece<Tile>(field, i, 7).Type == ItemType.TileGreen) >= 7);
+		foreach (var item in field.GetMainItems())
+		{
+			Assert.Equal(BaseItem.GetLocalPosition(item.Coords), item.transform.localPosition);
+		}
+	}
+
+	[Fact]
+	public void ButterflyDiesThroughItsCabbageAndTheCabbagesGo()
+	{
+		var cabbage = At(1, 6);
+		cabbage.type = ItemType.Cabbage;
+		cabbage.level = 1;
+		var other = At(5, 2);
+		other.type = ItemType.Cabbage;
+		var field = PlayPieces(TaskType.CabbageButterfly, cabbage, other);
+		Assert.Equal(1, field.cabbageButterfliesCount);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.CabbageButterfly));
+		Assert.Empty(field.GetMainItems().OfType<Cabbage>());
+	}
+
+	[Fact]
+	public void ButterflyNotHitFliesOnAndWrapsTilesInCocoons()
+	{
+		var cabbage = At(1, 2);
+		cabbage.type = ItemType.Cabbage;
+		cabbage.level = 2;
+		var other = At(5, 2);
+		other.type = ItemType.Cabbage;
+		var field = PlayPieces(TaskType.CabbageButterfly, cabbage, other);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.True(TestSupport.RunUntil(() => Piece<Cabbage>(field, 5, 2).ContainsButterfly()));
+		Assert.False(Piece<Cabbage>(field, 1, 2).ContainsButterfly());
+		Assert.True(TestSupport.RunUntil(() => Piece<Tile>(field, 5, 3).IsOnCocoon()));
+	}
+
+	[Fact]
+	public void CropIsHarvestedFromAHitOnIt()
+	{
+		var crop = At(0, 6);
+		crop.back = ItemType.Crop;
+		crop.crop = CropType.Beet2x2;
+		var field = PlayPieces(TaskType.Crop, crop);
+		Assert.True(field.IsOnCrop(new ItemCoords(1, 7)));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Crop));
+		Assert.False(field.IsOnCrop(new ItemCoords(1, 7)));
+	}
+
+	[Fact]
+	public void BedsBreakLevelByLevelUnderTheirTiles()
+	{
+		var beds = At(1, 7);
+		beds.back = ItemType.Beds;
+		beds.backLevel = 2;
+		var field = PlayPieces(null, beds);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.True(field.IsOnBeds(new ItemCoords(1, 7)));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.False(field.IsOnBeds(new ItemCoords(1, 7)));
+	}
+
+	[Fact]
+	public void BackItemUnderATileIsCollected()
+	{
+		var back = At(1, 7);
+		back.back = ItemType.BackItem;
+		back.backLevel = 1;
+		var field = PlayPieces(TaskType.BackItem, back);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.BackItem));
+		Assert.Null(field.GetBackItem(new ItemCoords(1, 7)));
+	}
+
+	[Fact]
+	public void BushLosesALevelToTheLightning()
+	{
+		var bush = At(6, 7);
+		bush.type = ItemType.Bush;
+		bush.level = 1;
+		var field = PlayPieces(null, bush);
+		Move(field, 5, 6, 4, 6, 3, 6);
+		Assert.IsType<Bush>(Piece<BaseItem>(field, 6, 7));
+		LightningAlongBottomRow(field);
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 6, 7));
+	}
+
+	[Fact]
+	public void CannonLosesALifeToEachChainBeside()
+	{
+		var cannon = At(1, 6);
+		cannon.type = ItemType.Cannon;
+		cannon.level = 2;
+		var field = PlayPieces(null, cannon);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Cannon>(Piece<BaseItem>(field, 1, 6));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 6));
+	}
+
+	[Fact]
+	public void BrokenPieceCrumblesAfterTwoMoves()
+	{
+		var breaked = At(7, 0);
+		breaked.type = ItemType.Breaked;
+		var field = PlayPieces(null, breaked);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Breaked>(Piece<BaseItem>(field, 7, 0));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 7, 0));
+	}
+
+	[Fact]
+	public void LeafDriftsDownTheCreekAndThroughItsPortal()
+	{
+		var cells = new[] { At(0, 0), At(1, 0), At(5, 0) };
+		for (int k = 0; k < cells.Length; k++)
+		{
+			cells[k].back = ItemType.Creek;
+			cells[k].creek = new CreekValue { tile = CreekTile.Horizontal, direction = CreekDirection.Right, step = k };
+		}
+		cells[0].leaf = true;
+		cells[1].creek.portalType = CreekPortalType.In;
+		cells[2].creek.portalType = CreekPortalType.Out;
+		var field = PlayPieces(null, cells);
+		Assert.True(field.IsCreek(new ItemCoords(1, 0)));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(1, 0))).GetLeaf());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Null(((Creek)field.GetBackItem(new ItemCoords(1, 0))).GetLeaf());
+		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(5, 0))).GetLeaf());
+	}
+
+	[Fact]
+	public void SpiderWeavesANetBesideIt()
+	{
+		var spider = At(7, 0);
+		spider.type = ItemType.Spider;
+		var field = PlayPieces(null, spider);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		var netted = field.GetMainItems().OfType<Tile>().Where(t => t.IsOnNet()).ToList();
+		Assert.Single(netted);
+		Assert.Equal(1, System.Math.Abs(netted[0].Coords.I - 7) + netted[0].Coords.J);
+	}
+
+	[Fact]
+	public void RockFallsAndStopsTheLightning()
+	{
+		var rock = At(5, 5);
+		rock.type = ItemType.Rock;
+		var field = PlayPieces(null, rock);
+		Move(field, 4, 6, 5, 6, 6, 6);
+		Assert.IsType<Rock>(Piece<BaseItem>(field, 5, 6));
+		var counts = field.GetTilesToSidesWithUnbreakable(new ItemCoords(2, 6));
+		Assert.Equal(2, counts[2]);
+	}
+
+	[Fact]
+	public void HoleStaysAndTilesFallPastNothing()
+	{
+		var hole = At(1, 6);
+		hole.type = ItemType.Hole;
+		var field = PlayPieces(null, hole);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.IsType<Hole>(Piece<BaseItem>(field, 1, 6));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 7));
+		Assert.Equal(0, field.GetTilesToSidesWithUnbreakable(new ItemCoords(0, 6))[2]);
+	}
 }

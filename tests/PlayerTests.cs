@@ -53,6 +53,7 @@ public class PlayerTests
 		Assert.Equal("map", SceneManager.GetActiveScene().name);
 		Assert.Equal(3, UserDataHolder.GetStarsForLevel(0, 0));
 		Assert.Equal(1, app.currentLevel);
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -73,6 +74,7 @@ public class PlayerTests
 		ShiftSavedTime("live_time", -801);
 		TestSupport.Start(freshData: false);
 		Assert.Equal(5, UserDataHolder.GetLives());
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -89,6 +91,7 @@ public class PlayerTests
 		TestSupport.Start(freshData: false);
 		Assert.Equal(5, UserDataHolder.GetLives());
 		Assert.Equal(850, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -105,6 +108,7 @@ public class PlayerTests
 		Assert.False(UserDataHolder.GetLocalUnlimUnlimStatus());
 		UserDataHolder.StartBattle();
 		Assert.Equal(4, UserDataHolder.GetLives());
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -128,6 +132,7 @@ public class PlayerTests
 		TestSupport.Start(freshData: false);
 		Assert.Equal(1, UserDataHolder.GetBonus(BonusTypes.Mixer));
 		Assert.Equal(950, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -156,6 +161,7 @@ public class PlayerTests
 		ShiftSavedTime("visit_time", -3 * 24 * 3600);
 		TestSupport.Start(freshData: false);
 		Assert.Equal(0, UserDataHolder.GetEverdayGiftData());
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -188,6 +194,7 @@ public class PlayerTests
 		next = UserDataHolder.GetNextLevel(0, 19);
 		Assert.Equal(1, next.NextSeason);
 		Assert.Equal(0, next.NextLevel);
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -228,6 +235,7 @@ public class PlayerTests
 		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
 		Assert.Equal(LangType.RU, LangManager.CurrentLanguage);
 		Assert.Equal("Очки: {0}", LangManager.GetText(LangElement.ulw_score));
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -248,6 +256,7 @@ public class PlayerTests
 		Assert.False(UserDataHolder.Options.Music);
 		Assert.False(UserDataHolder.Options.Sound);
 		Assert.True(TestSupport.FindActive("AppController").GetComponent<AudioSource>().mute);
+		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
@@ -270,5 +279,6 @@ public class PlayerTests
 		TestSupport.Start(freshData: false);
 		Assert.False(ViralController.IsCanSendLiveRequest());
 		Assert.True(ViralController.CheckViralQuest().AlreadyCompleted);
+		Assert.Null(Engine.LastException);
 	}
 }

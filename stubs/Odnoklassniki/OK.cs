@@ -101,6 +101,9 @@ namespace Odnoklassniki
 		private const string DATA_FILE = "Odnoklassniki/ok_test_user.json";
 		private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
 
+		/// <summary>The expiry time given while there is no access token: long past.</summary>
+		private static readonly DateTime NoToken = new DateTime(1970, 1, 1);
+
 		private static Dictionary<string, object> _currentUser;
 		private static List<Dictionary<string, object>> _friends;
 		private static bool _refreshTokenValid;
@@ -117,7 +120,7 @@ namespace Odnoklassniki
 
 		private static bool _initialized;
 		private static bool _loggedIn;
-		private static DateTime _accessTokenExpiresAt = DateTime.MinValue;
+		private static DateTime _accessTokenExpiresAt = NoToken;
 
 		// Each state read first checks for an engine reset (StubTicker.EnsureRunning), so that a
 		// new game never sees the session of the one before.
@@ -287,7 +290,7 @@ namespace Odnoklassniki
 		{
 			_loggedIn = false;
 			_refreshTokenValid = false;
-			_accessTokenExpiresAt = DateTime.MinValue;
+			_accessTokenExpiresAt = NoToken;
 		}
 
 		private static void Answer(Action answer)

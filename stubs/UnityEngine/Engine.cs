@@ -341,7 +341,7 @@ namespace UnityEngine
 			if (!c.Awoken)
 			{
 				c.Awoken = true;
-				Placeholders.Fill(c);
+				Guard(() => Placeholders.Fill(c));
 				if (c is MonoBehaviour)
 				{
 					Call(c, "Awake");
@@ -644,8 +644,9 @@ namespace UnityEngine
 
 		private static void RunCoroutines(bool endOfFrame)
 		{
-			// Repeats while a step lets another coroutine go on (a parent whose child just ended).
-			var stepped = new HashSet<Coroutine>();
+			// Repeats while a step lets another coroutine go on (a parent whose child just ended);
+			// a coroutine steps once a phase, or a few times when it waits on ended children.
+			var steps = new Dictionary<Coroutine, int>();
 			bool progress = true;
 			while (progress)
 			{
@@ -661,12 +662,12 @@ namespace UnityEngine
 						Stop(co);
 						continue;
 					}
-					bool childWait = co.Child != null;
-					if ((stepped.Contains(co) && !childWait) || !Ready(co, endOfFrame))
+					steps.TryGetValue(co, out int count);
+					if (count >= (co.Child != null ? 100 : 1) || !Ready(co, endOfFrame))
 					{
 						continue;
 					}
-					stepped.Add(co);
+					steps[co] = count + 1;
 					Step(co);
 					progress = true;
 				}

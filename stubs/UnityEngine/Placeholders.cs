@@ -3,9 +3,12 @@
 //
 // THE RULE (one rule for every class). Right before a game component's Awake (which, as in Unity,
 // runs when the component is added to an active object, or else when its object is first
-// activated, so code that fills fields of an inactive object first keeps its values), every field that
-// Unity would serialize (public non-static non-readonly, or [SerializeField]; not [NonSerialized]),
-// declared in the component's class or its game base classes, that is still null gets:
+// activated, so code that fills fields of an inactive object first keeps its values), every field
+// that Unity would serialize (public non-static non-readonly, or [SerializeField]; not
+// [NonSerialized]), declared in the component's class or its game base classes, that is still
+// null gets:
+//   - a Component type that the component's [RequireComponent] brings onto its own object: that
+//     component of its own object (as a prefab wires it, e.g. TextMeshController.TextMesh);
 //   - GameObject: a new active child GameObject named like the field;
 //   - Transform: that child's Transform;
 //   - any other non-abstract Component type (engine, tk2d and other stand-ins, and the game's own
@@ -15,17 +18,18 @@
 //     Jar1[2], ...);
 //   - string: "", an array of any other element type: an empty array, List<T>: an empty list,
 //     AnimationCurve: an empty curve (as Unity deserializes them).
-// Not filled: fields whose type is one of the game's controllers that the program itself creates
-// and hands over (AppController and what it holds, the "game" scene's FieldController and the
-// level screen components that the scene gives it): the names in HandedOver below. They stay null
-// until the program sets them, as Unity's own scene objects would not carry them either.
+// Not filled with objects:
+//   - fields whose type is one of the game's controllers that the program itself creates and hands
+//     over (AppController and what it holds, the "game" scene's FieldController and the level
+//     screen components that the scene gives it): the type names in HandedOver. They stay null
+//     until the program sets them, as Unity's own scene objects would not carry them either;
+//   - arrays that the component builds itself from its own settings (MadeByItself, "Class.field"):
+//     they get an empty array, as a prefab saved before they were built has.
 // Only game components are filled (stand-in components need no prefab). Against recursion a type
-// is not filled inside a placeholder of the same type, and placeholders go at most
-// MAX_DEPTH levels deep.
+// is not filled inside a placeholder of the same type, and placeholders go at most MAX_DEPTH
+// levels deep.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -42,6 +46,12 @@ namespace UnityEngine
 			"FieldTutorialsContoller",
 		};
 
+		// TextMeshController.EffectsCopies: the shadow/outline copies that RefreshEffect clones.
+		private static readonly HashSet<string> MadeByItself = new HashSet<string>
+		{
+			"TextMeshController.EffectsCopies",
+		};
+
 		// Placeholder components and the types of the placeholders above them.
 		private static readonly Dictionary<Component, HashSet<Type>> _ancestry = new Dictionary<Component, HashSet<Type>>(ReferenceEqualityComparer.Instance);
 
@@ -55,13 +65,31 @@ namespace UnityEngine
 			_ancestry.TryGetValue(c, out HashSet<Type> above);
 			_ancestry.Remove(c);
 			above = above ?? new HashSet<Type>();
+			var required = new List<Type>();
+			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				required.Add(rc.m_Type0);
+				required.Add(rc.m_Type1);
+			}
 			foreach (FieldInfo f in Cloner.InstanceFields(type, typeof(MonoBehaviour)))
 			{
 				if (Cloner.IsStandIn(f.DeclaringType) || !Cloner.IsSerialized(f) || f.GetValue(c) != null)
 				{
 					continue;
 				}
-				object value = Blank(c, f.Name, f.FieldType, above);
+				object value;
+				if (required.Contains(f.FieldType) && c.gameObject.GetComponent(f.FieldType) != null)
+				{
+					value = c.gameObject.GetComponent(f.FieldType);
+				}
+				else if (f.FieldType.IsArray && MadeByItself.Contains(f.DeclaringType.Name + "." + f.Name))
+				{
+					value = Array.CreateInstance(f.FieldType.GetElementType(), 0);
+				}
+				else
+				{
+					value = Blank(c, f.Name, f.FieldType, above);
+				}
 				if (value != null)
 				{
 					f.SetValue(c, value);

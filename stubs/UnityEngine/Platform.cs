@@ -81,7 +81,9 @@ namespace UnityEngine
 
 		public static bool isEditor => false;
 		public static bool isMobilePlatform => false;
-		public static string version => "1.0";
+		/// <summary>The player's version: the newest that the files' own version marks name
+		/// (UserDataHolder's path notes of 1.13.0).</summary>
+		public static string version => "1.13.0";
 		public static string identifier => "com.example.farmgame";
 		public static string productName => "FarmGame";
 

@@ -16,7 +16,7 @@ public class WebViewObject : MonoBehaviour
 
 	private Action<string> _callback;
 
-	public bool Visible { get; private set; }
+	private bool _visible;
 
 	/// <summary>Forgets the web views' cookies; the stand-in's pages keep no sessions, so this only
 	/// logs.</summary>
@@ -32,7 +32,7 @@ public class WebViewObject : MonoBehaviour
 
 	public void SetVisibility(bool visibility)
 	{
-		Visible = visibility;
+		_visible = visibility;
 	}
 
 	public void LoadURL(string url)

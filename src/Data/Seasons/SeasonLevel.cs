@@ -81,6 +81,10 @@ namespace Data.Seasons
         public CropType crop;
         public LairValue lair;
         public CreekValue creek;
+        /// <summary>
+        /// A creek cell that starts with a leaf on its water.
+        /// </summary>
+        public bool leaf;
         public BeeHiveValue hive;
         public int[] sheepSteps;
         public bool[] sheepClockWise;
