@@ -11,7 +11,7 @@ public class BaseWindow : MonoBehaviour
 	/// <summary>
 	/// The type it was shown for; null for a window placed without WindowsController.ShowWindow.
 	/// </summary>
-	public WindowType? Type { get; set; }
+	public WindowType? ShownType { get; set; }
 
 	private void Awake()
 	{

@@ -640,14 +640,29 @@ public partial class FieldController
         }
     }
 
+    /// <summary>
+    /// The twister landed on the tile it chose: it throws that tile to the place of the other
+    /// one, which takes the first one's place.
+    /// </summary>
     public void OnTwisterMoveFinished(Twister twister)
     {
-        _twisterMoving = false;
+        var mover = new ItemsMoveController(() => _twisterMoving = false);
+        var a = _twisterPicked.Coords;
+        var b = _twisterOther.Coords;
+        _mainField[a.I, a.J] = _twisterOther;
+        _mainField[b.I, b.J] = _twisterPicked;
+        _twisterPicked.Coords = b;
+        _twisterOther.Coords = a;
+        mover.Move((MovingItem)_twisterPicked, b);
+        mover.Move((MovingItem)_twisterOther, a);
+        mover.Start();
     }
 
+    private BaseItem _twisterPicked;
+    private BaseItem _twisterOther;
+
     /// <summary>
-    /// The twister flies to a tile it may move (its rules weigh colours and super tiles) and
-    /// throws it to the place of another such tile, which takes the first one's place.
+    /// The twister flies to a tile it may move, its rules weighing colours and super tiles.
     /// </summary>
     private IEnumerator TwisterTurn()
     {
@@ -660,27 +675,22 @@ public partial class FieldController
         {
             yield break;
         }
-        var picked = _twister.GetRandomTile(candidates);
-        if (picked == null)
+        _twisterPicked = _twister.GetRandomTile(candidates);
+        if (_twisterPicked == null)
         {
             yield break;
         }
-        candidates.Remove(picked);
-        var other = candidates[UnityEngine.Random.Range(0, candidates.Count)];
-        _twister.SetTargetCoords(picked.Coords);
+        candidates.Remove(_twisterPicked);
+        _twisterOther = candidates[UnityEngine.Random.Range(0, candidates.Count)];
+        _twister.SetTargetCoords(_twisterPicked.Coords);
         _twisterMoving = true;
-        yield return WaitMoves(mover => mover.Move(_twister, picked.Coords));
-        yield return WaitMoves(mover =>
+        var flight = new ItemsMoveController(() => { });
+        flight.Move(_twister, _twisterPicked.Coords);
+        flight.Start();
+        while (_twisterMoving)
         {
-            var a = picked.Coords;
-            var b = other.Coords;
-            _mainField[a.I, a.J] = other;
-            _mainField[b.I, b.J] = picked;
-            picked.Coords = b;
-            other.Coords = a;
-            mover.Move((MovingItem)picked, b);
-            mover.Move((MovingItem)other, a);
-        });
+            yield return null;
+        }
     }
 
     private TilesDestroyer _currentDestroyer;
@@ -804,6 +814,7 @@ public partial class FieldController
             if (UserDataHolder.TryToConsumeBribeForExplosives())
             {
                 UserDataHolder.bribeExplosiveTimes++;
+                UserDataHolder.WriteUserData();
                 tile.IncreaseExplosive();
             }
             else

@@ -28,6 +28,11 @@ public partial class FieldController : MonoBehaviour
     /// </summary>
     public int TilesDestroyedInTurn;
 
+    /// <summary>
+    /// The board's sounds, one a SoundType; they play through the AudioSource beside.
+    /// </summary>
+    public SoundData[] Sounds;
+
     public ItemCoords wasTargetOfHoop;
     public ItemCoords wasTargerOfDolphin;
 
@@ -68,6 +73,12 @@ public partial class FieldController : MonoBehaviour
             MainFieldParent = new GameObject("MainField").transform;
             MainFieldParent.parent = transform;
         }
+        SoundManager.Init(GetComponent<AudioSource>());
+        foreach (var sound in Sounds)
+        {
+            SoundManager.LoadSound(sound);
+        }
+
         _poolParent = new GameObject("TilesPool").transform;
         _poolParent.parent = transform;
 
@@ -81,9 +92,9 @@ public partial class FieldController : MonoBehaviour
         }
     }
 
-    public SeasonLevel GetLevel()
+    private void OnDestroy()
     {
-        return _level;
+        SoundManager.Clear();
     }
 
     #region building
@@ -193,11 +204,6 @@ public partial class FieldController : MonoBehaviour
     public BaseItem GetBackItem(ItemCoords coords)
     {
         return coords.IsValid() ? _backField[coords.I, coords.J] : null;
-    }
-
-    public bool IsCell(ItemCoords coords)
-    {
-        return coords.IsValid() && _isCell[coords.I, coords.J];
     }
 
     /// <summary>
@@ -406,13 +412,7 @@ public partial class FieldController : MonoBehaviour
     {
         _chain.Add(tile);
         tile.EnableSelectionIndicator(true);
-        switch (Math.Min(_chain.Count, 4))
-        {
-            case 1: SoundManager.PlaySound(SoundType.Line1); break;
-            case 2: SoundManager.PlaySound(SoundType.Line2); break;
-            case 3: SoundManager.PlaySound(SoundType.Line3); break;
-            default: SoundManager.PlaySound(SoundType.Line4); break;
-        }
+        SoundManager.PlayComboSound();
     }
 
     private void ClearChain()
@@ -425,11 +425,6 @@ public partial class FieldController : MonoBehaviour
             }
         }
         _chain.Clear();
-    }
-
-    public List<Tile> GetChain()
-    {
-        return _chain;
     }
 
     private void Update()
@@ -905,11 +900,6 @@ public partial class FieldController : MonoBehaviour
         _selectionMode = true;
         _selectedBonus = type;
         return true;
-    }
-
-    public void CancelBonusSelection()
-    {
-        _selectionMode = false;
     }
 
     private bool UseSelectedBonus(BaseItem target)

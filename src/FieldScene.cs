@@ -23,12 +23,21 @@ public static class FieldScene
         gui.windowTexts = new GameObject[0];
         var stepsText = NewChild(screen, "Moves").AddComponent<TextMesh>();
         SetSerialized(gui, "_stepsTM", stepsText);
+        SetSerialized(gui, "_whiteColor", Color.white);
+        SetSerialized(gui, "_redColor", new Color(1f, 0f, 0f, 1f));
 
         // The board.
         var fieldGo = NewInactive("Field", null);
         var field = fieldGo.AddComponent<FieldController>();
         var tasks = fieldGo.AddComponent<TaskController>();
         var particles = fieldGo.AddComponent<FieldParticlesController>();
+        fieldGo.AddComponent<AudioSource>();
+        var sounds = new List<SoundData>();
+        foreach (SoundType type in Enum.GetValues(typeof(SoundType)))
+        {
+            sounds.Add(new SoundData { Type = type, Clip = Resources.Load<AudioClip>("Sounds/" + type) });
+        }
+        field.Sounds = sounds.ToArray();
         field.MainFieldParent = NewChild(fieldGo, "MainField").transform;
         particles.MainFieldParent = field.MainFieldParent;
         // The particle systems the effects index: four for the sand and the aquarium, six shells.
@@ -183,7 +192,11 @@ public static class FieldScene
     {
         var go = NewChild(parent, name);
         var text = go.AddComponent<TextMeshController>();
-        text.TextMesh = go.AddComponent<TextMesh>();
+        text.TextMesh = go.GetComponent<TextMesh>();
+        if (text.TextMesh == null)
+        {
+            text.TextMesh = go.AddComponent<TextMesh>();
+        }
         return text;
     }
 

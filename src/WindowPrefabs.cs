@@ -9,6 +9,8 @@ using UnityEngine;
 /// </summary>
 public static class WindowPrefabs
 {
+	private const int LANGUAGE_BUTTON_SIZE = 80;
+
 	public static void Complete(BaseWindow window)
 	{
 		AddTextsToTextLists(window);
@@ -35,6 +37,34 @@ public static class WindowPrefabs
 			// window.
 			tk2dUIItem closeButton = Require<tk2dUIItem>(Child(window.gameObject, "CloseButton"));
 			closeButton.OnClick += () => AppController.GetInstance().WindowsController.CloseWindow(window);
+		}
+
+		LanguageSelectWindow languageSelect = window as LanguageSelectWindow;
+		if (languageSelect != null)
+		{
+			languageSelect.buttons = LanguageButtons(languageSelect.buttons, languageSelect.transform);
+		}
+
+		MultiLanguageSelectWindow multiLanguageSelect = window as MultiLanguageSelectWindow;
+		if (multiLanguageSelect != null)
+		{
+			multiLanguageSelect.buttonSize = LANGUAGE_BUTTON_SIZE;
+			multiLanguageSelect.buttons = LanguageButtons(multiLanguageSelect.buttons, multiLanguageSelect.containerToScroll.transform);
+			// The list shows four buttons at a time and scrolls through the rest.
+			multiLanguageSelect.scrolableArea.ContentLength = LANGUAGE_BUTTON_SIZE * multiLanguageSelect.buttons.Length;
+			multiLanguageSelect.scrolableArea.VisibleAreaLength = LANGUAGE_BUTTON_SIZE * 4;
+		}
+
+		LanguageSelectionWindow languageSelection = window as LanguageSelectionWindow;
+		if (languageSelection != null)
+		{
+			// Its RU and EN buttons carry their own labels; the prefab lists no other text.
+			GUILocalizedText[] labels = (GUILocalizedText[])GetField(languageSelection, "_localizedTexts");
+			foreach (GUILocalizedText label in labels)
+			{
+				Object.DestroyImmediate(label.gameObject);
+			}
+			SetField(languageSelection, "_localizedTexts", new GUILocalizedText[0]);
 		}
 
 		AdWindowController adWindow = window as AdWindowController;
@@ -68,6 +98,29 @@ public static class WindowPrefabs
 			// The take button shows once the chest has given out the rewards.
 			flowerRewardWindow.getRewardButton.gameObject.SetActive(false);
 		}
+	}
+
+	/// <summary>
+	/// The language list: a button for each language, in the order of the list in
+	/// MultiLanguageSelectWindow, each named after its language and carrying it.
+	/// </summary>
+	private static tk2dUIItem[] LanguageButtons(tk2dUIItem[] placeholders, Transform parent)
+	{
+		foreach (tk2dUIItem placeholder in placeholders)
+		{
+			Object.DestroyImmediate(placeholder.gameObject);
+		}
+		LangType[] languages = { LangType.RU, LangType.EN, LangType.ES, LangType.AR, LangType.JA, LangType.KR, LangType.DE, LangType.FR, LangType.IT, LangType.PT, LangType.TR };
+		tk2dUIItem[] buttons = new tk2dUIItem[languages.Length];
+		for (int i = 0; i < languages.Length; i++)
+		{
+			GameObject button = new GameObject(languages[i].ToString());
+			button.transform.parent = parent;
+			button.transform.localPosition = new Vector3(0f, -LANGUAGE_BUTTON_SIZE * i, 0f);
+			button.AddComponent<LanguageButton>().language = languages[i];
+			buttons[i] = button.AddComponent<tk2dUIItem>();
+		}
+		return buttons;
 	}
 
 	/// <summary>
@@ -132,6 +185,11 @@ public static class WindowPrefabs
 		go.transform.parent = parent.transform;
 		go.transform.localPosition = Vector3.zero;
 		return go;
+	}
+
+	private static object GetField(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
 	private static void SetField(object target, string name, object value)

@@ -79,7 +79,7 @@ public class WindowsController : MonoBehaviour
 	/// </summary>
 	public bool IsWindowTypeActive(WindowType type)
 	{
-		return _openedWindows.Exists(w => w != null && w.Type == type && w.gameObject.activeInHierarchy);
+		return _openedWindows.Exists(w => w != null && w.ShownType == type && w.gameObject.activeInHierarchy);
 	}
 
 	/// <summary>
@@ -95,7 +95,7 @@ public class WindowsController : MonoBehaviour
 	/// </summary>
 	public void OnWindowCreated(BaseWindow window)
 	{
-		window.Type = _showingType;
+		window.ShownType = _showingType;
 		Vector3 point = _windowPoint ?? Vector3.zero;
 		// Each new window sits a little nearer the camera than the ones already open.
 		window.transform.position = new Vector3(point.x, point.y, point.z - 10f * (_openedWindows.Count + 1));

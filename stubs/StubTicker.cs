@@ -1,7 +1,9 @@
 // Helper of the third-party stand-ins (not a vendor library): runs their timed work (DOTween
 // tweens, SDK answers that arrive later, the ad video) in the engine's frame loop, from the
 // Engine.AfterInvokes event, in game time. A hidden, inactive sentinel object marks one engine
-// session: Engine.Reset destroys it, and then all pending work of the old session is dropped.
+// session: when Engine.Reset has destroyed it (or the frame count went back to 0 since the last
+// look, for a sentinel made while the reset was destroying objects), all pending work of the
+// old session is dropped and Cleared tells the stand-ins to forget their session state.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,6 +11,7 @@ using UnityEngine;
 internal static class StubTicker
 {
 	private static GameObject _sentinel;
+	private static int _lastFrame;
 	private static readonly List<KeyValuePair<float, Action>> _timers = new List<KeyValuePair<float, Action>>();
 
 	/// <summary>Raised once a frame, after Invoke (tweens step here).</summary>
@@ -27,7 +30,9 @@ internal static class StubTicker
 
 	internal static void EnsureRunning()
 	{
-		if (_sentinel != null)
+		bool reset = _sentinel == null || Time.frameCount < _lastFrame;
+		_lastFrame = Time.frameCount;
+		if (!reset)
 			return;
 		if (!ReferenceEquals(_sentinel, null))
 			Clear();
@@ -47,11 +52,7 @@ internal static class StubTicker
 
 	private static void Step(float deltaTime)
 	{
-		if (_sentinel == null)
-		{
-			Clear();
-			return;
-		}
+		EnsureRunning();
 		if (Frame != null)
 			Frame();
 		if (_timers.Count == 0)

@@ -28,9 +28,10 @@ public class FieldTests
 
 	/// <summary>
 	/// Starts the game, leaves the map and builds the game scene for the level as
-	/// AppController.CreateGameScene does.
+	/// AppController.CreateGameScene does (by default as the season's last level, which has no
+	/// tutorial).
 	/// </summary>
-	private static FieldController Play(SeasonLevel level, int season = 0, int levelNumber = 0)
+	private static FieldController Play(SeasonLevel level, int season = 0, int levelNumber = 19)
 	{
 		var app = TestSupport.Start();
 		app.currentSeason = season;
@@ -68,10 +69,11 @@ public class FieldTests
 	}
 
 	[Fact]
-	public void WonLevelShowsWinWindowAndSavesStars()
+	public void WonLevelShowsWinWindowThenTheNextLevel()
 	{
-		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 6 } }, 5, ColorType.Red));
-		Chain(field, 0, 7, 1, 7, 2, 7);
+		// The first level: its tutorial asks for the chain at (2..4, 4) first.
+		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 6 } }, 5, ColorType.Red), 0, 0);
+		Chain(field, 2, 4, 3, 4, 4, 4);
 		Assert.True(Settle(field));
 		Assert.Equal(3, field.TaskController.GetTaskCount(TaskType.TileRed));
 		Chain(field, 0, 7, 1, 7, 2, 7);
@@ -80,19 +82,63 @@ public class FieldTests
 		Assert.True(field.GetInputLockedState());
 		Assert.True(UserDataHolder.GetStarsForLevel(0, 0) >= 1);
 		Assert.Equal(field.TaskController.GetPoints(), UserDataHolder.GetScoreForLevel(0, 0));
+
+		TestSupport.Click("ContinueButton");
+		Assert.True(TestSupport.RunUntil(() => Find<LevelStartWindow>() != null && Find<FieldController>() == null, 20f), "no map");
+		Assert.Equal(1, AppController.GetInstance().currentLevel);
 		Assert.Null(Engine.LastException);
 	}
 
 	[Fact]
-	public void LostLevelShowsEndMovesWindow()
+	public void LostLevelOffersMovesThenTheLoseWindow()
 	{
-		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 20 } }, 1, ColorType.Red));
+		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 99 } }, 1, ColorType.Red));
 		Chain(field, 0, 0, 0, 1, 0, 2);
 		Assert.True(TestSupport.RunUntil(() => Find<EndMovesWindow>() != null, 20f), "no end-moves window");
 		Assert.Equal(0, field.TaskController.GetCurrentMoves());
-		Assert.False(field.TaskController.IsWon());
 		Assert.True(field.GetInputLockedState());
-		Assert.Equal(0, UserDataHolder.GetStarsForLevel(0, 0));
+
+		// Moves bought for coins: the level goes on.
+		UserDataHolder.CoinsCheat();
+		TestSupport.Click("BuyButton");
+		Assert.True(TestSupport.RunUntil(() => !field.GetInputLockedState()));
+		Assert.Equal(TaskController.BOUGHT_MOVES, field.TaskController.GetCurrentMoves());
+		for (int k = 0; k < TaskController.BOUGHT_MOVES; k++)
+		{
+			Chain(field, 0, 0, 0, 1, 0, 2);
+			Settle(field);
+		}
+
+		// Out of moves again: giving up shows the lose window, whose replay starts the level anew.
+		Assert.True(TestSupport.RunUntil(() => Find<EndMovesWindow>() != null, 20f), "no second end-moves window");
+		TestSupport.Click("CloseButton");
+		Assert.True(TestSupport.RunUntil(() => Find<LooseWindow>() != null), "no lose window");
+		Assert.False(field.TaskController.IsWon());
+		Assert.Equal(0, UserDataHolder.GetStarsForLevel(0, 19));
+		TestSupport.Click("ReplayButton");
+		Assert.True(TestSupport.RunUntil(() => Find<FieldController>() != null && Find<FieldController>() != field, 20f), "no replay");
+	}
+
+	[Fact]
+	public void ExitButtonAsksThenLeavesToTheMap()
+	{
+		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 20 } }, 10, ColorType.Red));
+		TestSupport.Click("ExitButton");
+		Assert.NotNull(Find<ExitWindow>());
+		TestSupport.Click("YesButton");
+		Assert.True(TestSupport.RunUntil(() => Find<LooseWindow>() != null), "no lose window");
+		TestSupport.Click("BackButton");
+		Assert.True(TestSupport.RunUntil(() => Find<LevelStartWindow>() != null && Find<FieldController>() == null, 20f), "no map");
+	}
+
+	[Fact]
+	public void FiveMovesLeftWarns()
+	{
+		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 90 } }, 6, ColorType.Red));
+		var steps = field.TaskController.StepsText;
+		Chain(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal("5", steps.text);
+		Assert.Equal(0f, steps.color.g);
 	}
 
 	[Fact]
@@ -163,6 +209,60 @@ public class FieldTests
 		Assert.Contains(Engine.Objects, go => go != null && go.activeInHierarchy && go.GetComponent<TextMesh>() != null
 			&& go.GetComponent<TextMesh>().text == "2" && go.transform.parent != null && go.transform.parent.GetComponent<TaskPanelNode>() != null);
 		Assert.Equal(3 * TaskController.POINTS_PER_TILE, field.TaskController.GetPoints());
+	}
+
+	[Fact]
+	public void FirstLevelTutorialAsksForItsChain()
+	{
+		var app = TestSupport.Start();
+		app.StartBattle();
+		Assert.True(TestSupport.RunUntil(() => Find<FieldController>() != null));
+		TestSupport.Run(0.5f);
+		var field = Find<FieldController>();
+		var tip = LangManager.GetText(LangElement.tutorial_three_in_line);
+		Assert.Contains(Engine.Objects, go => go != null && go.activeInHierarchy && go.GetComponent<TextMesh>() != null && go.GetComponent<TextMesh>().text == tip);
+
+		// Only the hinted tiles make the move.
+		Assert.True(field.GetBaseItem(new ItemCoords(2, 4)).GetComponent<Tile>().IsJumpAnimPlaying());
+		Chain(field, 2, 4, 3, 4);
+		Assert.Equal(15, field.TaskController.GetCurrentMoves());
+		Chain(field, 2, 4, 3, 4, 4, 4);
+		Assert.True(Settle(field));
+		Assert.Equal(14, field.TaskController.GetCurrentMoves());
+		Assert.Equal(7, field.TaskController.GetTaskCount(TaskType.TileRed));
+		var end = LangManager.GetText(LangElement.tutorial_end);
+		Assert.Contains(Engine.Objects, go => go != null && go.activeInHierarchy && go.GetComponent<TextMesh>() != null && go.GetComponent<TextMesh>().text == end);
+	}
+
+	[Fact]
+	public void BoostersStrikeWithoutSpendingAMove()
+	{
+		// Season 2, level 6: after the pitchfork's and the plow's tutorials.
+		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 99 } }, 10, ColorType.Red), 1, 5);
+		UserDataHolder.AddBonus(BonusTypes.SingleTile, 1);
+		UserDataHolder.AddBonus(BonusTypes.LineVertical, 1);
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		int plows = UserDataHolder.GetBonus(BonusTypes.LineVertical);
+
+		// The pitchfork takes the one tile pressed.
+		TestSupport.Click("PitchforkButton");
+		Assert.True(field.GetSelectionModeState());
+		Input.SetMouseButton(0, true);
+		Engine.SendMouse(field.GetBaseItem(new ItemCoords(4, 4)).gameObject, "OnMouseDown");
+		Input.SetMouseButton(0, false);
+		Assert.True(Settle(field));
+		Assert.Equal(98, field.TaskController.GetTaskCount(TaskType.TileRed));
+		Assert.Equal(pitchforks - 1, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+
+		// The plow takes the whole column.
+		TestSupport.Click("PlowButton");
+		Input.SetMouseButton(0, true);
+		Engine.SendMouse(field.GetBaseItem(new ItemCoords(2, 3)).gameObject, "OnMouseDown");
+		Input.SetMouseButton(0, false);
+		Assert.True(Settle(field));
+		Assert.Equal(90, field.TaskController.GetTaskCount(TaskType.TileRed));
+		Assert.Equal(plows - 1, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+		Assert.Equal(10, field.TaskController.GetCurrentMoves());
 	}
 
 	// ---- the board pieces (issue 7): small levels of red tiles, where any chain will do ----

@@ -211,21 +211,20 @@ public class PlayerTests
 		LangManager.ChangeLanguage(LangType.EN);
 		Assert.Equal("Level {0}", label.GetComponent<TextMesh>().text);
 
-		var select = new GameObject("LanguageSelectWindow").AddComponent<LanguageSelectWindow>();
-		select.buttons[0].gameObject.AddComponent<LanguageButton>().language = LangType.RU;
+		// The language buttons are named after their language.
+		new GameObject("LanguageSelectWindow").AddComponent<LanguageSelectWindow>();
 		TestSupport.Run(TestSupport.Step);
-		TestSupport.Click("buttons[0]");
+		TestSupport.Click("RU");
 		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
 		Assert.Equal("Уровень {0}", label.GetComponent<TextMesh>().text);
 
-		var multi = new GameObject("MultiLanguageSelectWindow").AddComponent<MultiLanguageSelectWindow>();
-		multi.buttons[1].gameObject.AddComponent<LanguageButton>().language = LangType.DE;
+		new GameObject("MultiLanguageSelectWindow").AddComponent<MultiLanguageSelectWindow>();
 		TestSupport.Run(TestSupport.Step);
-		TestSupport.Click("buttons[1]");
+		TestSupport.Click("DE");
 		Assert.Equal(LangType.DE, LangManager.CurrentLanguage);
 		Assert.Equal(LangType.DE, UserDataHolder.Options.Language);
 
-		var selection = new GameObject("LanguageSelectionWindow").AddComponent<LanguageSelectionWindow>();
+		new GameObject("LanguageSelectionWindow").AddComponent<LanguageSelectionWindow>();
 		TestSupport.Run(TestSupport.Step);
 		TestSupport.Click("_buttonRu");
 		Assert.Equal(LangType.RU, LangManager.CurrentLanguage);
@@ -272,13 +271,23 @@ public class PlayerTests
 		Assert.False(quest.Levels);
 		Assert.False(quest.AlreadyCompleted);
 
+		ViralController.ReportCountFriendsInGame(3);
+		ViralController.Report3FriendsInGame();
+		Assert.True(ViralController.CheckViralQuest().Friends);
+		ViralController.SelectHelperFriends(new List<SocialProfile> { new SocialProfile { Uid = "friend1" } });
+		Assert.Equal(ViralController.MERMAID_HELPER, ViralController.GetFirendHelper(0));
+
 		Assert.True(ViralController.IsCanSendLiveRequest());
 		ViralController.ReportLiveRequestSended();
+		Assert.True(ViralController.IsCanSendStepsRequest());
+		ViralController.ReportStepsRequestSended();
+		Assert.False(ViralController.IsCanSendStepsRequest());
 		ViralController.ReportQuestRewardToken();
 
 		TestSupport.Start(freshData: false);
 		Assert.False(ViralController.IsCanSendLiveRequest());
 		Assert.True(ViralController.CheckViralQuest().AlreadyCompleted);
+		Assert.Equal("friend1", ViralController.GetFirendHelper(1));
 		Assert.Null(Engine.LastException);
 	}
 }

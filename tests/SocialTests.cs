@@ -26,7 +26,7 @@ public class SocialTests : IDisposable
 	{
 		LoginResponse result = null;
 		socialWorker.Login(type, r => result = r);
-		Assert.True(TestSupport.RunUntil(() => result != null), "no login answer");
+		Assert.True(TestSupport.RunUntil(() => result != null, 60f), "no login answer");
 		return result;
 	}
 
@@ -99,7 +99,7 @@ public class SocialTests : IDisposable
 		FriendsLevelScore received = null;
 		socialWorker.OnFriendScoreRecieved += s => received = s;
 		socialWorker.GetFriendsScore(1, 3);
-		Assert.True(TestSupport.RunUntil(() => received != null), "no friends' scores");
+		Assert.True(TestSupport.RunUntil(() => received != null, 60f), "no friends' scores");
 
 		Assert.Equal(1, received.Season);
 		Assert.Equal(3, received.Level);

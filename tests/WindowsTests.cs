@@ -126,6 +126,25 @@ public class WindowsTests
 	}
 
 	[Fact]
+	public void AfterAWinTheMapShowsTheNextLevel()
+	{
+		var app = TestSupport.Start();
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "game"));
+		TestSupport.Run(0.5f);
+		var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = 0, Stars = 3, Points = 3000 });
+		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<WinLevelWindow>() != null));
+
+		TestSupport.Click("ContinueButton");
+		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "map" && UnityEngine.Object.FindObjectOfType<LevelStartWindow>() != null));
+		TestSupport.Run(TestSupport.Step);
+		Assert.Equal(1, app.currentLevel);
+		Assert.Contains(string.Format(LangManager.GetText(LangElement.victoryDialogTitleStart), 2), Texts(UnityEngine.Object.FindObjectOfType<LevelStartWindow>()));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void LoseWindowReplayWithoutLivesOpensBuyLives()
 	{
 		var app = TestSupport.Start();
@@ -201,6 +220,20 @@ public class WindowsTests
 		TestSupport.Click("ContinueButton");
 		Assert.True(next);
 		Assert.False(IsOpen(window));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LanguageWindowChangesTheLanguageAndReturnsToSettings()
+	{
+		var app = TestSupport.Start();
+		var window = Place<MultiLanguageSelectWindow>();
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("RU");
+		Assert.False(IsOpen(window));
+		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
+		Assert.True(app.WindowsController.IsWindowTypeActive(WindowType.Settings));
+		Assert.Contains(LangManager.GetText(LangElement.SettingsHeader), Texts(UnityEngine.Object.FindObjectOfType<SettingsWindow>()));
 		Assert.Null(Engine.LastException);
 	}
 

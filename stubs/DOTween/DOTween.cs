@@ -1,7 +1,8 @@
 // Stand-in for DOTween (DG.Tweening): DOTween.To, DOTween.Sequence (Append, PrependInterval,
 // AppendCallback), the Transform shortcuts the files call (DOScale, DOLocalMoveX, DOLocalMoveY),
 // SetEase, SetDelay, OnComplete and OnUpdate. Tweens really interpolate over game time: they
-// start playing when made and are stepped once a frame from Engine.AfterInvokes (StubTicker).
+// start playing when made and are stepped once a frame from Engine.AfterInvokes (StubTicker),
+// from the frame after the one that made them.
 // A tween whose target object is destroyed is killed without callbacks, as DOTween's safe mode
 // does. An exception in a callback is logged and kills that tween only.
 using System;
@@ -32,6 +33,7 @@ namespace DG.Tweening
 		internal TweenCallback onUpdate;
 		internal UnityEngine.Object target;
 		internal float elapsed;
+		internal int createdFrame;
 		internal bool started;
 		internal bool completed;
 
@@ -201,6 +203,7 @@ namespace DG.Tweening
 		internal static T Play<T>(T tween) where T : Tween
 		{
 			StubTicker.EnsureRunning();
+			tween.createdFrame = Time.frameCount;
 			_playing.Add(tween);
 			return tween;
 		}
@@ -215,7 +218,8 @@ namespace DG.Tweening
 		{
 			foreach (var tween in _playing.ToArray())
 			{
-				if (!_playing.Contains(tween))
+				// A tween gets its first update in the frame after the one that made it.
+				if (!_playing.Contains(tween) || tween.createdFrame == Time.frameCount)
 					continue;
 				try
 				{

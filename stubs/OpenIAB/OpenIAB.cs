@@ -144,22 +144,38 @@ namespace OnePF
 		private static int _paidPurchasesAllowed;
 		private static int _orderNumber;
 
+		static OpenIAB()
+		{
+			// An engine reset starts a new device: nothing bound, mapped, owned or paid for.
+			StubTicker.Cleared += () =>
+			{
+				_mappedSkus.Clear();
+				_owned.Clear();
+				_bound = false;
+				_paidPurchasesAllowed = 0;
+			};
+		}
+
 		/// <summary>
 		/// For tests only: the next purchase is paid and succeeds (purchaseSucceededEvent, and the
-		/// product stays owned until consumed). Nothing in the game or the host calls this.
+		/// product stays owned until consumed). Nothing in the game or the host calls this. Call it
+		/// after the engine reset of the test (an engine reset forgets it).
 		/// </summary>
 		public static void PayNextPurchaseForTest()
 		{
+			StubTicker.EnsureRunning();
 			_paidPurchasesAllowed++;
 		}
 
 		public static void mapSku(string sku, string storeName, string storeSku)
 		{
+			StubTicker.EnsureRunning();
 			_mappedSkus.Add(sku);
 		}
 
 		public static void init(Options options)
 		{
+			StubTicker.EnsureRunning();
 			_bound = true;
 			StubTicker.After(0f, OpenIABEventManager.BillingSupported);
 		}
@@ -171,6 +187,7 @@ namespace OnePF
 
 		public static void queryInventory(string[] skus)
 		{
+			StubTicker.EnsureRunning();
 			if (!_bound)
 			{
 				StubTicker.After(0f, () => OpenIABEventManager.BillingNotSupported("Billing service is not bound"));
@@ -188,6 +205,7 @@ namespace OnePF
 
 		public static void purchaseProduct(string sku, string developerPayload = "")
 		{
+			StubTicker.EnsureRunning();
 			if (_paidPurchasesAllowed > 0 && _bound && _mappedSkus.Contains(sku))
 			{
 				_paidPurchasesAllowed--;
@@ -202,6 +220,7 @@ namespace OnePF
 
 		public static void consumeProduct(Purchase purchase)
 		{
+			StubTicker.EnsureRunning();
 			if (purchase != null && _owned.Remove(purchase.Sku))
 				StubTicker.After(0f, () => OpenIABEventManager.ConsumePurchaseSucceeded(purchase));
 			else

@@ -53,9 +53,9 @@ namespace Servers
 				{
 					return ((IPEndPoint)_listener.LocalEndpoint).Port;
 				}
-				_listener = new TcpListener(IPAddress.Loopback, port);
-				_listener.Start();
-				TcpListener listener = _listener;
+				var listener = new TcpListener(IPAddress.Loopback, port);
+				listener.Start();
+				_listener = listener;
 				new Thread(() => AcceptLoop(listener)) { IsBackground = true, Name = "GameServer" }.Start();
 				return ((IPEndPoint)_listener.LocalEndpoint).Port;
 			}

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's Object.Instantiate: a deep copy of a GameObject hierarchy and
 // its components. As Unity copies what it serializes, a game component's copy gets the values of
 // its serialized fields (public non-static non-readonly or [SerializeField], not [NonSerialized]);
-// an engine or other stand-in component's copy gets all its fields but events/delegates.
+// an engine or other stand-in component's copy gets all its fields but readonly ones and
+// events/delegates (the engine's own lifecycle state is never copied).
 // References to objects inside the copied hierarchy point to their copies; arrays, lists and
 // [Serializable] classes are copied, other references are shared.
 using System;
@@ -14,20 +15,12 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+		internal static Object Instantiate(Object original, Vector3? position, Quaternion? rotation)
 		{
-			if (original is null || original.IsDestroyed)
+			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+			if (source == null || source.IsDestroyed)
 			{
 				throw new ArgumentException("The Object you want to instantiate is null.");
-			}
-			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				// An asset (texture, font, text): a shallow copy with the same field values.
-				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-				CopyFields(original, copy, new Dictionary<object, object>(), true);
-				copy.name = original.name + "(Clone)";
-				return copy;
 			}
 
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -37,40 +30,13 @@ namespace UnityEngine
 			{
 				if (pair.Key is Component from && !(from is Transform))
 				{
-					CopyFields(from, pair.Value, map, IsStandIn(from.GetType()));
+					CopyFields(from, pair.Value, map);
 				}
 			}
 
-			Transform t = root.transform;
-			if (parent != null)
-			{
-				if (position.HasValue)
-				{
-					t.SetParentSilently(parent);
-					t.position = position.Value;
-					t.rotation = rotation.Value;
-				}
-				else
-				{
-					t.SetParentSilently(parent);
-					if (worldSpace)
-					{
-						t.position = source.transform.position;
-						t.rotation = source.transform.rotation;
-					}
-				}
-			}
-			else if (position.HasValue)
-			{
-				t.localPosition = position.Value;
-				t.localRotation = rotation.Value;
-			}
-			else
-			{
-				t.localPosition = source.transform.position;
-				t.localRotation = source.transform.rotation;
-			}
-
+			// A new root, where the original is in the world unless a place is given.
+			root.transform.localPosition = position ?? source.transform.position;
+			root.transform.localRotation = rotation ?? source.transform.rotation;
 			if (root.activeInHierarchy)
 			{
 				Engine.ActivateHierarchy(root);
@@ -84,7 +50,6 @@ namespace UnityEngine
 			var go = new GameObject(source.name);
 			go.SetActiveSilently(source.activeSelf);
 			go.tag = source.tag;
-			go.layer = source.layer;
 			map[source] = go;
 			Transform st = source.transform;
 			Transform t = go.transform;
@@ -132,9 +97,11 @@ namespace UnityEngine
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
 
-		internal static IEnumerable<FieldInfo> InstanceFields(Type type, Type stopAt)
+		// The instance fields of the type and its bases, down to (not into) the engine's own bases
+		// (Object, Component, Behaviour, MonoBehaviour), whose state is the engine's.
+		internal static IEnumerable<FieldInfo> InstanceFields(Type type)
 		{
-			for (Type t = type; t != null && t != stopAt && t != typeof(object); t = t.BaseType)
+			for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
@@ -143,12 +110,12 @@ namespace UnityEngine
 			}
 		}
 
-		private static void CopyFields(object from, object to, Dictionary<object, object> map, bool allFields)
+		private static void CopyFields(object from, object to, Dictionary<object, object> map)
 		{
-			Type stopAt = from is Component ? (IsStandIn(from.GetType()) ? typeof(Behaviour) : typeof(MonoBehaviour)) : typeof(Object);
-			foreach (FieldInfo f in InstanceFields(from.GetType(), stopAt))
+			bool allFields = IsStandIn(from.GetType());
+			foreach (FieldInfo f in InstanceFields(from.GetType()))
 			{
-				if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsInitOnly && !allFields)
+				if (f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType))
 				{
 					continue;
 				}
@@ -199,9 +166,9 @@ namespace UnityEngine
 			if (type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				object copy = Activator.CreateInstance(type, true);
-				foreach (FieldInfo f in InstanceFields(type, null))
+				foreach (FieldInfo f in InstanceFields(type))
 				{
-					if (!f.IsStatic && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+					if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
 					{
 						f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
 					}

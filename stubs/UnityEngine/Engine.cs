@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: the frame (Engine.Tick), the lifecycle messages
-// found by reflection in Unity's order, coroutines and their yield instructions, Invoke, Destroy
-// at the end of the frame, SendMessage. Exceptions thrown by the game's callbacks are logged and
+// found by reflection in Unity's order, coroutines and their yield instructions, Destroy at the
+// end of the frame, SendMessageUpwards. Exceptions thrown by the game's callbacks are logged and
 // the frame goes on, as in Unity; Engine.LastException keeps the last one.
 using System;
 using System.Collections;
@@ -32,26 +32,14 @@ namespace UnityEngine
 	{
 	}
 
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
-	}
-
 	/// <summary>Waits until an engine operation (scene load, asset unload) is done.</summary>
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone { get; internal set; }
-		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed;
+		public bool isDone { get; private set; }
 
 		internal void Finish()
 		{
 			isDone = true;
-			completed?.Invoke(this);
 		}
 	}
 
@@ -60,7 +48,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour Owner;
 		internal IEnumerator Routine;
-		internal string MethodName;
 		internal bool Done;
 		// What the routine last yielded, and when it may go on.
 		internal object Waiting;
@@ -71,32 +58,23 @@ namespace UnityEngine
 
 	public static class Engine
 	{
-		private sealed class Invocation
-		{
-			public MonoBehaviour Target;
-			public string Method;
-			public float Time;
-			public float Repeat;
-			public bool Cancelled;
-		}
-
 		private static readonly List<GameObject> _objects = new List<GameObject>();
 		private static readonly List<Component> _components = new List<Component>();
 		private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-		private static readonly List<Invocation> _invocations = new List<Invocation>();
-		private static readonly List<(Object obj, float time)> _toDestroy = new List<(Object, float)>();
+		private static readonly List<Object> _toDestroy = new List<Object>();
 		private static readonly List<Action> _nextFrame = new List<Action>();
 		private static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 		private static bool _inEndOfFrame;
 
-		/// <summary>Runs after the Invoke step of each frame (the DOTween stand-in steps its tweens here).</summary>
+		/// <summary>Runs each frame after the coroutines, where Unity runs its Invoke step (the
+		/// DOTween and other third-party stand-ins step there), with the frame's deltaTime.</summary>
 		public static event Action<float> AfterInvokes;
 
 		/// <summary>The last exception that a game callback threw (logged, the frame went on).</summary>
 		public static Exception LastException { get; set; }
 
 		/// <summary>Live GameObjects in creation order.</summary>
-		public static IEnumerable<GameObject> Objects => _objects.Where(g => !g.IsDestroyed).ToList();
+		public static IEnumerable<GameObject> Objects => LiveObjects;
 
 		// As in Unity, an object that Destroy marked is still found until the end of the frame.
 		internal static IEnumerable<GameObject> LiveObjects => _objects.Where(g => !g.IsDestroyed).ToList();
@@ -109,8 +87,8 @@ namespace UnityEngine
 		internal static void NextFrame(Action action) => _nextFrame.Add(action);
 
 		/// <summary>
-		/// One frame: time advances by deltaTime, pending Start, Update, coroutines, Invoke,
-		/// AfterInvokes, LateUpdate, WaitForEndOfFrame coroutines, then what Destroy marked goes.
+		/// One frame: time advances by deltaTime, pending Start, Update, coroutines, AfterInvokes,
+		/// LateUpdate, WaitForEndOfFrame coroutines, then what Destroy marked goes.
 		/// </summary>
 		public static void Tick(float deltaTime)
 		{
@@ -131,18 +109,10 @@ namespace UnityEngine
 			{
 				if (b.isActiveAndEnabled && b.Started)
 				{
-					Call(b, "FixedUpdate");
-				}
-			}
-			foreach (Behaviour b in Updatable())
-			{
-				if (b.isActiveAndEnabled && b.Started)
-				{
 					Call(b, "Update");
 				}
 			}
 			RunCoroutines(false);
-			RunInvokes();
 			if (AfterInvokes != null)
 			{
 				Guard(() => AfterInvokes(deltaTime));
@@ -157,7 +127,12 @@ namespace UnityEngine
 			_inEndOfFrame = true;
 			RunCoroutines(true);
 			_inEndOfFrame = false;
-			DestroyMarked();
+			var marked = _toDestroy.ToList();
+			_toDestroy.Clear();
+			foreach (Object obj in marked)
+			{
+				DestroyNow(obj);
+			}
 		}
 
 		/// <summary>Destroys every object and clears all engine state; time goes back to 0.</summary>
@@ -170,7 +145,6 @@ namespace UnityEngine
 			_objects.Clear();
 			_components.Clear();
 			_coroutines.Clear();
-			_invocations.Clear();
 			_toDestroy.Clear();
 			_nextFrame.Clear();
 			Time.Elapsed = 0.0;
@@ -184,7 +158,20 @@ namespace UnityEngine
 			LastException = null;
 		}
 
-		/// <summary>Calls OnMouseDown / OnMouseEnter / OnMouseUp (the message name) on the object's components.</summary>
+		/// <summary>The player quits: OnApplicationQuit on every MonoBehaviour of the live active objects.</summary>
+		public static void Quit()
+		{
+			foreach (Behaviour b in Updatable())
+			{
+				if (b is MonoBehaviour && b.gameObject.activeInHierarchy)
+				{
+					Call(b, "OnApplicationQuit");
+				}
+			}
+		}
+
+		/// <summary>Calls OnMouseDown / OnMouseEnter / OnMouseUp (the message name) on the object's
+		/// enabled components.</summary>
 		public static void SendMouse(GameObject go, string message)
 		{
 			foreach (Component c in go.Components.ToList())
@@ -244,7 +231,7 @@ namespace UnityEngine
 		// ---- messages -------------------------------------------------------------------------
 
 		// A method of the component's class or its bases, of any visibility, with paramCount parameters.
-		internal static MethodInfo FindMethod(Type type, string name, int paramCount)
+		private static MethodInfo FindMethod(Type type, string name, int paramCount)
 		{
 			var key = (type, name, paramCount);
 			if (!_methods.TryGetValue(key, out MethodInfo found))
@@ -260,7 +247,7 @@ namespace UnityEngine
 		}
 
 		// Calls a parameterless message if the component has it; exceptions are logged.
-		internal static void Call(Component c, string name)
+		private static void Call(Component c, string name)
 		{
 			MethodInfo m = FindMethod(c.GetType(), name, 0);
 			if (m == null)
@@ -273,7 +260,7 @@ namespace UnityEngine
 				// A message written as an IEnumerator (e.g. IEnumerator Start) runs as a coroutine.
 				if (result is IEnumerator routine && c is MonoBehaviour mb)
 				{
-					StartCoroutine(mb, routine, name);
+					StartCoroutine(mb, routine);
 				}
 			}
 			catch (Exception e)
@@ -282,51 +269,19 @@ namespace UnityEngine
 			}
 		}
 
-		// Calls a method by name with no argument or one; throws when missing (StartCoroutine(string)).
-		internal static object CallMethod(Component c, string name, object value, bool required)
+		// The message on every MonoBehaviour of the objects that has it (with no argument).
+		internal static void SendMessageTo(IEnumerable<GameObject> targets, string name)
 		{
-			MethodInfo m = value != null ? FindMethod(c.GetType(), name, 1) ?? FindMethod(c.GetType(), name, 0) : FindMethod(c.GetType(), name, 0) ?? FindMethod(c.GetType(), name, 1);
-			if (m == null)
-			{
-				if (required)
-				{
-					throw new MissingMethodException(c.GetType().Name, name);
-				}
-				return null;
-			}
-			object[] args = m.GetParameters().Length == 1 ? new[] { value } : null;
-			try
-			{
-				return m.Invoke(c, args);
-			}
-			catch (TargetInvocationException e)
-			{
-				throw e.InnerException ?? e;
-			}
-		}
-
-		internal static bool SendMessageTo(IEnumerable<GameObject> targets, string name, object value)
-		{
-			bool any = false;
 			foreach (GameObject go in targets.ToList())
 			{
 				foreach (Component c in go.Components.ToList())
 				{
-					if (c is MonoBehaviour && !c.IsDestroyed && (FindMethod(c.GetType(), name, 0) != null || FindMethod(c.GetType(), name, 1) != null))
+					if (c is MonoBehaviour && !c.IsDestroyed)
 					{
-						any = true;
-						try
-						{
-							CallMethod(c, name, value, false);
-						}
-						catch (Exception e)
-						{
-							Report(e);
-						}
+						Call(c, name);
 					}
 				}
 			}
-			return any;
 		}
 
 		// ---- lifecycle ------------------------------------------------------------------------
@@ -358,10 +313,6 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in root.transform.SelfAndDescendants().ToList())
 			{
-				if (!go.activeInHierarchy)
-				{
-					continue;
-				}
 				foreach (Component c in go.Components.ToList())
 				{
 					if (go.activeInHierarchy)
@@ -378,11 +329,7 @@ namespace UnityEngine
 			{
 				foreach (Component c in go.Components.ToList())
 				{
-					if (c.EnableCalled)
-					{
-						c.EnableCalled = false;
-						Call(c, "OnDisable");
-					}
+					Disable(c);
 					if (c is MonoBehaviour mb)
 					{
 						StopAllCoroutines(mb);
@@ -402,14 +349,13 @@ namespace UnityEngine
 				b.EnableCalled = true;
 				Call(b, "OnEnable");
 			}
-			else if (!b.enabled && b.EnableCalled)
+			else if (!b.enabled)
 			{
-				b.EnableCalled = false;
-				Call(b, "OnDisable");
+				Disable(b);
 			}
 		}
 
-		internal static void MarkForDestroy(Object obj, float delay)
+		internal static void MarkForDestroy(Object obj)
 		{
 			if (obj is null || obj.IsDestroyed)
 			{
@@ -420,17 +366,7 @@ namespace UnityEngine
 				Debug.LogError("Destroying the Transform component is not allowed");
 				return;
 			}
-			_toDestroy.Add((obj, Time.time + delay));
-		}
-
-		private static void DestroyMarked()
-		{
-			var due = _toDestroy.Where(d => d.time <= Time.time).ToList();
-			_toDestroy.RemoveAll(d => d.time <= Time.time);
-			foreach (var d in due)
-			{
-				DestroyNow(d.obj);
-			}
+			_toDestroy.Add(obj);
 		}
 
 		/// <summary>OnDisable on every component of the object and its children, then OnDestroy on
@@ -456,7 +392,10 @@ namespace UnityEngine
 				}
 				foreach (Component c in components)
 				{
-					CallOnDestroy(c);
+					if (c.Awoken && c is MonoBehaviour && !c.IsDestroyed)
+					{
+						Call(c, "OnDestroy");
+					}
 				}
 				foreach (Component c in components)
 				{
@@ -472,7 +411,10 @@ namespace UnityEngine
 			else if (obj is Component c)
 			{
 				Disable(c);
-				CallOnDestroy(c);
+				if (c.Awoken && c is MonoBehaviour)
+				{
+					Call(c, "OnDestroy");
+				}
 				Forget(c);
 				c.gameObject.Components.RemoveAll(o => ReferenceEquals(o, c));
 			}
@@ -491,20 +433,11 @@ namespace UnityEngine
 			}
 		}
 
-		private static void CallOnDestroy(Component c)
-		{
-			if (c.Awoken && c is MonoBehaviour && !c.IsDestroyed)
-			{
-				Call(c, "OnDestroy");
-			}
-		}
-
 		private static void Forget(Component c)
 		{
 			if (c is MonoBehaviour mb)
 			{
 				StopAllCoroutines(mb);
-				CancelInvoke(mb, null);
 			}
 			c.IsDestroyed = true;
 			_components.RemoveAll(o => ReferenceEquals(o, c));
@@ -512,7 +445,7 @@ namespace UnityEngine
 
 		// ---- coroutines -----------------------------------------------------------------------
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null)
 			{
@@ -523,7 +456,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { Owner = owner, Routine = routine, MethodName = methodName };
+			var co = new Coroutine { Owner = owner, Routine = routine };
 			_coroutines.Add(co);
 			Step(co);
 			return co;
@@ -537,25 +470,9 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
+		private static void StopAllCoroutines(MonoBehaviour owner)
 		{
-			foreach (Coroutine co in _coroutines.Where(c => c.Owner == owner && c.Routine == routine).ToList())
-			{
-				Stop(co);
-			}
-		}
-
-		internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-		{
-			foreach (Coroutine co in _coroutines.Where(c => c.Owner == owner && c.MethodName == methodName).ToList())
-			{
-				Stop(co);
-			}
-		}
-
-		internal static void StopAllCoroutines(MonoBehaviour owner)
-		{
-			foreach (Coroutine co in _coroutines.Where(c => c.Owner == owner).ToList())
+			foreach (Coroutine co in _coroutines.Where(c => ReferenceEquals(c.Owner, owner)).ToList())
 			{
 				Stop(co);
 			}
@@ -605,8 +522,8 @@ namespace UnityEngine
 				case Coroutine child:
 					co.Child = child;
 					break;
-				case IEnumerator nested when !(y is CustomYieldInstruction):
-					co.Child = StartCoroutine(co.Owner, nested, null);
+				case IEnumerator nested:
+					co.Child = StartCoroutine(co.Owner, nested);
 					if (co.Child == null)
 					{
 						co.Waiting = null;
@@ -635,8 +552,6 @@ namespace UnityEngine
 					return !endOfFrame && www.isDone;
 				case AsyncOperation op:
 					return !endOfFrame && op.isDone;
-				case CustomYieldInstruction custom:
-					return !endOfFrame && !custom.keepWaiting;
 				default:
 					return !endOfFrame && Time.frameCount >= co.ResumeFrame;
 			}
@@ -671,49 +586,6 @@ namespace UnityEngine
 					Step(co);
 					progress = true;
 				}
-			}
-		}
-
-		// ---- Invoke ---------------------------------------------------------------------------
-
-		internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
-		{
-			_invocations.Add(new Invocation { Target = target, Method = method, Time = Time.time + time, Repeat = repeat });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour target, string method)
-		{
-			foreach (Invocation i in _invocations.Where(i => i.Target == target && (method == null || i.Method == method)).ToList())
-			{
-				i.Cancelled = true;
-				_invocations.Remove(i);
-			}
-		}
-
-		internal static bool IsInvoking(MonoBehaviour target, string method) => _invocations.Any(i => i.Target == target && (method == null || i.Method == method));
-
-		private static void RunInvokes()
-		{
-			foreach (Invocation i in _invocations.Where(i => i.Time <= Time.time + 1e-5f).OrderBy(i => i.Time).ToList())
-			{
-				if (i.Cancelled)
-				{
-					continue;
-				}
-				if (i.Target.IsDestroyed)
-				{
-					_invocations.Remove(i);
-					continue;
-				}
-				if (i.Repeat > 0f)
-				{
-					i.Time += i.Repeat;
-				}
-				else
-				{
-					_invocations.Remove(i);
-				}
-				Call(i.Target, i.Method);
 			}
 		}
 	}

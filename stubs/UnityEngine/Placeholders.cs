@@ -15,7 +15,9 @@
 //     view components): that child carrying a component of the field's type;
 //   - an array of those types: PLACEHOLDER_ARRAY_LENGTH (3) such children, named "field[i]"; 3 is
 //     the smallest length that the code's fixed indexes need (taskCells[2], Checked[2], _columns[2],
-//     Jar1[2], ...);
+//     ...); FieldParticlesController's arrays, indexed up to Conch[5], are made by the "game"
+//     scene (FieldScene) with their own lengths before the component wakes, so they never get
+//     placeholders;
 //   - string: "", an array of any other element type: an empty array, List<T>: an empty list,
 //     AnimationCurve: an empty curve (as Unity deserializes them).
 // Not filled with objects:
@@ -25,6 +27,9 @@
 //     until the program sets them, as Unity's own scene objects would not carry them either;
 //   - arrays that the component builds itself from its own settings (MadeByItself, "Class.field"):
 //     they get an empty array, as a prefab saved before they were built has.
+// A placeholder child carrying a component that the game finds by tag gets the tag its prefab
+// carries (PrefabTags: LangManager finds GUILocalizedText by "localizedText", GUILocalizedImage by
+// "localizedImage").
 // Only game components are filled (stand-in components need no prefab). Against recursion a type
 // is not filled inside a placeholder of the same type, and placeholders go at most MAX_DEPTH
 // levels deep.
@@ -52,6 +57,12 @@ namespace UnityEngine
 			"TextMeshController.EffectsCopies",
 		};
 
+		private static readonly Dictionary<string, string> PrefabTags = new Dictionary<string, string>
+		{
+			{ "GUILocalizedText", "localizedText" },
+			{ "GUILocalizedImage", "localizedImage" },
+		};
+
 		// Placeholder components and the types of the placeholders above them.
 		private static readonly Dictionary<Component, HashSet<Type>> _ancestry = new Dictionary<Component, HashSet<Type>>(ReferenceEqualityComparer.Instance);
 
@@ -69,9 +80,8 @@ namespace UnityEngine
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
 			{
 				required.Add(rc.m_Type0);
-				required.Add(rc.m_Type1);
 			}
-			foreach (FieldInfo f in Cloner.InstanceFields(type, typeof(MonoBehaviour)))
+			foreach (FieldInfo f in Cloner.InstanceFields(type))
 			{
 				if (Cloner.IsStandIn(f.DeclaringType) || !Cloner.IsSerialized(f) || f.GetValue(c) != null)
 				{
@@ -169,6 +179,10 @@ namespace UnityEngine
 			}
 			var added = new List<Component>();
 			Component c = go.AddComponentInternal(t, added);
+			if (PrefabTags.TryGetValue(t.Name, out string tag))
+			{
+				go.tag = tag;
+			}
 			var chain = new HashSet<Type>(above) { owner.GetType() };
 			foreach (Component a in added)
 			{

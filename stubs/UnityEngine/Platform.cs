@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's platform services: Application (a desktop player, so the code's
-// desktop branches run), Screen, SystemInfo, Input (mouse and keys set by the host), Time (driven
+// desktop branches run), Screen, SystemInfo, Input (the mouse as the host sets it), Time (driven
 // by Engine.Tick), PlayerPrefs (one JSON file under Application.persistentDataPath), Debug (to
 // stderr), Caching, the Android Java bridge (absent on a desktop player) and the enums the files use.
 using System;
@@ -12,22 +12,18 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
 		OSXPlayer = 1,
 		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
 		LinuxPlayer = 13,
-		LinuxEditor = 16,
 		WP8Player = 20,
 	}
 
 	public enum NetworkReachability
 	{
-		NotReachable,
-		ReachableViaCarrierDataNetwork,
-		ReachableViaLocalAreaNetwork,
+		NotReachable = 0,
+		ReachableViaLocalAreaNetwork = 2,
 	}
 
 	public enum SystemLanguage
@@ -40,20 +36,16 @@ namespace UnityEngine
 		Portuguese = 28,
 		Russian = 30,
 		Spanish = 34,
-		Unknown = 43,
 	}
 
 	public enum KeyCode
 	{
-		None = 0,
-		Escape = 27,
 		Space = 32,
 	}
 
 	public static class Application
 	{
 		private static string _persistentDataPath;
-
 		private static RuntimePlatform? _platform;
 
 		/// <summary>The desktop player of the machine this runs on; a test may set another
@@ -80,12 +72,12 @@ namespace UnityEngine
 		}
 
 		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
+
 		/// <summary>The player's version: the newest that the files' own version marks name
 		/// (UserDataHolder's path notes of 1.13.0).</summary>
 		public static string version => "1.13.0";
+
 		public static string identifier => "com.example.farmgame";
-		public static string productName => "FarmGame";
 
 		/// <summary>The stand-in has a working network stack: reachable over the local network.</summary>
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -112,23 +104,17 @@ namespace UnityEngine
 		}
 
 		public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-		public static string dataPath => AppContext.BaseDirectory;
 
 		/// <summary>The name of the scene that SceneManager last loaded.</summary>
 		public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
 
-		/// <summary>URLs that the game opens (a browser or store page); the stand-in logs and keeps them.</summary>
+		/// <summary>The URLs the game opened (a browser or store page), in order; also logged.</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 
 		public static void OpenURL(string url)
 		{
 			OpenedUrls.Add(url);
 			Debug.Log("[Application] OpenURL " + url);
-		}
-
-		public static void Quit()
-		{
-			Debug.Log("[Application] Quit");
 		}
 
 		internal static void ResetState()
@@ -141,8 +127,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width = 1280;
-		public static int height = 720;
+		public static int width => 1280;
+		public static int height => 720;
 	}
 
 	public static class SystemInfo
@@ -159,9 +145,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public static string deviceModel => "Desktop";
-		public static string operatingSystem => RuntimeInformation.OSDescription;
 	}
 
 	/// <summary>Game time, advanced by Engine.Tick.</summary>
@@ -172,17 +155,16 @@ namespace UnityEngine
 
 		public static float time => (float)Elapsed;
 		public static float deltaTime { get; internal set; }
-		public static float unscaledDeltaTime => deltaTime;
-		public static float realtimeSinceStartup => time;
-		public static float timeSinceLevelLoad => time;
+
+		/// <summary>Game time too: the frames are the only clock here.</summary>
+		public static float realtimeSinceStartup => (float)Elapsed;
+
 		public static int frameCount { get; internal set; }
-		public static float timeScale = 1f;
-		public static float fixedDeltaTime = 0.02f;
 	}
 
 	/// <summary>
-	/// Mouse and keys as the host sets them. A button set down reads GetMouseButtonDown during the
-	/// next frame only, and GetMouseButtonUp likewise after it is set up.
+	/// The mouse as the host sets it. A button set down reads GetMouseButtonDown during the next
+	/// frame only, and GetMouseButtonUp likewise after it is set up. There is no keyboard here.
 	/// </summary>
 	public static class Input
 	{
@@ -191,10 +173,6 @@ namespace UnityEngine
 		private static readonly bool[] _upPending = new bool[3];
 		private static readonly bool[] _down = new bool[3];
 		private static readonly bool[] _up = new bool[3];
-		private static readonly HashSet<KeyCode> _keysPending = new HashSet<KeyCode>();
-		private static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
-
-		public static Vector3 mousePosition;
 
 		public static void SetMouseButton(int button, bool down)
 		{
@@ -213,16 +191,12 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Reports GetKeyDown(key) during the next frame.</summary>
-		public static void PressKey(KeyCode key)
-		{
-			_keysPending.Add(key);
-		}
-
 		public static bool GetMouseButton(int button) => _held[button] || _down[button];
 		public static bool GetMouseButtonDown(int button) => _down[button];
 		public static bool GetMouseButtonUp(int button) => _up[button];
-		public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
+
+		/// <summary>No key is ever pressed: the host delivers the mouse only.</summary>
+		public static bool GetKeyDown(KeyCode key) => false;
 
 		// Called by Engine.Tick at the start of a frame.
 		internal static void BeginFrame()
@@ -234,9 +208,6 @@ namespace UnityEngine
 				_downPending[i] = false;
 				_upPending[i] = false;
 			}
-			_keysDown.Clear();
-			_keysDown.UnionWith(_keysPending);
-			_keysPending.Clear();
 		}
 
 		internal static void ResetState()
@@ -246,9 +217,6 @@ namespace UnityEngine
 			Array.Clear(_upPending);
 			Array.Clear(_down);
 			Array.Clear(_up);
-			_keysPending.Clear();
-			_keysDown.Clear();
-			mousePosition = Vector3.zero;
 		}
 	}
 
@@ -280,17 +248,27 @@ namespace UnityEngine
 
 		public static string GetString(string key) => GetString(key, "");
 		public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-		public static int GetInt(string key) => GetInt(key, 0);
-		public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : Values.TryGetValue(key, out v) && v is int i ? i : defaultValue;
-		public static float GetFloat(string key) => GetFloat(key, 0f);
-		public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue;
 
-		public static void SetString(string key, string value) { Values[key] = value; Save(); }
-		public static void SetInt(string key, int value) { Values[key] = (long)value; Save(); }
-		public static void SetFloat(string key, float value) { Values[key] = (double)value; Save(); }
+		// JSON gives whole numbers back as long.
+		public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : defaultValue;
 
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
+		public static void SetString(string key, string value)
+		{
+			Values[key] = value;
+			Save();
+		}
+
+		public static void SetInt(string key, int value)
+		{
+			Values[key] = (long)value;
+			Save();
+		}
+
+		public static void DeleteKey(string key)
+		{
+			Values.Remove(key);
+			Save();
+		}
 
 		public static void Save()
 		{
@@ -307,14 +285,9 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) => Console.Error.WriteLine(message);
-		public static void Log(object message, Object context) => Console.Error.WriteLine(message);
 		public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-		public static void LogWarning(object message, Object context) => Console.Error.WriteLine("Warning: " + message);
 		public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-		public static void LogError(object message, Object context) => Console.Error.WriteLine("Error: " + message);
 		public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
-		public static void LogException(Exception exception, Object context) => LogException(exception);
-		public static void LogFormat(string format, params object[] args) => Console.Error.WriteLine(format, args);
 	}
 
 	/// <summary>The stand-in keeps no download cache: every WWW.LoadFromCacheOrDownload downloads.</summary>
@@ -336,15 +309,18 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
 		public T Call<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
-		public void CallStatic(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
 		public T CallStatic<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
-		public T Get<T>(string fieldName) => throw new Exception("no Java VM on a desktop player");
 		public T GetStatic<T>(string fieldName) => throw new Exception("no Java VM on a desktop player");
-		public void Dispose() { }
+
+		public void Dispose()
+		{
+		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
-		public AndroidJavaClass(string className) : base(className) { }
+		public AndroidJavaClass(string className) : base(className)
+		{
+		}
 	}
 }

@@ -9,14 +9,11 @@ namespace UnityEngine.SceneManagement
 	public enum LoadSceneMode
 	{
 		Single,
-		Additive,
 	}
 
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool isLoaded => !string.IsNullOrEmpty(name);
-		public bool IsValid() => isLoaded;
 	}
 
 	public static class SceneManager

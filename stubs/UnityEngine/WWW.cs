@@ -13,13 +13,10 @@ namespace UnityEngine
 	{
 		private readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
 
-		public Dictionary<string, string> headers { get; } = new Dictionary<string, string>();
-
 		public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
 		/// <summary>The fields url-encoded, as Unity sends a form without files.</summary>
-		public byte[] data
+		internal byte[] Data
 		{
 			get
 			{
@@ -45,46 +42,29 @@ namespace UnityEngine
 		private string _error;
 		private Texture2D _texture;
 
-		public WWW(string url) : this(url, null, null) { }
-
-		public WWW(string url, WWWForm form) : this(url, form.data, new Dictionary<string, string>(form.headers) { ["Content-Type"] = "application/x-www-form-urlencoded" }) { }
-
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		/// <summary>A GET.</summary>
+		public WWW(string url)
 		{
-			this.url = url;
-			_task = Send(url, postData, headers);
+			_task = Send(url, null);
 		}
 
-		public string url { get; }
+		/// <summary>A POST of the form, url-encoded.</summary>
+		public WWW(string url, WWWForm form)
+		{
+			_task = Send(url, form.Data);
+		}
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
 
-		private async Task Send(string address, byte[] postData, Dictionary<string, string> headers)
+		private async Task Send(string address, byte[] postData)
 		{
 			try
 			{
 				var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, address);
-				string contentType = "application/x-www-form-urlencoded";
-				if (headers != null)
-				{
-					foreach (var h in headers)
-					{
-						if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase))
-						{
-							contentType = h.Value;
-						}
-						else
-						{
-							request.Headers.TryAddWithoutValidation(h.Key, h.Value);
-						}
-					}
-				}
 				if (postData != null)
 				{
 					request.Content = new ByteArrayContent(postData);
-					request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+					request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 				}
 				using (HttpResponseMessage response = await Client.SendAsync(request).ConfigureAwait(false))
 				{
@@ -107,9 +87,7 @@ namespace UnityEngine
 		/// <summary>Null while running and on success, else the error message.</summary>
 		public string error => isDone ? _error : null;
 
-		public byte[] bytes => isDone ? _bytes : new byte[0];
 		public string text => isDone && _bytes != null ? Encoding.UTF8.GetString(_bytes) : "";
-		public float progress => isDone ? 1f : 0f;
 
 		/// <summary>A blank texture of the downloaded image's size.</summary>
 		public Texture2D texture

@@ -35,6 +35,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
 	public float VisibleAreaLength { get; set; }
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dUIMask : MonoBehaviour
 {
 }
