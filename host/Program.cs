@@ -43,6 +43,7 @@ public static class Program
 				Console.WriteLine("error: " + e.Message);
 			}
 		}
+		Engine.Quit();
 		Servers.GameServer.Stop();
 		Servers.FlowerEventServer.Stop();
 		Servers.CrossPromoServer.Stop();

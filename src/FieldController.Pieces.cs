@@ -91,7 +91,7 @@ public partial class FieldController
             case ItemType.TileOrange:
             case ItemType.TileWhite:
             case ItemType.SuperLongTile:
-                item = CreateTile(coords, value.type);
+                CreateTile(coords, value.type);
                 return;
             case ItemType.Acorn:
                 item = FieldPrefabs.Create<Acorn>(coords, MainFieldParent, value.type, this);
@@ -1011,7 +1011,12 @@ public partial class FieldController
                     tile.rabbitTaskCounting = rabbits < RabbitLair.MaxTaskRabbits(TaskController.GetTasks());
                     rabbitLair.WasSpawned();
                     animating++;
-                    rabbitLair.AnimateSpawnLair(tile, () => animating--);
+                    rabbitLair.AnimateSpawnLair(tile, () =>
+                    {
+                        // The rabbit hops out of its lair onto the tile.
+                        tile.RabbitJumpAnimation();
+                        animating--;
+                    });
                 }
                 var snailLair = _backField[i, j] as SnailLair;
                 if (snailLair != null && tile != null && tile.IsSimpleTile()
@@ -1021,6 +1026,8 @@ public partial class FieldController
                     tile.SetSnailState(true);
                     snailLair.WasSpawned();
                     snailLair.AnimateLair();
+                    // The snail crawls out from under the leaf.
+                    StartCoroutine(tile.SnailMoveAnimation());
                 }
             }
         }

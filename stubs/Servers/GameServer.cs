@@ -5,7 +5,9 @@
 // authentication/getMobileActions) in the formats ServerDataModel, TimeAnswer, SaleSchedule and
 // SocialWorker parse, from an in-memory store filled by the earlier requests: players by ppid
 // with their synced progress and app friends, and the coins spent per pay log key. The player
-// of a connection is the one its authentication/start named.
+// of a connection is the one its authentication/start named. At start the store takes the
+// players of Servers/game_server_players.json (the test user's friends who play), as if they had
+// synced from their own devices.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,6 +58,15 @@ namespace Servers
 				var listener = new TcpListener(IPAddress.Loopback, port);
 				listener.Start();
 				_listener = listener;
+				string known = Path.Combine(AppContext.BaseDirectory, "Servers", "game_server_players.json");
+				if (File.Exists(known))
+				{
+					string ppid = null;
+					foreach (JObject player in JArray.Parse(File.ReadAllText(known)))
+					{
+						Authenticate(player, 0, ref ppid);
+					}
+				}
 				new Thread(() => AcceptLoop(listener)) { IsBackground = true, Name = "GameServer" }.Start();
 				return ((IPEndPoint)_listener.LocalEndpoint).Port;
 			}

@@ -1,16 +1,10 @@
 // Stand-in for the Unity engine's scene loading (UnityEngine.SceneManagement). Scenes are not
-// written here: loading one destroys every object that is not DontDestroyOnLoad and then raises
-// sceneLoaded, where the game's own code creates the scene's objects.
-using System;
+// written here: loading one destroys every object that is not DontDestroyOnLoad and makes it the
+// active scene; the game's own code (AppController) then creates the scene's objects.
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode
-	{
-		Single,
-	}
-
 	public struct Scene
 	{
 		public string name { get; internal set; }
@@ -20,11 +14,9 @@ namespace UnityEngine.SceneManagement
 	{
 		private static Scene _active;
 
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
 		public static Scene GetActiveScene() => _active;
 
-		/// <summary>Unloads the current scene's objects at once and raises sceneLoaded.</summary>
+		/// <summary>Unloads the current scene's objects at once.</summary>
 		public static void LoadScene(string sceneName)
 		{
 			foreach (GameObject go in Engine.Objects.Where(g => g.transform.parent == null && !g.DontDestroy).ToList())
@@ -32,7 +24,6 @@ namespace UnityEngine.SceneManagement
 				Engine.DestroyNow(go);
 			}
 			_active = new Scene { name = sceneName };
-			sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
 		}
 
 		/// <summary>Loads at the start of the next frame; the operation is done then.</summary>
@@ -56,7 +47,6 @@ namespace UnityEngine.SceneManagement
 		internal static void ResetState()
 		{
 			_active = default(Scene);
-			sceneLoaded = null;
 		}
 	}
 }
