@@ -14,7 +14,7 @@ public class BaseLevelWindow : BaseWindow
 
 	public TextMeshController scoreText;
 
-	public GameObject[] Stars;
+	public tk2dSprite[] Stars;
 
 	[SerializeField]
 	private EllaVexStart _ellaVex;
@@ -76,7 +76,7 @@ public class BaseLevelWindow : BaseWindow
 	{
 		for (int i = 0; i < Stars.Length; i++)
 		{
-			Stars[i].SetActive(i < stars);
+			Stars[i].gameObject.SetActive(i < stars);
 		}
 	}
 

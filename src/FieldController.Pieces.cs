@@ -716,7 +716,11 @@ public partial class FieldController
         if (delayCabbageDestructionByPlough)
         {
             delayCabbageDestructionByPlough = false;
-            var destroyer = new TilesDestroyer(this, d => DropItems(onFinished));
+            var destroyer = new TilesDestroyer(this, d =>
+            {
+                _hitsOfDestroyer.Remove(d);
+                DropItems(onFinished);
+            });
             foreach (var cabbage in _delayedCabbages)
             {
                 if (cabbage != null)
@@ -1019,8 +1023,8 @@ public partial class FieldController
                     });
                 }
                 var snailLair = _backField[i, j] as SnailLair;
-                if (snailLair != null && tile != null && tile.IsSimpleTile()
-                    && snailLair.CheckSpawn(GetMainItems().OfType<Tile>().Count(t => t.IsTileSnail())))
+                if (snailLair != null && snailLair.CheckSpawn(GetMainItems().OfType<Tile>().Count(t => t.IsTileSnail()))
+                    && tile != null && tile.IsSimpleTile())
                 {
                     tile.Type = snailLair.ChooseColor();
                     tile.SetSnailState(true);

@@ -37,8 +37,6 @@ public partial class FieldController : MonoBehaviour
     public ItemCoords wasTargerOfDolphin;
 
     private SeasonLevel _level;
-    private int _season;
-    private int _levelNumber;
     private WeightedRandom<ColorType> _colors;
 
     private readonly BaseItem[,] _mainField = new BaseItem[SIZE, SIZE];
@@ -63,8 +61,6 @@ public partial class FieldController : MonoBehaviour
     public void Init(SeasonLevel level, int season, int levelNumber)
     {
         _level = level;
-        _season = season;
-        _levelNumber = levelNumber;
         _colors = new WeightedRandom<ColorType>(level.colors);
         Cabbage.maxOrderNumber = 0;
 

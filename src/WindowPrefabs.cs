@@ -26,9 +26,14 @@ public static class WindowPrefabs
 			Require<tk2dSprite>(Child(levelStart.FBbutton2.gameObject, "Sprite"));
 		}
 
-		if (window is LevelStartWindow || window is WinLevelWindow)
+		BaseLevelWindow levelWindow = window as BaseLevelWindow;
+		if (levelWindow != null)
 		{
-			AddFlowerEventPanel((BaseLevelWindow)window);
+			foreach (tk2dSprite star in levelWindow.Stars)
+			{
+				star.SetSprite("star");
+			}
+			AddFlowerEventPanel(levelWindow);
 		}
 
 		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow)

@@ -263,6 +263,18 @@ public class FieldTests
 		Assert.Equal(90, field.TaskController.GetTaskCount(TaskType.TileRed));
 		Assert.Equal(plows - 1, UserDataHolder.GetBonus(BonusTypes.LineVertical));
 		Assert.Equal(10, field.TaskController.GetCurrentMoves());
+
+		// The tornado mixes the tiles at once.
+		UserDataHolder.AddBonus(BonusTypes.Mixer, 1);
+		int tornados = UserDataHolder.GetBonus(BonusTypes.Mixer);
+		TestSupport.Click("TornadoButton");
+		Assert.True(Settle(field));
+		Assert.Equal(tornados - 1, UserDataHolder.GetBonus(BonusTypes.Mixer));
+		Assert.Equal(10, field.TaskController.GetCurrentMoves());
+		foreach (var item in field.GetMainItems())
+		{
+			Assert.Equal(BaseItem.GetLocalPosition(item.Coords), item.transform.localPosition);
+		}
 	}
 
 	// ---- the board pieces (issue 7): small levels of red tiles, where any chain will do ----
@@ -421,6 +433,19 @@ public class FieldTests
 		Assert.Equal(5, tile.GetExplosiveSteps());
 		Assert.Equal(coins - 300, UserDataHolder.GetCoins());
 		Assert.False(field.TaskController.IsEnded());
+	}
+
+	[Fact]
+	public void ExplosiveAtZeroWithoutCoinsLosesTheLevel()
+	{
+		var bomb = At(7, 0);
+		bomb.explosive = 1;
+		var field = PlayPieces(null, bomb);
+		Assert.True(UserDataHolder.GetCoins() < 300);
+		Chain(field, 0, 7, 1, 7, 2, 7);
+		Assert.True(TestSupport.RunUntil(() => Find<LooseWindow>() != null, 20f), "no lose window");
+		Assert.True(field.TaskController.IsEnded());
+		Assert.True(field.GetInputLockedState());
 	}
 
 	[Fact]

@@ -215,7 +215,7 @@ public class WindowsTests
 		window.AddCallback(r => next = r);
 		TestSupport.Run(TestSupport.Step);
 		Assert.Contains(string.Format(LangManager.GetText(LangElement.ulw_score), 1234), Texts(window));
-		Assert.Equal(2, window.Stars.Count(s => s.activeSelf));
+		Assert.Equal(2, window.Stars.Count(s => s.gameObject.activeSelf));
 
 		TestSupport.Click("ContinueButton");
 		Assert.True(next);
