@@ -121,13 +121,28 @@ public static class Program
 	{
 		int i = int.Parse(words[1]);
 		int j = int.Parse(words[2]);
-		var item = Active().Select(go => go.GetComponent<BaseItem>())
-			.LastOrDefault(b => b != null && b.Coords.I == i && b.Coords.J == j);
+		// The item that takes the mouse, as the engine's ray would hit its collider: the last one at
+		// the cell with an OnMouseDown, else the last one at the cell.
+		var items = Active().Select(go => go.GetComponent<BaseItem>())
+			.Where(b => b != null && b.Coords.I == i && b.Coords.J == j).ToList();
+		var item = items.LastOrDefault(b => TakesMouse(b.GetType())) ?? items.LastOrDefault();
 		if (item == null)
 		{
 			throw new ArgumentException("no board item at " + i + " " + j);
 		}
 		return item.gameObject;
+	}
+
+	private static bool TakesMouse(Type type)
+	{
+		for (; type != null; type = type.BaseType)
+		{
+			if (type.GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	private static void Open(string[] words)
@@ -181,7 +196,8 @@ public static class Program
 				parts.Add("\"" + text.text.Replace("\n", " / ") + "\"");
 			}
 			var sprite = go.GetComponent<tk2dBaseSprite>();
-			if (sprite != null && sprite.CurrentSprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
+			var renderer = go.GetComponent<Renderer>();
+			if (sprite != null && (renderer == null || renderer.enabled) && sprite.CurrentSprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
 			{
 				parts.Add("sprite " + sprite.CurrentSprite.name);
 			}

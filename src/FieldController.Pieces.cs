@@ -255,6 +255,13 @@ public partial class FieldController
             twister.SetData(_level.twister);
             _twister = twister;
         }
+        // A super tile the player won (an ad's reward) is delivered onto a plain tile.
+        var plain = GetMainItems().OfType<Tile>().Where(t => t.IsSimpleTile()).ToList();
+        if (UserDataHolder.PlayerGotSupertile() && plain.Count > 0)
+        {
+            UserDataHolder.ConsumePlayerSuperTile();
+            StartCoroutine(plain[UnityEngine.Random.Range(0, plain.Count)].PlayDeliveryAnimation());
+        }
     }
 
     private Twister _twister;
@@ -748,8 +755,10 @@ public partial class FieldController
         CrowsTurn();
         yield return SheepTurn();
         yield return HivesTurn();
+        yield return BeesTurn();
         yield return LocustsTurn();
         yield return LairsTurn();
+        SnailsTurn();
         BreakedTurn();
         MolesTurn();
         yield return ButterfliesTurn();
@@ -966,6 +975,54 @@ public partial class FieldController
     }
 
     /// <summary>
+    /// Each bee flies on to a free cell next to it that it can land on; not a bee that came from
+    /// its hive in this turn, nor one whose cell holds it (IBeeAvailable.CanBeeFlyAway).
+    /// </summary>
+    private IEnumerator BeesTurn()
+    {
+        var flights = new List<KeyValuePair<Bee, ItemCoords>>();
+        foreach (var bee in _bees.ToList())
+        {
+            if (bee.justFromHive)
+            {
+                bee.justFromHive = false;
+                continue;
+            }
+            var from = GetBaseItem(bee.Coords) as IBeeAvailable;
+            if (from != null && !from.CanBeeFlyAway())
+            {
+                continue;
+            }
+            var targets = FieldTools.GetTypedLittleCross<BaseItem>(_mainField, bee.Coords)
+                .Where(item => GetBee(item.Coords) == null && !flights.Any(f => f.Value.I == item.Coords.I && f.Value.J == item.Coords.J)
+                    && bee.CanStepOn(item, GetBackItem(item.Coords), _level.bee)).ToList();
+            if (targets.Count > 0)
+            {
+                flights.Add(new KeyValuePair<Bee, ItemCoords>(bee, targets[UnityEngine.Random.Range(0, targets.Count)].Coords));
+            }
+        }
+        if (flights.Count == 0)
+        {
+            yield break;
+        }
+        yield return WaitMoves(mover =>
+        {
+            foreach (var flight in flights)
+            {
+                SetBeeOn(flight.Key.Coords, false);
+                flight.Key.Coords = flight.Value;
+                SetBeeOn(flight.Value, true);
+                flight.Key.AnimateJump();
+                mover.Move(flight.Key, flight.Value);
+            }
+        });
+        foreach (var flight in flights)
+        {
+            flight.Key.LandJump();
+        }
+    }
+
+    /// <summary>
     /// Nests count their turn (one that was disturbed skips it) and hatch; then every locust
     /// jumps to a cell it can reach.
     /// </summary>
@@ -1028,6 +1085,7 @@ public partial class FieldController
                 {
                     tile.Type = snailLair.ChooseColor();
                     tile.SetSnailState(true);
+                    tile.snailDelayed = true;
                     snailLair.WasSpawned();
                     snailLair.AnimateLair();
                     // The snail crawls out from under the leaf.
@@ -1038,6 +1096,41 @@ public partial class FieldController
         while (animating > 0)
         {
             yield return null;
+        }
+    }
+
+    /// <summary>
+    /// Every snail on the board, but one that came out of its lair in this turn, crawls to the
+    /// moves and eats one. When they would eat the last moves, the player's coins pay the bribe
+    /// that sends them away hungry this time.
+    /// </summary>
+    private void SnailsTurn()
+    {
+        var snails = GetMainItems().OfType<Tile>().Where(t => t.IsTileSnail()).ToList();
+        foreach (var snail in snails)
+        {
+            snail.snailWantsToEatMoves = !snail.snailDelayed;
+            snail.snailDelayed = false;
+        }
+        var hungry = snails.Where(t => t.snailWantsToEatMoves).ToList();
+        if (hungry.Count == 0 || TaskController.GetCurrentMoves() == 0 || TaskController.IsAllTasksDone())
+        {
+            return;
+        }
+        bool bribed = hungry.Count >= TaskController.GetCurrentMoves() && UserDataHolder.TryToConsumeBribeForSnails();
+        if (bribed)
+        {
+            UserDataHolder.bribeSnailsTimes++;
+            UserDataHolder.WriteUserData();
+        }
+        foreach (var snail in hungry)
+        {
+            snail.snailWantsToEatMoves = false;
+            if (!bribed)
+            {
+                StartCoroutine(snail.SnailMoveAnimation());
+                TaskController.ReportMoveEaten();
+            }
         }
     }
 

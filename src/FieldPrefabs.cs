@@ -44,6 +44,7 @@ public static class FieldPrefabs
         var go = NewInactive(type.ToString());
         var item = go.AddComponent<T>();
         item.MainSprite = NewSprite(go, "MainSprite");
+        item.MainSprite.SetSprite(type.ToString());
         item.MainGraphicsTransform = item.MainSprite.transform;
         if (item is SelectableItem)
         {
@@ -85,6 +86,11 @@ public static class FieldPrefabs
         if (sheep != null)
         {
             sheep.directionArrowGO = NewSprite(go, "directionArrowGO").gameObject;
+        }
+        var creek = item as Creek;
+        if (creek != null)
+        {
+            creek.AttachLeaf(NewSprite(go, "leaf").gameObject);
         }
         var butterfly = item as CabbageButterfly;
         if (butterfly != null)
@@ -140,7 +146,10 @@ public static class FieldPrefabs
     {
         var go = NewChild(parent, name);
         go.AddComponent<MeshRenderer>();
-        return go.AddComponent<tk2dSprite>();
+        var sprite = go.AddComponent<tk2dSprite>();
+        // The prefab's own art, until the piece sets a sprite of its own.
+        sprite.SetSprite(name);
+        return sprite;
     }
 
     private static tk2dSpriteAnimator NewAnimator(GameObject parent, string name)

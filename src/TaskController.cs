@@ -129,6 +129,15 @@ public class TaskController : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A snail ate one of the moves left.
+    /// </summary>
+    public void ReportMoveEaten()
+    {
+        _moves = System.Math.Max(0, _moves - 1);
+        RefreshSteps();
+    }
+
     private void RefreshSteps()
     {
         StepsText.text = _moves.ToString();

@@ -539,9 +539,12 @@ public class FieldTests
 	{
 		var bee = At(6, 7);
 		bee.bee = 1;
-		var field = PlayPieces(TaskType.Bee, bee);
+		var line = At(3, 7);
+		line.super = FigureType.LongHorizontal;
+		var field = PlayPieces(TaskType.Bee, bee, line);
 		Assert.True(Piece<Tile>(field, 6, 7).IsOnBee());
-		LightningAlongBottomRow(field);
+		// One move, so that the bee has no turn to fly off the row first.
+		Move(field, 3, 7, 3, 6, 3, 5);
 		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Bee));
 		Assert.Empty(field.GetBees());
 		Assert.False(Piece<Tile>(field, 6, 7).IsOnBee());
@@ -602,6 +605,76 @@ public class FieldTests
 		Assert.True(Piece<Tile>(field, 0, 7).IsTileSnail());
 		Move(field, 0, 7, 0, 6, 0, 5);
 		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Snail));
+	}
+
+	[Fact]
+	public void SnailEatsAMoveEachTurn()
+	{
+		var snail = At(7, 0);
+		snail.snail = true;
+		var field = PlayPieces(TaskType.Snail, snail);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(48, field.TaskController.GetCurrentMoves());
+		Assert.True(Piece<Tile>(field, 7, 0).IsTileSnail());
+	}
+
+	[Fact]
+	public void SnailsAboutToEatTheLastMoveAreBribed()
+	{
+		var snail = At(7, 0);
+		snail.snail = true;
+		var level = Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } }, 2, ColorType.Red);
+		level.items = new List<CellValue> { snail };
+		var field = Play(level);
+		UserDataHolder.CoinsCheat();
+		int coins = UserDataHolder.GetCoins();
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(1, field.TaskController.GetCurrentMoves());
+		Assert.Equal(coins - 300, UserDataHolder.GetCoins());
+	}
+
+	[Fact]
+	public void BeeFliesToANeighbourEachTurn()
+	{
+		var bee = At(6, 0);
+		bee.bee = 1;
+		var field = PlayPieces(TaskType.Bee, bee);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		var flown = field.GetBees()[0].Coords;
+		Assert.Equal(1, System.Math.Abs(flown.I - 6) + System.Math.Abs(flown.J - 0));
+		Assert.True(Piece<Tile>(field, flown.I, flown.J).IsOnBee());
+		Assert.False(Piece<Tile>(field, 6, 0).IsOnBee());
+	}
+
+	[Fact]
+	public void WonSuperTileIsDeliveredAtTheStart()
+	{
+		UserDataHolder.GivePlayerSuperTile();
+		var field = PlayPieces(null);
+		Assert.True(TestSupport.RunUntil(() => field.GetMainItems().OfType<Tile>().Any(t => t.GetSuperType() == FigureType.Cross)));
+		Assert.False(UserDataHolder.PlayerGotSupertile());
+	}
+
+	[Fact]
+	public void LeafDriftsDownItsCreekThroughThePortal()
+	{
+		var cells = new List<CellValue>();
+		var portals = new[] { CreekPortalType.None, CreekPortalType.In, CreekPortalType.Out };
+		var columns = new[] { 0, 1, 5 };
+		for (int k = 0; k < 3; k++)
+		{
+			var creek = At(columns[k], 0);
+			creek.back = ItemType.Creek;
+			creek.creek = new CreekValue { tile = CreekTile.Horizontal, direction = CreekDirection.Right, step = k, portalType = portals[k], portalGroup = 1 };
+			creek.leaf = k == 0;
+			cells.Add(creek);
+		}
+		var field = PlayPieces(null, cells.ToArray());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Null(((Creek)field.GetBackItem(new ItemCoords(0, 0))).GetLeaf());
+		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(1, 0))).GetLeaf());
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(5, 0))).GetLeaf());
 	}
 
 	[Fact]
