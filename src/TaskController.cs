@@ -136,6 +136,10 @@ public class TaskController : MonoBehaviour
     {
         _moves = System.Math.Max(0, _moves - 1);
         RefreshSteps();
+        if (_moves == FEW_MOVES_WARNING && _guiController != null)
+        {
+            _guiController.PlayFiveMovesLeftAnimation();
+        }
     }
 
     private void RefreshSteps()

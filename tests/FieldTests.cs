@@ -391,6 +391,16 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void SpiderWeavesANetOverANeighbour()
+	{
+		var spider = At(7, 0);
+		spider.type = ItemType.Spider;
+		var field = PlayPieces(null, spider);
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.True(Piece<Tile>(field, 6, 0).IsOnNet() || Piece<Tile>(field, 7, 1).IsOnNet());
+	}
+
+	[Fact]
 	public void CocoonOpensFromAChainBeside()
 	{
 		var cocoon = At(0, 6);
