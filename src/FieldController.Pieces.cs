@@ -256,7 +256,7 @@ public partial class FieldController
             _twister = twister;
         }
         // A super tile the player won (an ad's reward) is delivered onto a plain tile.
-        var plain = GetMainItems().OfType<Tile>().Where(t => t.IsSimpleTile()).ToList();
+        var plain = GetMainItems().OfType<Tile>().Where(t => t.IsClearTile()).ToList();
         if (UserDataHolder.PlayerGotSupertile() && plain.Count > 0)
         {
             UserDataHolder.ConsumePlayerSuperTile();
