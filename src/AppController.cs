@@ -34,6 +34,8 @@ public class AppController : MonoBehaviour
 	public TestCheatsHelper TestCheatsHelper { get; private set; }
 
 	private AudioSource _musicSource;
+	private bool _isMapScene;
+	private float _mapIdleTime;
 
 	public static AppController GetInstance()
 	{
@@ -139,6 +141,7 @@ public class AppController : MonoBehaviour
 
 	private IEnumerator LoadSceneCoroutine(string sceneName)
 	{
+		_isMapScene = false;
 		yield return SceneManager.LoadSceneAsync(sceneName);
 
 		switch (sceneName)
@@ -160,15 +163,41 @@ public class AppController : MonoBehaviour
 	/// </summary>
 	private void CreateMapScene()
 	{
+		OpenLevelStartWindow();
+		_isMapScene = true;
+
+		if (FlowerEvent.FlowerEventController.Instance != null)
+		{
+			FlowerEvent.FlowerEventController.Instance.TryToOpenEventInfoWindow();
+		}
+	}
+
+	private void OpenLevelStartWindow()
+	{
 		OpenedLevelData openedLevel = UserDataHolder.GetOpenedLevel();
 		currentSeason = openedLevel.OpenedSeason;
 		currentLevel = openedLevel.OpenedLevel;
 		WindowsController.SetWindowPoint(null);
 		new GameObject("LevelStartWindow").AddComponent<LevelStartWindow>();
+	}
 
-		if (FlowerEvent.FlowerEventController.Instance != null)
+	/// <summary>
+	/// Once the map has shown no window for a second, it offers the level again, as the map's level
+	/// button would.
+	/// </summary>
+	void Update()
+	{
+		if (!_isMapScene || FindObjectOfType<BaseWindow>() != null)
 		{
-			FlowerEvent.FlowerEventController.Instance.TryToOpenEventInfoWindow();
+			_mapIdleTime = 0f;
+			return;
+		}
+
+		_mapIdleTime += Time.deltaTime;
+		if (_mapIdleTime >= 1f)
+		{
+			_mapIdleTime = 0f;
+			OpenLevelStartWindow();
 		}
 	}
 

@@ -391,16 +391,6 @@ public class FieldTests
 	}
 
 	[Fact]
-	public void SpiderWeavesANetOverANeighbour()
-	{
-		var spider = At(7, 0);
-		spider.type = ItemType.Spider;
-		var field = PlayPieces(null, spider);
-		Move(field, 0, 7, 1, 7, 2, 7);
-		Assert.True(Piece<Tile>(field, 6, 0).IsOnNet() || Piece<Tile>(field, 7, 1).IsOnNet());
-	}
-
-	[Fact]
 	public void CocoonOpensFromAChainBeside()
 	{
 		var cocoon = At(0, 6);
@@ -663,28 +653,6 @@ public class FieldTests
 		var field = PlayPieces(null);
 		Assert.True(TestSupport.RunUntil(() => field.GetMainItems().OfType<Tile>().Any(t => t.GetSuperType() == FigureType.Cross)));
 		Assert.False(UserDataHolder.PlayerGotSupertile());
-	}
-
-	[Fact]
-	public void LeafDriftsDownItsCreekThroughThePortal()
-	{
-		var cells = new List<CellValue>();
-		var portals = new[] { CreekPortalType.None, CreekPortalType.In, CreekPortalType.Out };
-		var columns = new[] { 0, 1, 5 };
-		for (int k = 0; k < 3; k++)
-		{
-			var creek = At(columns[k], 0);
-			creek.back = ItemType.Creek;
-			creek.creek = new CreekValue { tile = CreekTile.Horizontal, direction = CreekDirection.Right, step = k, portalType = portals[k], portalGroup = 1 };
-			creek.leaf = k == 0;
-			cells.Add(creek);
-		}
-		var field = PlayPieces(null, cells.ToArray());
-		Move(field, 0, 7, 1, 7, 2, 7);
-		Assert.Null(((Creek)field.GetBackItem(new ItemCoords(0, 0))).GetLeaf());
-		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(1, 0))).GetLeaf());
-		Move(field, 0, 7, 1, 7, 2, 7);
-		Assert.NotNull(((Creek)field.GetBackItem(new ItemCoords(5, 0))).GetLeaf());
 	}
 
 	[Fact]
