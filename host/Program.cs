@@ -193,7 +193,7 @@ public static class Program
 			var text = go.GetComponent<TextMesh>();
 			if (text != null && !string.IsNullOrEmpty(text.text))
 			{
-				parts.Add("\"" + text.text.Replace("\n", " / ") + "\"");
+				parts.Add("\"" + text.text.Replace("\n", " / ") + "\"" + (text.color == Color.white ? "" : " " + text.color));
 			}
 			var sprite = go.GetComponent<tk2dBaseSprite>();
 			var renderer = go.GetComponent<Renderer>();

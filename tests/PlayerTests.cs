@@ -53,6 +53,15 @@ public class PlayerTests
 		Assert.Equal("map", SceneManager.GetActiveScene().name);
 		Assert.Equal(3, UserDataHolder.GetStarsForLevel(0, 0));
 		Assert.Equal(1, app.currentLevel);
+
+		// With its window closed, the map offers the level again.
+		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+		TestSupport.Click("CloseButton");
+		Assert.True(TestSupport.RunUntil(() =>
+		{
+			var shown = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+			return shown != null && shown != window;
+		}, 3f));
 		Assert.Null(Engine.LastException);
 	}
 
