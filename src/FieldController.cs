@@ -839,12 +839,46 @@ public partial class FieldController : MonoBehaviour
     /// </summary>
     private void OnTurnFinished()
     {
+        // No chain is left on the board while the level goes on: the tiles are mixed as the
+        // tornado mixes them (a few times at most, when covers leave too few free tiles).
+        if (!TaskController.IsEnded() && !TaskController.IsAllTasksDone() && TaskController.GetCurrentMoves() > 0
+            && !HasAnyChain() && _deadBoardMixes++ < 10)
+        {
+            MixTiles(OnTurnFinished);
+            return;
+        }
+        _deadBoardMixes = 0;
         _inputLocked = false;
         if (TutorialsController != null)
         {
             TutorialsController.ReportStepFinished();
         }
         TaskController.OnTurnFinished();
+    }
+
+    private int _deadBoardMixes;
+
+    /// <summary>
+    /// Some free tile has two free neighbours that make a chain of three with it.
+    /// </summary>
+    private bool HasAnyChain()
+    {
+        var tiles = GetMainItems().OfType<Tile>().Where(t => CanFall(t)).ToList();
+        foreach (var middle in tiles)
+        {
+            var near = tiles.Where(t => Distance(t.Coords, middle.Coords) == 1).ToList();
+            foreach (var a in near)
+            {
+                foreach (var b in near)
+                {
+                    if (a != b && new[] { a, middle, b }.Select(t => t.Type).Where(type => type != ItemType.SuperLongTile).Distinct().Count() <= 1)
+                    {
+                        return true;
+                    }
+                }
+            }
+        }
+        return false;
     }
 
     /// <summary>

@@ -199,6 +199,19 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void BoardWithNoChainLeftIsMixed()
+	{
+		// After the red chain the greens fall in apart and nothing can be joined.
+		var level = Level(new[] { "y#b#####", "byg#####", "rrr#####", "########", "########", "########", "########", "########" },
+			new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } }, 10, ColorType.Green);
+		var field = Play(level);
+		Move(field, 0, 2, 1, 2, 2, 2);
+		var tiles = field.GetMainItems().OfType<Tile>().ToList();
+		Assert.Contains(tiles, middle => tiles.Count(t => t.Type == middle.Type
+			&& System.Math.Abs(t.Coords.I - middle.Coords.I) + System.Math.Abs(t.Coords.J - middle.Coords.J) == 1) >= 2);
+	}
+
+	[Fact]
 	public void GoalCountsDownOnTaskPanel()
 	{
 		var rows = new[] { "........", "........", "........", "........", "........", "........", "........", "yyy....." };
