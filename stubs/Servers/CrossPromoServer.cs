@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
 namespace Servers
@@ -33,11 +32,7 @@ namespace Servers
 			Stop();
 			_port = port;
 			_blankPng = _blankPng ?? BlankPng(WIDTH, HEIGHT);
-			_listener = new HttpListener();
-			_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			_listener.Start();
-			HttpListener listener = _listener;
-			Task.Run(() => Serve(listener));
+			_listener = HttpStandIn.Start(port, Answer);
 		}
 
 		public static void Stop()
@@ -46,31 +41,6 @@ namespace Servers
 			{
 				_listener.Close();
 				_listener = null;
-			}
-		}
-
-		private static async Task Serve(HttpListener listener)
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = await listener.GetContextAsync();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				try
-				{
-					Answer(context);
-				}
-				catch (Exception)
-				{
-					context.Response.StatusCode = 500;
-					context.Response.Close();
-				}
 			}
 		}
 

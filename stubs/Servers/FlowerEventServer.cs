@@ -5,7 +5,6 @@
 using System;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Servers
 {
@@ -21,11 +20,7 @@ namespace Servers
 		{
 			Stop();
 			_eventStart = DateTime.UtcNow;
-			_listener = new HttpListener();
-			_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			_listener.Start();
-			HttpListener listener = _listener;
-			Task.Run(() => Serve(listener));
+			_listener = HttpStandIn.Start(port, Answer);
 		}
 
 		public static void Stop()
@@ -37,27 +32,15 @@ namespace Servers
 			}
 		}
 
-		private static async Task Serve(HttpListener listener)
+		private static void Answer(HttpListenerContext context)
 		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = await listener.GetContextAsync();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				int secondsLeft = (int)Math.Max(0, (_eventStart + Duration - DateTime.UtcNow).TotalSeconds);
-				string body = "{\"events\":[{\"id\":1,\"event_type\":" + FLOWER_EVENT_TYPE + ",\"left_seconds\":" + secondsLeft + "}]}";
-				byte[] bytes = Encoding.UTF8.GetBytes(body);
-				context.Response.ContentType = "application/json";
-				context.Response.ContentLength64 = bytes.Length;
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
+			int secondsLeft = (int)Math.Max(0, (_eventStart + Duration - DateTime.UtcNow).TotalSeconds);
+			string body = "{\"events\":[{\"id\":1,\"event_type\":" + FLOWER_EVENT_TYPE + ",\"left_seconds\":" + secondsLeft + "}]}";
+			byte[] bytes = Encoding.UTF8.GetBytes(body);
+			context.Response.ContentType = "application/json";
+			context.Response.ContentLength64 = bytes.Length;
+			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.Close();
 		}
 	}
 }
