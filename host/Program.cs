@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 public static class Program
@@ -125,24 +124,12 @@ public static class Program
 		// the cell with an OnMouseDown, else the last one at the cell.
 		var items = Active().Select(go => go.GetComponent<BaseItem>())
 			.Where(b => b != null && b.Coords.I == i && b.Coords.J == j).ToList();
-		var item = items.LastOrDefault(b => TakesMouse(b.GetType())) ?? items.LastOrDefault();
+		var item = items.LastOrDefault(b => Engine.Handles(b.gameObject, "OnMouseDown")) ?? items.LastOrDefault();
 		if (item == null)
 		{
 			throw new ArgumentException("no board item at " + i + " " + j);
 		}
 		return item.gameObject;
-	}
-
-	private static bool TakesMouse(Type type)
-	{
-		for (; type != null; type = type.BaseType)
-		{
-			if (type.GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null)
-			{
-				return true;
-			}
-		}
-		return false;
 	}
 
 	private static void Open(string[] words)

@@ -65,10 +65,7 @@ public class AppController : MonoBehaviour
 		PaymentController = gameObject.AddComponent<PaymentController>();
 		AvatarLoader = gameObject.AddComponent<AvatarLoader>();
 		SocialWorker = gameObject.AddComponent<SocialWorker>();
-		if (SocialWorker.SocketWorker == null)
-		{
-			SocialWorker.SocketWorker = gameObject.AddComponent<SocketWorker>();
-		}
+		SocialWorker.SocketWorker = gameObject.AddComponent<SocketWorker>();
 		if (SocialWorker.odnoklassnikiSDKHelper == null)
 		{
 			SocialWorker.odnoklassnikiSDKHelper = gameObject.AddComponent<OdnoklassnikiSDKHelper>();

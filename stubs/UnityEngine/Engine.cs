@@ -183,6 +183,12 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Whether a component of the object has the message (e.g. "OnMouseDown").</summary>
+		public static bool Handles(GameObject go, string message)
+		{
+			return go.Components.Any(c => FindMethod(c.GetType(), message, 0) != null);
+		}
+
 		private static List<Behaviour> Updatable() => _components.OfType<Behaviour>().Where(b => !b.IsDestroyed).ToList();
 
 		private static void RunPendingStarts()
