@@ -1,7 +1,9 @@
 // Test helpers: a fresh engine, a temporary player folder, the start as the host does it, frames.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -45,14 +47,23 @@ public static class TestSupport
 		}
 	}
 
-	/// <summary>Runs frames until the condition holds; false when it still fails after maxSeconds.</summary>
+	/// <summary>
+	/// Runs frames until the condition holds; false when it still fails after maxSeconds of game time
+	/// and of clock time (frames run faster than the clock, and the stand-in servers answer in clock
+	/// time: past the game time the frames slow down to wait for them).
+	/// </summary>
 	public static bool RunUntil(Func<bool> condition, float maxSeconds = 10f)
 	{
-		for (float t = 0f; t < maxSeconds; t += Step)
+		var clock = Stopwatch.StartNew();
+		for (float t = 0f; t < maxSeconds || clock.Elapsed.TotalSeconds < maxSeconds; t += Step)
 		{
 			if (condition())
 			{
 				return true;
+			}
+			if (t >= maxSeconds)
+			{
+				Thread.Sleep(10);
 			}
 			Engine.Tick(Step);
 		}
