@@ -562,15 +562,15 @@ public partial class FieldController : MonoBehaviour
             }
         }
 
-        // The pieces around the chain take their near damage.
+        // The pieces around the chain take their near damage once; a blast still strikes them.
+        var nearHit = new HashSet<BaseItem>(hit);
         foreach (var tile in chain)
         {
             foreach (var c in FieldTools.GetValidLittleCross(tile.Coords))
             {
                 var near = _mainField[c.I, c.J];
-                if (near != null && !hit.Contains(near))
+                if (near != null && nearHit.Add(near))
                 {
-                    hit.Add(near);
                     OnPieceNearChain(near);
                     destroyer.DamageAsNearItem(near);
                 }

@@ -486,6 +486,18 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void BlastAlsoStrikesThePiecesBesideItsChain()
+	{
+		var stone = At(4, 7);
+		stone.type = ItemType.Acorn;
+		var field = PlayPieces(TaskType.Acorn, stone);
+		LightningAlongBottomRow(field);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Acorn));
+		// The four-chain, then the firing chain and the six tiles of the row beside the stone.
+		Assert.Equal(999 - 4 - 3 - 6, field.TaskController.GetTaskCount(TaskType.TileRed));
+	}
+
+	[Fact]
 	public void BottomItemLosesItsLayerThenIsCollected()
 	{
 		var boot = At(5, 7);
