@@ -95,6 +95,7 @@ public class Acorn2 : SelectableItem, ISpreadable, IBeeAvailable, INetInteractab
 		{
 			DamageCocoon();
 			destroyer.OnSingleTileDamaged(this, false);	
+			return;
 		}
 
 		// The bee is checked only when this locust condition is false. If no creature is found at

@@ -486,6 +486,21 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void AcornUnderACocoonOpensThenBreaksFromTheNextChain()
+	{
+		var acorn = At(1, 7);
+		acorn.type = ItemType.Acorn2;
+		acorn.cocoon = true;
+		var field = PlayPieces(TaskType.Acorn2, acorn);
+		Move(field, 0, 6, 1, 6, 2, 6);
+		Assert.False(Piece<Acorn2>(field, 1, 7).IsOnCocoon());
+		Assert.Equal(1, field.TaskController.GetTaskCount(TaskType.Acorn2));
+		Move(field, 0, 6, 1, 6, 2, 6);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Acorn2));
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 7));
+	}
+
+	[Fact]
 	public void BlastAlsoStrikesThePiecesBesideItsChain()
 	{
 		var stone = At(4, 7);
