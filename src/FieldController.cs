@@ -721,7 +721,7 @@ public partial class FieldController : MonoBehaviour
     /// </summary>
     private void DropItems(Action onFinished)
     {
-        var mover = new ItemsMoveController(onFinished);
+        var mover = new ItemsMoveController(() => CollectBottomItems(onFinished));
         for (int i = 0; i < SIZE; i++)
         {
             int j = SIZE - 1;
@@ -739,6 +739,31 @@ public partial class FieldController : MonoBehaviour
             }
         }
         mover.Start();
+    }
+
+    /// <summary>
+    /// Bottom items that stand free on the lowest cell of their column are collected, as a hit
+    /// collects them, and the column falls again.
+    /// </summary>
+    private void CollectBottomItems(Action onFinished)
+    {
+        var collected = GetMainItems().OfType<BottomItem>().Where(b => !b.UnderBlockade()
+            && !Enumerable.Range(b.Coords.J + 1, SIZE - 1 - b.Coords.J).Any(j => _isCell[b.Coords.I, j])).ToList();
+        if (collected.Count == 0)
+        {
+            onFinished();
+            return;
+        }
+        var destroyer = new TilesDestroyer(this, d =>
+        {
+            RemoveDestroyed(d);
+            DropItems(onFinished);
+        });
+        foreach (var item in collected)
+        {
+            destroyer.Damage(item);
+        }
+        destroyer.Start();
     }
 
     /// <summary>

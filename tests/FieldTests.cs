@@ -513,6 +513,18 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void BottomItemThatFallsToTheBottomIsCollected()
+	{
+		var boot = At(5, 5);
+		boot.type = ItemType.BottomItem;
+		var field = PlayPieces(TaskType.Boot, boot);
+		Move(field, 4, 6, 5, 6, 5, 7);
+		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Boot));
+		Assert.Empty(field.GetMainItems().OfType<BottomItem>());
+		Assert.IsType<Tile>(Piece<BaseItem>(field, 5, 7));
+	}
+
+	[Fact]
 	public void BottomItemLosesItsLayerThenIsCollected()
 	{
 		var boot = At(5, 7);
