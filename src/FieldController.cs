@@ -1002,9 +1002,11 @@ public partial class FieldController : MonoBehaviour
         {
             _dolphinUsage = true;
             wasTargerOfDolphin = target.Coords;
-            for (int j = 0; j < SIZE; j++)
+            // The plow strikes its column as a lightning does: a rock stops it.
+            HitCell(target.Coords, destroyer, hit);
+            foreach (var c in GetLightningCells(target.Coords, FigureType.LongVertical))
             {
-                HitCell(new ItemCoords(target.Coords.I, j), destroyer, hit);
+                HitCell(c, destroyer, hit);
             }
         }
         destroyer.Start();

@@ -894,6 +894,30 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void PlowStopsAtARockAndItsMoveEnds()
+	{
+		var rock = At(2, 5);
+		rock.type = ItemType.Rock;
+		var level = Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 999 } }, 50, ColorType.Red);
+		level.items.Add(rock);
+		var field = Play(level, 1, 5);
+		UserDataHolder.AddBonus(BonusTypes.LineVertical, 1);
+		int plows = UserDataHolder.GetBonus(BonusTypes.LineVertical);
+		var below = Piece<Tile>(field, 2, 6);
+		TestSupport.Click("PlowButton");
+		Input.SetMouseButton(0, true);
+		Engine.SendMouse(field.GetBaseItem(new ItemCoords(2, 2)).gameObject, "OnMouseDown");
+		Input.SetMouseButton(0, false);
+		Assert.True(Settle(field), "the plow's move did not end");
+		Assert.Equal(994, field.TaskController.GetTaskCount(TaskType.TileRed));
+		Assert.Equal(plows - 1, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+		Assert.IsType<Rock>(Piece<BaseItem>(field, 2, 5));
+		Assert.Same(below, Piece<Tile>(field, 2, 6));
+		Move(field, 0, 7, 1, 7, 2, 7);
+		Assert.Equal(49, field.TaskController.GetCurrentMoves());
+	}
+
+	[Fact]
 	public void HoleStaysAndTilesFallPastNothing()
 	{
 		var hole = At(1, 6);
