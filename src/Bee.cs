@@ -150,13 +150,10 @@ public class Bee : MovingItem
         _anim.PlayFrom(0);
     }
 
-    /// <summary>
-    /// Destroy(this) removes only this component; the GameObject stays.
-    /// </summary>
     private void DestroyGO(tk2dSpriteAnimator arg1, tk2dSpriteAnimationClip arg2)
     {
         _anim.AnimationCompleted -= DestroyGO;
-        Destroy(this);
+        Destroy(gameObject);
     }
 
     /// <summary>

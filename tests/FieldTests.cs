@@ -600,6 +600,7 @@ public class FieldTests
 		Assert.Equal(0, field.TaskController.GetTaskCount(TaskType.Bee));
 		Assert.Empty(field.GetBees());
 		Assert.False(Piece<Tile>(field, 6, 7).IsOnBee());
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("Bee") == null), "the dead bee stays");
 	}
 
 	[Fact]
