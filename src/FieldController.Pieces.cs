@@ -525,8 +525,7 @@ public partial class FieldController
 
     private Locust AddLocustAt(ItemCoords coords, int level)
     {
-        var locust = FieldPrefabs.Create<Locust>(coords, MainFieldParent, ItemType.Locust, this);
-        locust.LocustLevel = level;
+        var locust = FieldPrefabs.Create<Locust>(coords, MainFieldParent, ItemType.Locust, this, l => l.LocustLevel = level);
         _locusts.Add(locust);
         SetLocustOn(coords, true);
         return locust;

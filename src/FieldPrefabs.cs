@@ -39,7 +39,7 @@ public static class FieldPrefabs
     /// <summary>
     /// Any other piece of the board, made like its prefab and placed on its cell.
     /// </summary>
-    public static T Create<T>(ItemCoords coords, Transform parent, ItemType type, FieldController field) where T : BaseItem
+    public static T Create<T>(ItemCoords coords, Transform parent, ItemType type, FieldController field, System.Action<T> setUp = null) where T : BaseItem
     {
         var go = NewInactive(type.ToString());
         var item = go.AddComponent<T>();
@@ -107,6 +107,10 @@ public static class FieldPrefabs
             {
                 mask.gameObject.AddComponent<MeshRenderer>();
             }
+        }
+        if (setUp != null)
+        {
+            setUp(item);
         }
         item.Init(coords, parent, type, field);
         return item;

@@ -625,6 +625,7 @@ public class FieldTests
 		var locust = At(6, 7);
 		locust.locust = 1;
 		var field = PlayPieces(TaskType.Locust, locust);
+		Assert.Equal("locust1_1", field.GetLocusts()[0].MainSprite.CurrentSprite.name);
 		Move(field, 0, 7, 1, 7, 2, 7, 3, 7);
 		var jumped = field.GetLocusts()[0].Coords;
 		Assert.Equal(1, System.Math.Abs(jumped.I - 6) + System.Math.Abs(jumped.J - 7));
