@@ -25,6 +25,7 @@ public static class FieldPrefabs
         tile.SpreadGraphics.SetActive(false);
         tile.CocoonGraphics = NewSprite(go, "CocoonGraphics");
         tile.CocoonGraphics.gameObject.SetActive(false);
+        tile.CocoonDeathAnimation = NewTemplate<CocoonDeath>(go, "CocoonDeathAnimation");
         tile.SnailGraphics = NewChild(go, "SnailGraphics");
         tile.SnailShellSprite = NewSprite(tile.SnailGraphics, "SnailShellSprite");
         tile.RabbitGraphics = NewChild(go, "RabbitGraphics");
@@ -61,6 +62,7 @@ public static class FieldPrefabs
             acorn.SpreadGraphics.SetActive(false);
             acorn.CocoonGraphics = NewSprite(go, "CocoonGraphics");
             acorn.CocoonGraphics.gameObject.SetActive(false);
+            acorn.CocoonDeathAnimation = NewTemplate<CocoonDeath>(go, "CocoonDeathAnimation");
         }
         var acorn2 = item as Acorn2;
         if (acorn2 != null)
@@ -72,6 +74,7 @@ public static class FieldPrefabs
             acorn2.SpreadGraphics.SetActive(false);
             acorn2.CocoonGraphics = NewSprite(go, "CocoonGraphics");
             acorn2.CocoonGraphics.gameObject.SetActive(false);
+            acorn2.CocoonDeathAnimation = NewTemplate<CocoonDeath>(go, "CocoonDeathAnimation");
         }
         var bottom = item as BottomItem;
         if (bottom != null)

@@ -414,6 +414,7 @@ public class FieldTests
 		Move(field, 0, 7, 1, 7, 2, 7);
 		Assert.False(tile.IsOnCocoon());
 		Assert.Equal(ItemType.TileRed, tile.Type);
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("CocoonDeathAnimation(Clone)") == null), "the cocoon's death effect stays");
 	}
 
 	[Fact]
