@@ -203,6 +203,7 @@ public class FieldWindowsHelper : MonoBehaviour
 	private void LoadGame()
 	{
 		SendPlayButtonAnalytics();
+		UserDataHolder.IncreaseAttemtps();
 
 		UserDataHolder.StartBattle();
 		AppController.GetInstance().AdHelper.ReportSessionStarted();

@@ -185,6 +185,7 @@ public class LevelStartWindow : BaseLevelWindow {
             playButton.enabled = false;
             AppController.GetInstance().StartBattle();
             SendPlayButtonAnalytics();
+            UserDataHolder.IncreaseAttemtps();
         }
         else
         {

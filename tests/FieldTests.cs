@@ -132,6 +132,24 @@ public class FieldTests
 	}
 
 	[Fact]
+	public void ReplayOfALostLevelCountsItsSecondAttempt()
+	{
+		TestSupport.Start();
+		var stderr = System.Console.Error;
+		var log = new System.IO.StringWriter();
+		System.Console.SetError(log);
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => Find<FieldController>() != null, 20f), "no level");
+		TestSupport.Run(0.5f);
+		TestSupport.Click("ExitButton");
+		TestSupport.Click("YesButton");
+		TestSupport.Click("ReplayButton");
+		System.Console.SetError(stderr);
+		Assert.Contains("\"event_name\":\"new game\"", log.ToString());
+		Assert.Matches("\"event_name\":\"replay game\".*\"event_count\":2", log.ToString());
+	}
+
+	[Fact]
 	public void FiveMovesLeftWarns()
 	{
 		var field = Play(Level(Full, new Dictionary<TaskType, int> { { TaskType.TileRed, 90 } }, 6, ColorType.Red));
