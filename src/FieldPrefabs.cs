@@ -38,7 +38,8 @@ public static class FieldPrefabs
     }
 
     /// <summary>
-    /// Any other piece of the board, made like its prefab and placed on its cell.
+    /// Any other piece of the board, made like its prefab and placed on its cell; setUp gives it
+    /// what Init draws from (a locust's level).
     /// </summary>
     public static T Create<T>(ItemCoords coords, Transform parent, ItemType type, FieldController field, System.Action<T> setUp = null) where T : BaseItem
     {
