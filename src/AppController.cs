@@ -156,11 +156,20 @@ public class AppController : MonoBehaviour
 
 	/// <summary>
 	/// The map's own code is not part of the game's files: the map is the start window of the
-	/// furthest opened level.
+	/// furthest opened level, or the opening of the next season once the last level is won.
 	/// </summary>
 	private void CreateMapScene()
 	{
-		OpenLevelStartWindow();
+		WindowsController.SetWindowPoint(null);
+		if (UserDataHolder.IsNeedUnlockNextSeason())
+		{
+			// Update offers the level once the window is closed.
+			new GameObject("OpenSeasonWindow").AddComponent<OpenSeasonWindow>().Init(UserDataHolder.GetOpenedLevel().OpenedSeason + 1, null);
+		}
+		else
+		{
+			OpenLevelStartWindow();
+		}
 		_isMapScene = true;
 
 		if (FlowerEvent.FlowerEventController.Instance != null)
@@ -174,7 +183,6 @@ public class AppController : MonoBehaviour
 		OpenedLevelData openedLevel = UserDataHolder.GetOpenedLevel();
 		currentSeason = openedLevel.OpenedSeason;
 		currentLevel = openedLevel.OpenedLevel;
-		WindowsController.SetWindowPoint(null);
 		new GameObject("LevelStartWindow").AddComponent<LevelStartWindow>();
 	}
 

@@ -76,6 +76,12 @@ public class OpenSeasonWindow : BaseWindow
 		}
 	}
 
+	public void Init(int season, Action<bool> callback)
+	{
+		_season = season;
+		_callback = callback;
+	}
+
 	private void SendStartData(int season)
 	{
 	}
@@ -107,6 +113,8 @@ public class OpenSeasonWindow : BaseWindow
 
 	private void OnActionButtonPressed(tk2dUIItem obj)
 	{
+		UserDataHolder.IsNeedUnlockNextSeason(true);
+		CloseWindow(true);
 	}
 
 	private void SendPurchaseData(int season)

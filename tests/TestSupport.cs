@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -68,6 +69,23 @@ public static class TestSupport
 			Engine.Tick(Step);
 		}
 		return condition();
+	}
+
+	/// <summary>
+	/// Plays the level that the map offers and wins it with these stars, as the field ends it: the
+	/// victory windows lead back to the map, which shows its windows.
+	/// </summary>
+	public static void WinOfferedLevel(AppController app, int stars)
+	{
+		Click("playButton");
+		Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "game"));
+		Run(0.5f);
+		var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = app.currentSeason, LevelNumber = app.currentLevel, Stars = stars, Points = 1000 * stars });
+		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
+		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<WinLevelWindow>() != null));
+		Click("ContinueButton");
+		Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "map" && UnityEngine.Object.FindObjectOfType<BaseWindow>() != null));
+		Run(Step);
 	}
 
 	public static GameObject FindActive(string name)

@@ -9,12 +9,12 @@ using Xunit;
 
 public class WindowsTests
 {
-	private static string[] Texts(Component window)
+	internal static string[] Texts(Component window)
 	{
 		return window.GetComponentsInChildren<TextMesh>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
 	}
 
-	private static bool IsOpen(Component window)
+	internal static bool IsOpen(Component window)
 	{
 		return window != null && window.gameObject.activeInHierarchy;
 	}
@@ -129,16 +129,7 @@ public class WindowsTests
 	public void AfterAWinTheMapShowsTheNextLevel()
 	{
 		var app = TestSupport.Start();
-		TestSupport.Click("playButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "game"));
-		TestSupport.Run(0.5f);
-		var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = 0, Stars = 3, Points = 3000 });
-		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
-		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<WinLevelWindow>() != null));
-
-		TestSupport.Click("ContinueButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "map" && UnityEngine.Object.FindObjectOfType<LevelStartWindow>() != null));
-		TestSupport.Run(TestSupport.Step);
+		TestSupport.WinOfferedLevel(app, 3);
 		Assert.Equal(1, app.currentLevel);
 		Assert.Contains(string.Format(LangManager.GetText(LangElement.victoryDialogTitleStart), 2), Texts(UnityEngine.Object.FindObjectOfType<LevelStartWindow>()));
 		Assert.Null(Engine.LastException);
