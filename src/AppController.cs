@@ -156,7 +156,8 @@ public class AppController : MonoBehaviour
 
 	/// <summary>
 	/// The map's own code is not part of the game's files: the map is the start window of the
-	/// furthest opened level, or the opening of the next season once the last level is won.
+	/// furthest opened level, or the opening of the next season once the last level is won, and
+	/// over it the windows for what the game scene won.
 	/// </summary>
 	private void CreateMapScene()
 	{
@@ -171,6 +172,7 @@ public class AppController : MonoBehaviour
 			OpenLevelStartWindow();
 		}
 		_isMapScene = true;
+		ShowRedirectedWindows();
 
 		if (FlowerEvent.FlowerEventController.Instance != null)
 		{
@@ -184,6 +186,32 @@ public class AppController : MonoBehaviour
 		currentSeason = openedLevel.OpenedSeason;
 		currentLevel = openedLevel.OpenedLevel;
 		new GameObject("LevelStartWindow").AddComponent<LevelStartWindow>();
+	}
+
+	/// <summary>
+	/// Shows once what GameToMapWindowsRedirect carried over: the champion list of the level won,
+	/// which has no window of its own and is carried by a plain one, and the bag that the win
+	/// opened.
+	/// </summary>
+	private void ShowRedirectedWindows()
+	{
+		if (GameToMapWindowsRedirect.ChampionshipResult != null)
+		{
+			GameObject champion = new GameObject("EllaVexChampion");
+			EllaVexChampion ellaVex = champion.AddComponent<EllaVexChampion>();
+			champion.AddComponent<BaseWindow>();
+			BaseLevelWindow.InitEllaVex(ellaVex, GameToMapWindowsRedirect.ChampionshipSeason, GameToMapWindowsRedirect.ChampionshipLevel);
+			GameToMapWindowsRedirect.SetShowChampionshipWindow(null, 0, 0);
+		}
+
+		int bagIndex = GameToMapWindowsRedirect.TreasureBagIndex;
+		if (bagIndex >= 0)
+		{
+			int season = GameToMapWindowsRedirect.TreasureResult.levelWinData.Season;
+			string stars = UserDataHolder.GetStarsForSeason(season) + "/" + UserDataHolder.GetStarsForBag(bagIndex);
+			new GameObject("MapBagHintWindow").AddComponent<MapBagHintWindow>().Init(true, stars, bagIndex, season);
+			GameToMapWindowsRedirect.SetShowTreasureWindow(-1, null);
+		}
 	}
 
 	/// <summary>

@@ -43,30 +43,36 @@ public class BaseLevelWindow : BaseWindow
 		OnWindowClose();
 	}
 
-	/// <summary>
-	/// Fills the friends top of _season/_level: the player first, then the friends' scores that
-	/// the social worker has for this level.
-	/// </summary>
 	protected void RefreshEllaVex()
 	{
+		InitEllaVex(_ellaVex, _season, _level);
+	}
+
+	/// <summary>
+	/// Fills a friends top of one level: the player first, then the friends' scores that the
+	/// social worker has for this level.
+	/// </summary>
+	public static void InitEllaVex(EllaVexController ellaVex, int season, int level)
+	{
+		SocialWorker socialWorker = AppController.GetInstance().SocialWorker;
 		EllaVexPersonData player = new EllaVexPersonData();
 		player.Name = string.Empty;
-		SocialProfile profile = _socialWorker.GetCurrentSocialProfile();
+		SocialProfile profile = socialWorker.GetCurrentSocialProfile();
 		if (profile != null)
 		{
 			player.Name = profile.FirstName;
 			player.PictureUrl = profile.PictureUrl;
 			player.Id = profile.Uid;
 		}
-		player.Score = UserDataHolder.GetScoreForLevel(_season, _level);
+		player.Score = UserDataHolder.GetScoreForLevel(season, level);
 
 		EllaVexPersonData[] others = null;
-		FriendsLevelScore friendsScore = _socialWorker.GetCachedFriendsScore(_season, _level);
+		FriendsLevelScore friendsScore = socialWorker.GetCachedFriendsScore(season, level);
 		if (friendsScore != null && friendsScore.Friends != null)
 		{
 			others = friendsScore.GetEllaVexPersonData().ToArray();
 		}
-		_ellaVex.Init(player, others);
+		ellaVex.Init(player, others);
 	}
 
 	/// <summary>

@@ -36,10 +36,10 @@ public static class WindowPrefabs
 			AddFlowerEventPanel(levelWindow);
 		}
 
-		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow)
+		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow || window.GetComponent<EllaVexChampion>() != null)
 		{
-			// These have no code of their own: the prefab's close button sends the close to the
-			// window.
+			// These have no code of their own (the champion list is carried by a plain window):
+			// the prefab's close button sends the close to the window.
 			tk2dUIItem closeButton = Require<tk2dUIItem>(Child(window.gameObject, "CloseButton"));
 			closeButton.OnClick += () => AppController.GetInstance().WindowsController.CloseWindow(window);
 		}

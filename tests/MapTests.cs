@@ -1,5 +1,5 @@
 // Map jobs through the game as the engine starts it: what the map shows on load (the next season's
-// opening).
+// opening, the bag that a win opened).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -34,5 +34,24 @@ public class MapTests
 		TestSupport.Click("playButton");
 		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "game"));
 		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void ABagOpenedByAWinIsShownOnce()
+	{
+		var app = TestSupport.Start();
+		for (int level = 1; level < 7; level++)
+		{
+			UserDataHolder.EndBattle(Win(0, level));
+		}
+		TestSupport.WinOfferedLevel(app, 3);
+		var bag = UnityEngine.Object.FindObjectOfType<MapBagHintWindow>();
+		Assert.True(WindowsTests.IsOpen(bag));
+		Assert.Contains("21/20", WindowsTests.Texts(bag));
+
+		app.LoadSceneAsync("map");
+		TestSupport.Run(0.5f);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<LevelStartWindow>());
+		Assert.Null(UnityEngine.Object.FindObjectOfType<MapBagHintWindow>());
 	}
 }

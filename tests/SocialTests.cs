@@ -111,6 +111,22 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void AfterAWinTheMapShowsTheFriendsChampionList()
+	{
+		var app = TestSupport.Start();
+		TestSupport.Click("OKbutton");
+		Assert.True(TestSupport.RunUntil(() => app.SocialWorker.GetCachedFriendsScore(0, 0) != null, 60f), "no friends' scores");
+		TestSupport.WinOfferedLevel(app, 2);
+
+		var champion = UnityEngine.Object.FindObjectOfType<EllaVexChampion>();
+		TestSupport.Run(1f);
+		// Third, first and second place, as the podium stands.
+		Assert.Equal(new[] { "1120", "2000", "1450" }, WindowsTests.Texts(champion));
+		TestSupport.Click("CloseButton");
+		Assert.False(WindowsTests.IsOpen(champion));
+	}
+
+	[Fact]
 	public void LoginToNetworkWithoutAdapterFails()
 	{
 		var app = TestSupport.Start();
