@@ -157,7 +157,7 @@ public class AppController : MonoBehaviour
 	/// <summary>
 	/// The map's own code is not part of the game's files: the map is the start window of the
 	/// furthest opened level, or the opening of the next season once the last level is won, and
-	/// over it the windows for what the game scene won.
+	/// over it the windows for what the game scene won, the path notes and the daily gift.
 	/// </summary>
 	private void CreateMapScene()
 	{
@@ -173,6 +173,16 @@ public class AppController : MonoBehaviour
 		}
 		_isMapScene = true;
 		ShowRedirectedWindows();
+
+		if (UserDataHolder.CheckShowPathNotes())
+		{
+			new GameObject("PathNotesWindow").AddComponent<PathNotesWindow>().Init();
+		}
+		int giftDay = UserDataHolder.GetEverdayGiftData();
+		if (giftDay >= 0)
+		{
+			WindowsController.ShowWindow<EveryDayGiftWindow>(WindowType.EveryDayGift).Init(giftDay);
+		}
 
 		if (FlowerEvent.FlowerEventController.Instance != null)
 		{

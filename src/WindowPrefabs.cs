@@ -44,6 +44,21 @@ public static class WindowPrefabs
 			closeButton.OnClick += () => AppController.GetInstance().WindowsController.CloseWindow(window);
 		}
 
+		EveryDayGiftWindow giftWindow = window as EveryDayGiftWindow;
+		if (giftWindow != null)
+		{
+			// A node for each of the seven days of the gift cycle.
+			foreach (EveryDayGiftNode placeholder in giftWindow.Nodes)
+			{
+				Object.DestroyImmediate(placeholder.gameObject);
+			}
+			giftWindow.Nodes = new EveryDayGiftNode[7];
+			for (int i = 0; i < giftWindow.Nodes.Length; i++)
+			{
+				giftWindow.Nodes[i] = Child(window.gameObject, "Day" + (i + 1)).AddComponent<EveryDayGiftNode>();
+			}
+		}
+
 		LanguageSelectWindow languageSelect = window as LanguageSelectWindow;
 		if (languageSelect != null)
 		{

@@ -8,6 +8,7 @@ public enum WindowType
 	BuyBonus,
 	BuyLives,
 	EndMoves,
+	EveryDayGift,
 	FlowerEventBriefing,
 	FlowerEventReward,
 	GameChangesInfo,

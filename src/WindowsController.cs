@@ -22,6 +22,7 @@ public class WindowsController : MonoBehaviour
 		{ WindowType.BuyBonus, typeof(BuyBonusWindow) },
 		{ WindowType.BuyLives, typeof(BuyLivesWindow) },
 		{ WindowType.EndMoves, typeof(EndMovesWindow) },
+		{ WindowType.EveryDayGift, typeof(EveryDayGiftWindow) },
 		{ WindowType.FlowerEventBriefing, typeof(FlowerEventInfoWindow) },
 		{ WindowType.FlowerEventReward, typeof(FlowerEventRewardWindow) },
 		{ WindowType.GameChangesInfo, typeof(GameChangesInfoWindow) },

@@ -1,11 +1,20 @@
 // Map jobs through the game as the engine starts it: what the map shows on load (the next season's
-// opening, the bag that a win opened).
+// opening, the bag that a win opened, the path notes, the daily gift).
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MapTests
 {
+	/// <summary>Sets a value in the saved player's data, as an older save holds it.</summary>
+	private static void SetSaved(string key, string json)
+	{
+		PlayerPrefs.SetString("user_data", Regex.Replace(PlayerPrefs.GetString("user_data"), "\"" + key + "\":(\"[^\"]*\"|[^,}]*)", "\"" + key + "\":" + json));
+		PlayerPrefs.Save();
+	}
+
 	private static LevelEndData Win(int season, int level)
 	{
 		return new LevelEndData { IsWin = true, Season = season, LevelNumber = level, Stars = 3, Points = 3000 };
@@ -53,5 +62,37 @@ public class MapTests
 		TestSupport.Run(0.5f);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType<LevelStartWindow>());
 		Assert.Null(UnityEngine.Object.FindObjectOfType<MapBagHintWindow>());
+	}
+
+	[Fact]
+	public void PathNotesShowForAnOlderSaveAndPayOnce()
+	{
+		TestSupport.Start();
+		UserDataHolder.OpenSeason(2);
+		SetSaved("last_path_notes_version", "\"1.12.0\"");
+		TestSupport.Start(freshData: false);
+		Assert.True(WindowsTests.IsOpen(UnityEngine.Object.FindObjectOfType<PathNotesWindow>()));
+
+		TestSupport.Click("_takeButton");
+		Assert.Equal(650, UserDataHolder.GetCoins());
+		TestSupport.Start(freshData: false);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<PathNotesWindow>());
+	}
+
+	[Fact]
+	public void DailyGiftWindowMarksTodayAndGivesItsGift()
+	{
+		TestSupport.Start();
+		PlayerTests.ShiftSavedTime("visit_time", -24 * 3600);
+		TestSupport.Start(freshData: false);
+		var window = UnityEngine.Object.FindObjectOfType<EveryDayGiftWindow>();
+		Assert.Equal(7, window.Nodes.Length);
+		string today = LangManager.GetText(LangElement.daily_reward_today);
+		Assert.Equal(new[] { 1 }, Enumerable.Range(0, 7).Where(i => WindowsTests.Texts(window.Nodes[i]).Contains(today)));
+
+		TestSupport.Click("TakeButton");
+		Assert.False(WindowsTests.IsOpen(window));
+		Assert.Equal(170, UserDataHolder.GetCoins());
+		Assert.Contains("+20", WindowsTests.Texts(UnityEngine.Object.FindObjectOfType<RewardWindow>()));
 	}
 }

@@ -16,7 +16,7 @@ public class PlayerTests
 	/// Moves a time saved in the player's data by the given seconds, as if that much clock time
 	/// had passed while the game was closed.
 	/// </summary>
-	private static void ShiftSavedTime(string key, double seconds)
+	internal static void ShiftSavedTime(string key, double seconds)
 	{
 		string json = PlayerPrefs.GetString("user_data");
 		var match = Regex.Match(json, "\"" + key + "\":\"([^\"]+)\"");
@@ -56,6 +56,8 @@ public class PlayerTests
 
 		// With its window closed, the map offers the level again.
 		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+		TestSupport.Click("TakeButton");
+		TestSupport.Click("OkButton");
 		TestSupport.Click("CloseButton");
 		Assert.True(TestSupport.RunUntil(() =>
 		{

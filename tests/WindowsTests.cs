@@ -49,6 +49,8 @@ public class WindowsTests
 	{
 		var app = TestSupport.Start();
 		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+		TestSupport.Click("TakeButton");
+		TestSupport.Click("OkButton");
 		TestSupport.Click("CloseButton");
 		Assert.False(IsOpen(window));
 		Assert.False(app.WindowsController.Shadow.activeSelf);
