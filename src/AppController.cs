@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Text;
 using Data.Seasons;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -86,6 +88,10 @@ public class AppController : MonoBehaviour
 		GoogleGameCenterController.TryLoginGooglePlayGames(isFirstLaunch);
 
 		SocialWorker.Init();
+		if (isFirstLaunch)
+		{
+			MergeWithOldData();
+		}
 		if (SocialWorker.WasLoginedBefore())
 		{
 			SocialWorker.StartSyncroinzation();
@@ -100,6 +106,35 @@ public class AppController : MonoBehaviour
 
 		StartCoroutine(TimersCoroutine());
 		LoadSceneAsync("map");
+	}
+
+	/// <summary>
+	/// The previous version's save, when its plug-in finds one: Base64 text of its JSON player
+	/// record, merged into the player's data, options, social and viral data. Without the plug-in
+	/// or the file the player starts new.
+	/// </summary>
+	private void MergeWithOldData()
+	{
+		OldDataModel.RootObject oldData = new OldDataModel.RootObject();
+		try
+		{
+			string path = OldDataPath.GetAuthDataPath();
+			if (!File.Exists(path))
+			{
+				return;
+			}
+			oldData.ReadFromJson(new JsonObject.JSON(Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(path)))));
+		}
+		catch (Exception ex)
+		{
+			Debug.Log(ex);
+			return;
+		}
+		DataMerger merger = new DataMerger();
+		UserDataHolder.MergeWithOldData(merger, oldData);
+		SocialWorker.MergeWithOldData(merger, oldData);
+		ViralController.MergeWithOldData(merger, oldData);
+		LangManager.ChangeLanguage(UserDataHolder.Options.Language);
 	}
 
 	/// <summary>

@@ -1,6 +1,10 @@
 // Map jobs through the game as the engine starts it: what the map shows on load (the next season's
-// opening, the bag that a win opened, the path notes, the daily gift).
+// opening, the bag that a win opened, the path notes, the daily gift), and the old version's save
+// merged at the first start.
+using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -94,5 +98,24 @@ public class MapTests
 		Assert.False(WindowsTests.IsOpen(window));
 		Assert.Equal(170, UserDataHolder.GetCoins());
 		Assert.Contains("+20", WindowsTests.Texts(UnityEngine.Object.FindObjectOfType<RewardWindow>()));
+	}
+
+	[Fact]
+	public void OldSaveIsMergedAtTheFirstStart()
+	{
+		string dir = TestSupport.Fresh();
+		string old = "{\"player\":{\"coins\":2500,\"language\":\"ru\",\"boosters\":{\"pitchfork\":4,\"plow\":5,\"tornado\":6},"
+			+ "\"levels_complete\":[{\"0\":{\"score\":2000,\"stars\":3},\"1\":{\"score\":1800,\"stars\":2}}]}}";
+		File.WriteAllText(Path.Combine(dir, "filesauth.data"), Convert.ToBase64String(Encoding.UTF8.GetBytes(old)));
+		var app = TestSupport.Start(freshData: false);
+
+		Assert.Equal(2500, UserDataHolder.GetCoins());
+		Assert.Equal(4, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Equal(5, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+		Assert.Equal(6, UserDataHolder.GetBonus(BonusTypes.Mixer));
+		Assert.Equal(1800, UserDataHolder.GetScoreForLevel(0, 1));
+		Assert.Equal(2, app.currentLevel);
+		Assert.Equal(LangType.RU, LangManager.GetCurrentLanguage());
+		Assert.Null(Engine.LastException);
 	}
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's platform services: Application (a desktop player, so the code's
 // desktop branches run), Screen, SystemInfo, Input (the mouse as the host sets it), Time (driven
 // by Engine.Tick), PlayerPrefs (one JSON file under Application.persistentDataPath), Debug (to
-// stderr), Caching, the Android Java bridge (absent on a desktop player) and the enums the files use.
+// stderr), Caching, the Android Java bridge (absent on a desktop player, but for the old-save
+// plug-in) and the enums the files use.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -298,17 +299,31 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The Android Java bridge. A desktop player has no Java VM, so creating one throws, as Unity does
-	/// off Android; the files call it only on Android or inside try/catch.
+	/// off Android; the files call it only on Android or inside try/catch. The one plug-in that
+	/// answers is the game's OldDataPath: GetOldDataPath gives the named file's path in the data
+	/// folder, so that an old save placed there is found.
 	/// </summary>
 	public class AndroidJavaObject : IDisposable
 	{
 		public AndroidJavaObject(string className, params object[] args)
 		{
-			throw new Exception("AndroidJavaObject " + className + ": no Java VM on a desktop player");
+			if (!className.EndsWith(".OldDataPath"))
+			{
+				throw new Exception("AndroidJavaObject " + className + ": no Java VM on a desktop player");
+			}
 		}
 
 		public void Call(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
-		public T Call<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
+
+		public T Call<T>(string methodName, params object[] args)
+		{
+			if (methodName != "GetOldDataPath")
+			{
+				throw new Exception("no Java VM on a desktop player");
+			}
+			return (T)(object)Path.Combine(Application.persistentDataPath, (string)args[0]);
+		}
+
 		public T CallStatic<T>(string methodName, params object[] args) => throw new Exception("no Java VM on a desktop player");
 		public T GetStatic<T>(string fieldName) => throw new Exception("no Java VM on a desktop player");
 
