@@ -47,6 +47,7 @@ public class GoogleGameCenterController : MonoBehaviour {
                         // it.
                         UserDataHolder.OnGooglePlayGames = true;
                     }
+                    UserDataHolder.ReportDaysStreakAchievements();
                     SendGPGsLogin(firstLaunch, GooglePGLoginStatus.Success);
                 } else {
                     SendGPGsLogin(firstLaunch, GooglePGLoginStatus.Fail);

@@ -569,6 +569,15 @@ public class UserDataHolder
 		// Not saved here. CalcualteLives runs right after in both LoadUserData and
 		// RefreshDataAfterUnpause, and it writes the data.
 		_userData.GameDaysStreak = _userData.GameDaysStreak > 30 ? 30 : _userData.GameDaysStreak + 1;
+		ReportDaysStreakAchievements();
+	}
+
+	/// <summary>
+	/// Also called once Play Games has signed in: the streak is counted when the player's data is
+	/// loaded, before the sign-in.
+	/// </summary>
+	public static void ReportDaysStreakAchievements()
+	{
 		if (AppController.GetInstance().GoogleGameCenterController.CanReportAchievement())
 		{
 			if (_userData.GameDaysStreak >= 7)

@@ -1,11 +1,12 @@
 // Map jobs through the game as the engine starts it: what the map shows on load (the next season's
-// opening, the bag that a win opened, the path notes, the daily gift), and the old version's save
-// merged at the first start.
+// opening, the bag that a win opened, the path notes, the daily gift), the old version's save merged
+// at the first start, and the day streak achievement.
 using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using GooglePlayGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -117,5 +118,15 @@ public class MapTests
 		Assert.Equal(2, app.currentLevel);
 		Assert.Equal(LangType.RU, LangManager.GetCurrentLanguage());
 		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void SevenDaysInARowReportTheStreakAchievement()
+	{
+		TestSupport.Start();
+		SetSaved("game_days_streak", "6");
+		PlayerTests.ShiftSavedTime("visit_time", -24 * 3600);
+		TestSupport.Start(freshData: false);
+		Assert.Equal(100, PlayGamesPlatform.Instance.Achievements["ACHIEVEMENT_ID_20"]);
 	}
 }
