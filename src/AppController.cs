@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Text;
 using Data.Seasons;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -86,6 +88,10 @@ public class AppController : MonoBehaviour
 		GoogleGameCenterController.TryLoginGooglePlayGames(isFirstLaunch);
 
 		SocialWorker.Init();
+		if (isFirstLaunch)
+		{
+			MergeWithOldData();
+		}
 		if (SocialWorker.WasLoginedBefore())
 		{
 			SocialWorker.StartSyncroinzation();
@@ -100,6 +106,35 @@ public class AppController : MonoBehaviour
 
 		StartCoroutine(TimersCoroutine());
 		LoadSceneAsync("map");
+	}
+
+	/// <summary>
+	/// The previous version's save, when its plug-in finds one: Base64 text of its JSON player
+	/// record, merged into the player's data, options, social and viral data. Without the plug-in
+	/// or the file the player starts new.
+	/// </summary>
+	private void MergeWithOldData()
+	{
+		OldDataModel.RootObject oldData = new OldDataModel.RootObject();
+		try
+		{
+			string path = OldDataPath.GetAuthDataPath();
+			if (!File.Exists(path))
+			{
+				return;
+			}
+			oldData.ReadFromJson(new JsonObject.JSON(Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(path)))));
+		}
+		catch (Exception ex)
+		{
+			Debug.Log(ex);
+			return;
+		}
+		DataMerger merger = new DataMerger();
+		UserDataHolder.MergeWithOldData(merger, oldData);
+		SocialWorker.MergeWithOldData(merger, oldData);
+		ViralController.MergeWithOldData(merger, oldData);
+		LangManager.ChangeLanguage(UserDataHolder.Options.Language);
 	}
 
 	/// <summary>
@@ -156,12 +191,33 @@ public class AppController : MonoBehaviour
 
 	/// <summary>
 	/// The map's own code is not part of the game's files: the map is the start window of the
-	/// furthest opened level.
+	/// furthest opened level, or the opening of the next season once the last level is won, and
+	/// over it the windows for what the game scene won, the path notes and the daily gift.
 	/// </summary>
 	private void CreateMapScene()
 	{
-		OpenLevelStartWindow();
+		WindowsController.SetWindowPoint(null);
+		if (UserDataHolder.IsNeedUnlockNextSeason())
+		{
+			// Update offers the level once the window is closed.
+			new GameObject("OpenSeasonWindow").AddComponent<OpenSeasonWindow>().Init(UserDataHolder.GetOpenedLevel().OpenedSeason + 1, null);
+		}
+		else
+		{
+			OpenLevelStartWindow();
+		}
 		_isMapScene = true;
+		ShowRedirectedWindows();
+
+		if (UserDataHolder.CheckShowPathNotes())
+		{
+			new GameObject("PathNotesWindow").AddComponent<PathNotesWindow>().Init();
+		}
+		int giftDay = UserDataHolder.GetEverdayGiftData();
+		if (giftDay >= 0)
+		{
+			WindowsController.ShowWindow<EveryDayGiftWindow>(WindowType.EveryDayGift).Init(giftDay);
+		}
 
 		if (FlowerEvent.FlowerEventController.Instance != null)
 		{
@@ -174,8 +230,33 @@ public class AppController : MonoBehaviour
 		OpenedLevelData openedLevel = UserDataHolder.GetOpenedLevel();
 		currentSeason = openedLevel.OpenedSeason;
 		currentLevel = openedLevel.OpenedLevel;
-		WindowsController.SetWindowPoint(null);
 		new GameObject("LevelStartWindow").AddComponent<LevelStartWindow>();
+	}
+
+	/// <summary>
+	/// Shows once what GameToMapWindowsRedirect carried over: the champion list of the level won,
+	/// which has no window of its own and is carried by a plain one, and the bag that the win
+	/// opened.
+	/// </summary>
+	private void ShowRedirectedWindows()
+	{
+		if (GameToMapWindowsRedirect.ChampionshipResult != null)
+		{
+			GameObject champion = new GameObject("EllaVexChampion");
+			EllaVexChampion ellaVex = champion.AddComponent<EllaVexChampion>();
+			champion.AddComponent<BaseWindow>();
+			BaseLevelWindow.InitEllaVex(ellaVex, GameToMapWindowsRedirect.ChampionshipSeason, GameToMapWindowsRedirect.ChampionshipLevel);
+			GameToMapWindowsRedirect.SetShowChampionshipWindow(null, 0, 0);
+		}
+
+		int bagIndex = GameToMapWindowsRedirect.TreasureBagIndex;
+		if (bagIndex >= 0)
+		{
+			int season = GameToMapWindowsRedirect.TreasureResult.levelWinData.Season;
+			string stars = UserDataHolder.GetStarsForSeason(season) + "/" + UserDataHolder.GetStarsForBag(bagIndex);
+			new GameObject("MapBagHintWindow").AddComponent<MapBagHintWindow>().Init(true, stars, bagIndex, season);
+			GameToMapWindowsRedirect.SetShowTreasureWindow(-1, null);
+		}
 	}
 
 	/// <summary>

@@ -36,12 +36,27 @@ public static class WindowPrefabs
 			AddFlowerEventPanel(levelWindow);
 		}
 
-		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow)
+		if (window is ActionFarmersMarketWindow || window is ActionParentsDayWindow || window.GetComponent<EllaVexChampion>() != null)
 		{
-			// These have no code of their own: the prefab's close button sends the close to the
-			// window.
+			// These have no code of their own (the champion list is carried by a plain window):
+			// the prefab's close button sends the close to the window.
 			tk2dUIItem closeButton = Require<tk2dUIItem>(Child(window.gameObject, "CloseButton"));
 			closeButton.OnClick += () => AppController.GetInstance().WindowsController.CloseWindow(window);
+		}
+
+		EveryDayGiftWindow giftWindow = window as EveryDayGiftWindow;
+		if (giftWindow != null)
+		{
+			// A node for each of the seven days of the gift cycle.
+			foreach (EveryDayGiftNode placeholder in giftWindow.Nodes)
+			{
+				Object.DestroyImmediate(placeholder.gameObject);
+			}
+			giftWindow.Nodes = new EveryDayGiftNode[7];
+			for (int i = 0; i < giftWindow.Nodes.Length; i++)
+			{
+				giftWindow.Nodes[i] = Child(window.gameObject, "Day" + (i + 1)).AddComponent<EveryDayGiftNode>();
+			}
 		}
 
 		LanguageSelectWindow languageSelect = window as LanguageSelectWindow;
