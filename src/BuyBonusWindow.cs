@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The booster shop: each button buys one booster for coins, or says that the coins are too few.
+/// The booster shop: each button buys one booster or a bundle of boosters for coins, or says that
+/// the coins are too few.
 /// </summary>
 public class BuyBonusWindow : BaseInfoWindow
 {
@@ -25,6 +26,8 @@ public class BuyBonusWindow : BaseInfoWindow
 
 	public TextMeshController Message;
 
+	public ShopPackageButton[] Packages;
+
 	private BuyBonusReasons _reason;
 
 	public void InitCheckpoint(BuyBonusReasons reason)
@@ -37,6 +40,10 @@ public class BuyBonusWindow : BaseInfoWindow
 		SetText(PitchforkPrice, UserDataHolder.GetBonusPrice(BonusTypes.SingleTile).ToString());
 		SetText(PlowPrice, UserDataHolder.GetBonusPrice(BonusTypes.LineVertical).ToString());
 		SetText(TornadoPrice, UserDataHolder.GetBonusPrice(BonusTypes.Mixer).ToString());
+		foreach (ShopPackageButton package in Packages)
+		{
+			package.Init();
+		}
 		RefreshCounts();
 	}
 
@@ -59,6 +66,10 @@ public class BuyBonusWindow : BaseInfoWindow
 		BuyPitchforkButton.OnClickUIItem += OnBuyPitchforkPressed;
 		BuyPlowButton.OnClickUIItem += OnBuyPlowPressed;
 		BuyTornadoButton.OnClickUIItem += OnBuyTornadoPressed;
+		foreach (ShopPackageButton package in Packages)
+		{
+			package.OnButtonPressed += BuyPackage;
+		}
 	}
 
 	protected override void OnDisable()
@@ -67,6 +78,10 @@ public class BuyBonusWindow : BaseInfoWindow
 		BuyPitchforkButton.OnClickUIItem -= OnBuyPitchforkPressed;
 		BuyPlowButton.OnClickUIItem -= OnBuyPlowPressed;
 		BuyTornadoButton.OnClickUIItem -= OnBuyTornadoPressed;
+		foreach (ShopPackageButton package in Packages)
+		{
+			package.OnButtonPressed -= BuyPackage;
+		}
 	}
 
 	private void OnBuyPitchforkPressed(tk2dUIItem obj)
@@ -87,25 +102,45 @@ public class BuyBonusWindow : BaseInfoWindow
 	private void Buy(BonusTypes type)
 	{
 		int price = UserDataHolder.GetBonusPrice(type);
-		if (UserDataHolder.CheckCoins(price))
+		if (CheckCoins(price))
 		{
 			UserDataHolder.BuyBonuses(type, 1);
-			SendBuyBonusAnalytics(type, price);
-			SetText(Message, string.Empty);
+			SendBuyBonusAnalytics(type.ToString(), price);
 			RefreshCounts();
-		}
-		else
-		{
-			SetText(Message, LangManager.GetText(LangElement.NotEnoughCoinsMessage));
 		}
 	}
 
-	private void SendBuyBonusAnalytics(BonusTypes type, int price)
+	/// <summary>
+	/// A bundle: its boosters are shown in the reward window.
+	/// </summary>
+	private void BuyPackage(BonusPackageType type)
+	{
+		int price = UserDataHolder.GetBonusPackagePrice(type);
+		if (CheckCoins(price))
+		{
+			UserDataHolder.BuyBonusPackage(type);
+			SendBuyBonusAnalytics(type.ToString(), price);
+			RefreshCounts();
+			_windowsController.ShowWindow<RewardWindow>(WindowType.Reward).Init(new RewardData(type), null);
+		}
+	}
+
+	/// <summary>
+	/// Says that the coins are too few, or clears that message.
+	/// </summary>
+	private bool CheckCoins(int price)
+	{
+		bool enough = UserDataHolder.CheckCoins(price);
+		SetText(Message, enough ? string.Empty : LangManager.GetText(LangElement.NotEnoughCoinsMessage));
+		return enough;
+	}
+
+	private void SendBuyBonusAnalytics(string item, int price)
 	{
 		AnalyticsEvent analyticsEvent = new AnalyticsEvent();
 		analyticsEvent.event_name = "buy item";
 		analyticsEvent.event_category = "item store";
-		analyticsEvent.event_label = type.ToString();
+		analyticsEvent.event_label = item;
 		analyticsEvent.coin_operations = price;
 		analyticsEvent.screen = _reason == BuyBonusReasons.FromActionOnLevel ? "items offer from checkpoint" : "items offer";
 		AppController.GetAnalyticsSender().SendEvent(analyticsEvent);

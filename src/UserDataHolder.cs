@@ -997,6 +997,18 @@ public class UserDataHolder
 		}
 		return price;
 	}
+
+	/// <summary>
+	/// The balance is not checked here; confirm it with CheckCoins before calling.
+	/// </summary>
+	public static void BuyBonusPackage(BonusPackageType type)
+	{
+		UpdateSalesAnalyticsBoughtBonus();
+		int userDataCoins = _userData.Coins;
+		_userData.Coins -= GetBonusPackagePrice(type);
+		FireOnCoinsChangedEvent(userDataCoins);
+		Award(new[] { new RewardData(type) });
+	}
 	
 	public static void BuyMoves(int currentPrice)
 	{

@@ -72,6 +72,17 @@ public static class WindowPrefabs
 			SetField(languageSelection, "_localizedTexts", new GUILocalizedText[0]);
 		}
 
+		BuyBonusWindow buyBonus = window as BuyBonusWindow;
+		if (buyBonus != null)
+		{
+			// The three bundles, each with its own button named after it.
+			for (int i = 0; i < buyBonus.Packages.Length; i++)
+			{
+				buyBonus.Packages[i].Type = BonusPackageType.Package1 + i;
+				((tk2dUIItem)GetField(buyBonus.Packages[i], "_mainButton")).gameObject.name = buyBonus.Packages[i].Type.ToString();
+			}
+		}
+
 		AdWindowController adWindow = window as AdWindowController;
 		if (adWindow != null)
 		{

@@ -1,6 +1,6 @@
 // Purchase jobs through the PaymentController that the game creates, with the billing stand-in:
 // an unpaid purchase fails and credits nothing; a purchase the test itself makes paid is checked,
-// consumed and credited once; a failed check credits nothing.
+// consumed and credited once; a failed check credits nothing. A booster bundle is bought for coins.
 using System;
 using System.Linq;
 using OnePF;
@@ -95,5 +95,33 @@ public class ShopTests
 			GooglePlayPaymentCheck.TestFail = false;
 			Engine.Reset();
 		}
+	}
+
+	[Fact]
+	public void BoosterBundleIsBoughtForCoinsOrSaysTheyAreTooFew()
+	{
+		TestSupport.Start();
+		new GameObject("BonusesSaleWindow").AddComponent<BonusesSaleWindow>().Init(false);
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("ToShopButton");
+		var shop = UnityEngine.Object.FindObjectOfType<BuyBonusWindow>();
+		var texts = shop.GetComponentsInChildren<TextMesh>().Select(t => t.text).ToArray();
+		Assert.Subset(texts.ToHashSet(), new[] { "2100", "2400", "2500" }.ToHashSet());
+
+		TestSupport.Click("Package1");
+		Assert.Equal(LangManager.GetText(LangElement.NotEnoughCoinsMessage), shop.Message.Text);
+		Assert.False(IsWindowShown<RewardWindow>());
+
+		UserDataHolder.CoinsCheat();
+		UserDataHolder.CoinsCheat();
+		int coins = UserDataHolder.GetCoins();
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		int plows = UserDataHolder.GetBonus(BonusTypes.LineVertical);
+		TestSupport.Click("Package1");
+		Assert.Equal(coins - 2100, UserDataHolder.GetCoins());
+		Assert.Equal(pitchforks + 5, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Equal(plows + 5, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+		Assert.True(IsWindowShown<RewardWindow>(), "no reward window");
+		Assert.Null(Engine.LastException);
 	}
 }
