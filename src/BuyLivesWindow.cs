@@ -12,11 +12,9 @@ public class BuyLivesWindow : BaseInfoWindow
 	/// </summary>
 	private const int LIVES_PRICE = 300;
 
-	public tk2dUIItem BuyButton;
+	public BaseBuyLiveButton BuyButton;
 
 	public TextMeshController Message;
-
-	public TextMeshController Price;
 
 	public TextMeshController Lives;
 
@@ -37,8 +35,7 @@ public class BuyLivesWindow : BaseInfoWindow
 	{
 		Message.Text = string.Format(LangManager.GetText(LangElement.BuyLivesMessage), LIVES_PRICE);
 		Message.Commit();
-		Price.Text = LIVES_PRICE.ToString();
-		Price.Commit();
+		BuyButton.Init(true);
 		Lives.Text = UserDataHolder.GetLives().ToString();
 		Lives.Commit();
 	}
@@ -46,16 +43,16 @@ public class BuyLivesWindow : BaseInfoWindow
 	protected override void OnEnable()
 	{
 		base.OnEnable();
-		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+		BuyButton.OnButtonPressed += OnBuyButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+		BuyButton.OnButtonPressed -= OnBuyButtonPressed;
 	}
 
-	private void OnBuyButtonPressed(tk2dUIItem obj)
+	private void OnBuyButtonPressed()
 	{
 		if (UserDataHolder.CheckCoins(LIVES_PRICE))
 		{

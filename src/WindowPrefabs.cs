@@ -83,6 +83,13 @@ public static class WindowPrefabs
 			}
 		}
 
+		BuyLivesWindow buyLives = window as BuyLivesWindow;
+		if (buyLives != null)
+		{
+			// The buy button's own item carries its name.
+			((tk2dUIItem)GetField(buyLives.BuyButton, "_button")).gameObject.name = "BuyButton";
+		}
+
 		AdWindowController adWindow = window as AdWindowController;
 		if (adWindow != null)
 		{
