@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Refills all lives for coins through UserDataHolder, or says that the coins are too few. The
-/// callback runs when the window closes, whatever was chosen.
+/// Refills all lives for coins through UserDataHolder, or says that the coins are too few, or
+/// gives a life for a watched video. The callback runs when the window closes, whatever was chosen.
 /// </summary>
 public class BuyLivesWindow : BaseInfoWindow
 {
@@ -13,6 +13,8 @@ public class BuyLivesWindow : BaseInfoWindow
 	private const int LIVES_PRICE = 300;
 
 	public BaseBuyLiveButton BuyButton;
+
+	public tk2dUIItem VideoButton;
 
 	public TextMeshController Message;
 
@@ -44,12 +46,14 @@ public class BuyLivesWindow : BaseInfoWindow
 	{
 		base.OnEnable();
 		BuyButton.OnButtonPressed += OnBuyButtonPressed;
+		VideoButton.OnClickUIItem += OnVideoButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
 		BuyButton.OnButtonPressed -= OnBuyButtonPressed;
+		VideoButton.OnClickUIItem -= OnVideoButtonPressed;
 	}
 
 	private void OnBuyButtonPressed()
@@ -65,6 +69,20 @@ public class BuyLivesWindow : BaseInfoWindow
 			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
 			Message.Commit();
 		}
+	}
+
+	/// <summary>
+	/// The window closes once the ad has given the life.
+	/// </summary>
+	private void OnVideoButtonPressed(tk2dUIItem obj)
+	{
+		new GameObject("AdWindowController").AddComponent<AdWindowController>().Init(AdRewardResults.Lives, (results, finished) =>
+		{
+			if (finished)
+			{
+				CloseWindow();
+			}
+		});
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

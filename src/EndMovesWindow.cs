@@ -3,11 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// Shown when the moves run out: buy more moves for coins (the coins are taken here) and go on,
-/// or give up. The callback gets Continue after a purchase and Loose when the player gives up.
+/// or watch a video for moves, or give up. The callback gets Continue after a purchase and Loose when the player gives up.
 /// </summary>
 public class EndMovesWindow : BaseInfoWindow
 {
 	public tk2dUIItem BuyButton;
+
+	public tk2dUIItem VideoButton;
 
 	public TextMeshController Message;
 
@@ -36,12 +38,14 @@ public class EndMovesWindow : BaseInfoWindow
 	{
 		base.OnEnable();
 		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+		VideoButton.OnClickUIItem += OnVideoButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
 		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+		VideoButton.OnClickUIItem -= OnVideoButtonPressed;
 	}
 
 	private void OnBuyButtonPressed(tk2dUIItem obj)
@@ -58,6 +62,20 @@ public class EndMovesWindow : BaseInfoWindow
 			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
 			Message.Commit();
 		}
+	}
+
+	/// <summary>
+	/// The ad gives its moves to the level, which goes on; the window then closes.
+	/// </summary>
+	private void OnVideoButtonPressed(tk2dUIItem obj)
+	{
+		new GameObject("AdWindowController").AddComponent<AdWindowController>().Init(AdRewardResults.Moves, (results, finished) =>
+		{
+			if (finished)
+			{
+				OnWindowClose();
+			}
+		});
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

@@ -405,6 +405,17 @@ public class TaskController : MonoBehaviour
     }
 
     /// <summary>
+    /// Moves given to a level that ran out of them, bought or for a watched ad: it goes on.
+    /// </summary>
+    public void AddMoves(int count)
+    {
+        _moves += count;
+        RefreshSteps();
+        _isEnded = false;
+        _field.OnLevelContinued();
+    }
+
+    /// <summary>
     /// Bought moves let the level go on; giving up loses it.
     /// </summary>
     private void OnEndMovesWindowClosed(EndMovesWindowResut result)
@@ -412,10 +423,7 @@ public class TaskController : MonoBehaviour
         if (result == EndMovesWindowResut.Continue)
         {
             _movesPurchaseCount++;
-            _moves += BOUGHT_MOVES;
-            RefreshSteps();
-            _isEnded = false;
-            _field.OnLevelContinued();
+            AddMoves(BOUGHT_MOVES);
         }
         else
         {

@@ -233,6 +233,7 @@ public class UserDataHolder
 
 		if (results == AdRewardResults.Moves)
 		{
+			UnityEngine.Object.FindObjectOfType<TaskController>().AddMoves(3);
 			SendVideoGiftMovesData();
 		}
 

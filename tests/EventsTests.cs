@@ -1,6 +1,7 @@
 // Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
 // the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
-// ad gives its reward; each cross promotion banner is shown once a day.
+// ad gives its reward, moves at the end of a level's moves; each cross promotion banner is shown
+// once a day.
 using System;
 using System.IO;
 using System.Linq;
@@ -87,6 +88,29 @@ public class EventsTests : IDisposable
 		Assert.True(finished);
 		Assert.Equal(AdRewardResults.Coins, rewarded);
 		Assert.Equal(coins + 50, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void EndMovesVideoGivesMovesAndTheLevelGoesOn()
+	{
+		TestSupport.Start();
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldController>() != null));
+		TestSupport.Run(0.5f);
+		var field = UnityEngine.Object.FindObjectOfType<FieldController>();
+		while (field.TaskController.GetCurrentMoves() > 0)
+		{
+			field.TaskController.ReportMoveEaten();
+		}
+		field.TaskController.OnTurnFinished();
+		Assert.True(IsShown("EndMovesWindow"));
+
+		TestSupport.Click("VideoButton");
+		TestSupport.Click("AdButton");
+		Assert.True(TestSupport.RunUntil(() => !IsShown("EndMovesWindow")), "the ad did not end");
+		Assert.Equal(3, field.TaskController.GetCurrentMoves());
+		Assert.False(field.GetInputLockedState());
 		Assert.Null(Engine.LastException);
 	}
 

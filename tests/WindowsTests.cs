@@ -266,4 +266,25 @@ public class WindowsTests
 		Assert.False(IsOpen(cross));
 		Assert.Null(Engine.LastException);
 	}
+
+	[Fact]
+	public void BuyLivesVideoGivesALife()
+	{
+		var app = TestSupport.Start();
+		for (int i = 0; i < 5; i++)
+		{
+			UserDataHolder.StartBattle();
+		}
+		var window = app.WindowsController.ShowWindow<BuyLivesWindow>(WindowType.BuyLives);
+		bool closed = false;
+		window.Init(BuyLivesReason.Retry, () => closed = true);
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("VideoButton");
+		TestSupport.Click("AdButton");
+		Assert.True(TestSupport.RunUntil(() => closed), "the ad did not end");
+		Assert.Equal(1, UserDataHolder.GetLives());
+		Assert.False(IsOpen(window));
+		Assert.Null(Engine.LastException);
+	}
 }
