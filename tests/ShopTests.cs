@@ -1,7 +1,9 @@
 // Purchase jobs through the PaymentController that the game creates, with the billing stand-in:
 // an unpaid purchase fails and credits nothing; a purchase the test itself makes paid is checked,
 // consumed and credited once; a failed check credits nothing. A booster bundle is bought for coins.
+// The sale that the game server's schedule runs is offered after a win.
 using System;
+using System.IO;
 using System.Linq;
 using OnePF;
 using UnityEngine;
@@ -123,5 +125,30 @@ public class ShopTests
 		Assert.Equal(plows + 5, UserDataHolder.GetBonus(BonusTypes.LineVertical));
 		Assert.True(IsWindowShown<RewardWindow>(), "no reward window");
 		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void AfterAWinTheRunningSaleOffersThePackOfThePayGroup()
+	{
+		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
+		Servers.GameServer.Start(config.ToInt("game_server_port"));
+		try
+		{
+			TestSupport.Start();
+			Assert.True(TestSupport.RunUntil(() => SaleDataHolder.GetScheduleVersion() != string.Empty), "no sales schedule");
+			SaleDataHolder.PlayerPaymentGroup = 2;
+			TestSupport.Click("playButton");
+			Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null));
+			var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = 0, Stars = 3, Points = 3000 });
+			UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
+
+			var offer = UnityEngine.Object.FindObjectOfType<ActionWindow>();
+			Assert.Equal(UserDataHolder.GetCoinsFromPurchaseType(PurchaseType.SalePack3).ToString(), offer.Coins.Text);
+			Assert.Null(Engine.LastException);
+		}
+		finally
+		{
+			Servers.GameServer.Stop();
+		}
 	}
 }

@@ -7,7 +7,7 @@
 // with their synced progress and app friends, and the coins spent per pay log key. The player
 // of a connection is the one its authentication/start named. At start the store takes the
 // players of Servers/game_server_players.json (the test user's friends who play), as if they had
-// synced from their own devices.
+// synced from their own devices. The sales schedule comes from Servers/game_server_sales.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -179,14 +179,7 @@ namespace Servers
 					case "authentication/getServerTime":
 						return Reply(true, requestId, new JObject { ["success"] = true, ["unix_time"] = Now() });
 					case "authentication/getMobileActions":
-						// No request sets a sales schedule, so the client's schedule version is
-						// answered as current: an empty list of sales.
-						return Reply(true, requestId, new JObject
-						{
-							["success"] = true,
-							["doc_version"] = (string)p["doc_version"] ?? string.Empty,
-							["sales"] = new JArray()
-						});
+						return SalesSchedule(p, requestId);
 					default:
 						var unknown = Reply(false, requestId, null);
 						unknown["error"] = "unknown method " + method;
@@ -410,6 +403,34 @@ namespace Servers
 			var answer = Reply(true, requestId, null);
 			answer["payGroup"] = group;
 			return answer;
+		}
+
+		/// <summary>
+		/// The sales of the schedule file, each running for its pay group from its from_day to its
+		/// to_day, counted in days from the start of today (UTC). The schedule's version is the
+		/// file's doc_version with today's date; a client that holds it gets an empty list, which
+		/// it reads as "no update".
+		/// </summary>
+		private static JObject SalesSchedule(JObject p, int requestId)
+		{
+			var schedule = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Servers", "game_server_sales.json")));
+			DateTime today = DateTime.UtcNow.Date;
+			string version = (string)schedule["doc_version"] + ":" + today.ToString("yyyy-MM-dd");
+			var sales = new JArray();
+			if ((string)p["doc_version"] != version)
+			{
+				foreach (JObject sale in schedule["sales"])
+				{
+					sales.Add(new JObject
+					{
+						["name"] = sale["name"],
+						["pay_group"] = sale["pay_group"],
+						["start_time"] = new DateTimeOffset(today.AddDays((int)sale["from_day"])).ToUnixTimeSeconds(),
+						["end_time"] = new DateTimeOffset(today.AddDays((int)sale["to_day"])).ToUnixTimeSeconds()
+					});
+				}
+			}
+			return Reply(true, requestId, new JObject { ["success"] = true, ["doc_version"] = version, ["sales"] = sales });
 		}
 
 		private static JObject Reply(bool success, int requestId, JToken data)
