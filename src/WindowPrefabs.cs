@@ -115,6 +115,15 @@ public static class WindowPrefabs
 				new Vector3(-300f, -150f, -1f), new Vector3(-100f, -150f, -1f), new Vector3(100f, -150f, -1f), new Vector3(300f, -150f, -1f),
 			};
 			flowerRewardWindow.maxHeight = new[] { 150f, 150f, 150f, 180f, 150f, 150f, 180f, 180f, 150f };
+			// As many reward nodes as the event's largest checkpoint has rewards.
+			System.Array.Resize(ref flowerRewardWindow.rewardNodes, System.Linq.Enumerable.Max(FlowerEvent.FlowerEventController.Instance.GetCheckpointsInfo(), c => c.rewards.Count));
+			for (int i = 0; i < flowerRewardWindow.rewardNodes.Length; i++)
+			{
+				if (flowerRewardWindow.rewardNodes[i] == null)
+				{
+					flowerRewardWindow.rewardNodes[i] = Require<FlowerEvent.FlowerEventRewardNode>(Child(window.gameObject, "rewardNodes[" + i + "]"));
+				}
+			}
 			flowerRewardWindow.delay = 0.5f;
 			flowerRewardWindow.animationDuration = 1f;
 			flowerRewardWindow.upMoveDuration = 0.4f;

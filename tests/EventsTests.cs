@@ -72,6 +72,23 @@ public class EventsTests : IDisposable
 	}
 
 	[Fact]
+	public void LastFlowerCheckpointChestGivesOutAllItsRewardsAndCloses()
+	{
+		var app = TestSupport.Start();
+		var checkpoints = FlowerEventController.Instance.GetCheckpointsInfo();
+		var window = app.WindowsController.ShowWindow<FlowerEventRewardWindow>(WindowType.FlowerEventReward);
+		window.Init(checkpoints.Length - 1);
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("openChestButton");
+		Assert.True(TestSupport.RunUntil(() => IsShown("getRewardButton")), "the chest did not open");
+		Assert.Equal(checkpoints.Last().rewards.Count, window.rewardNodes.Count(n => n.gameObject.activeInHierarchy));
+		TestSupport.Click("getRewardButton");
+		Assert.False(IsShown("getRewardButton"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void WatchedAdGivesCoins()
 	{
 		TestSupport.Start();
