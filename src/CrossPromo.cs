@@ -228,6 +228,8 @@ public class CrossPromo : MonoBehaviour
         yield return new WaitForSeconds(secondsToWait);
 
         Debug.Log("[CrossPromo] -> StartPreloading: check!");
+        // A banner already shown today is not loaded again, so it is saved once.
+        _banners = FilterBanners(_banners);
         if (_banners.Count <= 0)
         {
             Debug.Log("[CrossPromo] -> StartPreloading: no banners left");

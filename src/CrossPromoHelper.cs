@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Remembers the docking of the last accepted show request. Analytics read it to fill the screen
-/// field.
+/// Shows the cached cross promotion banner once level 15 is passed, and remembers the docking of
+/// the last accepted show request. Analytics read it to fill the screen field.
 /// </summary>
 public static class CrossPromoHelper
 {
@@ -27,6 +27,11 @@ public static class CrossPromoHelper
         if (UserDataHolder.IsLevelPassed(0, 14))
         {
             var cp = GameObject.Find("CrossPromoLoader").GetComponent<CrossPromo>();
+            // The window sends the view, and the open when its play button is pressed.
+            if (cp.TextureAvailible && !cp.NoMoreToday)
+            {
+                AppController.GetInstance().WindowsController.ShowWindow<CrossPromoWindow>(WindowType.CrossPromo).Init(SendCrossPromoData);
+            }
         }
     }
     

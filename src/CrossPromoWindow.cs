@@ -27,6 +27,10 @@ public class CrossPromoWindow : BaseWindow
 
     private static Action<bool> adk;
 
+    private string _url;
+
+    private string _bundleId;
+
     public Action<bool> OnExit = (a) => { };
 
     public void Init(Action<bool, string> callback)
@@ -41,8 +45,19 @@ public class CrossPromoWindow : BaseWindow
         SetPromoPicture(CrossPromo.Instance.GetCachedBannerTexture());
     }
 
+    /// <summary>
+    /// The banner shown is the one cached now, though the next one may be cached while it shows.
+    /// The callback gets the view now and the open when play is pressed.
+    /// </summary>
     private void AttachEvents(Action<bool, string> callback)
     {
+        _url = CrossPromo.Instance.Url;
+        _bundleId = CrossPromo.Instance.BundleId;
+        adk = clickPlay =>
+        {
+            if (callback != null) callback(clickPlay, _bundleId);
+        };
+        adk(false);
     }
 
     private void OnEnable()
@@ -92,7 +107,8 @@ public class CrossPromoWindow : BaseWindow
     {
         UserDataHolder.ConsumeCrossPromo(crossPromoType);
 
-        string bundleId = CrossPromo.Instance.BundleId;
+        adk(true);
+        string bundleId = _bundleId;
         // If the launch intent can't be obtained or started, including off Android, the exception
         // sends the player to Url instead.
         try
@@ -105,7 +121,7 @@ public class CrossPromoWindow : BaseWindow
         }
         catch (Exception)
         {
-            Application.OpenURL(CrossPromo.Instance.Url);
+            Application.OpenURL(_url);
         }
         
         CloseWindow();

@@ -117,6 +117,7 @@ public class FieldWindowsHelper : MonoBehaviour
 		LooseWindow wnd = _windowsController.ShowWindow<LooseWindow>(WindowType.LooseLevel);
 		// The loss window is shown directly, outside the queue.
 		wnd.AddCallback(FinalLoad, defeat);
+		CrossPromoHelper.SelectAndShowCrossPromo(defeat ? CrossPromoDocking.LoseGame : CrossPromoDocking.ExitGame);
 	}
 
 	public void ShowEndMovesWindow(int stepsPrice, int stepsCount, int purchaseCount, Action<EndMovesWindowResut> callback)

@@ -74,6 +74,7 @@ public class LooseWindow : BaseWindow
                             CloseWindow(true);
                         }
                     });
+                CrossPromoHelper.SelectAndShowCrossPromo(CrossPromoDocking.BlockRetryLevel);
             }
         }
         else

@@ -102,6 +102,7 @@ public class OpenSeasonWindow : BaseWindow
 
 	private void OnCloseButtonPressed(tk2dUIItem obj)
 	{
+		CrossPromoHelper.SelectAndShowCrossPromo(CrossPromoDocking.SeasonUnlock);
 		CloseWindow(false);
 	}
 

@@ -7,6 +7,7 @@ public enum WindowType
 	Auth,
 	BuyBonus,
 	BuyLives,
+	CrossPromo,
 	EndMoves,
 	FlowerEventBriefing,
 	FlowerEventReward,

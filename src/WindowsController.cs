@@ -21,6 +21,7 @@ public class WindowsController : MonoBehaviour
 		{ WindowType.Auth, typeof(AuthWindow) },
 		{ WindowType.BuyBonus, typeof(BuyBonusWindow) },
 		{ WindowType.BuyLives, typeof(BuyLivesWindow) },
+		{ WindowType.CrossPromo, typeof(CrossPromoWindow) },
 		{ WindowType.EndMoves, typeof(EndMovesWindow) },
 		{ WindowType.FlowerEventBriefing, typeof(FlowerEventInfoWindow) },
 		{ WindowType.FlowerEventReward, typeof(FlowerEventRewardWindow) },

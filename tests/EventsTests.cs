@@ -1,7 +1,7 @@
 // Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
 // the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
-// ad gives its reward, moves at the end of a level's moves; each cross promotion banner is shown
-// once a day.
+// ad gives its reward, moves at the end of a level's moves; a lost level shows the cross promotion,
+// each banner once a day.
 using System;
 using System.IO;
 using System.Linq;
@@ -128,6 +128,29 @@ public class EventsTests : IDisposable
 		Assert.True(TestSupport.RunUntil(() => !IsShown("EndMovesWindow")), "the ad did not end");
 		Assert.Equal(3, field.TaskController.GetCurrentMoves());
 		Assert.False(field.GetInputLockedState());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void AfterLevel15ALostLevelShowsTheCrossPromoWhosePlayOpensTheBanner()
+	{
+		TestSupport.Start();
+		UserDataHolder.Cheat(15);
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible), "no banner");
+		string url = CrossPromo.Instance.Url;
+		string bundle = CrossPromo.Instance.BundleId;
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null));
+
+		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowLooseWindows(true);
+		Assert.True(IsShown("CrossPromoWindow"));
+		Assert.True(IsShown("LooseWindow"));
+		// The other banner is cached while this one shows.
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible));
+		Assert.NotEqual(bundle, CrossPromo.Instance.BundleId);
+		TestSupport.Click("playButton");
+		Assert.Equal(new[] { url }, Application.OpenedUrls);
+		Assert.False(IsShown("CrossPromoWindow"));
 		Assert.Null(Engine.LastException);
 	}
 
