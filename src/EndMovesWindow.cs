@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shown when the moves run out: buy more moves for coins (the coins are taken here) and go on,
-/// or watch a video for moves, or give up. The callback gets Continue after a purchase and Loose when the player gives up.
+/// or watch a video for moves, or give up. The callback gets Continue after a purchase and Loose
+/// when the player gives up.
 /// </summary>
 public class EndMovesWindow : BaseInfoWindow
 {
