@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Refills all lives for coins through UserDataHolder, or says that the coins are too few. The
-/// callback runs when the window closes, whatever was chosen.
+/// Refills all lives for coins through UserDataHolder, or says that the coins are too few, or
+/// gives a life for a watched video. The callback runs when the window closes, whatever was chosen.
 /// </summary>
 public class BuyLivesWindow : BaseInfoWindow
 {
@@ -12,11 +12,11 @@ public class BuyLivesWindow : BaseInfoWindow
 	/// </summary>
 	private const int LIVES_PRICE = 300;
 
-	public tk2dUIItem BuyButton;
+	public BaseBuyLiveButton BuyButton;
+
+	public tk2dUIItem VideoButton;
 
 	public TextMeshController Message;
-
-	public TextMeshController Price;
 
 	public TextMeshController Lives;
 
@@ -37,8 +37,7 @@ public class BuyLivesWindow : BaseInfoWindow
 	{
 		Message.Text = string.Format(LangManager.GetText(LangElement.BuyLivesMessage), LIVES_PRICE);
 		Message.Commit();
-		Price.Text = LIVES_PRICE.ToString();
-		Price.Commit();
+		BuyButton.Init(true);
 		Lives.Text = UserDataHolder.GetLives().ToString();
 		Lives.Commit();
 	}
@@ -46,16 +45,18 @@ public class BuyLivesWindow : BaseInfoWindow
 	protected override void OnEnable()
 	{
 		base.OnEnable();
-		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+		BuyButton.OnButtonPressed += OnBuyButtonPressed;
+		VideoButton.OnClickUIItem += OnVideoButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+		BuyButton.OnButtonPressed -= OnBuyButtonPressed;
+		VideoButton.OnClickUIItem -= OnVideoButtonPressed;
 	}
 
-	private void OnBuyButtonPressed(tk2dUIItem obj)
+	private void OnBuyButtonPressed()
 	{
 		if (UserDataHolder.CheckCoins(LIVES_PRICE))
 		{
@@ -68,6 +69,20 @@ public class BuyLivesWindow : BaseInfoWindow
 			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
 			Message.Commit();
 		}
+	}
+
+	/// <summary>
+	/// The window closes once the ad has given the life.
+	/// </summary>
+	private void OnVideoButtonPressed(tk2dUIItem obj)
+	{
+		new GameObject("AdWindowController").AddComponent<AdWindowController>().Init(AdRewardResults.Lives, (results, finished) =>
+		{
+			if (finished)
+			{
+				CloseWindow();
+			}
+		});
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

@@ -233,6 +233,7 @@ public class UserDataHolder
 
 		if (results == AdRewardResults.Moves)
 		{
+			UnityEngine.Object.FindObjectOfType<TaskController>().AddMoves(3);
 			SendVideoGiftMovesData();
 		}
 
@@ -1005,6 +1006,18 @@ public class UserDataHolder
 				break;
 		}
 		return price;
+	}
+
+	/// <summary>
+	/// The balance is not checked here; confirm it with CheckCoins before calling.
+	/// </summary>
+	public static void BuyBonusPackage(BonusPackageType type)
+	{
+		UpdateSalesAnalyticsBoughtBonus();
+		int userDataCoins = _userData.Coins;
+		_userData.Coins -= GetBonusPackagePrice(type);
+		FireOnCoinsChangedEvent(userDataCoins);
+		Award(new[] { new RewardData(type) });
 	}
 	
 	public static void BuyMoves(int currentPrice)

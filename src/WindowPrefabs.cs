@@ -87,6 +87,24 @@ public static class WindowPrefabs
 			SetField(languageSelection, "_localizedTexts", new GUILocalizedText[0]);
 		}
 
+		BuyBonusWindow buyBonus = window as BuyBonusWindow;
+		if (buyBonus != null)
+		{
+			// The three bundles, each with its own button named after it.
+			for (int i = 0; i < buyBonus.Packages.Length; i++)
+			{
+				buyBonus.Packages[i].Type = BonusPackageType.Package1 + i;
+				((tk2dUIItem)GetField(buyBonus.Packages[i], "_mainButton")).gameObject.name = buyBonus.Packages[i].Type.ToString();
+			}
+		}
+
+		BuyLivesWindow buyLives = window as BuyLivesWindow;
+		if (buyLives != null)
+		{
+			// The buy button's own item carries its name.
+			((tk2dUIItem)GetField(buyLives.BuyButton, "_button")).gameObject.name = "BuyButton";
+		}
+
 		AdWindowController adWindow = window as AdWindowController;
 		if (adWindow != null)
 		{
@@ -112,6 +130,15 @@ public static class WindowPrefabs
 				new Vector3(-300f, -150f, -1f), new Vector3(-100f, -150f, -1f), new Vector3(100f, -150f, -1f), new Vector3(300f, -150f, -1f),
 			};
 			flowerRewardWindow.maxHeight = new[] { 150f, 150f, 150f, 180f, 150f, 150f, 180f, 180f, 150f };
+			// As many reward nodes as the event's largest checkpoint has rewards.
+			System.Array.Resize(ref flowerRewardWindow.rewardNodes, System.Linq.Enumerable.Max(FlowerEvent.FlowerEventController.Instance.GetCheckpointsInfo(), c => c.rewards.Count));
+			for (int i = 0; i < flowerRewardWindow.rewardNodes.Length; i++)
+			{
+				if (flowerRewardWindow.rewardNodes[i] == null)
+				{
+					flowerRewardWindow.rewardNodes[i] = Require<FlowerEvent.FlowerEventRewardNode>(Child(window.gameObject, "rewardNodes[" + i + "]"));
+				}
+			}
 			flowerRewardWindow.delay = 0.5f;
 			flowerRewardWindow.animationDuration = 1f;
 			flowerRewardWindow.upMoveDuration = 0.4f;

@@ -1,6 +1,7 @@
 // Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
 // the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
-// ad gives its reward; each cross promotion banner is shown once a day.
+// ad gives its reward, moves at the end of a level's moves; a lost level shows the cross promotion,
+// each banner once a day.
 using System;
 using System.IO;
 using System.Linq;
@@ -71,6 +72,23 @@ public class EventsTests : IDisposable
 	}
 
 	[Fact]
+	public void LastFlowerCheckpointChestGivesOutAllItsRewardsAndCloses()
+	{
+		var app = TestSupport.Start();
+		var checkpoints = FlowerEventController.Instance.GetCheckpointsInfo();
+		var window = app.WindowsController.ShowWindow<FlowerEventRewardWindow>(WindowType.FlowerEventReward);
+		window.Init(checkpoints.Length - 1);
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("openChestButton");
+		Assert.True(TestSupport.RunUntil(() => IsShown("getRewardButton")), "the chest did not open");
+		Assert.Equal(checkpoints.Last().rewards.Count, window.rewardNodes.Count(n => n.gameObject.activeInHierarchy));
+		TestSupport.Click("getRewardButton");
+		Assert.False(IsShown("getRewardButton"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void WatchedAdGivesCoins()
 	{
 		TestSupport.Start();
@@ -87,6 +105,52 @@ public class EventsTests : IDisposable
 		Assert.True(finished);
 		Assert.Equal(AdRewardResults.Coins, rewarded);
 		Assert.Equal(coins + 50, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void EndMovesVideoGivesMovesAndTheLevelGoesOn()
+	{
+		TestSupport.Start();
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldController>() != null));
+		TestSupport.Run(0.5f);
+		var field = UnityEngine.Object.FindObjectOfType<FieldController>();
+		while (field.TaskController.GetCurrentMoves() > 0)
+		{
+			field.TaskController.ReportMoveEaten();
+		}
+		field.TaskController.OnTurnFinished();
+		Assert.True(IsShown("EndMovesWindow"));
+
+		TestSupport.Click("VideoButton");
+		TestSupport.Click("AdButton");
+		Assert.True(TestSupport.RunUntil(() => !IsShown("EndMovesWindow")), "the ad did not end");
+		Assert.Equal(3, field.TaskController.GetCurrentMoves());
+		Assert.False(field.GetInputLockedState());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void AfterLevel15ALostLevelShowsTheCrossPromoWhosePlayOpensTheBanner()
+	{
+		TestSupport.Start();
+		UserDataHolder.Cheat(15);
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible), "no banner");
+		string url = CrossPromo.Instance.Url;
+		string bundle = CrossPromo.Instance.BundleId;
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null));
+
+		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowLooseWindows(true);
+		Assert.True(IsShown("CrossPromoWindow"));
+		Assert.True(IsShown("LooseWindow"));
+		// The other banner is cached while this one shows.
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible));
+		Assert.NotEqual(bundle, CrossPromo.Instance.BundleId);
+		TestSupport.Click("playButton");
+		Assert.Equal(new[] { url }, Application.OpenedUrls);
+		Assert.False(IsShown("CrossPromoWindow"));
 		Assert.Null(Engine.LastException);
 	}
 

@@ -1,7 +1,9 @@
 // Purchase jobs through the PaymentController that the game creates, with the billing stand-in:
 // an unpaid purchase fails and credits nothing; a purchase the test itself makes paid is checked,
-// consumed and credited once; a failed check credits nothing.
+// consumed and credited once; a failed check credits nothing. A booster bundle is bought for coins.
+// The sale that the game server's schedule runs is offered after a win.
 using System;
+using System.IO;
 using System.Linq;
 using OnePF;
 using UnityEngine;
@@ -94,6 +96,59 @@ public class ShopTests
 		{
 			GooglePlayPaymentCheck.TestFail = false;
 			Engine.Reset();
+		}
+	}
+
+	[Fact]
+	public void BoosterBundleIsBoughtForCoinsOrSaysTheyAreTooFew()
+	{
+		TestSupport.Start();
+		new GameObject("BonusesSaleWindow").AddComponent<BonusesSaleWindow>().Init(false);
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("ToShopButton");
+		var shop = UnityEngine.Object.FindObjectOfType<BuyBonusWindow>();
+		var texts = shop.GetComponentsInChildren<TextMesh>().Select(t => t.text).ToArray();
+		Assert.Subset(texts.ToHashSet(), new[] { "2100", "2400", "2500" }.ToHashSet());
+
+		TestSupport.Click("Package1");
+		Assert.Equal(LangManager.GetText(LangElement.NotEnoughCoinsMessage), shop.Message.Text);
+		Assert.False(IsWindowShown<RewardWindow>());
+
+		UserDataHolder.CoinsCheat();
+		UserDataHolder.CoinsCheat();
+		int coins = UserDataHolder.GetCoins();
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		int plows = UserDataHolder.GetBonus(BonusTypes.LineVertical);
+		TestSupport.Click("Package1");
+		Assert.Equal(coins - 2100, UserDataHolder.GetCoins());
+		Assert.Equal(pitchforks + 5, UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Equal(plows + 5, UserDataHolder.GetBonus(BonusTypes.LineVertical));
+		Assert.True(IsWindowShown<RewardWindow>(), "no reward window");
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void AfterAWinTheRunningSaleOffersThePackOfThePayGroup()
+	{
+		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
+		Servers.GameServer.Start(config.ToInt("game_server_port"));
+		try
+		{
+			TestSupport.Start();
+			Assert.True(TestSupport.RunUntil(() => SaleDataHolder.GetScheduleVersion() != string.Empty), "no sales schedule");
+			SaleDataHolder.PlayerPaymentGroup = 2;
+			TestSupport.Click("playButton");
+			Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null));
+			var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = 0, Stars = 3, Points = 3000 });
+			UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
+
+			var offer = UnityEngine.Object.FindObjectOfType<ActionWindow>();
+			Assert.Equal(UserDataHolder.GetCoinsFromPurchaseType(PurchaseType.SalePack3).ToString(), offer.Coins.Text);
+			Assert.Null(Engine.LastException);
+		}
+		finally
+		{
+			Servers.GameServer.Stop();
 		}
 	}
 }
