@@ -396,11 +396,17 @@ public class FieldTests
 	[Fact]
 	public void NetGrowsOverAFreeTileAndTearsOnAHit()
 	{
-		var net = At(7, 0);
+		var net = At(7, 7);
 		net.net = true;
 		var field = PlayPieces(null, net);
-		Move(field, 0, 7, 1, 7, 2, 7);
+		var tile = Piece<Tile>(field, 7, 7);
+		Move(field, 0, 0, 1, 0, 2, 0);
 		Assert.Equal(2, field.GetMainItems().OfType<Tile>().Count(t => t.IsOnNet()));
+		// The lightning tears the nets of its row; the net weaves no further in that move.
+		LightningAlongBottomRow(field);
+		Assert.False(tile.IsOnNet());
+		Assert.Same(tile, Piece<Tile>(field, 7, 7));
+		Assert.InRange(field.GetMainItems().OfType<Tile>().Count(t => t.IsOnNet()), 0, 2);
 	}
 
 	[Fact]
@@ -845,13 +851,15 @@ public class FieldTests
 	[Fact]
 	public void RockFallsAndStopsTheLightning()
 	{
-		var rock = At(5, 5);
+		var rock = At(5, 6);
 		rock.type = ItemType.Rock;
 		var field = PlayPieces(null, rock);
-		Move(field, 4, 6, 5, 6, 6, 6);
-		Assert.IsType<Rock>(Piece<BaseItem>(field, 5, 6));
-		var counts = field.GetTilesToSidesWithUnbreakable(new ItemCoords(2, 6));
-		Assert.Equal(2, counts[2]);
+		Move(field, 4, 7, 5, 7, 6, 7);
+		Assert.IsType<Rock>(Piece<BaseItem>(field, 5, 7));
+		var beyond = Piece<Tile>(field, 6, 7);
+		LightningAlongBottomRow(field);
+		Assert.IsType<Rock>(Piece<BaseItem>(field, 5, 7));
+		Assert.Same(beyond, Piece<Tile>(field, 6, 7));
 	}
 
 	[Fact]

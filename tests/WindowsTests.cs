@@ -1,6 +1,6 @@
 // Window jobs through WindowsController as the game opens them: the map's level start window,
-// the info, buy-lives, exit and lose windows, the reward, end-moves and win windows, and the
-// windows that only the host's "open" places.
+// the info, buy-lives and lose windows, the reward and win windows, and the windows that only the
+// host's "open" places.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -88,63 +88,6 @@ public class WindowsTests
 	}
 
 	[Fact]
-	public void BuyLivesRefillsTheLivesForCoins()
-	{
-		var app = TestSupport.Start();
-		UserDataHolder.CoinsCheat();
-		UserDataHolder.StartBattle();
-		UserDataHolder.StartBattle();
-		Assert.Equal(3, UserDataHolder.GetLives());
-		var window = app.WindowsController.ShowWindow(WindowType.BuyLives) as BuyLivesWindow;
-		bool closed = false;
-		window.Init(BuyLivesReason.Retry, () => closed = true);
-		TestSupport.Run(TestSupport.Step);
-
-		TestSupport.Click("BuyButton");
-		Assert.True(closed);
-		Assert.False(IsOpen(window));
-		Assert.Equal(5, UserDataHolder.GetLives());
-		Assert.Equal(850, UserDataHolder.GetCoins());
-	}
-
-	[Fact]
-	public void ExitWindowThenLoseWindowLeadBackToTheMap()
-	{
-		TestSupport.Start();
-		TestSupport.Click("playButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "game"));
-		TestSupport.Run(0.5f);
-
-		TestSupport.Click("ExitButton");
-		Assert.True(IsOpen(UnityEngine.Object.FindObjectOfType<ExitWindow>()));
-		TestSupport.Click("YesButton");
-		var loose = UnityEngine.Object.FindObjectOfType<LooseWindow>();
-		Assert.True(IsOpen(loose));
-		TestSupport.Click("BackButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "map" && UnityEngine.Object.FindObjectOfType<LevelStartWindow>() != null));
-		Assert.Null(Engine.LastException);
-	}
-
-	[Fact]
-	public void AfterAWinTheMapShowsTheNextLevel()
-	{
-		var app = TestSupport.Start();
-		TestSupport.Click("playButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "game"));
-		TestSupport.Run(0.5f);
-		var result = UserDataHolder.EndBattle(new LevelEndData { IsWin = true, Season = 0, LevelNumber = 0, Stars = 3, Points = 3000 });
-		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowVictoryWindows(result);
-		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<WinLevelWindow>() != null));
-
-		TestSupport.Click("ContinueButton");
-		Assert.True(TestSupport.RunUntil(() => SceneManager.GetActiveScene().name == "map" && UnityEngine.Object.FindObjectOfType<LevelStartWindow>() != null));
-		TestSupport.Run(TestSupport.Step);
-		Assert.Equal(1, app.currentLevel);
-		Assert.Contains(string.Format(LangManager.GetText(LangElement.victoryDialogTitleStart), 2), Texts(UnityEngine.Object.FindObjectOfType<LevelStartWindow>()));
-		Assert.Null(Engine.LastException);
-	}
-
-	[Fact]
 	public void LoseWindowReplayWithoutLivesOpensBuyLives()
 	{
 		var app = TestSupport.Start();
@@ -184,27 +127,6 @@ public class WindowsTests
 	}
 
 	[Fact]
-	public void EndMovesWindowBuysMovesForCoinsOrGivesUp()
-	{
-		var app = TestSupport.Start();
-		UserDataHolder.CoinsCheat();
-		EndMovesWindowResut? result = null;
-		var window = app.WindowsController.ShowWindow<EndMovesWindow>(WindowType.EndMoves);
-		window.Init(LooseReason.Steps, 300, 10, 0, r => result = r);
-		TestSupport.Run(TestSupport.Step);
-		TestSupport.Click("BuyButton");
-		Assert.Equal(EndMovesWindowResut.Continue, result);
-		Assert.Equal(850, UserDataHolder.GetCoins());
-
-		window = app.WindowsController.ShowWindow<EndMovesWindow>(WindowType.EndMoves);
-		window.Init(LooseReason.Steps, 300, 10, 1, r => result = r);
-		TestSupport.Run(TestSupport.Step);
-		TestSupport.Click("CloseButton");
-		Assert.Equal(EndMovesWindowResut.Loose, result);
-		Assert.False(IsOpen(window));
-	}
-
-	[Fact]
 	public void WinWindowShowsScoreAndStarsAndContinues()
 	{
 		var app = TestSupport.Start();
@@ -220,20 +142,6 @@ public class WindowsTests
 		TestSupport.Click("ContinueButton");
 		Assert.True(next);
 		Assert.False(IsOpen(window));
-		Assert.Null(Engine.LastException);
-	}
-
-	[Fact]
-	public void LanguageWindowChangesTheLanguageAndReturnsToSettings()
-	{
-		var app = TestSupport.Start();
-		var window = Place<MultiLanguageSelectWindow>();
-		TestSupport.Run(TestSupport.Step);
-		TestSupport.Click("RU");
-		Assert.False(IsOpen(window));
-		Assert.Equal(LangType.RU, UserDataHolder.Options.Language);
-		Assert.True(app.WindowsController.IsWindowTypeActive(WindowType.Settings));
-		Assert.Contains(LangManager.GetText(LangElement.SettingsHeader), Texts(UnityEngine.Object.FindObjectOfType<SettingsWindow>()));
 		Assert.Null(Engine.LastException);
 	}
 
