@@ -595,6 +595,8 @@ public class SocialWorker : MonoBehaviour
             _socialData.Type = loginResponse.Type;
             _socialData.PrevType = loginResponse.Type;
             _socialData.AccessToken = loginResponse.AccessToken;
+            UserDataHolder.ChosenNetwork = loginResponse.Type;
+            UserDataHolder.WriteUserData();
 
             _socialDataSaver.SaveSocialData(_friendsProgress, _appFriends, _invitableFriends);
 

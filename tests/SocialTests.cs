@@ -85,6 +85,20 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void OkLoginFromTheStartWindowIsKeptAsTheChosenNetwork()
+	{
+		TestSupport.Start();
+		TestSupport.Click("OKbutton");
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("AuthSucessWindow") != null, 60f), "no login");
+
+		TestSupport.Start(freshData: false);
+		Assert.Equal(SocialNetworkType.OK, UserDataHolder.ChosenNetwork);
+		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+		Assert.Equal("OK_Long", window.FBbutton2.transform.Find("Sprite").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void FriendsScoresForLevelComeFromServer()
 	{
 		var app = TestSupport.Start();
