@@ -24,6 +24,7 @@ public class AuthWindow : BaseInfoWindow
 	{
 		_callback = callback;
 		_onClosed = onClosed;
+		UserDataHolder.loginReason = docking;
 		Header.Text = LangManager.GetText(LangElement.AuthHeader);
 		Header.Commit();
 	}

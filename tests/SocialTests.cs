@@ -99,6 +99,22 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void LoginStartedByAWallPostReportsItsReason()
+	{
+		var app = TestSupport.Start();
+		bool? posted = null;
+		app.SocialWorker.OnPostFinished += (ok, data) => posted = ok;
+		app.SocialWorker.PostWall(new PostWallData("message", "http://ok.ru/game/gardengame", PostWallPictures.GetEllavexOKPost()));
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("OKButton");
+		Assert.Equal("other", app.SocialWorker.GetAuthDockingString());
+		Assert.True(TestSupport.RunUntil(() => posted != null, 60f), "no post answer");
+		Assert.True(posted);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void FriendsScoresForLevelComeFromServer()
 	{
 		var app = TestSupport.Start();
