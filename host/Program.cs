@@ -46,16 +46,19 @@ public static class Program
 		Servers.GameServer.Stop();
 		Servers.FlowerEventServer.Stop();
 		Servers.CrossPromoServer.Stop();
+		Servers.AvatarServer.Stop();
 		return 0;
 	}
 
 	private static void StartServers()
 	{
-		// The stand-in servers of stubs/Servers, on 127.0.0.1 at the ports of Configuration.
+		// The stand-in servers of stubs/Servers, on 127.0.0.1 at the ports of Configuration (the OK
+		// pictures at the port of their addresses in the OK test user's file).
 		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
 		Servers.GameServer.Start(config.ToInt("game_server_port"));
 		Servers.FlowerEventServer.Start(new Uri(config.ToString("flower_event_url")).Port);
 		Servers.CrossPromoServer.Start(new Uri(config.ToString("cross_promo_url")).Port);
+		Servers.AvatarServer.Start();
 	}
 
 	private static void Execute(string[] words)
@@ -187,6 +190,10 @@ public static class Program
 			if (sprite != null && (renderer == null || renderer.enabled) && sprite.CurrentSprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
 			{
 				parts.Add("sprite " + sprite.CurrentSprite.name);
+			}
+			if (renderer != null && renderer.enabled && renderer.material.mainTexture != null)
+			{
+				parts.Add("picture " + renderer.material.mainTexture.width + "x" + renderer.material.mainTexture.height);
 			}
 			var item = go.GetComponent<BaseItem>();
 			if (item != null)

@@ -1,6 +1,6 @@
-// Social jobs through the SocialWorker that the game creates, with the game server stand-in
-// running on the configured port: login with sync, friends' scores for a level, a failed login, a
-// share.
+// Social jobs through the SocialWorker that the game creates, with the game server and OK picture
+// stand-ins running: login with sync, the chosen network, friends' scores and pictures for a
+// level, a failed login, a share, the login reason.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,11 +15,13 @@ public class SocialTests : IDisposable
 	{
 		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
 		Servers.GameServer.Start(config.ToInt("game_server_port"));
+		Servers.AvatarServer.Start();
 	}
 
 	public void Dispose()
 	{
 		Servers.GameServer.Stop();
+		Servers.AvatarServer.Stop();
 	}
 
 	private static LoginResponse Login(SocialWorker socialWorker, SocialNetworkType type)
@@ -137,6 +139,16 @@ public class SocialTests : IDisposable
 		Assert.Equal(friends[0].Uid, friend.profile.Uid);
 		Assert.Equal(700, friend.Score);
 		Assert.Same(received, socialWorker.GetCachedFriendsScore(1, 3));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void FriendsTopShowsThePicturesOfThePlayerAndTheFriends()
+	{
+		TestSupport.Start();
+		TestSupport.Click("OKbutton");
+		Assert.True(TestSupport.RunUntil(() => Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<DEllaVexEntry>() != null
+			&& go.GetComponentsInChildren<Renderer>().Any(r => r.enabled && r.material.mainTexture != null && r.material.mainTexture.width == 128)) == 3, 60f), "no pictures");
 		Assert.Null(Engine.LastException);
 	}
 

@@ -79,7 +79,7 @@ namespace Servers
 			Write(context, "application/json", Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None)));
 		}
 
-		private static void Write(HttpListenerContext context, string contentType, byte[] bytes)
+		internal static void Write(HttpListenerContext context, string contentType, byte[] bytes)
 		{
 			context.Response.ContentType = contentType;
 			context.Response.ContentLength64 = bytes.Length;
@@ -88,7 +88,7 @@ namespace Servers
 		}
 
 		// A white RGB image: signature, IHDR, one zlib IDAT of the rows, IEND.
-		private static byte[] BlankPng(int width, int height)
+		internal static byte[] BlankPng(int width, int height)
 		{
 			var raw = new byte[(width * 3 + 1) * height];
 			for (int y = 0; y < height; y++)
