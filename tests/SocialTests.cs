@@ -142,13 +142,25 @@ public class SocialTests : IDisposable
 		Assert.Null(Engine.LastException);
 	}
 
+	/// <summary>The rows of the open friends tops that show a picture of the stand-in's size.</summary>
+	private static int Pictures()
+	{
+		return Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<DEllaVexEntry>() != null
+			&& go.GetComponentsInChildren<Renderer>().Any(r => r.enabled && r.material.mainTexture != null && r.material.mainTexture.width == 128));
+	}
+
 	[Fact]
 	public void FriendsTopShowsThePicturesOfThePlayerAndTheFriends()
 	{
 		TestSupport.Start();
 		TestSupport.Click("OKbutton");
-		Assert.True(TestSupport.RunUntil(() => Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<DEllaVexEntry>() != null
-			&& go.GetComponentsInChildren<Renderer>().Any(r => r.enabled && r.material.mainTexture != null && r.material.mainTexture.width == 128)) == 3, 60f), "no pictures");
+		Assert.True(TestSupport.RunUntil(() => Pictures() == 3, 60f), "no pictures");
+
+		// When the map offers the level again, the pictures come from the loader's cache.
+		TestSupport.Click("_mainButton");
+		TestSupport.Click("CloseButton");
+		Assert.Equal(0, Pictures());
+		Assert.True(TestSupport.RunUntil(() => Pictures() == 3, 5f), "no pictures from the cache");
 		Assert.Null(Engine.LastException);
 	}
 

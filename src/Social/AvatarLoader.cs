@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Loads friends' avatars over WWW, held by AppController. Each loaded picture is announced
 /// through OnAvatarLoaded with the person's id; a picture that can't be loaded is announced as a
-/// blank texture. With cache set, a picture loaded before for the id is announced again at once.
+/// blank texture. With cache set, a picture loaded before for the id is announced again on the next
+/// frame: like a download, after the caller has laid out the rows that show it.
 /// </summary>
 public class AvatarLoader : MonoBehaviour
 {
@@ -16,17 +17,18 @@ public class AvatarLoader : MonoBehaviour
 
     public void LoadAvatar(string url, string id, bool cache)
     {
-        if (cache && _cache.ContainsKey(id))
-        {
-            FireAvatarLoaded(new LoadedAvatarData(id, _cache[id]));
-            return;
-        }
-
         StartCoroutine(LoadAvatarEnumerator(url, id, cache));
     }
 
     private IEnumerator LoadAvatarEnumerator(string url, string id, bool cache)
     {
+        if (cache && _cache.ContainsKey(id))
+        {
+            yield return null;
+            FireAvatarLoaded(new LoadedAvatarData(id, _cache[id]));
+            yield break;
+        }
+
         WWW www = new WWW(url);
         yield return www;
 
