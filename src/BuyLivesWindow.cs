@@ -2,8 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Refills all lives for coins through UserDataHolder, or says that the coins are too few. The
-/// callback runs when the window closes, whatever was chosen.
+/// Refills all lives for coins through UserDataHolder, or says that the coins are too few. A
+/// logged-in player may also ask the friends who play for a life, once a day. The callback runs
+/// when the window closes, whatever was chosen.
 /// </summary>
 public class BuyLivesWindow : BaseInfoWindow
 {
@@ -19,6 +20,8 @@ public class BuyLivesWindow : BaseInfoWindow
 	public TextMeshController Price;
 
 	public TextMeshController Lives;
+
+	public tk2dUIItem AskButton;
 
 	private Action _callback;
 
@@ -41,18 +44,21 @@ public class BuyLivesWindow : BaseInfoWindow
 		Price.Commit();
 		Lives.Text = UserDataHolder.GetLives().ToString();
 		Lives.Commit();
+		AskButton.gameObject.SetActive(AppController.GetInstance().SocialWorker.IsLogined() && ViralController.IsCanSendLiveRequest());
 	}
 
 	protected override void OnEnable()
 	{
 		base.OnEnable();
 		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+		AskButton.OnClickUIItem += OnAskButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
 		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+		AskButton.OnClickUIItem -= OnAskButtonPressed;
 	}
 
 	private void OnBuyButtonPressed(tk2dUIItem obj)
@@ -68,6 +74,12 @@ public class BuyLivesWindow : BaseInfoWindow
 			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
 			Message.Commit();
 		}
+	}
+
+	private void OnAskButtonPressed(tk2dUIItem obj)
+	{
+		AskButton.gameObject.SetActive(false);
+		AppController.GetInstance().SocialWorker.RequestAppFriends(LangElement.FreeAttemptsHeader, ViralController.ReportLiveRequestSended);
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shown when the moves run out: buy more moves for coins (the coins are taken here) and go on,
-/// or give up. The callback gets Continue after a purchase and Loose when the player gives up.
+/// or give up. A logged-in player may also ask the friends who play for moves, once a level. The
+/// callback gets Continue after a purchase and Loose when the player gives up.
 /// </summary>
 public class EndMovesWindow : BaseInfoWindow
 {
@@ -12,6 +13,8 @@ public class EndMovesWindow : BaseInfoWindow
 	public TextMeshController Message;
 
 	public TextMeshController Price;
+
+	public tk2dUIItem AskButton;
 
 	private int _stepsPrice;
 
@@ -30,18 +33,21 @@ public class EndMovesWindow : BaseInfoWindow
 		Message.Commit();
 		Price.Text = stepsPrice.ToString();
 		Price.Commit();
+		AskButton.gameObject.SetActive(AppController.GetInstance().SocialWorker.IsLogined() && ViralController.IsCanSendStepsRequest());
 	}
 
 	protected override void OnEnable()
 	{
 		base.OnEnable();
 		BuyButton.OnClickUIItem += OnBuyButtonPressed;
+		AskButton.OnClickUIItem += OnAskButtonPressed;
 	}
 
 	protected override void OnDisable()
 	{
 		base.OnDisable();
 		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
+		AskButton.OnClickUIItem -= OnAskButtonPressed;
 	}
 
 	private void OnBuyButtonPressed(tk2dUIItem obj)
@@ -58,6 +64,12 @@ public class EndMovesWindow : BaseInfoWindow
 			Message.Text = LangManager.GetText(LangElement.NotEnoughCoinsMessage);
 			Message.Commit();
 		}
+	}
+
+	private void OnAskButtonPressed(tk2dUIItem obj)
+	{
+		AskButton.gameObject.SetActive(false);
+		AppController.GetInstance().SocialWorker.RequestAppFriends(LangElement.FreeMovesHeader, ViralController.ReportStepsRequestSended);
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

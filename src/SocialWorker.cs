@@ -1104,6 +1104,22 @@ public class SocialWorker : MonoBehaviour
         });
     }
 
+    /// <summary>
+    /// Asks the friends who play for lives or moves (the title says which); sent runs once the
+    /// request has gone out.
+    /// </summary>
+    public void RequestAppFriends(LangElement title, Action sent)
+    {
+        string[] uids = _appFriends.ConvertAll(friend => friend.Uid).ToArray();
+        Request(new InviteData(LangManager.GetText(title), LangManager.GetText(LangElement.AppRequestText1), uids), delegate (BaseResponse response)
+        {
+            if (response.Code == 10)
+            {
+                sent();
+            }
+        });
+    }
+
     public void GetUserProfile(GetProfileOptions options, Action<ProfileResponse> callback)
     {
         if (Application.internetReachability != NetworkReachability.NotReachable)

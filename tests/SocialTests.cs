@@ -32,6 +32,28 @@ public class SocialTests : IDisposable
 		return result;
 	}
 
+	/// <summary>What is logged while the action runs: the OK stand-in logs its dialogs' recipients.</summary>
+	private static string Logged(Action action)
+	{
+		var log = new StringWriter();
+		var stderr = Console.Error;
+		Console.SetError(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetError(stderr);
+		}
+		return log.ToString();
+	}
+
+	private static string SentToPlayingFriends(SocialWorker socialWorker)
+	{
+		return "[OK] dialog sent to " + string.Join(",", socialWorker.Get50AppFriends().Select(f => f.Uid));
+	}
+
 	/// <summary>
 	/// Another device of the same player (or a friend) syncing one level's result to the server.
 	/// </summary>
@@ -97,6 +119,59 @@ public class SocialTests : IDisposable
 		Assert.Equal(SocialNetworkType.OK, UserDataHolder.ChosenNetwork);
 		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
 		Assert.Equal("OK_Long", window.FBbutton2.transform.Find("Sprite").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void BuyLivesWindowAsksThePlayingFriendsForALifeOnceADay()
+	{
+		var app = TestSupport.Start();
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+		TestSupport.Click("_mainButton");
+		for (int i = 0; i < 5; i++)
+		{
+			UserDataHolder.StartBattle();
+		}
+		TestSupport.Click("playButton");
+		string log = Logged(() =>
+		{
+			TestSupport.Click("AskButton");
+			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendLiveRequest()), "no request");
+		});
+		Assert.Contains(SentToPlayingFriends(app.SocialWorker), log);
+
+		// The same day the window, opened again from the map, offers no ask.
+		TestSupport.Click("CloseButton");
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("playButton") != null, 3f), "no level start window");
+		TestSupport.Click("playButton");
+		Assert.True(app.WindowsController.IsWindowTypeActive(WindowType.BuyLives));
+		Assert.Null(TestSupport.FindActive("AskButton"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void EndMovesWindowAsksThePlayingFriendsForMovesOnceALevel()
+	{
+		var app = TestSupport.Start();
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null), "no level");
+
+		// As the task controller shows it when the moves run out.
+		var windows = UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>();
+		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 0, r => { });
+		TestSupport.Run(TestSupport.Step);
+		string log = Logged(() =>
+		{
+			TestSupport.Click("AskButton");
+			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendStepsRequest()), "no request");
+		});
+		Assert.Contains(SentToPlayingFriends(app.SocialWorker), log);
+
+		TestSupport.Click("CloseButton");
+		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 1, r => { });
+		TestSupport.Run(TestSupport.Step);
+		Assert.Null(TestSupport.FindActive("AskButton"));
 		Assert.Null(Engine.LastException);
 	}
 
