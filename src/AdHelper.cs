@@ -42,6 +42,7 @@ public class AdHelper : MonoBehaviour
         {
             _sessionAdCounter++;
             UserDataHolder.GiveAdReward(_sessionAdCounter, results);
+            UserDataHolder.GoogleAchievementsVideo();
         }
 
         if (award != null)

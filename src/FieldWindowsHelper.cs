@@ -113,6 +113,7 @@ public class FieldWindowsHelper : MonoBehaviour
 	public void ShowLooseWindows(bool defeat = false)
 	{
 		UserDataHolder.ResetPricesOfTroubles();
+		UserDataHolder.ResetLevelWinStreak();
 
 		LooseWindow wnd = _windowsController.ShowWindow<LooseWindow>(WindowType.LooseLevel);
 		// The loss window is shown directly, outside the queue.

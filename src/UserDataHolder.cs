@@ -1108,6 +1108,7 @@ public class UserDataHolder
 		}
 
 		result.levelWinData = data;
+		TryGiveGoogleAchievementForLevelStreak();
 
 		if (data.Season == 0 && data.LevelNumber == 0)
 		{
@@ -1164,6 +1165,11 @@ public class UserDataHolder
 		if (data.Points > _userData.Seasons[data.Season].Levels[data.LevelNumber].Score)
 		{
 			_userData.Seasons[data.Season].Levels[data.LevelNumber].Score = data.Points;
+		}
+
+		if (data.LevelNumber == 19)
+		{
+			TryGiveGoogleAchievementForSeasons();
 		}
 
 		for (int i = 0; i < _userData.Seasons[data.Season].OpenedBags.Length; i++)
@@ -1811,16 +1817,15 @@ public class UserDataHolder
 	}
 
 	/// <summary>
-	/// Achievements are reported only while something is subscribed to OnCoinsChanged. The check
-	/// runs on gains as well as spending.
+	/// The coin achievements are checked on every change, gains as well as spending.
 	/// </summary>
 	public static void FireOnCoinsChangedEvent(int previousSum)
 	{
 		if (OnCoinsChanged != null)
 		{
 			OnCoinsChanged();
-			GoogleAchievementsCoinsSpent(previousSum, _userData.Coins);
 		}
+		GoogleAchievementsCoinsSpent(previousSum, _userData.Coins);
 	}
 
 	/// <summary>

@@ -1,6 +1,6 @@
 // Player jobs through the game as the engine starts it: the start and the saved player, lives,
-// unlimited lives, coins and boosters, daily gift, bags and the next level, language and settings,
-// the viral quest.
+// unlimited lives, coins and boosters, daily gift, bags and the next level, achievements, language
+// and settings, the viral quest.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -203,6 +203,60 @@ public class PlayerTests
 		next = UserDataHolder.GetNextLevel(0, 19);
 		Assert.Equal(1, next.NextSeason);
 		Assert.Equal(0, next.NextLevel);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void WinsInARowAndAFinishedSeasonReportTheirAchievements()
+	{
+		TestSupport.Start();
+		// A lost level starts the streak anew.
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null), "no level");
+		UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>().ShowLooseWindows();
+		string log = TestSupport.Logged(() =>
+		{
+			for (int level = 0; level < 4; level++)
+			{
+				UserDataHolder.EndBattle(Win(0, level, 1));
+			}
+		});
+		Assert.DoesNotContain("ACHIEVEMENT_ID_04", log);
+
+		log = TestSupport.Logged(() => UserDataHolder.EndBattle(Win(0, 19, 1)));
+		Assert.Contains("achievement ACHIEVEMENT_ID_04 progress 100", log);
+		Assert.Contains("achievement ACHIEVEMENT_ID_01 progress 100", log);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void AWatchedAdReportsTheVideoAchievement()
+	{
+		var app = TestSupport.Start();
+		bool? finished = null;
+		string log = TestSupport.Logged(() =>
+		{
+			app.AdHelper.ShowAd(AdRewardResults.Coins, (results, ok) => finished = ok);
+			Assert.True(TestSupport.RunUntil(() => finished != null), "the ad did not end");
+		});
+		Assert.True(finished);
+		Assert.Contains("achievement ACHIEVEMENT_ID_09 +1 steps", log);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void CoinsSpentReportTheCoinAchievements()
+	{
+		TestSupport.Start();
+		UserDataHolder.Award(new[] { new RewardData(2000) });
+		new GameObject("BuyBonusWindow").AddComponent<BuyBonusWindow>();
+		TestSupport.Run(TestSupport.Step);
+
+		// A tornado costs 200: 20 steps of ten coins.
+		string log = TestSupport.Logged(() => TestSupport.Click("BuyTornadoButton"));
+		Assert.Equal(1950, UserDataHolder.GetCoins());
+		Assert.Contains("achievement ACHIEVEMENT_ID_11 +20 steps", log);
+		Assert.DoesNotContain("ACHIEVEMENT_ID_14", log);
 		Assert.Null(Engine.LastException);
 	}
 

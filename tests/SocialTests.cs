@@ -32,23 +32,7 @@ public class SocialTests : IDisposable
 		return result;
 	}
 
-	/// <summary>What is logged while the action runs: the OK stand-in logs its dialogs' recipients.</summary>
-	private static string Logged(Action action)
-	{
-		var log = new StringWriter();
-		var stderr = Console.Error;
-		Console.SetError(log);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetError(stderr);
-		}
-		return log.ToString();
-	}
-
+	/// <summary>What the OK stand-in logs for a dialog sent to the friends who play.</summary>
 	private static string SentToPlayingFriends(SocialWorker socialWorker)
 	{
 		return "[OK] dialog sent to " + string.Join(",", socialWorker.Get50AppFriends().Select(f => f.Uid));
@@ -133,7 +117,7 @@ public class SocialTests : IDisposable
 			UserDataHolder.StartBattle();
 		}
 		TestSupport.Click("playButton");
-		string log = Logged(() =>
+		string log = TestSupport.Logged(() =>
 		{
 			TestSupport.Click("AskButton");
 			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendLiveRequest()), "no request");
@@ -161,7 +145,7 @@ public class SocialTests : IDisposable
 		var windows = UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>();
 		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 0, r => { });
 		TestSupport.Run(TestSupport.Step);
-		string log = Logged(() =>
+		string log = TestSupport.Logged(() =>
 		{
 			TestSupport.Click("AskButton");
 			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendStepsRequest()), "no request");

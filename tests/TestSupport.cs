@@ -70,6 +70,23 @@ public static class TestSupport
 		return condition();
 	}
 
+	/// <summary>What is logged while the action runs (the stand-ins log what they are handed).</summary>
+	public static string Logged(Action action)
+	{
+		var log = new StringWriter();
+		var stderr = Console.Error;
+		Console.SetError(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetError(stderr);
+		}
+		return log.ToString();
+	}
+
 	public static GameObject FindActive(string name)
 	{
 		return Engine.Objects.LastOrDefault(go => go != null && go.activeInHierarchy && go.name == name);
