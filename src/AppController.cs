@@ -98,6 +98,8 @@ public class AppController : MonoBehaviour
 		flowerEvent.AddComponent<FlowerEvent.FlowerEventController>().Init();
 		new GameObject("CrossPromoLoader").AddComponent<CrossPromo>().Init();
 
+		// The game is back: the lives-full notification of the last leave is not needed.
+		LocalNotificationManager.CancelAllNotifications();
 		StartCoroutine(TimersCoroutine());
 		LoadSceneAsync("map");
 	}
@@ -235,16 +237,23 @@ public class AppController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Leaving saves when the unlimited time was last counted; coming back counts the days, lives
-	/// and unlimited time that passed meanwhile.
+	/// Leaving saves when the unlimited time was last counted and, with lives missing, schedules a
+	/// notification for when they are full; coming back cancels it and counts the days, lives and
+	/// unlimited time that passed meanwhile.
 	/// </summary>
 	void OnApplicationPause(bool paused)
 	{
 		if (paused)
 		{
 			UserDataHolder.RefreshLocalUnlimLastEnterTime();
+			if (UserDataHolder.GetLives() < 5)
+			{
+				LocalNotificationManager.SendOneShotNotification((int)UserDataHolder.GetLiveTimeSpan(), LangManager.GetText(LangElement.LivesFullNotificationTitle), LangManager.GetText(LangElement.LivesFullNotificationMessage));
+			}
 			return;
 		}
+
+		LocalNotificationManager.CancelAllNotifications();
 
 		UserDataHolder.RefreshDataAfterUnpause();
 		UserDataHolder.TryReplaceLocalUnlimPurcahaseTime();

@@ -76,5 +76,7 @@ public enum LangElement
 	tutorial_five_in_line,
 	tutorial_upper_lock,
 	tutorial_mixer,
-	tutorial_bonus_single
+	tutorial_bonus_single,
+	LivesFullNotificationTitle,
+	LivesFullNotificationMessage
 }

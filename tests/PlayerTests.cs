@@ -1,11 +1,12 @@
-// Player jobs through the game as the engine starts it: the start and the saved player, lives,
-// unlimited lives, coins and boosters, daily gift, bags and the next level, achievements, language
-// and settings, the viral quest.
+// Player jobs through the game as the engine starts it: the start and the saved player, lives and
+// the lives-full notification, unlimited lives, coins and boosters, daily gift, bags and the next
+// level, achievements, language and settings, the viral quest.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -100,6 +101,25 @@ public class PlayerTests
 		TestSupport.Start(freshData: false);
 		Assert.Equal(5, UserDataHolder.GetLives());
 		Assert.Equal(850, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LeavingWithLivesMissingSchedulesTheLivesFullNotificationAndAStartCancelsIt()
+	{
+		TestSupport.Start();
+		Engine.Quit();
+		Assert.Empty(NotificationManager.Scheduled);
+
+		UserDataHolder.StartBattle();
+		Engine.Quit();
+		var notification = Assert.Single(NotificationManager.Scheduled);
+		Assert.Equal(LangManager.GetText(LangElement.LivesFullNotificationTitle), notification.Title);
+		Assert.Equal(LangManager.GetText(LangElement.LivesFullNotificationMessage), notification.Message);
+		Assert.InRange(notification.Delay.TotalSeconds, 1790, 1800);
+
+		TestSupport.Start(freshData: false);
+		Assert.Empty(NotificationManager.Scheduled);
 		Assert.Null(Engine.LastException);
 	}
 

@@ -158,15 +158,18 @@ namespace UnityEngine
 			LastException = null;
 		}
 
-		/// <summary>The player quits: OnApplicationQuit on every MonoBehaviour of the live active objects.</summary>
+		/// <summary>The player quits, as a phone's player leaves the game: OnApplicationPause(true), then
+		/// OnApplicationQuit, on every MonoBehaviour of the live active objects.</summary>
 		public static void Quit()
 		{
-			foreach (Behaviour b in Updatable())
+			var live = Updatable().Where(b => b is MonoBehaviour && b.gameObject.activeInHierarchy).ToList();
+			foreach (Behaviour b in live)
 			{
-				if (b is MonoBehaviour && b.gameObject.activeInHierarchy)
-				{
-					Call(b, "OnApplicationQuit");
-				}
+				Call(b, "OnApplicationPause", true);
+			}
+			foreach (Behaviour b in live)
+			{
+				Call(b, "OnApplicationQuit");
 			}
 		}
 
@@ -252,17 +255,17 @@ namespace UnityEngine
 			return found;
 		}
 
-		// Calls a parameterless message if the component has it; exceptions are logged.
-		private static void Call(Component c, string name)
+		// Calls a message with these arguments if the component has it; exceptions are logged.
+		private static void Call(Component c, string name, params object[] args)
 		{
-			MethodInfo m = FindMethod(c.GetType(), name, 0);
+			MethodInfo m = FindMethod(c.GetType(), name, args.Length);
 			if (m == null)
 			{
 				return;
 			}
 			try
 			{
-				object result = m.Invoke(c, null);
+				object result = m.Invoke(c, args);
 				// A message written as an IEnumerator (e.g. IEnumerator Start) runs as a coroutine.
 				if (result is IEnumerator routine && c is MonoBehaviour mb)
 				{
