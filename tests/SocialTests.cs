@@ -32,10 +32,18 @@ public class SocialTests : IDisposable
 		return result;
 	}
 
-	/// <summary>What the OK stand-in logs for a dialog sent to the friends who play.</summary>
-	private static string SentToPlayingFriends(SocialWorker socialWorker)
+	/// <summary>
+	/// Presses the open window's ask button until the request is reported; the OK stand-in logs the
+	/// dialog's recipients, the friends who play.
+	/// </summary>
+	private static void AskPlayingFriends(SocialWorker socialWorker, Func<bool> reported)
 	{
-		return "[OK] dialog sent to " + string.Join(",", socialWorker.Get50AppFriends().Select(f => f.Uid));
+		string log = TestSupport.Logged(() =>
+		{
+			TestSupport.Click("AskButton");
+			Assert.True(TestSupport.RunUntil(reported), "no request");
+		});
+		Assert.Contains("[OK] dialog sent to " + string.Join(",", socialWorker.Get50AppFriends().Select(f => f.Uid)), log);
 	}
 
 	/// <summary>
@@ -117,12 +125,7 @@ public class SocialTests : IDisposable
 			UserDataHolder.StartBattle();
 		}
 		TestSupport.Click("playButton");
-		string log = TestSupport.Logged(() =>
-		{
-			TestSupport.Click("AskButton");
-			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendLiveRequest()), "no request");
-		});
-		Assert.Contains(SentToPlayingFriends(app.SocialWorker), log);
+		AskPlayingFriends(app.SocialWorker, () => !ViralController.IsCanSendLiveRequest());
 
 		// The same day the window, opened again from the map, offers no ask.
 		TestSupport.Click("CloseButton");
@@ -145,12 +148,7 @@ public class SocialTests : IDisposable
 		var windows = UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>();
 		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 0, r => { });
 		TestSupport.Run(TestSupport.Step);
-		string log = TestSupport.Logged(() =>
-		{
-			TestSupport.Click("AskButton");
-			Assert.True(TestSupport.RunUntil(() => !ViralController.IsCanSendStepsRequest()), "no request");
-		});
-		Assert.Contains(SentToPlayingFriends(app.SocialWorker), log);
+		AskPlayingFriends(app.SocialWorker, () => !ViralController.IsCanSendStepsRequest());
 
 		TestSupport.Click("CloseButton");
 		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 1, r => { });
