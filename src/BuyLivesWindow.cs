@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Refills all lives for coins through UserDataHolder, or says that the coins are too few, or
-/// gives a life for a watched video. The callback runs when the window closes, whatever was chosen.
+/// gives a life for a watched video. A logged-in player may also ask the friends who play for a
+/// life, once a day. The callback runs when the window closes, whatever was chosen.
 /// </summary>
 public class BuyLivesWindow : BaseInfoWindow
 {
@@ -19,6 +20,8 @@ public class BuyLivesWindow : BaseInfoWindow
 	public TextMeshController Message;
 
 	public TextMeshController Lives;
+
+	public tk2dUIItem AskButton;
 
 	private Action _callback;
 
@@ -40,6 +43,7 @@ public class BuyLivesWindow : BaseInfoWindow
 		BuyButton.Init(true);
 		Lives.Text = UserDataHolder.GetLives().ToString();
 		Lives.Commit();
+		AskButton.gameObject.SetActive(AppController.GetInstance().SocialWorker.IsLogined() && ViralController.IsCanSendLiveRequest());
 	}
 
 	protected override void OnEnable()
@@ -47,6 +51,7 @@ public class BuyLivesWindow : BaseInfoWindow
 		base.OnEnable();
 		BuyButton.OnButtonPressed += OnBuyButtonPressed;
 		VideoButton.OnClickUIItem += OnVideoButtonPressed;
+		AskButton.OnClickUIItem += OnAskButtonPressed;
 	}
 
 	protected override void OnDisable()
@@ -54,6 +59,7 @@ public class BuyLivesWindow : BaseInfoWindow
 		base.OnDisable();
 		BuyButton.OnButtonPressed -= OnBuyButtonPressed;
 		VideoButton.OnClickUIItem -= OnVideoButtonPressed;
+		AskButton.OnClickUIItem -= OnAskButtonPressed;
 	}
 
 	private void OnBuyButtonPressed()
@@ -83,6 +89,12 @@ public class BuyLivesWindow : BaseInfoWindow
 				CloseWindow();
 			}
 		});
+	}
+
+	private void OnAskButtonPressed(tk2dUIItem obj)
+	{
+		AskButton.gameObject.SetActive(false);
+		AppController.GetInstance().SocialWorker.RequestAppFriends(LangElement.FreeAttemptsHeader, ViralController.ReportLiveRequestSended);
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

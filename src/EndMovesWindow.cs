@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// Shown when the moves run out: buy more moves for coins (the coins are taken here) and go on,
-/// or watch a video for moves, or give up. The callback gets Continue after a purchase and Loose
-/// when the player gives up.
+/// or watch a video for moves, or give up. A logged-in player may also ask the friends who play
+/// for moves, once a level. The callback gets Continue after a purchase and Loose when the player
+/// gives up.
 /// </summary>
 public class EndMovesWindow : BaseInfoWindow
 {
@@ -15,6 +16,8 @@ public class EndMovesWindow : BaseInfoWindow
 	public TextMeshController Message;
 
 	public TextMeshController Price;
+
+	public tk2dUIItem AskButton;
 
 	private int _stepsPrice;
 
@@ -33,6 +36,7 @@ public class EndMovesWindow : BaseInfoWindow
 		Message.Commit();
 		Price.Text = stepsPrice.ToString();
 		Price.Commit();
+		AskButton.gameObject.SetActive(AppController.GetInstance().SocialWorker.IsLogined() && ViralController.IsCanSendStepsRequest());
 	}
 
 	protected override void OnEnable()
@@ -40,6 +44,7 @@ public class EndMovesWindow : BaseInfoWindow
 		base.OnEnable();
 		BuyButton.OnClickUIItem += OnBuyButtonPressed;
 		VideoButton.OnClickUIItem += OnVideoButtonPressed;
+		AskButton.OnClickUIItem += OnAskButtonPressed;
 	}
 
 	protected override void OnDisable()
@@ -47,6 +52,7 @@ public class EndMovesWindow : BaseInfoWindow
 		base.OnDisable();
 		BuyButton.OnClickUIItem -= OnBuyButtonPressed;
 		VideoButton.OnClickUIItem -= OnVideoButtonPressed;
+		AskButton.OnClickUIItem -= OnAskButtonPressed;
 	}
 
 	private void OnBuyButtonPressed(tk2dUIItem obj)
@@ -77,6 +83,12 @@ public class EndMovesWindow : BaseInfoWindow
 				OnWindowClose();
 			}
 		});
+	}
+
+	private void OnAskButtonPressed(tk2dUIItem obj)
+	{
+		AskButton.gameObject.SetActive(false);
+		AppController.GetInstance().SocialWorker.RequestAppFriends(LangElement.FreeMovesHeader, ViralController.ReportStepsRequestSended);
 	}
 
 	protected override void OnButtonClosePressed(tk2dUIItem obj)

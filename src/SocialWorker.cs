@@ -595,6 +595,8 @@ public class SocialWorker : MonoBehaviour
             _socialData.Type = loginResponse.Type;
             _socialData.PrevType = loginResponse.Type;
             _socialData.AccessToken = loginResponse.AccessToken;
+            UserDataHolder.ChosenNetwork = loginResponse.Type;
+            UserDataHolder.WriteUserData();
 
             _socialDataSaver.SaveSocialData(_friendsProgress, _appFriends, _invitableFriends);
 
@@ -1098,6 +1100,22 @@ public class SocialWorker : MonoBehaviour
             if (OnFriendsRequestFinished != null)
             {
                 OnFriendsRequestFinished(responce.Code == 10, data);
+            }
+        });
+    }
+
+    /// <summary>
+    /// Asks the friends who play for lives or moves (the title says which); sent runs once the
+    /// request has gone out.
+    /// </summary>
+    public void RequestAppFriends(LangElement title, Action sent)
+    {
+        string[] uids = _appFriends.ConvertAll(friend => friend.Uid).ToArray();
+        Request(new InviteData(LangManager.GetText(title), LangManager.GetText(LangElement.AppRequestText1), uids), delegate (BaseResponse response)
+        {
+            if (response.Code == 10)
+            {
+                sent();
             }
         });
     }

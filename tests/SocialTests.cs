@@ -1,6 +1,6 @@
-// Social jobs through the SocialWorker that the game creates, with the game server stand-in
-// running on the configured port: login with sync, friends' scores for a level, a failed login, a
-// share.
+// Social jobs through the SocialWorker that the game creates, with the game server and OK picture
+// stand-ins running: login with sync, the chosen network, friends' scores and pictures for a
+// level, a failed login, a share, the login reason.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,11 +15,13 @@ public class SocialTests : IDisposable
 	{
 		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
 		Servers.GameServer.Start(config.ToInt("game_server_port"));
+		Servers.AvatarServer.Start();
 	}
 
 	public void Dispose()
 	{
 		Servers.GameServer.Stop();
+		Servers.AvatarServer.Stop();
 	}
 
 	private static LoginResponse Login(SocialWorker socialWorker, SocialNetworkType type)
@@ -28,6 +30,20 @@ public class SocialTests : IDisposable
 		socialWorker.Login(type, r => result = r);
 		Assert.True(TestSupport.RunUntil(() => result != null, 60f), "no login answer");
 		return result;
+	}
+
+	/// <summary>
+	/// Presses the open window's ask button until the request is reported; the OK stand-in logs the
+	/// dialog's recipients, the friends who play.
+	/// </summary>
+	private static void AskPlayingFriends(SocialWorker socialWorker, Func<bool> reported)
+	{
+		string log = TestSupport.Logged(() =>
+		{
+			TestSupport.Click("AskButton");
+			Assert.True(TestSupport.RunUntil(reported), "no request");
+		});
+		Assert.Contains("[OK] dialog sent to " + string.Join(",", socialWorker.Get50AppFriends().Select(f => f.Uid)), log);
 	}
 
 	/// <summary>
@@ -85,6 +101,81 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void OkLoginFromTheStartWindowIsKeptAsTheChosenNetwork()
+	{
+		TestSupport.Start();
+		TestSupport.Click("OKbutton");
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("AuthSucessWindow") != null, 60f), "no login");
+
+		TestSupport.Start(freshData: false);
+		Assert.Equal(SocialNetworkType.OK, UserDataHolder.ChosenNetwork);
+		var window = UnityEngine.Object.FindObjectOfType<LevelStartWindow>();
+		Assert.Equal("OK_Long", window.FBbutton2.transform.Find("Sprite").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void BuyLivesWindowAsksThePlayingFriendsForALifeOnceADay()
+	{
+		var app = TestSupport.Start();
+		TestSupport.Click("TakeButton");
+		TestSupport.Click("OkButton");
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+		TestSupport.Click("_mainButton");
+		for (int i = 0; i < 5; i++)
+		{
+			UserDataHolder.StartBattle();
+		}
+		TestSupport.Click("playButton");
+		AskPlayingFriends(app.SocialWorker, () => !ViralController.IsCanSendLiveRequest());
+
+		// The same day the window, opened again from the map, offers no ask.
+		TestSupport.Click("CloseButton");
+		Assert.True(TestSupport.RunUntil(() => TestSupport.FindActive("playButton") != null, 3f), "no level start window");
+		TestSupport.Click("playButton");
+		Assert.True(app.WindowsController.IsWindowTypeActive(WindowType.BuyLives));
+		Assert.Null(TestSupport.FindActive("AskButton"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void EndMovesWindowAsksThePlayingFriendsForMovesOnceALevel()
+	{
+		var app = TestSupport.Start();
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+		TestSupport.Click("playButton");
+		Assert.True(TestSupport.RunUntil(() => UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>() != null), "no level");
+
+		// As the task controller shows it when the moves run out.
+		var windows = UnityEngine.Object.FindObjectOfType<FieldWindowsHelper>();
+		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 0, r => { });
+		TestSupport.Run(TestSupport.Step);
+		AskPlayingFriends(app.SocialWorker, () => !ViralController.IsCanSendStepsRequest());
+
+		TestSupport.Click("CloseButton");
+		windows.ShowEndMovesWindow(TaskController.BOUGHT_MOVES_PRICE, TaskController.BOUGHT_MOVES, 1, r => { });
+		TestSupport.Run(TestSupport.Step);
+		Assert.Null(TestSupport.FindActive("AskButton"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LoginStartedByAWallPostReportsItsReason()
+	{
+		var app = TestSupport.Start();
+		bool? posted = null;
+		app.SocialWorker.OnPostFinished += (ok, data) => posted = ok;
+		app.SocialWorker.PostWall(new PostWallData("message", "http://ok.ru/game/gardengame", PostWallPictures.GetEllavexOKPost()));
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("OKButton");
+		Assert.Equal("other", app.SocialWorker.GetAuthDockingString());
+		Assert.True(TestSupport.RunUntil(() => posted != null, 60f), "no post answer");
+		Assert.True(posted);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void FriendsScoresForLevelComeFromServer()
 	{
 		var app = TestSupport.Start();
@@ -107,6 +198,30 @@ public class SocialTests : IDisposable
 		Assert.Equal(friends[0].Uid, friend.profile.Uid);
 		Assert.Equal(700, friend.Score);
 		Assert.Same(received, socialWorker.GetCachedFriendsScore(1, 3));
+		Assert.Null(Engine.LastException);
+	}
+
+	/// <summary>The rows of the open friends tops that show a picture of the stand-in's size.</summary>
+	private static int Pictures()
+	{
+		return Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<DEllaVexEntry>() != null
+			&& go.GetComponentsInChildren<Renderer>().Any(r => r.enabled && r.material.mainTexture != null && r.material.mainTexture.width == 128));
+	}
+
+	[Fact]
+	public void FriendsTopShowsThePicturesOfThePlayerAndTheFriends()
+	{
+		TestSupport.Start();
+		TestSupport.Click("TakeButton");
+		TestSupport.Click("OkButton");
+		TestSupport.Click("OKbutton");
+		Assert.True(TestSupport.RunUntil(() => Pictures() == 3, 60f), "no pictures");
+
+		// When the map offers the level again, the pictures come from the loader's cache.
+		TestSupport.Click("_mainButton");
+		TestSupport.Click("CloseButton");
+		Assert.Equal(0, Pictures());
+		Assert.True(TestSupport.RunUntil(() => Pictures() == 3, 5f), "no pictures from the cache");
 		Assert.Null(Engine.LastException);
 	}
 
