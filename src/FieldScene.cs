@@ -83,8 +83,8 @@ public static class FieldScene
     }
 
     /// <summary>
-    /// One tutorial a kind; the kinds the first levels teach have their steps: the tip and the
-    /// tiles to join, which the level's board holds in their colour.
+    /// One tutorial a kind; the kinds that the shipped levels teach have their steps: the tip and the
+    /// tiles to join (or a booster's cell), which the level's board holds in their colour.
     /// </summary>
     private static FieldTutorial[] CreateTutorials(GameObject parent)
     {
@@ -146,6 +146,23 @@ public static class FieldScene
             case FieldTutorialType.BonusSingle:
                 yield return Step(LangElement.tutorial_bonus_single);
                 yield return Step(LangElement.tutorial_bonus_single, new ItemCoords(3, 3));
+                break;
+            case FieldTutorialType.Down:
+                yield return Step(LangElement.tutorial_down, new ItemCoords(3, 5), new ItemCoords(3, 6), new ItemCoords(3, 7));
+                break;
+            case FieldTutorialType.BonusLine:
+                yield return Step(LangElement.tutorial_bonus_line);
+                yield return Step(LangElement.tutorial_bonus_line, new ItemCoords(3, 3));
+                break;
+            case FieldTutorialType.Acorn:
+                yield return Step(LangElement.tutorial_acorn, new ItemCoords(0, 7), new ItemCoords(1, 7), new ItemCoords(2, 7), new ItemCoords(3, 7));
+                yield return Step(LangElement.tutorial_acorn, new ItemCoords(3, 7), new ItemCoords(3, 6), new ItemCoords(3, 5));
+                break;
+            case FieldTutorialType.Crop:
+                yield return Step(LangElement.tutorial_crop, new ItemCoords(2, 7), new ItemCoords(3, 7), new ItemCoords(4, 7));
+                break;
+            case FieldTutorialType.Сreek:
+                yield return Step(LangElement.tutorial_creek, new ItemCoords(2, 2), new ItemCoords(3, 2), new ItemCoords(4, 2));
                 break;
         }
     }

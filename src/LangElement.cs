@@ -77,6 +77,11 @@ public enum LangElement
 	tutorial_upper_lock,
 	tutorial_mixer,
 	tutorial_bonus_single,
+	tutorial_down,
+	tutorial_bonus_line,
+	tutorial_acorn,
+	tutorial_crop,
+	tutorial_creek,
 	LivesFullNotificationTitle,
 	LivesFullNotificationMessage
 }
