@@ -155,7 +155,6 @@ public static class FieldScene
                 yield return Step(LangElement.tutorial_bonus_line, new ItemCoords(3, 3));
                 break;
             case FieldTutorialType.Acorn:
-                yield return Step(LangElement.tutorial_acorn, new ItemCoords(0, 7), new ItemCoords(1, 7), new ItemCoords(2, 7), new ItemCoords(3, 7));
                 yield return Step(LangElement.tutorial_acorn, new ItemCoords(3, 7), new ItemCoords(3, 6), new ItemCoords(3, 5));
                 break;
             case FieldTutorialType.Crop:
