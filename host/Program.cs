@@ -108,7 +108,8 @@ public static class Program
 
 	private static void Run(float seconds)
 	{
-		for (float t = 0f; t < seconds - 0.0001f; t += Step)
+		// The whole number of frames: a float sum of steps runs short on long waits.
+		for (int frame = 0, frames = (int)Math.Ceiling((seconds - 0.0001f) / Step); frame < frames; frame++)
 		{
 			Engine.Tick(Step);
 		}
