@@ -170,52 +170,52 @@ public static class Program
 
 	private static void Show()
 	{
-		foreach (var go in Active())
+		// Each object under its parent: from the root objects down, children after their parent.
+		var children = Active().ToLookup(go => go.transform.parent);
+		foreach (var root in children[null])
 		{
-			var parts = new List<string>();
-			if (go.GetComponent<BaseWindow>() != null)
-			{
-				parts.Add("[window " + go.name + "]");
-			}
-			if (go.GetComponent<tk2dUIItem>() != null)
-			{
-				parts.Add("[button " + go.name + "]");
-			}
-			var text = go.GetComponent<TextMesh>();
-			if (text != null && !string.IsNullOrEmpty(text.text))
-			{
-				parts.Add("\"" + text.text.Replace("\n", " / ") + "\"" + (text.color == Color.white ? "" : " " + text.color));
-			}
-			var sprite = go.GetComponent<tk2dBaseSprite>();
-			var renderer = go.GetComponent<Renderer>();
-			if (sprite != null && (renderer == null || renderer.enabled) && sprite.CurrentSprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
-			{
-				parts.Add("sprite " + sprite.CurrentSprite.name);
-			}
-			if (renderer != null && renderer.enabled && renderer.material.mainTexture != null)
-			{
-				parts.Add("picture " + renderer.material.mainTexture.width + "x" + renderer.material.mainTexture.height);
-			}
-			var item = go.GetComponent<BaseItem>();
-			if (item != null)
-			{
-				parts.Add("cell " + item.Coords.I + " " + item.Coords.J + " " + item.Type);
-			}
-			if (parts.Count > 0)
-			{
-				Console.WriteLine(new string(' ', 2 * Depth(go.transform)) + string.Join(" ", parts));
-			}
+			Show(root, 0, children);
 		}
 	}
 
-	private static int Depth(Transform t)
+	private static void Show(GameObject go, int depth, ILookup<Transform, GameObject> children)
 	{
-		int depth = 0;
-		while (t.parent != null)
+		var parts = new List<string>();
+		if (go.GetComponent<BaseWindow>() != null)
 		{
-			depth++;
-			t = t.parent;
+			parts.Add("[window " + go.name + "]");
 		}
-		return depth;
+		if (go.GetComponent<tk2dUIItem>() != null)
+		{
+			parts.Add("[button " + go.name + "]");
+		}
+		var text = go.GetComponent<TextMesh>();
+		if (text != null && !string.IsNullOrEmpty(text.text))
+		{
+			parts.Add("\"" + text.text.Replace("\n", " / ") + "\"" + (text.color == Color.white ? "" : " " + text.color));
+		}
+		var sprite = go.GetComponent<tk2dBaseSprite>();
+		var renderer = go.GetComponent<Renderer>();
+		if (sprite != null && (renderer == null || renderer.enabled) && sprite.CurrentSprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
+		{
+			parts.Add("sprite " + sprite.CurrentSprite.name);
+		}
+		if (renderer != null && renderer.enabled && renderer.material.mainTexture != null)
+		{
+			parts.Add("picture " + renderer.material.mainTexture.width + "x" + renderer.material.mainTexture.height);
+		}
+		var item = go.GetComponent<BaseItem>();
+		if (item != null)
+		{
+			parts.Add("cell " + item.Coords.I + " " + item.Coords.J + " " + item.Type);
+		}
+		if (parts.Count > 0)
+		{
+			Console.WriteLine(new string(' ', 2 * depth) + string.Join(" ", parts));
+		}
+		foreach (var child in children[go.transform])
+		{
+			Show(child, depth + 1, children);
+		}
 	}
 }
