@@ -45,8 +45,8 @@ public class ActionWindow : BaseInfoWindow
         evnt.event_id = "6.3";
 
         var payment = AppController.GetInstance().PaymentController;
-        // Price in hundredths, truncated by the cast. Example: 1.99 becomes 199.
-        evnt.event_value = (int) (payment.GetDefaultPrice(type) * 100);
+        // Price in hundredths, rounded to the nearest. Example: 1.99 becomes 199.
+        evnt.event_value = (int) Math.Round(payment.GetDefaultPrice(type) * 100);
         var taskManager = FindObjectOfType(typeof(TaskController)) as TaskController;
         // The move values are sent only when a TaskController exists in the scene.
         if (taskManager != null)
@@ -140,7 +140,7 @@ public class ActionWindow : BaseInfoWindow
         {
             evnt.value3 = UserDataHolder.GetCoinsFromPurchaseType(type);
         }
-        evnt.event_value = (int)(controller.PaymentController.GetDefaultPrice(type) * 100);
+        evnt.event_value = (int)Math.Round(controller.PaymentController.GetDefaultPrice(type) * 100);
         if (AnalyticsSender.Reason == TransactionReason.Item)
         {
             evnt.value6 = AnalyticsSender.GetPriceOpenItem(AnalyticsSender.Item);

@@ -56,9 +56,9 @@ public class CristmasSaleWindow : BaseInfoWindow
 		e.event_id = "6.3";
 		e.event_label = "christmas sale";
 		PaymentController pc = AppController.GetInstance().PaymentController;
-		// The default price goes out in hundredths as an int, so 4.99 becomes 499 and any fraction
-		// past that is cut off.
-		e.event_value = (int)(pc.GetDefaultPrice(type) * 100.0f);
+		// The default price goes out in hundredths as an int, rounded to the nearest, so 4.99
+		// becomes 499.
+		e.event_value = (int)Math.Round(pc.GetDefaultPrice(type) * 100.0f);
 		e.value3 = UserDataHolder.GetCoinsFromPurchaseType(type);
 		// The coin total reported here is 7000, or 8500 once the offer has been shared, which
 		// matches the 1500 share bonus.
@@ -276,7 +276,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		{
 			eventData.value3 = UserDataHolder.GetCoinsFromPurchaseType(type);
 		}
-		eventData.event_value = (int)(controller.PaymentController.GetDefaultPrice(type) * 100.0f);
+		eventData.event_value = (int)Math.Round(controller.PaymentController.GetDefaultPrice(type) * 100.0f);
 		if (AnalyticsSender.Reason == TransactionReason.Item)
 		{
 			eventData.value6 = AnalyticsSender.GetPriceOpenItem(AnalyticsSender.Item);

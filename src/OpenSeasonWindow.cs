@@ -230,7 +230,7 @@ public class OpenSeasonWindow : BaseWindow
 		analyticsEvent.event_name = "click buy";
 		analyticsEvent.event_category = "transaction";
 		analyticsEvent.event_label = "get season unlock";
-		analyticsEvent.event_value = (int)appController.PaymentController.GetDefaultPrice(PurchaseType.SaleFodder)*100;
+		analyticsEvent.event_value = (int)Math.Round(appController.PaymentController.GetDefaultPrice(PurchaseType.SaleFodder)*100);
 		analyticsEvent.value3 = 0;
 		analyticsEvent.text1 = appController.PaymentController.GetPurchaseId(PurchaseType.SaleFodder);
 		analyticsEvent.text2 = "paywall";

@@ -623,9 +623,8 @@ public class PaymentController : MonoBehaviour
         // get the next one. The failure path only reads the id and never advances it.
         ev.event_count = appController.AnalyticsSender.GetOutTransactionId();
         appController.AnalyticsSender.IncreaseOutTransactionId();
-        // The default price is scaled by 100 and cast to int, which truncates toward zero. For
-        // example, a default of 2.5 gives 250.
-        ev.event_value = (int)(appController.PaymentController.GetDefaultPrice(shType) * 100f);
+        // The default price in hundredths, rounded to the nearest. For example, 4.99 gives 499.
+        ev.event_value = (int)Math.Round(appController.PaymentController.GetDefaultPrice(shType) * 100f);
         Debug.Log(ev.event_value);
 
         switch (shType)
@@ -822,7 +821,7 @@ public class PaymentController : MonoBehaviour
         }
 
         ev.event_count = appController.AnalyticsSender.GetOutTransactionId();
-        ev.event_value = (int)(appController.PaymentController.GetDefaultPrice(shType) * 100f);
+        ev.event_value = (int)Math.Round(appController.PaymentController.GetDefaultPrice(shType) * 100f);
         switch (shType)
         {
             case PurchaseType.ActionFirst:

@@ -146,7 +146,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 		{
 			eventData.value3 = UserDataHolder.GetCoinsFromPurchaseType(type);
 		}
-		eventData.event_value = (int)(controller.PaymentController.GetDefaultPrice(type) * 100.0f);
+		eventData.event_value = (int)Math.Round(controller.PaymentController.GetDefaultPrice(type) * 100.0f);
 		if (AnalyticsSender.Reason == TransactionReason.Item)
 		{
 			eventData.value6 = AnalyticsSender.GetPriceOpenItem(AnalyticsSender.Item);
