@@ -28,6 +28,18 @@ public class InviteWindow : BaseInfoWindow
 		_callback = callback;
 	}
 
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		AppController.GetInstance().SocialWorker.OnFriendsInviteFinished += OnFriendsInviteFinished;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		AppController.GetInstance().SocialWorker.OnFriendsInviteFinished -= OnFriendsInviteFinished;
+	}
+
 	private void Start()
 	{
 		Header.Text = LangManager.GetText(LangElement.InviteHeader);
@@ -66,9 +78,21 @@ public class InviteWindow : BaseInfoWindow
 		InviteData invite = new InviteData(LangManager.GetText(LangElement.InviteHeader), LangManager.GetText(LangElement.AppRequestText1), new[] { friend.Uid });
 		AppController.GetInstance().SocialWorker.Invite(invite);
 		SendInviteAnalytics();
-		// One invite a friend: the button goes once it is used.
-		obj.OnClickUIItem -= OnInviteButtonPressed;
-		obj.gameObject.SetActive(false);
+	}
+
+	/// <summary>
+	/// One invite a friend: the button goes once its invite succeeds.
+	/// </summary>
+	private void OnFriendsInviteFinished(bool success, InviteData invite)
+	{
+		foreach (KeyValuePair<tk2dUIItem, SocialProfile> row in _rows)
+		{
+			if (success && Array.IndexOf(invite.UserIds, row.Value.Uid) >= 0)
+			{
+				row.Key.OnClickUIItem -= OnInviteButtonPressed;
+				row.Key.gameObject.SetActive(false);
+			}
+		}
 	}
 
 	protected virtual void SendInviteAnalytics()

@@ -1,6 +1,6 @@
 // Social jobs through the SocialWorker that the game creates, with the game server and OK picture
 // stand-ins running: login with sync, the chosen network, friends' scores and pictures for a
-// level, a failed login, a share, the login reason.
+// level, a failed login, a share, the login reason, an invite's achievements.
 using System;
 using System.IO;
 using System.Linq;
@@ -281,6 +281,23 @@ public class SocialTests : IDisposable
 		Assert.Same(post, postedData);
 		Assert.True(socialWorker.IsReady());
 		Assert.Null(TestSupport.FindActive("WebViewObject"));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void InviteFromTheInviteWindowReportsTheInviteAchievements()
+	{
+		var app = TestSupport.Start();
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+		TestSupport.Click("InviteButtons[0]");
+		var button = TestSupport.FindActive("InviteButton");
+		string log = TestSupport.Logged(() =>
+		{
+			TestSupport.Click("InviteButton");
+			Assert.True(TestSupport.RunUntil(() => !button.activeInHierarchy), "the invited friend's button stays");
+		});
+		Assert.Contains("ACHIEVEMENT_ID_07", log);
+		Assert.Contains("ACHIEVEMENT_ID_08", log);
 		Assert.Null(Engine.LastException);
 	}
 }
