@@ -429,7 +429,7 @@ public class OpenIABShopController : BaseShopController
         aEvent.event_id = @"6.8";
         aEvent.event_name = @"transaction server";
         aEvent.event_category = @"transaction";
-        aEvent.event_value = (int)(checkItem.GetPrice() * 100);
+        aEvent.event_value = (int)System.Math.Round(checkItem.GetPrice() * 100);
         aEvent.value3 = UserDataHolder.GetCoinsFromPurchaseType(checkItem.GetPurhaseType());
         aEvent.value6 = (int)(checkResult.GetCode());
         aEvent.text1 = checkResult.GetItem().GetProductId();
