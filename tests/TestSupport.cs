@@ -42,7 +42,7 @@ public static class TestSupport
 
 	public static void Run(float seconds)
 	{
-		for (float t = 0f; t < seconds - 0.0001f; t += Step)
+		for (int frame = 0, frames = (int)Math.Ceiling((seconds - 0.0001f) / Step); frame < frames; frame++)
 		{
 			Engine.Tick(Step);
 		}
