@@ -111,7 +111,13 @@ public class FieldParticlesController : MonoBehaviour
     /// </summary>
     public void ShowEchinusEffect(ItemCoords coords, Action callback)
     {
-        PrepareTransforms();
+        // A call while a shake runs joins it: the parents are saved once, and its callback runs
+        // with the earlier ones when the shake ends.
+        if (!_isShake)
+        {
+            PrepareTransforms();
+            _callback = null;
+        }
         _isShake = true;
         Vector3 currentPos = GetPostitionByItemCoords(coords);
         currentPos -= new Vector3(0, 0, 50);
@@ -155,7 +161,7 @@ public class FieldParticlesController : MonoBehaviour
 
         // Stored after emitting. Update first reads it on a later frame, so it is set before the
         // shake can end.
-        _callback = callback;
+        _callback += callback;
     }
 
     public void EmmitBuubles(ItemCoords coords, Color color)

@@ -956,4 +956,18 @@ public class FieldTests
 		Assert.IsType<Tile>(Piece<BaseItem>(field, 1, 7));
 		Assert.Equal(0, field.GetTilesToSidesWithUnbreakable(new ItemCoords(0, 6))[2]);
 	}
+
+	[Fact]
+	public void SecondShakeDuringTheFirstRunsBothCallbacksAndRestoresTheParents()
+	{
+		var particles = PlayPieces(null).ParticlesController;
+		var parent = particles.ObjectsToShake[0].parent;
+		int calls = 0;
+		particles.ShowEchinusEffect(new ItemCoords(3, 3), () => calls++);
+		TestSupport.Run(0.5f);
+		particles.ShowEchinusEffect(new ItemCoords(4, 4), () => calls++);
+		TestSupport.Run(2f);
+		Assert.Equal(2, calls);
+		Assert.Same(parent, particles.ObjectsToShake[0].parent);
+	}
 }
