@@ -72,8 +72,9 @@ public class Bush : SelectableItem
             }
         };
         MainSpriteAnimator.AnimationCompleted += animationCompleted;
-        // The clip matches the level before the hit: 3 to 2 plays Bush_Break3.
-        switch (_level)
+        // The clip matches the level before the hit: 3 to 2 plays Bush_Break3; a hit past zero
+        // plays Bush_Break1 too, so that the bush still goes.
+        switch (System.Math.Max(_level, 0))
         {
             case 0:
                 MainSpriteAnimator.Play("Bush_Break1");
@@ -85,7 +86,9 @@ public class Bush : SelectableItem
                 MainSpriteAnimator.Play("Bush_Break3");
                 break;
         }
-        // Reported right after the clip starts, before the bush is destroyed on completion.
-        tilesDestroyer.OnSingleTileDamaged(this, isDestroy);
+        // Reported right after the clip starts, before the bush is destroyed on completion; a
+        // second hit that also finds it gone reports it only damaged, so it is counted once.
+        tilesDestroyer.OnSingleTileDamaged(this, isDestroy && !_destoyReported);
+        _destoyReported = _destoyReported || isDestroy;
     }
 }
