@@ -143,7 +143,6 @@ public class SelectableItem : MovingItem {
                 GrassGraphics.gameObject.SetActive(true);
             }
         } else {
-            MyFieldController.ParticlesController.EmmitRootsExplode(Coords);
             RootGraphics.gameObject.SetActive(false);
             GrassGraphics.gameObject.SetActive(false);
             MainSprite.gameObject.SetActive(true);
