@@ -272,7 +272,7 @@ public class Sheep : SelectableItem {
 
     private IEnumerator AnimateDirectionRotation() {
         // 30 fixed steps of 12 degrees (360 / 30) make one full turn, negative for clockwise. The
-        // spin stops early if the sheep leaves Idle.
+        // spin stops early if the sheep leaves Idle; either way the arrow ends straight.
         int timer = 30;
         int max = timer;
         while (timer > 0 && _sheepStatus == SheepConditions.Idle) {
@@ -284,7 +284,7 @@ public class Sheep : SelectableItem {
             timer--;
             yield return new WaitForFixedUpdate();
         }
-        directionArrowGO.transform.Rotate(0, 0, 0, Space.Self);
+        directionArrowGO.transform.localRotation = Quaternion.identity;
         yield return null;
     }
 
