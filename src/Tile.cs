@@ -853,6 +853,10 @@ public class Tile : SelectableItem, ISpreadable, IBeeAvailable, INetInteractable
             {
                 SnailGraphics.SetActive(false);
             }
+			else if (_isRabbit)
+			{
+				RabbitGraphics.SetActive(false);
+			}
         }
         else if (_upperBlockLevel == 4)
         {
@@ -866,6 +870,10 @@ public class Tile : SelectableItem, ISpreadable, IBeeAvailable, INetInteractable
             {
                 SnailGraphics.SetActive(false);
             }
+			else if (_isRabbit)
+			{
+				RabbitGraphics.SetActive(false);
+			}
         }
         else if (_upperBlockLevel == 5)
         {
