@@ -78,8 +78,8 @@ public class Acorn2 : SelectableItem, ISpreadable, IBeeAvailable, INetInteractab
 	}
 
 	/// <summary>
-	/// The order of checks is cocoon, locust or bee, net, lock, root, sand, crate. From the net
-	/// onward, each covering found ends the hit after one layer is removed.
+	/// The order of checks is cocoon, locust or bee, net, lock, root, sand, crate. The cocoon, and
+	/// from the net onward each covering found, ends the hit after one layer is removed.
 	/// </summary>
 	private void _DamageActions(TilesDestroyer destroyer)
 	{
