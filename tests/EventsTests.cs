@@ -1,7 +1,7 @@
 // Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
-// the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
-// ad gives its reward, moves at the end of a level's moves; a lost level shows the cross promotion,
-// each banner once a day.
+// the configured ports: the flower event moves on with won levels (none after its end) and pays its
+// checkpoint; a watched ad gives its reward, moves at the end of a level's moves; a lost level shows
+// the cross promotion, each banner once a day.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,10 +11,13 @@ using Xunit;
 
 public class EventsTests : IDisposable
 {
+	private readonly int _flowerEventPort;
+
 	public EventsTests()
 	{
 		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
-		Servers.FlowerEventServer.Start(new Uri(config.ToString("flower_event_url")).Port);
+		_flowerEventPort = new Uri(config.ToString("flower_event_url")).Port;
+		Servers.FlowerEventServer.Start(_flowerEventPort);
 		Servers.CrossPromoServer.Start(new Uri(config.ToString("cross_promo_url")).Port);
 	}
 
@@ -68,6 +71,28 @@ public class EventsTests : IDisposable
 		// A level won again does not move the event on.
 		WinNewLevel(11 + firstCheckpoint.level);
 		Assert.Equal(pitchforks + firstCheckpoint.rewards[FlowerEventRewardType.Pitchfork], UserDataHolder.GetBonus(BonusTypes.SingleTile));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LevelsWonAfterTheFlowerEventEndedDoNotMoveItOn()
+	{
+		// The next start finds the event with 3 seconds left; the clock passes its end while no frame
+		// runs the game's timer.
+		TestSupport.Start();
+		Servers.FlowerEventServer.Start(_flowerEventPort, TimeSpan.FromSeconds(4));
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		TestSupport.Start(freshData: false);
+		Assert.True(TestSupport.RunUntil(() => FlowerEventController.Instance.GetTimeLeft().TotalSeconds < 4), "no event answer");
+		UserDataHolder.Cheat(12);
+		int pitchforks = UserDataHolder.GetBonus(BonusTypes.SingleTile);
+		System.Threading.Thread.Sleep(Math.Max(0, 4300 - (int)clock.ElapsedMilliseconds));
+
+		for (int i = 0; i < FlowerEventController.Instance.GetCheckpointsInfo()[0].level; i++)
+		{
+			WinNewLevel(12 + i);
+		}
+		Assert.Equal(pitchforks, UserDataHolder.GetBonus(BonusTypes.SingleTile));
 		Assert.Null(Engine.LastException);
 	}
 

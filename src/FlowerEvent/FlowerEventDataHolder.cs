@@ -229,7 +229,7 @@ namespace FlowerEvent
 
 		public TimeSpan GetLeftTime()
 		{
-			return Data.EndTime + Data.TimeLeft - DateTime.UtcNow;
+			return Data.EndTime - DateTime.UtcNow;
 		}
 
 		public FlowerEventCheckpointInfo GetChestCheckpointData(int level)
