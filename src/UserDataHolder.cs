@@ -1575,8 +1575,8 @@ public class UserDataHolder
 		{
 			case PurchaseType.GameStarterPack:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 2000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 3;
 					_userData.Tornados += 3;
@@ -1598,8 +1598,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack1:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 1000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 2;
 					_userData.Plow += 2;
@@ -1618,8 +1618,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack2:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 2000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 3;
 					_userData.Plow += 3;
@@ -1639,8 +1639,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack3:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 3000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork +=  5;
 					_userData.Plow += 5;
@@ -1659,8 +1659,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack4:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 7000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 10;
 					_userData.Tornados += 5;

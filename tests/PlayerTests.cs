@@ -283,6 +283,27 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void ABoughtSalePackReportsTheCoinsItAdds()
+	{
+		TestSupport.Start();
+		int seen = -1;
+		UserDataHolder.OnCoinsChanged += () => seen = UserDataHolder.GetCoins();
+		OnePF.OpenIAB.PayNextPurchaseForTest();
+		new GameObject("ActionWindow").AddComponent<ActionWindow>().Init(PurchaseType.SalePack2);
+		TestSupport.Run(TestSupport.Step);
+
+		string log = TestSupport.Logged(() =>
+		{
+			TestSupport.Click("PurchaseButton");
+			TestSupport.Run(1f);
+		});
+		Assert.Equal(2150, UserDataHolder.GetCoins());
+		Assert.Equal(2150, seen);
+		Assert.Contains("ACHIEVEMENT_ID_14", log);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void LanguageWindowsChangeAndSaveTheLanguageAndTextsFollow()
 	{
 		TestSupport.Start();
