@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Assets.Sources.Sheets.GUI;
@@ -1327,7 +1328,7 @@ public class UserDataHolder
 	{
 		if (!string.IsNullOrEmpty(_userData.VisitTime))
 		{
-			DateTime lastVisit = DateTime.Parse(_userData.VisitTime);
+			DateTime lastVisit = DateTime.ParseExact(_userData.VisitTime, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
 			DateTime zeroValue = new DateTime(lastVisit.Year, lastVisit.Month, lastVisit.Day, 0, 0, 0);
 			TimeSpan loginIntervalAll = DateTime.Now - zeroValue;
 

@@ -365,6 +365,28 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void UnderALocaleWhoseTimesTakeDotsTheSavedTimesAreReadBack()
+	{
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+		try
+		{
+			TestSupport.Start();
+			ViralController.ReportLiveRequestSended();
+			Assert.False(ViralController.IsCanSendLiveRequest());
+
+			TestSupport.Start(freshData: false);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<LevelStartWindow>());
+			Assert.False(ViralController.IsCanSendLiveRequest());
+			Assert.Null(Engine.LastException);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void ViralQuestCountsLevelsAndLimitsRequests()
 	{
 		TestSupport.Start();

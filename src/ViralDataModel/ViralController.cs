@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Data.Seasons;
 using UnityEngine;
@@ -121,7 +122,7 @@ public class ViralController
     public static void ReportLiveRequestSended()
     {
         // Local time in the pattern "yyyy.MM.dd HH:mm:ss". IsCanSendLiveRequest reads it back with
-        // DateTime.Parse.
+        // the same pattern in the same culture, whose time separator need not be a colon.
         _data.LivesRequest = DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss");
         PlayerPrefsSaver.WriteViralData(_data);
     }
@@ -149,7 +150,7 @@ public class ViralController
     {
         if (!String.IsNullOrEmpty(_data.LivesRequest))
         {
-            DateTime safeTime = DateTime.Parse(_data.LivesRequest);
+            DateTime safeTime = DateTime.ParseExact(_data.LivesRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
             var t = (DateTime.Now - safeTime).TotalHours;
             if (t > 24)
             {
@@ -168,7 +169,7 @@ public class ViralController
     {
         if (!String.IsNullOrEmpty(_data.StepsRequest))
         {
-            DateTime safeTime = DateTime.Parse(_data.StepsRequest);
+            DateTime safeTime = DateTime.ParseExact(_data.StepsRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
             var t = (DateTime.Now - safeTime).TotalHours;
             if (t > 24)
             {
