@@ -2,6 +2,7 @@ using JsonObject;
 using PlayerData;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -249,9 +250,9 @@ public class UserData
         JsonObject.JSON userDataJson = new JsonObject.JSON(inputJson);
         Lives = userDataJson.ToInt(LIVES_KEY);
         // TryParse leaves DateTime.MinValue in the field when the text is missing or unparsable.
-        // The same applies to every TryParse below. The value is written with TIME_PATTERN but
-        // read back with the current culture's parsing rules.
-        DateTime.TryParse(userDataJson.ToString(LAST_LIVE_TIME_KEY), out LiveTime);
+        // The same applies to every TryParse below. The value is written with TIME_PATTERN and
+        // read back with it in the same culture.
+        DateTime.TryParseExact(userDataJson.ToString(LAST_LIVE_TIME_KEY), TIME_PATTERN, CultureInfo.CurrentCulture, DateTimeStyles.None, out LiveTime);
         Coins = userDataJson.ToInt(COINS_KEY);
         VisitTime = userDataJson.ToString(VISIT_TIME_KEY);
         Pitchfork = userDataJson.ToInt(PITCHFORK_KEY);
@@ -305,8 +306,8 @@ public class UserData
 
         NeedToGiveDsBonus = userDataJson.ToBoolean(NEED_TO_GIVE_DS_BONUS);
 
-        DateTime.TryParse(userDataJson.ToString(VIRAL_TRACTOR_TIME_CASE_1), out ViralTractorTimeCase1);
-        DateTime.TryParse(userDataJson.ToString(VIRAL_TRACTOR_TIME_CASE_2), out ViralTractorTimeCase2);
+        DateTime.TryParseExact(userDataJson.ToString(VIRAL_TRACTOR_TIME_CASE_1), TIME_PATTERN, CultureInfo.CurrentCulture, DateTimeStyles.None, out ViralTractorTimeCase1);
+        DateTime.TryParseExact(userDataJson.ToString(VIRAL_TRACTOR_TIME_CASE_2), TIME_PATTERN, CultureInfo.CurrentCulture, DateTimeStyles.None, out ViralTractorTimeCase2);
 
         ViralTractorCanShowCase1 = userDataJson.ToBoolean(VIRAL_TRACTOR_CAN_SHOW_CASE1);
         ViralTractorCanShowCase2 = userDataJson.ToBoolean(VIRAL_TRACTOR_CAN_SHOW_CASE2);
