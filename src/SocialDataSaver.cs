@@ -75,5 +75,6 @@ public class SocialDataSaver
 	public void Clear()
 	{
 		PlayerPrefsSaver.ClearSocialDataContainer();
+		_container = new SocialDataContainer();
 	}
 }

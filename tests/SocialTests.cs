@@ -1,6 +1,6 @@
 // Social jobs through the SocialWorker that the game creates, with the game server and OK picture
-// stand-ins running: login with sync, the chosen network, friends' scores and pictures for a
-// level, a failed login, a share, the login reason, an invite's achievements.
+// stand-ins running: login with sync, a logout, the chosen network, friends' scores and pictures
+// for a level, a failed login, a share, the login reason, an invite's achievements.
 using System;
 using System.IO;
 using System.Linq;
@@ -97,6 +97,30 @@ public class SocialTests : IDisposable
 		Assert.False(second.IsTakeReward);
 		Assert.Equal(1234, UserDataHolder.GetScoreForLevel(0, 4));
 		Assert.Equal(2, UserDataHolder.GetStarsForLevel(0, 4));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void LogoutForgetsTheFriendsScoresAndKeepsTheMermaidHelper()
+	{
+		var app = TestSupport.Start();
+		var socialWorker = app.SocialWorker;
+		Assert.Equal(10, Login(socialWorker, SocialNetworkType.OK).Code);
+		FriendsLevelScore received = null;
+		socialWorker.OnFriendScoreRecieved += s => received = s;
+		socialWorker.GetFriendsScore(1, 3);
+		Assert.True(TestSupport.RunUntil(() => received != null, 60f), "no friends' scores");
+
+		var loggedOut = false;
+		socialWorker.Logout(() => loggedOut = true);
+		Assert.True(TestSupport.RunUntil(() => loggedOut));
+		Assert.Equal(ViralController.MERMAID_HELPER, ViralController.GetFirendHelper(0));
+
+		// The next login saves the social data again, without the scores of before the logout.
+		Assert.Equal(10, Login(socialWorker, SocialNetworkType.OK).Code);
+		app = TestSupport.Start(freshData: false);
+		Assert.Null(app.SocialWorker.GetCachedFriendsScore(1, 3));
+		Assert.Equal(ViralController.MERMAID_HELPER, ViralController.GetFirendHelper(0));
 		Assert.Null(Engine.LastException);
 	}
 

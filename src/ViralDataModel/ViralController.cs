@@ -248,8 +248,10 @@ public class ViralController
 
     public static void ClearFriendHelper()
     {
-        // The size must match the 167 used by ViralData's constructor and ReadFromJson.
+        // The size must match the 167 used by ViralData's constructor and ReadFromJson; slot 0
+        // gets the mermaid helper back, as there.
         _data.FriendHelperData = new string[167];
+        _data.FriendHelperData[0] = MERMAID_HELPER;
         PlayerPrefsSaver.WriteViralData( _data );
     }
     
