@@ -322,8 +322,8 @@ public class SocialWorker : MonoBehaviour
 
         if (IsInternet())
         {
-            // A second call while a sync is in flight is rejected with the same code as the
-            // offline case. The flag is reset when the finishing callback runs.
+            // A second call while a sync is in flight leaves it to run and report its end. The
+            // flag is reset when the finishing callback runs.
             if (!_isSyncronizationStarted)
             {
                 _isSyncronizationStarted = true;
@@ -333,13 +333,6 @@ public class SocialWorker : MonoBehaviour
                     Action<LoginResponse> callback = SyncroinizationFinishedCallback;
                     OnNetworkLoginFinished(response, callback, true);
                 });
-            }
-            else
-            {
-                LoginResponse response = new LoginResponse();
-                response.Code = CODE_NO_INTERNET;
-                Action<LoginResponse> callback = SyncroinizationFinishedCallback;
-                OnQueryFailed(callback, response, true);
             }
         }
         else

@@ -125,6 +125,29 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void ASecondSyncCallLeavesTheRunningSyncToFinish()
+	{
+		var app = TestSupport.Start();
+		Assert.Equal(10, Login(app.SocialWorker, SocialNetworkType.OK).Code);
+
+		// The next start syncs with the server at once.
+		Engine.Reset();
+		var socialWorker = new GameObject("AppController").AddComponent<AppController>().SocialWorker;
+		bool? synced = null;
+		socialWorker.OnSyncFinished += ok => synced = ok;
+		socialWorker.StartSyncroinzation();
+		Assert.True(socialWorker.IsSyncStarted());
+		Assert.False(socialWorker.IsReady());
+		Assert.Null(synced);
+
+		Assert.True(TestSupport.RunUntil(() => synced != null, 60f), "no sync answer");
+		Assert.True(synced);
+		Assert.False(socialWorker.IsSyncStarted());
+		Assert.True(socialWorker.IsReady());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void OkLoginFromTheStartWindowIsKeptAsTheChosenNetwork()
 	{
 		TestSupport.Start();
