@@ -45,8 +45,8 @@ public class FlowerEventData
             TimeSpan repeatPeriod = new TimeSpan(flowerEventData.ToInt(EVENT_DAYS_PERIOD_KEY) * (long)TimeSpan.TicksPerDay);
 
             // Steps the start forward by the repeat period until the current or next run has not
-            // ended; a zero period with a past end never leaves this loop.
-            while (startPoint + duration < currentTime)
+            // ended; with a zero period the start stays, and a past run stays ended.
+            while (repeatPeriod.Ticks > 0 && startPoint + duration < currentTime)
             {
                 startPoint += repeatPeriod;
             }
