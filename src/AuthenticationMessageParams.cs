@@ -71,6 +71,7 @@ public class AuthenticationMessageParams
 				json.fields.Add (SESSION_REFFERER_KEY, session_refferer);
 				json.fields.Add (SEX_KEY, sex);
 				json.fields.Add (TYPE_KEY, type);
+				json.fields.Add (TUTORIALS_COMPLETE_KEY, tutorials_complete);
 				// levels_complete is an object keyed by season index, not an array. Null seasons
 				// are skipped, so keys can have gaps: seasons {A, null, B} give keys "0" and "2".
 				JsonObject.JSON s = new JsonObject.JSON ();
