@@ -279,7 +279,7 @@ namespace ServerDataModel
             friends = jsonObject.ToArray<string>(FRIENDS_KEY);
             current_season = jsonObject.ToInt(CURRENT_SEASON_KEY);
             current_level = jsonObject.ToInt(CURRENT_LEVEL_KEY);
-            // current_level_section is not read and keeps its previous value.
+            current_level_section = jsonObject.ToString(CURRENT_LEVEL_SECTION_KEY);
             current_level_isBonus = jsonObject.ToBoolean(CURRENT_LEVEL_ISBONUS_KEY);
             sex = jsonObject.ToInt(SEX_KEY);
             age = jsonObject.ToInt(AGE_KEY);
