@@ -1551,14 +1551,20 @@ public class UserDataHolder
 	{
 		if (AppController.GetInstance().EnableTestCheats)
 		{
+			// Each season is copied through its saved form, so the two arrays never share a season.
 			if (wantToSave)
 			{
-				// Both fields then refer to the same array object.
-				_userData.SeasonsCopyForPreview = _userData.Seasons;
+				for (int i = 0; i < _userData.Seasons.Length; i++)
+				{
+					_userData.SeasonsCopyForPreview[i].ReadFormJson(_userData.Seasons[i].ToJsonObject());
+				}
 			}
 			else
 			{
-				_userData.Seasons = _userData.SeasonsCopyForPreview;
+				for (int i = 0; i < _userData.Seasons.Length; i++)
+				{
+					_userData.Seasons[i].ReadFormJson(_userData.SeasonsCopyForPreview[i].ToJsonObject());
+				}
 			}
 			_userData.SeasonsCopyForPreviewEnabled = wantToSave;
 
