@@ -96,6 +96,7 @@ namespace FlowerEvent
 			{
 				OnResponceReceived(true, www.text);
 			}
+			www.Dispose();
 			if (callback != null)
 			{
 				callback();
