@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Assets.Sources.Sheets.GUI;
@@ -1327,7 +1328,7 @@ public class UserDataHolder
 	{
 		if (!string.IsNullOrEmpty(_userData.VisitTime))
 		{
-			DateTime lastVisit = DateTime.Parse(_userData.VisitTime);
+			DateTime lastVisit = DateTime.ParseExact(_userData.VisitTime, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
 			DateTime zeroValue = new DateTime(lastVisit.Year, lastVisit.Month, lastVisit.Day, 0, 0, 0);
 			TimeSpan loginIntervalAll = DateTime.Now - zeroValue;
 
@@ -1550,14 +1551,20 @@ public class UserDataHolder
 	{
 		if (AppController.GetInstance().EnableTestCheats)
 		{
+			// Each season is copied through its saved form, so the two arrays never share a season.
 			if (wantToSave)
 			{
-				// Both fields then refer to the same array object.
-				_userData.SeasonsCopyForPreview = _userData.Seasons;
+				for (int i = 0; i < _userData.Seasons.Length; i++)
+				{
+					_userData.SeasonsCopyForPreview[i].ReadFormJson(_userData.Seasons[i].ToJsonObject());
+				}
 			}
 			else
 			{
-				_userData.Seasons = _userData.SeasonsCopyForPreview;
+				for (int i = 0; i < _userData.Seasons.Length; i++)
+				{
+					_userData.Seasons[i].ReadFormJson(_userData.SeasonsCopyForPreview[i].ToJsonObject());
+				}
 			}
 			_userData.SeasonsCopyForPreviewEnabled = wantToSave;
 
@@ -1575,8 +1582,8 @@ public class UserDataHolder
 		{
 			case PurchaseType.GameStarterPack:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 2000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 3;
 					_userData.Tornados += 3;
@@ -1598,8 +1605,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack1:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 1000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 2;
 					_userData.Plow += 2;
@@ -1618,8 +1625,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack2:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 2000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 3;
 					_userData.Plow += 3;
@@ -1639,8 +1646,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack3:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 3000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork +=  5;
 					_userData.Plow += 5;
@@ -1659,8 +1666,8 @@ public class UserDataHolder
 				}
 			case PurchaseType.SalePack4:
 				{
-					FireOnCoinsChangedEvent(oldGold);
 					_userData.Coins += 7000;
+					FireOnCoinsChangedEvent(oldGold);
 
 					_userData.Pitchfork += 10;
 					_userData.Tornados += 5;

@@ -96,6 +96,7 @@ namespace FlowerEvent
 			{
 				OnResponceReceived(true, www.text);
 			}
+			www.Dispose();
 			if (callback != null)
 			{
 				callback();
@@ -229,7 +230,7 @@ namespace FlowerEvent
 
 		public TimeSpan GetLeftTime()
 		{
-			return Data.EndTime + Data.TimeLeft - DateTime.UtcNow;
+			return Data.EndTime - DateTime.UtcNow;
 		}
 
 		public FlowerEventCheckpointInfo GetChestCheckpointData(int level)
