@@ -20,9 +20,10 @@ public class CheckBoxWithButtonUI : MonoBehaviour
 		_checkMark.gameObject.SetActive(_checkStatus);
 		
 		_requestedAction = requestedAction;
-		_requestedActionComplete += _ActionsDone; 
+		_requestedActionComplete = _ActionsDone; 
 		_buttonTMC.Text = buttonText;
 		_buttonTMC.Commit();
+		_mainButton.OnClickUIItem -= _mainButton_OnClickUIItem;
 		_mainButton.OnClickUIItem += _mainButton_OnClickUIItem;
 		
 		return _requestedActionComplete;

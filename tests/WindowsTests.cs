@@ -178,6 +178,23 @@ public class WindowsTests
 	}
 
 	[Fact]
+	public void CheckBoxSetUpAgainAsksOnceAndFlipsItsMark()
+	{
+		TestSupport.Start();
+		var box = new GameObject("CheckBox").AddComponent<CheckBoxWithButtonUI>();
+		TestSupport.Run(TestSupport.Step);
+		int asked = 0;
+		box.Initialise(false, "Music", on => asked++);
+		var done = box.Initialise(false, "Music", on => asked++);
+
+		TestSupport.Click("_mainButton");
+		Assert.Equal(1, asked);
+		done(true);
+		Assert.True(box.transform.Find("_checkMark").gameObject.activeSelf);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void BuyLivesVideoGivesALife()
 	{
 		var app = TestSupport.Start();
