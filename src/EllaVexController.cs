@@ -29,8 +29,7 @@ public class EllaVexController : MonoBehaviour
             Array.Sort(others);
         }
 
-        // With 2 friends the bound is 3, so both are used. With more than 2 the bound equals
-        // Length, so the lowest-scoring friend is left out; 5 friends fill slots 1 to 4.
+        // The bound is Length + 1, so every friend is used; 5 friends fill slots 1 to 5.
         if (others != null && others.Length>1)
         {
             int checker = 0;
@@ -41,7 +40,7 @@ public class EllaVexController : MonoBehaviour
             }
             else
             {
-                checker = others.Length;
+                checker = others.Length + 1;
             }
 
 

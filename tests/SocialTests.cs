@@ -226,6 +226,23 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
+	public void FriendsTopListsEachOfThreeFriends()
+	{
+		TestSupport.Start();
+		var top = new GameObject("EllaVexStart").AddComponent<EllaVexStart>();
+		TestSupport.Run(TestSupport.Step);
+		top.Init(new EllaVexPersonData { Name = "Test", Score = 100 }, new[]
+		{
+			new EllaVexPersonData { Name = "Anna", Score = 900 },
+			new EllaVexPersonData { Name = "Olga", Score = 700 },
+			new EllaVexPersonData { Name = "Pavel", Score = 800 },
+		});
+		TestSupport.Run(TestSupport.Step);
+		Assert.Equal(new[] { "Anna", "900", "Pavel", "800", "Olga", "700", "Test", "100" }, WindowsTests.Texts(top));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void AfterAWinTheMapShowsTheFriendsChampionList()
 	{
 		var app = TestSupport.Start();
