@@ -70,9 +70,10 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
         float TempVal = buttonSize/2;
 
 
-        // These are offsets from the current position, not absolute positions. With buttonSize 80,
-        // EN moves 40, ES 120 and FR 520. IT, PT and TR add the full range and so clamp to the
-        // end. Unlisted languages do not scroll.
+        // The list starts from the top, so a reopened window shows the current language again. With
+        // buttonSize 80, EN moves 40, ES 120 and FR 520. IT, PT and TR add the full range and so
+        // clamp to the end. Unlisted languages stay at the top.
+        containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, 0, containerToScroll.transform.localPosition.z);
         switch (UserDataHolder.Options.Language)
             {
                 case LangType.RU:

@@ -323,6 +323,24 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void LanguageListShownAgainOpensAtTheCurrentLanguage()
+	{
+		TestSupport.Start();
+		new GameObject("MultiLanguageSelectWindow").AddComponent<MultiLanguageSelectWindow>();
+		TestSupport.Run(TestSupport.Step);
+		TestSupport.Click("FR");
+
+		// Buttons of 80: FR, the seventh, sits 520 down the list.
+		var window = new GameObject("MultiLanguageSelectWindow").AddComponent<MultiLanguageSelectWindow>();
+		TestSupport.Run(TestSupport.Step);
+		Assert.Equal(520f, window.containerToScroll.transform.localPosition.y);
+		window.gameObject.SetActive(false);
+		window.gameObject.SetActive(true);
+		Assert.Equal(520f, window.containerToScroll.transform.localPosition.y);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void SettingsTogglesAreSaved()
 	{
 		TestSupport.Start();
