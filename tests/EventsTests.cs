@@ -89,6 +89,24 @@ public class EventsTests : IDisposable
 	}
 
 	[Fact]
+	public void FlowerCheckpointChestShowsItsCoins()
+	{
+		var app = TestSupport.Start();
+		// A checkpoint paying coins, a reward that the checkpoint reader takes.
+		FlowerEventController.Instance.GetCheckpointsInfo()[0] = new FlowerEventCheckpointInfo(
+			new JsonObject.JSON("{\"level\":5,\"rewards\":[{\"name\":\"coins\",\"count\":500},{\"name\":\"pitchfork\",\"count\":1}]}"));
+		var window = app.WindowsController.ShowWindow<FlowerEventRewardWindow>(WindowType.FlowerEventReward);
+		window.Init(0);
+		TestSupport.Run(TestSupport.Step);
+
+		TestSupport.Click("openChestButton");
+		Assert.True(TestSupport.RunUntil(() => IsShown("getRewardButton")), "the chest did not open");
+		Assert.Equal(new[] { "500" }, WindowsTests.Texts(window));
+		Assert.Equal(new[] { "reward_coins", "reward_pitchfork" }, window.rewardNodes.Take(2).Select(n => n.GetComponentsInChildren<tk2dSprite>()[0].CurrentSprite.name));
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
 	public void WatchedAdGivesCoins()
 	{
 		TestSupport.Start();

@@ -8,6 +8,7 @@ namespace FlowerEvent
 		private const string PITCHFORK_REWARD_KEY = "reward_pitchfork";
 		private const string PLOW_REWARD_KEY = "reward_plow";
 		private const string TORNADO_REWARD_KEY = "reward_tornado";
+		private const string COINS_REWARD_KEY = "reward_coins";
 
         [SerializeField] private tk2dSprite _sprite;
 		[SerializeField] private TextMeshController _countText;
@@ -35,6 +36,12 @@ namespace FlowerEvent
 				case FlowerEventRewardType.Tornado:
 					_sprite.SetSprite(TORNADO_REWARD_KEY);
 					_countText.gameObject.SetActive(false);
+					break;
+				case FlowerEventRewardType.Coins:
+					_sprite.SetSprite(COINS_REWARD_KEY);
+					_countText.gameObject.SetActive(true);
+					_countText.Text = count.ToString();
+					_countText.Commit();
 					break;
 			}
 		}
