@@ -54,7 +54,6 @@ public class AdWindowControllerV2 : BaseInfoWindow
             InfoWindow w = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Info) as InfoWindow;
             w.Init(LangElement.NoInternetHeader, LangElement.NoInternetMessage);
         }
-        OnWindowClose();
     }
     
     private void SendInitAnalytics() 
