@@ -18,6 +18,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 
 	private SocialWorker sw;
 	private bool _fromCheckpoint;
+	private PostWallData _postWallData;
 
 	/// <summary>
 	/// Call this after the window is shown; the flag only changes the screen name sent in the view
@@ -149,7 +150,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		// the per-network messages.
 		string messageStr = LangManager.GetText(LangElement.CristmasSalePostMessage).Replace("\\n", '\n'.ToString());
 
-		PostWallData pd = new PostWallData(
+		PostWallData pd = _postWallData = new PostWallData(
 			LangManager.GetText(LangElement.CristmasSalePostMessage),
 			"https://social-game.example/facebook/",
 			imgPath);
@@ -168,11 +169,14 @@ public class CristmasSaleWindow : BaseInfoWindow
 	}
 
 	/// <summary>
-	/// Every post result reaches this window while it is enabled, whatever window started the post.
+	/// Only the post this window started ends its share; posts from other windows are ignored.
 	/// </summary>
 	private void OnPostFinished(bool result, PostWallData data)
 	{
-		OnShareEnds(result);
+		if (_postWallData != null && _postWallData == data)
+		{
+			OnShareEnds(result);
+		}
 	}
 
 	/// <summary>

@@ -9,6 +9,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 {
 	private bool _fromCheckpoint;
 	private SocialWorker sw;
+	private PostWallData _postWallData;
 
 	public tk2dUIItem PurchaseButton;
 	public tk2dUIItem ShareButton;
@@ -168,7 +169,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 
 		string messageStr = LangManager.GetText(LangElement.ValentineSalePostMessage).Replace("\\n", '\n'.ToString());
 
-		PostWallData pd = new PostWallData(
+		PostWallData pd = _postWallData = new PostWallData(
 			LangManager.GetText(LangElement.ValentineSalePostMessage),
 			"https://social-game.example/facebook/",
 			imgPath);
@@ -188,7 +189,10 @@ public class ValentineSaleWindow : BaseInfoWindow
 
 	private void OnPostFinished(bool result, PostWallData data)
 	{
-		OnShareEnds(result);
+		if (_postWallData != null && _postWallData == data)
+		{
+			OnShareEnds(result);
+		}
 	}
 
 	/// <summary>
