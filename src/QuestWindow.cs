@@ -334,11 +334,11 @@ public class QuestWindow : BaseWindow
 		analyticsEvent.value5 = 3;
 		if (_fromPaywallDocking)
 		{
-			analyticsEvent.screen = "app task";
+			analyticsEvent.screen = "season unlock";
 		}
 		else
 		{
-			analyticsEvent.screen = "season unlock";
+			analyticsEvent.screen = "app task";
 		}
 		// The tutorial flag overrides the screen and is latched in _tutorial, which later picks
 		// the tutorial dockings for login and invite. Clearing it keeps later openings out of
