@@ -84,7 +84,7 @@ public class TextMeshController : MonoBehaviour
         for (int i = 0; i < words.Length; i++)
         {
             string checkSpace = line + words[i];
-            if (WordWrapPixelWidth <= WidthText(checkSpace))
+            if (line.Length > 0 && WordWrapPixelWidth <= WidthText(checkSpace))
             {
                 result += line.Trim() + "\n";
                 line = words[i] + " ";
