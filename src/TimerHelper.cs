@@ -37,9 +37,9 @@ public class TimerHelper
             s = "s.";
         }
 
-        // Above 24 hours the seconds are dropped: 1 d 3 h 20 min gives "1 d. 3 h. 20 m.". Hours is
+        // From 24 hours on the seconds are dropped: 1 d 3 h 20 min gives "1 d. 3 h. 20 m.". Hours is
         // the 0–23 part of the span.
-        if (span.TotalHours > 24)
+        if (span.TotalHours >= 24)
         {
             result = string.Format("{0} {1} {2} {3} {4} {5}", span.Days, d, span.Hours, h, span.Minutes, m);
         }
