@@ -148,6 +148,7 @@ public class CrossPromo : MonoBehaviour
         {
             Debug.Log("[CrossPromo] -> GetCachedBannerTexture: no chached banners at all. Starting load");
             Init();
+            return null;
         }
         else if (_cachedTexture == null)
         {

@@ -1,7 +1,7 @@
 // Event jobs as the game joins them, with the flower event and cross promotion stand-in servers on
 // the configured ports: the flower event moves on with won levels and pays its checkpoint; a watched
 // ad gives its reward, moves at the end of a level's moves; a lost level shows the cross promotion,
-// each banner once a day.
+// each banner once a day, and one asked for before its banner list came loads once the server answers.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,11 +11,14 @@ using Xunit;
 
 public class EventsTests : IDisposable
 {
+	private readonly int _crossPromoPort;
+
 	public EventsTests()
 	{
 		var config = new JsonObject.JSON(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Configuration.json")));
 		Servers.FlowerEventServer.Start(new Uri(config.ToString("flower_event_url")).Port);
-		Servers.CrossPromoServer.Start(new Uri(config.ToString("cross_promo_url")).Port);
+		_crossPromoPort = new Uri(config.ToString("cross_promo_url")).Port;
+		Servers.CrossPromoServer.Start(_crossPromoPort);
 	}
 
 	public void Dispose()
@@ -179,6 +182,22 @@ public class EventsTests : IDisposable
 		Assert.NotNull(second);
 		Assert.NotEqual(first, second);
 		Assert.Null(third);
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void CrossPromoAskedForBeforeItsBannerListCameLoadsItsBannerOnceTheServerAnswers()
+	{
+		Servers.CrossPromoServer.Stop();
+		TestSupport.Start();
+		new GameObject("CrossPromoWindow").AddComponent<CrossPromoWindow>().Init(null);
+		TestSupport.Run(2f);
+		Assert.Null(Engine.LastException);
+		Assert.False(CrossPromo.Instance.TextureAvailible);
+
+		Servers.CrossPromoServer.Start(_crossPromoPort);
+		new GameObject("CrossPromoWindow").AddComponent<CrossPromoWindow>().Init(null);
+		Assert.True(TestSupport.RunUntil(() => CrossPromo.Instance.TextureAvailible), "no banner");
 		Assert.Null(Engine.LastException);
 	}
 }
