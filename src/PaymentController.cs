@@ -488,7 +488,8 @@ public class PaymentController : MonoBehaviour
 
         ev.event_name = "successful transaction";
         ev.event_category = "transaction";
-        // When set, the Unlimited reasons skip the level, id, screen and coin fields below.
+        ev.event_id = "6.5";
+        // When set, the Unlimited reasons skip the level, screen and coin fields below.
         bool isOverwritedScreenName = false;
         switch (AnalyticsSender.Reason)
         {
@@ -601,8 +602,6 @@ public class PaymentController : MonoBehaviour
                     break;
             }
 
-            ev.event_id = "6.5";
-
             if (obj.TransactionID != null)
             {
                 // String.Trim strips characters from this set only at the two ends, never inside.
@@ -644,10 +643,10 @@ public class PaymentController : MonoBehaviour
         PurchaseType type = obj.Type;
         double estimatedPrice = GetPriceValueForPackage(type);
         var afParameters = new System.Collections.Generic.Dictionary<string, string>();
-        // The ".##" format gives at most two decimals and no leading zero, and it uses the current
-        // culture's decimal separator. For example 0.99 becomes ".99" and 4.5 becomes "4.5".
-        afParameters.Add("af_revenue", estimatedPrice.ToString(".##"));
-        afParameters.Add("af_price", estimatedPrice.ToString(".##"));
+        // The "0.##" format gives at most two decimals, with a dot in any culture. For example 0.99
+        // becomes "0.99", 4.5 becomes "4.5" and 0 becomes "0".
+        afParameters.Add("af_revenue", estimatedPrice.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
+        afParameters.Add("af_price", estimatedPrice.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
         afParameters.Add("af_quantity", UserDataHolder.GetCoinsFromPurchaseType(shType).ToString());
         afParameters.Add("af_content_type", "coins");
         afParameters.Add("af_content_id", type.ToString());

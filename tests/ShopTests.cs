@@ -1,8 +1,10 @@
 // Purchase jobs through the PaymentController that the game creates, with the billing stand-in:
 // an unpaid purchase fails and credits nothing; a purchase the test itself makes paid is checked,
-// consumed and credited once; a failed check credits nothing. A booster bundle is bought for coins.
+// consumed and credited once, and reported with its id and a dot price in any culture; a failed
+// check credits nothing. A booster bundle is bought for coins.
 // The sale that the game server's schedule runs is offered after a win.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using OnePF;
@@ -66,6 +68,36 @@ public class ShopTests
 		Assert.True(app.PaymentController.RestorePurchases());
 		TestSupport.Run(1f);
 		Assert.Equal(coins + 2000, UserDataHolder.GetCoins());
+		Assert.Null(Engine.LastException);
+	}
+
+	[Fact]
+	public void PaidUnlimitedAttemptsAreReportedWithTheSuccessIdAndADotPriceUnderACommaCulture()
+	{
+		var app = TestSupport.Start();
+		var culture = CultureInfo.CurrentCulture;
+		var reason = AnalyticsSender.Reason;
+		var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture = comma;
+		try
+		{
+			AnalyticsSender.Reason = TransactionReason.UnlimitedStore;
+			OpenIAB.PayNextPurchaseForTest();
+			string log = TestSupport.Logged(() =>
+			{
+				app.PaymentController.PurchaseItem(PurchaseType.Unlimited);
+				TestSupport.Run(1f);
+			});
+
+			Assert.Contains("\"event_id\":\"6.5\"", log.Split('\n').Single(line => line.Contains("successful transaction")));
+			Assert.Contains("af_revenue=2.99, af_price=2.99,", log);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+			AnalyticsSender.Reason = reason;
+		}
 		Assert.Null(Engine.LastException);
 	}
 
