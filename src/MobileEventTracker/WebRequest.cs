@@ -38,8 +38,8 @@ namespace MobileEventTracker
         }
 
         /// <summary>
-        /// The request is kept in a field, so the async callbacks work on whichever request was
-        /// started last on this instance.
+        /// The async callbacks work on the request handed to them as its state, so posts started
+        /// on this instance before the last one completes each end their own request.
         /// </summary>
         void PostString(string url, string request, Action<Exception, string> callback)
         {
@@ -96,11 +96,12 @@ namespace MobileEventTracker
         {
             try
 			{
-                using (var stream = _webRequest.EndGetRequestStream(asyncResult))
+                var webRequest = (HttpWebRequest)asyncResult.AsyncState;
+                using (var stream = webRequest.EndGetRequestStream(asyncResult))
 				{
 	                stream.Write(data, 0, data.Length);
 				}
-                _webRequest.BeginGetResponse(x => ReadCallback(x, callback), _webRequest);
+                webRequest.BeginGetResponse(x => ReadCallback(x, callback), webRequest);
             }
             catch (Exception ex)
             {
@@ -112,7 +113,7 @@ namespace MobileEventTracker
         {
 			try
 			{
-	            var response = (HttpWebResponse)_webRequest.EndGetResponse(asyncResult);
+	            var response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
 				ReadFromStream(response, callback);
 			}
 			catch (Exception ex)
