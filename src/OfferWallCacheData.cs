@@ -84,7 +84,7 @@ public class OfferWallCacheData
     
     /// <summary>
     /// A known ID only gets a new expiration and keeps its path. A new entry's path is
-    /// _cacheBannerPath + ID + ".jpg", e.g. 42 gives "...42.jpg".
+    /// path + ID + ".jpg", e.g. 42 gives "...42.jpg".
     /// </summary>
     public void ReportBannerLoaded(int bannerId, DateTime expirationDate, string path)
     {
@@ -104,7 +104,7 @@ public class OfferWallCacheData
             var newItem = new OfferWallCacheItem();
             newItem.ExpirationDate = expirationDate.ToString("yyyy.MM.dd HH:mm:ss");
             newItem.ID = bannerId;
-            newItem.Path = _cacheBannerPath + bannerId.ToString() + ".jpg";
+            newItem.Path = path + bannerId.ToString() + ".jpg";
 
             Items.Add(newItem);
         }
