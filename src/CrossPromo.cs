@@ -197,10 +197,12 @@ public class CrossPromo : MonoBehaviour
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.Log("[CrossPromo] -> LoadBanners: www.error= " + www.error);
+            www.Dispose();
             yield break;
         }
 
         var json = new JSON(www.text);
+        www.Dispose();
         // Keeps only banners whose format code equals _bannerCode. Unless infinite, IDs already
         // shown today are removed.
         _banners = FilterBanners(json.ToArray<JSON>("Banners"));
@@ -317,9 +319,9 @@ public class CrossPromo : MonoBehaviour
                 var f = banner.ToJSON("Format");
                 // LoadImage replaces this size with the decoded image's own.
                 tempTexture = new Texture2D(f.ToInt("Width"), f.ToInt("Height"), TextureFormat.RGB24, false);
-                tempTexture.LoadImage(bytes);
-
-                readFromCache = true;
+                // A file that doesn't decode, e.g. one cut short by a failed write, is downloaded
+                // again.
+                readFromCache = tempTexture.LoadImage(bytes);
             }
         }
         catch (Exception ex)
@@ -339,10 +341,12 @@ public class CrossPromo : MonoBehaviour
                 // tries another.
                 _isPreloading = false;
                 Debug.Log("[CrossPromo Error]: Error loading crosspromo image:\n" + www.error);
+                www.Dispose();
                 yield break;
             }
 
             tempTexture = www.texture;
+            www.Dispose();
             try
             {
                 using (FileStream fileStream = new FileStream(bannerFullPath, FileMode.Create))
