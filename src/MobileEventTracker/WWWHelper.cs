@@ -28,8 +28,8 @@ namespace MobileEventTracker
 			
 			if (Configuration != null)
 			{
-				// Integer division, so a WebRequestTimeout of 2500 gives 2 seconds.
-				timeout = (Configuration.WebRequestTimeout)/1000;
+				// Milliseconds to seconds, so a WebRequestTimeout of 2500 gives 2.5 seconds.
+				timeout = (Configuration.WebRequestTimeout)/1000f;
  			}
 				
 			// Polls once a second, so completion is seen up to a second late. A request error is
@@ -44,17 +44,20 @@ namespace MobileEventTracker
 					if (!string.IsNullOrEmpty(www.error)) 
 					{
 						Debug.LogWarning(www.error);
+						www.Dispose();
 						callback("timeout");
 						yield break;
 					}
 					else 
 					{
 						callback(www.text);
+						www.Dispose();
 						yield break;
 					}
 				}
 			}
 			
+			www.Dispose();
 			callback("timeout");
 		}
 	}
