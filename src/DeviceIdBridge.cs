@@ -57,7 +57,8 @@ public class DeviceIdBridge : MonoBehaviour
 
     public void Dispose()
     {
-        _javaObject.Dispose();
+        if (_javaObject != null)
+            _javaObject.Dispose();
     }
 
     public string GetAndroidID()

@@ -25,6 +25,7 @@ public class OldDataPath
 			{
 				Debug.Log(ex);
 			}
+			plugin.Dispose();
 		}
 		
 		return path;
