@@ -73,7 +73,7 @@ public class TestScript : MonoBehaviour
     /// </summary>
     IEnumerator LoadAssetBundle(string host)
     {
-        string path = "http://bundles-backgrounds.example/bgs/MapBackground30.unity3d";
+        string path = host + "/bgs/MapBackground30.unity3d";
 
         Debug.Log(path);
 
