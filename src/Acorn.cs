@@ -521,11 +521,11 @@ public class Acorn : SelectableItem, ISpreadable, IBeeAvailable, INetInteractabl
 		}
 	}
 
-	public void SetCocoonState(bool level)
+	public void SetCocoonState(bool enabled)
 	{
 		// While cocooned, the real type is saved and Type becomes TileRed; clearing the cocoon
 		// restores it. Setting true twice in a row saves TileRed over the real type.
-		if (level)
+		if (enabled)
 		{
 			_preserveCocoonType = Type;
 			Type = ItemType.TileRed;
@@ -537,7 +537,7 @@ public class Acorn : SelectableItem, ISpreadable, IBeeAvailable, INetInteractabl
 				Quaternion.identity);
 		}
 		
-		_isOnCocoon = level;
+		_isOnCocoon = enabled;
 		RefreshCocoonGraphics();
 	}
 

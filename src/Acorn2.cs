@@ -543,11 +543,11 @@ public class Acorn2 : SelectableItem, ISpreadable, IBeeAvailable, INetInteractab
 		}
 	}
 
-	public void SetCocoonState(bool level)
+	public void SetCocoonState(bool enabled)
 	{
 		// While cocooned, the real type is saved and the piece poses as TileRed; clearing restores
 		// it. Setting true twice saves TileRed over the real type.
-		if (level)
+		if (enabled)
 		{
 			_preserveCocoonType = Type;
 			Type = ItemType.TileRed;
@@ -559,7 +559,7 @@ public class Acorn2 : SelectableItem, ISpreadable, IBeeAvailable, INetInteractab
 				Quaternion.identity);
 		}
 		
-		_isOnCocoon = level;
+		_isOnCocoon = enabled;
 		RefreshCocoonGraphics();
 	}
 

@@ -680,8 +680,8 @@ public class Tile : SelectableItem, ISpreadable, IBeeAvailable, INetInteractable
     /// the _preserve fields until the cocoon breaks. Call with true only on a tile that is not
     /// cocooned, or the second call saves the TileRed placeholder over the stored values.
     /// </summary>
-    public void SetCocoonState(bool level) {
-        if (level)
+    public void SetCocoonState(bool enabled) {
+        if (enabled)
         {
             _preserveCocoonFigureType = _superType;
             _preserveCocoonType = Type;
@@ -692,9 +692,9 @@ public class Tile : SelectableItem, ISpreadable, IBeeAvailable, INetInteractable
         {
             Type = _preserveCocoonType;
             _superType = _preserveCocoonFigureType;
-            GameObject dead = Instantiate(CocoonDeathAnimation, new Vector3(transform.position.x, transform.position.y, transform.position.z - 15 ), Quaternion.identity);
+            Instantiate(CocoonDeathAnimation, new Vector3(transform.position.x, transform.position.y, transform.position.z - 15 ), Quaternion.identity);
         }
-        _isOnCocoon = level;
+        _isOnCocoon = enabled;
         RefreshCocoonGraphics();
     }
     /// <summary>
