@@ -61,66 +61,66 @@ public class Creek : BaseItem
         if (_data == null)
         { return; }
 
-        var transform = this.MainSprite.transform;
+        var spriteTransform = this.MainSprite.transform;
 
         // Straight tiles only rotate. Corner tiles also set a Y scale of 1 or -1, because one
         // corner sprite serves both flow directions by mirroring.
         switch (_data.tile)
         {
             case CreekTile.Horizontal:
-                transform.rotation = _data.direction == CreekDirection.Right ?
+                spriteTransform.rotation = _data.direction == CreekDirection.Right ?
                     Quaternion.Euler(0, 0, 0) : Quaternion.Euler(0, 0, 180);
                 break;
             case CreekTile.Vertical:
-                transform.rotation = _data.direction == CreekDirection.Up ?
+                spriteTransform.rotation = _data.direction == CreekDirection.Up ?
                     Quaternion.Euler(0, 0, 90) : Quaternion.Euler(0, 0, 270);
                 break;
             case CreekTile.UpLeft:
                 if (_data.direction == CreekDirection.Right)
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 90);
-                    transform.localScale = new Vector3(1, 1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 90);
+                    spriteTransform.localScale = new Vector3(1, 1, 1);
                 }
                 else
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 180);
-                    transform.localScale = new Vector3(1, -1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 180);
+                    spriteTransform.localScale = new Vector3(1, -1, 1);
                 }
                 break;
             case CreekTile.UpRight:
                 if (_data.direction == CreekDirection.Down)
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 0);
-                    transform.localScale = new Vector3(1, 1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 0);
+                    spriteTransform.localScale = new Vector3(1, 1, 1);
                 }
                 else
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 90);
-                    transform.localScale = new Vector3(1, -1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 90);
+                    spriteTransform.localScale = new Vector3(1, -1, 1);
                 }
                 break;
             case CreekTile.DownLeft:
                 if (_data.direction == CreekDirection.Up)
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 180);
-                    transform.localScale = new Vector3(1, 1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 180);
+                    spriteTransform.localScale = new Vector3(1, 1, 1);
                 }
                 else
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 270);
-                    transform.localScale = new Vector3(1, -1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 270);
+                    spriteTransform.localScale = new Vector3(1, -1, 1);
                 }
                 break;
             case CreekTile.DownRight:
                 if (_data.direction == CreekDirection.Left)
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 270);
-                    transform.localScale = new Vector3(1, 1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 270);
+                    spriteTransform.localScale = new Vector3(1, 1, 1);
                 }
                 else
                 {
-                    transform.rotation = Quaternion.Euler(0, 0, 0);
-                    transform.localScale = new Vector3(1, -1, 1);
+                    spriteTransform.rotation = Quaternion.Euler(0, 0, 0);
+                    spriteTransform.localScale = new Vector3(1, -1, 1);
                 }
                 break;
         }
