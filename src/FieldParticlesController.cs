@@ -170,7 +170,7 @@ public class FieldParticlesController : MonoBehaviour
         Vector3 currentPos = GetPostitionByItemCoords(coords);
 
 
-        ParticleSystem.Particle particle1 = new ParticleSystem.Particle
+        ParticleSystem.Particle explodeParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Explode.startSize,
@@ -180,7 +180,7 @@ public class FieldParticlesController : MonoBehaviour
             remainingLifetime = Explode.startLifetime
         };
 
-        Explode.Emit(particle1);
+        Explode.Emit(explodeParticle);
 
         for (int i = 0; i < 10; i++)
         {
@@ -298,11 +298,10 @@ public class FieldParticlesController : MonoBehaviour
     public void EmmitUpperLock(ItemCoords coords)
     {
         // Aquarium1 needs four systems. (up + left) / 2 has length about 0.707, so the speeds come
-        // out near 64 to 85, 49.5, 42.4 and 42.4. The variable names do not follow the indices;
-        // the index alone picks the system.
+        // out near 64 to 85, 49.5, 42.4 and 42.4.
         Vector3 currentPos = GetPostitionByItemCoords(coords);
 
-        ParticleSystem.Particle aqw1 = new ParticleSystem.Particle
+        ParticleSystem.Particle upLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Aquarium1[0].startSize,
@@ -312,7 +311,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.left) / 2 * UnityEngine.Random.Range(90f, 120f)
         };
 
-        ParticleSystem.Particle aqw4 = new ParticleSystem.Particle
+        ParticleSystem.Particle upRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Aquarium1[1].startSize,
@@ -322,7 +321,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.right) / 2 * 70
         };
 
-        ParticleSystem.Particle aqw3 = new ParticleSystem.Particle
+        ParticleSystem.Particle downRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Aquarium1[2].startSize,
@@ -332,7 +331,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.down + Vector3.right) / 2 * 60
         };
 
-        ParticleSystem.Particle aqw2 = new ParticleSystem.Particle
+        ParticleSystem.Particle downLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Aquarium1[3].startSize,
@@ -342,17 +341,17 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.down + Vector3.left) / 2 * 60
         };
 
-        Aquarium1[0].Emit(aqw1);
-        Aquarium1[1].Emit(aqw4);
-        Aquarium1[2].Emit(aqw3);
-        Aquarium1[3].Emit(aqw2);
+        Aquarium1[0].Emit(upLeftParticle);
+        Aquarium1[1].Emit(upRightParticle);
+        Aquarium1[2].Emit(downRightParticle);
+        Aquarium1[3].Emit(downLeftParticle);
     }
 
     public void EmmitSpread(ItemCoords coords)
     {
         // Same four-direction layout as EmmitUpperLock, using Spread[0..3].
         Vector3 currentPos = GetPostitionByItemCoords(coords);
-        ParticleSystem.Particle particle1 = new ParticleSystem.Particle
+        ParticleSystem.Particle upLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Spread[0].startSize,
@@ -362,7 +361,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.left) / 2 * UnityEngine.Random.Range(90f, 120f)
         };
 
-        ParticleSystem.Particle particle4 = new ParticleSystem.Particle
+        ParticleSystem.Particle upRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Spread[1].startSize,
@@ -372,7 +371,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.right) / 2 * 70
         };
 
-        ParticleSystem.Particle particle3 = new ParticleSystem.Particle
+        ParticleSystem.Particle downRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Spread[2].startSize,
@@ -382,7 +381,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.down + Vector3.right) / 2 * 60
         };
 
-        ParticleSystem.Particle particle2 = new ParticleSystem.Particle
+        ParticleSystem.Particle downLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Spread[3].startSize,
@@ -392,10 +391,10 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.down + Vector3.left) / 2 * 60
         };
 
-        Spread[0].Emit(particle1);
-        Spread[1].Emit(particle4);
-        Spread[2].Emit(particle3);
-        Spread[3].Emit(particle2);
+        Spread[0].Emit(upLeftParticle);
+        Spread[1].Emit(upRightParticle);
+        Spread[2].Emit(downRightParticle);
+        Spread[3].Emit(downLeftParticle);
     }
 
     /// <summary>
@@ -507,7 +506,7 @@ public class FieldParticlesController : MonoBehaviour
     {
         Vector3 currentPos = GetPostitionByItemCoords(coords);
 
-        ParticleSystem.Particle aqw1 = new ParticleSystem.Particle
+        ParticleSystem.Particle upLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Conch[0].startSize,
@@ -517,7 +516,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.left) / 2 * UnityEngine.Random.Range(90f, 120f)
         };
 
-        ParticleSystem.Particle aqw4 = new ParticleSystem.Particle
+        ParticleSystem.Particle upRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Conch[1].startSize,
@@ -527,7 +526,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.up + Vector3.right) / 2 * 70
         };
 
-        ParticleSystem.Particle aqw3 = new ParticleSystem.Particle
+        ParticleSystem.Particle downRightParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Conch[2].startSize,
@@ -537,7 +536,7 @@ public class FieldParticlesController : MonoBehaviour
             velocity = (Vector3.down + Vector3.right) / 2 * 60
         };
 
-        ParticleSystem.Particle aqw2 = new ParticleSystem.Particle
+        ParticleSystem.Particle downLeftParticle = new ParticleSystem.Particle
         {
             position = currentPos,
             size = Conch[3].startSize,
@@ -549,26 +548,26 @@ public class FieldParticlesController : MonoBehaviour
 
         if (level == 1)
         {
-            Conch[0].Emit(aqw1);
-            Conch[1].Emit(aqw4);
-            Conch[2].Emit(aqw3);
-            Conch[3].Emit(aqw2);
+            Conch[0].Emit(upLeftParticle);
+            Conch[1].Emit(upRightParticle);
+            Conch[2].Emit(downRightParticle);
+            Conch[3].Emit(downLeftParticle);
         }
         else if (level == 2)
         {
             // The two-argument Vector3 constructor leaves z at 0, so depth is unchanged.
-            aqw1.position += new Vector3(-15, 15);
-            aqw4.position += new Vector3(15, 15);
-            aqw3.position += new Vector3(15, -15);
-            aqw2.position += new Vector3(-15, -15);
-            Conch[4].Emit(aqw1);
-            Conch[4].Emit(aqw4);
-            Conch[4].Emit(aqw3);
-            Conch[4].Emit(aqw2);
+            upLeftParticle.position += new Vector3(-15, 15);
+            upRightParticle.position += new Vector3(15, 15);
+            downRightParticle.position += new Vector3(15, -15);
+            downLeftParticle.position += new Vector3(-15, -15);
+            Conch[4].Emit(upLeftParticle);
+            Conch[4].Emit(upRightParticle);
+            Conch[4].Emit(downRightParticle);
+            Conch[4].Emit(downLeftParticle);
         }
         else if (level == 3)
         {
-            Conch[5].Emit(aqw3);
+            Conch[5].Emit(downRightParticle);
         }
 
     }
