@@ -284,14 +284,14 @@ public class FieldTutorialsContoller : MonoBehaviour
 	/// </summary>
 	public bool IsTutorialPassed(FieldTutorialType tutorialType, int season, int level, bool exclusive = false)
 	{
-		TutorialLevelData result = _fieldTutorialData.FirstOrDefault(t => t.GetTutorialType() == tutorialType);
+		TutorialLevelData tutorialData = _fieldTutorialData.FirstOrDefault(t => t.GetTutorialType() == tutorialType);
 
-		if (result == null)
+		if (tutorialData == null)
 		{
 			return true;
 		}
 
-		return result.IsPassed(season, level, exclusive);
+		return tutorialData.IsPassed(season, level, exclusive);
 	}
 
 }
