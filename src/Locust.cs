@@ -16,15 +16,15 @@ public class Locust : MovingItem
         if (!Coords.IsValid())
         { return; }
 
-        var tile = MyFieldController.GetBaseItem(Coords);
-        if (tile is Tile)
+        var item = MyFieldController.GetBaseItem(Coords);
+        if (item is Tile)
         {
-            var tileObj = tile as Tile;
+            var tile = item as Tile;
 
             // The locust is hidden while its tile is covered by an upper block, cocoon, spread or
             // root.
             MainSprite.gameObject.GetComponent<MeshRenderer>().enabled = 
-                !(tileObj.IsInUpperBlock() || tileObj.IsOnCocoon() || tileObj.IsOnSpread() || tileObj.IsOnRoot());
+                !(tile.IsInUpperBlock() || tile.IsOnCocoon() || tile.IsOnSpread() || tile.IsOnRoot());
         }
     }
 
