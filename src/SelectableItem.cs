@@ -26,8 +26,8 @@ public class SelectableItem : MovingItem {
                 MyFieldController.OnItemSelect(this);
             }
         } else if (IsCanSelect()) {
-            var canByTheItem = MyFieldController.OnItemSelect(this);
-            EnableSelectionIndicator(canByTheItem);
+            var isSelected = MyFieldController.OnItemSelect(this);
+            EnableSelectionIndicator(isSelected);
         }
     }
 
@@ -103,8 +103,8 @@ public class SelectableItem : MovingItem {
     /// <summary>
     /// Every call resets the level to 3. Type 0 means no root.
     /// </summary>
-    public void SetRootType(int t) {
-        _rootType = t;
+    public void SetRootType(int rootType) {
+        _rootType = rootType;
         _rootLevel = 3;
         RefreshRootGraphics();
         if (_rootType == 0) {
