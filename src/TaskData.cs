@@ -18,8 +18,7 @@ public class TaskData
 
 	public bool HasTaskItem(TaskType type)
 	{
-		bool result = Tasks.ContainsKey(type);
-		return result;
+		return Tasks.ContainsKey(type);
 	}
 
 	/// <summary>

@@ -34,9 +34,9 @@ public class TaskPanelController : MonoBehaviour
 		}
 	}
 
-	private void ChangeNodePos(Transform nT, int xPos)
+	private void ChangeNodePos(Transform nodeTransform, int xPos)
 	{
-		nT.localPosition = new Vector3(xPos, nT.localPosition.y, nT.localPosition.z);
+		nodeTransform.localPosition = new Vector3(xPos, nodeTransform.localPosition.y, nodeTransform.localPosition.z);
 	}
 
 	public void RefreshText(TaskType type, int value)
