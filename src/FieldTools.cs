@@ -37,14 +37,14 @@ public class FieldTools {
 
     public static int[,] GetSpreadPath(BaseItem[,] mainField, ItemCoords[] targets) {
         // The board is assumed to be 8x8, so mainField must be at least that size.
-        int[,] distances = new int[8, 8];
+        int[,] distances = new int[ItemCoords.FIELD_SIZE, ItemCoords.FIELD_SIZE];
 
         Queue<ItemCoords> frontier = new Queue<ItemCoords>();
 
         //Okay, let's fill existing field with initial highlighting
         
-        for (int i = 0; i < 8; i++) {
-            for (int j = 0; j < 8; j++) {
+        for (int i = 0; i < ItemCoords.FIELD_SIZE; i++) {
+            for (int j = 0; j < ItemCoords.FIELD_SIZE; j++) {
 
                 if (mainField [i, j] == null || mainField [i, j].Type == ItemType.WormFly || mainField [i, j].Type == ItemType.Empty)
                     distances[i, j] = -10; //wall
