@@ -36,11 +36,11 @@ public class FieldTutorial : MonoBehaviour
     /// </summary>
     public void SetScale(float scale)
     {
-        foreach (var arrow in Steps)
+        foreach (var step in Steps)
         {
-            if (!arrow.IsBonusSelect)
+            if (!step.IsBonusSelect)
             {
-                arrow.Root.transform.localScale = new Vector3(scale, scale, 1);
+                step.Root.transform.localScale = new Vector3(scale, scale, 1);
             }
         }
     }
