@@ -1,4 +1,4 @@
-// Stand-in for the game's own server, which SocketWorker (src/Social/SocketWorker.cs) talks to.
+// Stand-in for the game's own server, which SocketWorker (src/SocketWorker.cs) talks to.
 // TCP on 127.0.0.1, one JSON message a line each way. It answers the methods the message classes
 // name (authentication/start, friends/get_best_friends_mobile, authentication/mobileSpentCoins,
 // authentication/mobileGetSpentCoinsGroup, authentication/getServerTime,
