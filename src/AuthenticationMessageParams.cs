@@ -74,21 +74,21 @@ public class AuthenticationMessageParams
 				json.fields.Add (TUTORIALS_COMPLETE_KEY, tutorials_complete);
 				// levels_complete is an object keyed by season index, not an array. Null seasons
 				// are skipped, so keys can have gaps: seasons {A, null, B} give keys "0" and "2".
-				JsonObject.JSON s = new JsonObject.JSON ();
+				JsonObject.JSON levelsComplete = new JsonObject.JSON ();
 				for (int i = 0; i < seasons.Length; i++) {
 						if (seasons [i] != null) {
-								s.fields.Add (i.ToString (), seasons [i].ToJsonObject ());
+								levelsComplete.fields.Add (i.ToString (), seasons [i].ToJsonObject ());
 						}
 				}
-				json.fields.Add (LEVELS_COMPLETE_KEY, s);
+				json.fields.Add (LEVELS_COMPLETE_KEY, levelsComplete);
 				// Only unlocked indices are sent, each as an object holding "19": true, the same
 				// shape Player.ReadFromJsonObject looks for. Locked indices are simply absent.
 				JsonObject.JSON unlockedLvl = new JsonObject.JSON ();
 				for (int i = 0; i < unlocked_levels.Length; i++) {
 						if (unlocked_levels [i]) {
-								JsonObject.JSON unl = new JsonObject.JSON ();
-								unl.fields.Add ("19", true);
-								unlockedLvl.fields.Add (i.ToString (), unl);
+								JsonObject.JSON unlockedSeason = new JsonObject.JSON ();
+								unlockedSeason.fields.Add ("19", true);
+								unlockedLvl.fields.Add (i.ToString (), unlockedSeason);
 						}
 				}
 				json.fields.Add (UNLOCKED_LEVELS_KEY, unlockedLvl);
@@ -98,8 +98,7 @@ public class AuthenticationMessageParams
         JsonObject.JSON opened_bags_json = new JsonObject.JSON();
 				for (int i = 0; i < opened_bags.Length; i++) {
 						if (!opened_bags [i].IsEmpty ()) {
-								JsonObject.JSON o = opened_bags [i].ToJsonObject ();
-								opened_bags_json.fields.Add (i.ToString (), o);
+								opened_bags_json.fields.Add (i.ToString (), opened_bags [i].ToJsonObject ());
 						}
 				}
 				json.fields.Add (OPENED_BAGS_NERF_KEY, opened_bags_json);

@@ -28,8 +28,8 @@ namespace ServerDataModel
 			// JSON keys are one-based: Opened[0] is read from key "1".
 			for (int i = 0; i < Opened.Length; i++)
 			{
-				var t = i + 1;
-				Opened[i] = jsonObject.ToBoolean(t.ToString());
+				var bagNumber = i + 1;
+				Opened[i] = jsonObject.ToBoolean(bagNumber.ToString());
 			}
 		}
 
@@ -39,12 +39,12 @@ namespace ServerDataModel
 
 			for (int i = 0; i < Opened.Length; i++)
 			{
-				var t = i + 1;
+				var bagNumber = i + 1;
 				// Only opened bags are written, so an all-closed set serializes to an empty
 				// object.
 				if (Opened[i])
 				{
-					json.fields.Add(t.ToString(), Opened[i]);
+					json.fields.Add(bagNumber.ToString(), Opened[i]);
 				}
 			}
 			return json;

@@ -243,11 +243,11 @@ namespace ServerDataModel
 
             for (int i = 0; i < levels_complete.Length; i++)
             {
-                string levelIndex = i.ToString();
-                if (levCompleteJson.fields.ContainsKey(levelIndex))
+                string seasonIndex = i.ToString();
+                if (levCompleteJson.fields.ContainsKey(seasonIndex))
                 {
                     levels_complete[i] = new LevelsComplete();
-                    levels_complete[i].ReadFromJsonObject(levCompleteJson.ToJSON(levelIndex));
+                    levels_complete[i].ReadFromJsonObject(levCompleteJson.ToJSON(seasonIndex));
                 }
             }
 
@@ -256,11 +256,11 @@ namespace ServerDataModel
             JsonObject.JSON opened_bags_nerf_json = jsonObject.ToJSON(OPENED_BAGS_NERF_KEY);
             for (int i = 0; i < opened_bags.Length; i++)
             {
-                string levelIndex = i.ToString();
-                if (opened_bags_nerf_json.fields.ContainsKey(levelIndex))
+                string seasonIndex = i.ToString();
+                if (opened_bags_nerf_json.fields.ContainsKey(seasonIndex))
                 {
                     opened_bags[i] = new ServerDataModel.OpenedBags();
-                    opened_bags[i].ReadFromJson(opened_bags_nerf_json.ToJSON(levelIndex));
+                    opened_bags[i].ReadFromJson(opened_bags_nerf_json.ToJSON(seasonIndex));
                 }
             }
 
@@ -297,26 +297,26 @@ namespace ServerDataModel
             // Non-numeric keys are skipped. An index counts as unlocked only if its object has
             // "19" set to true.
             JsonObject.JSON unlocksJson = jsonObject.ToJSON(UNLOCKED_LEVELS_KEY);
-            foreach (var key in unlocksJson.fields)
+            foreach (var entry in unlocksJson.fields)
             {
-                int numb = 0;
-                if (int.TryParse(key.Key, out numb))
+                int seasonIndex = 0;
+                if (int.TryParse(entry.Key, out seasonIndex))
                 {
                     // The cast expects every value to be a JSON object; any other value type
                     // throws InvalidCastException.
-                    JsonObject.JSON seasonJson = (JsonObject.JSON)key.Value;
+                    JsonObject.JSON seasonJson = (JsonObject.JSON)entry.Value;
                     if (seasonJson.fields.ContainsKey("19") && seasonJson.ToBoolean("19"))
                     {
                         // An index past the end grows the array to index + 1 and keeps earlier
                         // flags: key "200" on length 167 gives length 201.
-                        if (numb >= unlocked_levels.Length)
+                        if (seasonIndex >= unlocked_levels.Length)
                         {
-                            bool[] tmp = unlocked_levels;
-                            unlocked_levels = new bool[numb + 1];
-                            Array.Copy(tmp, unlocked_levels, tmp.Length);
+                            bool[] oldUnlockedLevels = unlocked_levels;
+                            unlocked_levels = new bool[seasonIndex + 1];
+                            Array.Copy(oldUnlockedLevels, unlocked_levels, oldUnlockedLevels.Length);
                         }
 
-                        unlocked_levels[numb] = true;
+                        unlocked_levels[seasonIndex] = true;
                     }
                 }
             }
@@ -533,9 +533,9 @@ namespace ServerDataModel
 
         public void ReadFromJson(string json)
         {
-            JsonObject.JSON tmp = new JsonObject.JSON(json);
-            requestId = tmp.ToInt("requestId");
-            success = tmp.ToBoolean("success");
+            JsonObject.JSON responseJson = new JsonObject.JSON(json);
+            requestId = responseJson.ToInt("requestId");
+            success = responseJson.ToBoolean("success");
         }
     }
 }
