@@ -39,14 +39,14 @@ public class FlowerEventCheckpointInfo
 			var rewardKey = reward.ToString(REWARD_TYPE_KEY);
 			try
 			{
-				var chestRewardType = GetRewardType(rewardKey);
-				if (!rewards.ContainsKey(chestRewardType))
+				var rewardType = GetRewardType(rewardKey);
+				if (!rewards.ContainsKey(rewardType))
 				{
-					rewards.Add(chestRewardType, reward.ToInt(REWARD_AMOUNT_KEY));
+					rewards.Add(rewardType, reward.ToInt(REWARD_AMOUNT_KEY));
 				}
 				else
 				{
-					rewards[chestRewardType] += reward.ToInt(REWARD_AMOUNT_KEY);
+					rewards[rewardType] += reward.ToInt(REWARD_AMOUNT_KEY);
 				}
 			}
 			catch (Exception ex)

@@ -70,11 +70,11 @@ public class FriendsLevelScore
 		{
 			if (fProgress != null)
 			{
-				EllaVexPersonData mData = new EllaVexPersonData();
+				EllaVexPersonData personData = new EllaVexPersonData();
 				
-				mData.InitWithFriendProgress(fProgress);
+				personData.InitWithFriendProgress(fProgress);
 				
-				result.Add(mData);
+				result.Add(personData);
 			}
 		}
 		

@@ -39,7 +39,7 @@ namespace FlowerEvent
 				Data = new FlowerEventData();
 			}
 			var json = LoadLocalEventData();
-			var checkpointsInfo = json.ToArray<JsonObject.JSON>("checkpoints");
+			var checkpointsInfo = json.ToArray<JsonObject.JSON>(FlowerEventData.CHECKPOINTS_KEY);
 			Data.SetCheckpointsInfo(checkpointsInfo);
 			
 			UpdateLoadedData(callback);

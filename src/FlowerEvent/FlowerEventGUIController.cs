@@ -29,9 +29,9 @@ namespace FlowerEvent
 				_inited = true;
 				_userProgress = userProgress;
 				var timerZero = timeLeft.TotalSeconds < 1;
-				var allComplete = userProgress >= 20;
+				var allComplete = userProgress >= FlowerEventController.MAX_PROGRESS;
 				var eventAvailable = FlowerEventController.Instance.IsEventAvailable;
-                if (eventAvailable && userProgress == 20 && !timerZero && afterLevelWin &&
+                if (eventAvailable && userProgress == FlowerEventController.MAX_PROGRESS && !timerZero && afterLevelWin &&
 				    _levelWindow is WinLevelWindow)
 				{
 					(_levelWindow as WinLevelWindow).HideEllaVex();
@@ -109,7 +109,7 @@ namespace FlowerEvent
 				{
 					_flower.SetValue(flowerProgress, true, () =>
 					{
-						if (userProgress < 20)
+						if (userProgress < FlowerEventController.MAX_PROGRESS)
 						{
 							UpdateCheckpointsProgress(userProgress);
 						}
