@@ -33,42 +33,41 @@ public class SocialDataContainer
 		
 		if (UserProfile != null)
 		{
-			var s = UserProfile.ToJsonObject();
-			json.fields.Add(USER_PROFILE_KEY, s);
+			json.fields.Add(USER_PROFILE_KEY, UserProfile.ToJsonObject());
 		}
 		
-		JSON[] fs = new JSON[FriendsProgress.Length];
+		JSON[] friendsProgressJson = new JSON[FriendsProgress.Length];
 
-		for (int i = 0; i < fs.Length; i++)
+		for (int i = 0; i < friendsProgressJson.Length; i++)
 		{
-			fs[i] = FriendsProgress[i].ToJsonObject();
+			friendsProgressJson[i] = FriendsProgress[i].ToJsonObject();
 		}
 		
-		JSON[] ads = new JSON[AppFriends.Length];
+		JSON[] appFriendsJson = new JSON[AppFriends.Length];
 
-		for (int i = 0; i < ads.Length; i++)
+		for (int i = 0; i < appFriendsJson.Length; i++)
 		{
-			ads[i] = AppFriends[i].ToJsonObject();
+			appFriendsJson[i] = AppFriends[i].ToJsonObject();
 		}
 		
-		JSON[] iffs = new JSON[InvitableFriends.Length];
+		JSON[] invitableFriendsJson = new JSON[InvitableFriends.Length];
 
-		for (int i = 0; i < iffs.Length; i++)
+		for (int i = 0; i < invitableFriendsJson.Length; i++)
 		{
-			iffs[i] = InvitableFriends[i].ToJsonObject();
+			invitableFriendsJson[i] = InvitableFriends[i].ToJsonObject();
 		}
 		
-		json.fields.Add(FRIENDSPROGRESS_KEY, fs);
-		json.fields.Add(APPFRIENDS_KEY, ads);
-		json.fields.Add(INVITABLEFRIENDS_KEY, iffs);
+		json.fields.Add(FRIENDSPROGRESS_KEY, friendsProgressJson);
+		json.fields.Add(APPFRIENDS_KEY, appFriendsJson);
+		json.fields.Add(INVITABLEFRIENDS_KEY, invitableFriendsJson);
 
 		// Every season is written as an object with a 20-slot "levels" array, even when all of its
 		// slots are null.
-		JSON[] weekScore = new JSON[FriendsScore.GetLength(0)];
+		JSON[] seasonScores = new JSON[FriendsScore.GetLength(0)];
 
 		for (int i = 0; i < FriendsScore.GetLength(0); i++)
 		{
-			weekScore[i] = new JSON();
+			seasonScores[i] = new JSON();
 			JSON[] levelScore = new JSON[FriendsScore.GetLength(1)];		
 			
 			for (int j = 0; j < FriendsScore.GetLength(1); j++)
@@ -78,10 +77,10 @@ public class SocialDataContainer
 					levelScore[j] =  FriendsScore[i, j].ToJsonObject();
 				}
 			}
-			weekScore[i].fields.Add(LEVELS_KEY, levelScore);			
+			seasonScores[i].fields.Add(LEVELS_KEY, levelScore);			
 		}
 		
-		json.fields.Add(FRIENDS_SCORE_KEY, weekScore);
+		json.fields.Add(FRIENDS_SCORE_KEY, seasonScores);
 		
 		return json.serialized;
 	}
@@ -93,39 +92,39 @@ public class SocialDataContainer
 		UserProfile = new SocialProfile();
 		UserProfile.ReadFromJson(json.ToJSON(USER_PROFILE_KEY));	
 		
-		JSON[] fs = json.ToArray<JSON>(FRIENDSPROGRESS_KEY);
-		FriendsProgress = new FriendProgress[fs.Length];
+		JSON[] friendsProgressJson = json.ToArray<JSON>(FRIENDSPROGRESS_KEY);
+		FriendsProgress = new FriendProgress[friendsProgressJson.Length];
 		for (int i = 0; i < FriendsProgress.Length; i++)
 		{
 			FriendsProgress[i] = new FriendProgress();
-			FriendsProgress[i].ReadFromJson(fs[i]);
+			FriendsProgress[i].ReadFromJson(friendsProgressJson[i]);
 		}
 		
-		JSON[] ads = json.ToArray<JSON>(APPFRIENDS_KEY);
+		JSON[] appFriendsJson = json.ToArray<JSON>(APPFRIENDS_KEY);
 
-		AppFriends = new SocialProfile[ads.Length];
+		AppFriends = new SocialProfile[appFriendsJson.Length];
 		for (int i = 0; i < AppFriends.Length; i++)
 		{
 			AppFriends[i] = new SocialProfile();
-			AppFriends[i].ReadFromJson(ads[i]);
+			AppFriends[i].ReadFromJson(appFriendsJson[i]);
 		}
 		
-		JSON[] ivs = json.ToArray<JSON>(INVITABLEFRIENDS_KEY);
+		JSON[] invitableFriendsJson = json.ToArray<JSON>(INVITABLEFRIENDS_KEY);
 
-		InvitableFriends = new SocialProfile[ivs.Length];
+		InvitableFriends = new SocialProfile[invitableFriendsJson.Length];
 		for (int i = 0; i < InvitableFriends.Length; i++)
 		{
 			InvitableFriends[i] = new SocialProfile();
-			InvitableFriends[i].ReadFromJson(ivs[i]);
+			InvitableFriends[i].ReadFromJson(invitableFriendsJson[i]);
 		}
 
-		JSON[] weekScore = json.ToArray<JSON>(FRIENDS_SCORE_KEY);
+		JSON[] seasonScores = json.ToArray<JSON>(FRIENDS_SCORE_KEY);
 		
 		// FriendsScore is not reset here. Slots that are null or missing in the JSON keep their
 		// earlier values, and entries beyond 167×20 are dropped.
-		for (int i = 0; i < weekScore.Length; i++)
+		for (int i = 0; i < seasonScores.Length; i++)
 		{
-			JSON[] levelScore = weekScore[i].ToArray<JSON>(LEVELS_KEY);
+			JSON[] levelScore = seasonScores[i].ToArray<JSON>(LEVELS_KEY);
 			for (int j = 0; j < levelScore.Length; j++)
 			{
 				if (i < FriendsScore.GetLength(0) && j < FriendsScore.GetLength(1) && levelScore[j] != null)

@@ -38,9 +38,9 @@ public class ViralController
     /// ResetTractorInvites or SetTractorInvites must have run before this, otherwise the list is
     /// null and Add throws.
     /// </summary>
-    public static void AddTractorInvitesAddID( string it )
+    public static void AddTractorInvitesAddID( string inviteId )
     {
-        _tractorInvites.Add(it);
+        _tractorInvites.Add(inviteId);
     }
     
     public static void SetTractorInvites( List<string> tractorInvites )
@@ -150,9 +150,9 @@ public class ViralController
     {
         if (!String.IsNullOrEmpty(_data.LivesRequest))
         {
-            DateTime safeTime = DateTime.ParseExact(_data.LivesRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
-            var t = (DateTime.Now - safeTime).TotalHours;
-            if (t > 24)
+            DateTime requestTime = DateTime.ParseExact(_data.LivesRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
+            var hoursPassed = (DateTime.Now - requestTime).TotalHours;
+            if (hoursPassed > 24)
             {
                 return true;
             }
@@ -169,9 +169,9 @@ public class ViralController
     {
         if (!String.IsNullOrEmpty(_data.StepsRequest))
         {
-            DateTime safeTime = DateTime.ParseExact(_data.StepsRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
-            var t = (DateTime.Now - safeTime).TotalHours;
-            if (t > 24)
+            DateTime requestTime = DateTime.ParseExact(_data.StepsRequest, "yyyy.MM.dd HH:mm:ss", CultureInfo.CurrentCulture);
+            var hoursPassed = (DateTime.Now - requestTime).TotalHours;
+            if (hoursPassed > 24)
             {
                 // it is ok to send steps request, but if you have tried to send it in current game -> you can not send again
                 if(playerAskedMovesInCurrentGame == true)
@@ -315,12 +315,12 @@ namespace ViralDataModel
             JsonObject.JSON json = new JsonObject.JSON();
             json.fields.Add(QUEST_COMPLETED_KEY, QuestCompleted);
             
-            JsonObject.JSON[] array = new JsonObject.JSON[FriendsRequests.Count];
-            for (int i = 0; i < array.Length; i++)
+            JsonObject.JSON[] friendRequestsJson = new JsonObject.JSON[FriendsRequests.Count];
+            for (int i = 0; i < friendRequestsJson.Length; i++)
             {
-                array[i] = new JsonObject.JSON(FriendsRequests[i].ToJsonString());
+                friendRequestsJson[i] = new JsonObject.JSON(FriendsRequests[i].ToJsonString());
             }
-            json.fields.Add(FRIEND_REQUESTS_KEY, array);
+            json.fields.Add(FRIEND_REQUESTS_KEY, friendRequestsJson);
             json.fields.Add(FRIEND_REQUEST_TIME_KEY, FriendRequestTime);
             json.fields.Add(FRIEND_HELPER, FriendHelperData);
             json.fields.Add(APP_RATE_PRESSED, IsAppRatePressed);
@@ -335,12 +335,12 @@ namespace ViralDataModel
         {
             JsonObject.JSON root = new JsonObject.JSON(json);
             QuestCompleted = root.ToBoolean(QUEST_COMPLETED_KEY);
-            JsonObject.JSON[] array = root.ToArray<JsonObject.JSON>(FRIEND_REQUESTS_KEY);
+            JsonObject.JSON[] friendRequestsJson = root.ToArray<JsonObject.JSON>(FRIEND_REQUESTS_KEY);
             FriendsRequests = new List<FriendRequestData>();
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < friendRequestsJson.Length; i++)
             {
                 FriendRequestData friendRequest = new FriendRequestData();
-                friendRequest.ReadFromJsonObject(array[i]);
+                friendRequest.ReadFromJsonObject(friendRequestsJson[i]);
                 FriendsRequests.Add(friendRequest);
             }
             FriendRequestTime = root.ToString(FRIEND_REQUEST_TIME_KEY);
