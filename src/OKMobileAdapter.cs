@@ -92,10 +92,10 @@ public class OKMobileAdapter : BaseSocialAdapter
   {
     // The install-source check starts as soon as init reports back, whether init succeeded or
     // failed.
-    CallOkInit(delegate (bool succeess)
+    CallOkInit(delegate (bool success)
     {
       AppController.GetInstance().SocialWorker.odnoklassnikiSDKHelper.StartCheckInstallSourceOK();
-      OnInitResolve(succeess, callback);
+      OnInitResolve(success, callback);
     });
   }
 
@@ -194,17 +194,14 @@ public class OKMobileAdapter : BaseSocialAdapter
     // IsLogined is set before the callback runs, so the caller already sees the logged-in state.
     IsLogined = true;
 
-    bool result = callback == null;
-    Debug.Log("Login Success ! Callback is null " + result);
+    Debug.Log("Login Success ! Callback is null " + (callback == null));
 
     callback(res);
   }
 
   public override void GetFriends(GetFriendsOptions options, Action<FriendsListResponse> callback)
   {
-    bool inApp = options.InApp;
-
-    if (inApp)
+    if (options.InApp)
     {
       // InApp lists friends who already use the app. An empty list skips the OK.GetInfo request.
       OK.GetAppUsers(delegate (string[] appUsers)
@@ -230,10 +227,10 @@ public class OKMobileAdapter : BaseSocialAdapter
         ArrayList uidList = response.Array;
         OK.GetAppUsers(delegate (string[] appUsers)
         {
-          foreach (string str in appUsers)
+          foreach (string appUser in appUsers)
           {
             // Each Remove drops only the first matching entry.
-            uidList.Remove(str);
+            uidList.Remove(appUser);
           }
 
           string[] uids = new string[uidList.Count];
@@ -244,8 +241,7 @@ public class OKMobileAdapter : BaseSocialAdapter
 
           if (uids.Length == 0)
           {
-            OKUserInfo[] users = new OKUserInfo[0];
-            GotFriendsSuccess(users, callback);
+            GotFriendsSuccess(new OKUserInfo[0], callback);
           }
           else
           {
@@ -264,9 +260,9 @@ public class OKMobileAdapter : BaseSocialAdapter
     List<SocialProfile> list = new List<SocialProfile>();
     foreach (OKUserInfo userInfo in friends)
     {
-      OKSocialProfile p = new OKSocialProfile();
-      p.ReadFromOKProfile(userInfo);
-      list.Add(p);
+      OKSocialProfile profile = new OKSocialProfile();
+      profile.ReadFromOKProfile(userInfo);
+      list.Add(profile);
     }
 
     FriendsListResponse response = new FriendsListResponse();
@@ -359,8 +355,7 @@ public class OKMobileAdapter : BaseSocialAdapter
     url.AppendFormat("&st.signature={0}", hashedString);
     Debug.Log(url.ToString());
 
-    var urlString = url.ToString();
-    CreateWebView(urlString, returnUrl, SocialNetworkType.OK, delegate (string result)
+    CreateWebView(url.ToString(), returnUrl, SocialNetworkType.OK, delegate (string result)
     {
       OnPostWallWebViewFinished(result, callback);
     });

@@ -1474,8 +1474,8 @@ public class SocialWorker : MonoBehaviour
     {
         if (_invitableFriends != null && _invitableFriends.Count > 0)
         {
-            var toReturn = UnityEngine.Random.Range(0, _invitableFriends.Count);
-            return _invitableFriends[toReturn];
+            var index = UnityEngine.Random.Range(0, _invitableFriends.Count);
+            return _invitableFriends[index];
         }
         else
         {
@@ -1686,41 +1686,41 @@ public class SocialWorker : MonoBehaviour
     /// </summary>
     public void RefreshFriendsSortInfo(SocialNetworkType curNetwork, string userId)
     {
-        Dictionary<string, DateTime> tempList = new Dictionary<string, DateTime>();
+        Dictionary<string, DateTime> lastInviteTimes = new Dictionary<string, DateTime>();
 
         switch (curNetwork)
         {
             case SocialNetworkType.Facebook:
-                tempList = friendsLastInviteTimeFB;
+                lastInviteTimes = friendsLastInviteTimeFB;
                 break;
             case SocialNetworkType.VK:
-                tempList = friendsLastInviteTimeVK;
+                lastInviteTimes = friendsLastInviteTimeVK;
                 break;
             case SocialNetworkType.OK:
-                tempList = friendsLastInviteTimeOK;
+                lastInviteTimes = friendsLastInviteTimeOK;
                 break;
         }
 
-        if (tempList.ContainsKey(userId))
+        if (lastInviteTimes.ContainsKey(userId))
         {
-            tempList[userId] = DateTime.Now;
+            lastInviteTimes[userId] = DateTime.Now;
         }
         else
         {
-            tempList.Add(userId, DateTime.Now);
+            lastInviteTimes.Add(userId, DateTime.Now);
         }
 
 
         switch (curNetwork)
         {
             case SocialNetworkType.Facebook:
-                friendsLastInviteTimeFB = tempList;
+                friendsLastInviteTimeFB = lastInviteTimes;
                 break;
             case SocialNetworkType.VK:
-                friendsLastInviteTimeVK = tempList;
+                friendsLastInviteTimeVK = lastInviteTimes;
                 break;
             case SocialNetworkType.OK:
-                friendsLastInviteTimeOK = tempList;
+                friendsLastInviteTimeOK = lastInviteTimes;
                 break;
         }
     }
@@ -1734,51 +1734,51 @@ public class SocialWorker : MonoBehaviour
         List<SocialProfile> resultList = new List<SocialProfile>();
         List<SocialProfile> recentInviteFriendsList = new List<SocialProfile>();
 
-        Dictionary<string, DateTime> tempList = new Dictionary<string, DateTime>();
+        Dictionary<string, DateTime> lastInviteTimes = new Dictionary<string, DateTime>();
 
         switch (curNetwork)
         {
             case SocialNetworkType.Facebook:
-                tempList = friendsLastInviteTimeFB;
+                lastInviteTimes = friendsLastInviteTimeFB;
                 break;
             case SocialNetworkType.VK:
-                tempList = friendsLastInviteTimeVK;
+                lastInviteTimes = friendsLastInviteTimeVK;
                 break;
             case SocialNetworkType.OK:
-                tempList = friendsLastInviteTimeOK;
+                lastInviteTimes = friendsLastInviteTimeOK;
                 break;
         }
-        if (tempList.Count == 0)
+        if (lastInviteTimes.Count == 0)
             return inputList;
 
         // The entries are iterated through a copy, because removing from a Dictionary while
         // enumerating it throws.
-        foreach (KeyValuePair<string, DateTime> item in new List<KeyValuePair<string, DateTime>>(tempList))
+        foreach (KeyValuePair<string, DateTime> item in new List<KeyValuePair<string, DateTime>>(lastInviteTimes))
         {
             // Entries a day old or older are removed here, so the map holds only the last 24
             // hours.
             if ((DateTime.Now - item.Value).TotalDays >= 1)
             {
-                tempList.Remove(item.Key);
+                lastInviteTimes.Remove(item.Key);
             }
         }
 
         switch (curNetwork)
         {
             case SocialNetworkType.Facebook:
-                friendsLastInviteTimeFB = tempList;
+                friendsLastInviteTimeFB = lastInviteTimes;
                 break;
             case SocialNetworkType.VK:
-                friendsLastInviteTimeVK = tempList;
+                friendsLastInviteTimeVK = lastInviteTimes;
                 break;
             case SocialNetworkType.OK:
-                friendsLastInviteTimeOK = tempList;
+                friendsLastInviteTimeOK = lastInviteTimes;
                 break;
         }
 
         foreach (SocialProfile profile in inputList)
         {
-            if (tempList.ContainsKey(profile.Uid))
+            if (lastInviteTimes.ContainsKey(profile.Uid))
             {
                 recentInviteFriendsList.Add(profile);
             }
