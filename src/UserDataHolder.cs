@@ -509,10 +509,10 @@ public class UserDataHolder
 			{
 				// One step per 10 coins spent, using integer division. Spending 305 gives 30
 				// steps, and spending under 10 gives 0.
-				int sp = (startValue - endValue) / 10;
-				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_11", sp, success => { });
-				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_12", sp, success => { });
-				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_13", sp, success => { });
+				int steps = (startValue - endValue) / 10;
+				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_11", steps, success => { });
+				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_12", steps, success => { });
+				PlayGamesPlatform.Instance.IncrementAchievement("ACHIEVEMENT_ID_13", steps, success => { });
 			}
 
 			// These thresholds test the current balance, not the amount spent.
@@ -732,7 +732,7 @@ public class UserDataHolder
 	/// </summary>
 	public static OpenedLevelData GetOpenedLevel()
 	{
-		int starsForLevel = 0;
+		int scoredLevels = 0;
 		int openedLevel = 0;
 		int openedSeason = 0;
 
@@ -755,7 +755,7 @@ public class UserDataHolder
 				continue;
 			}
 
-			starsForLevel = 0;
+			scoredLevels = 0;
 			for (int l = 0; l < season.Levels.Length; l++)
 			{
 				if (season.Levels[l].Score == 0)
@@ -784,11 +784,11 @@ public class UserDataHolder
 					}
 				}
 
-				starsForLevel++;
+				scoredLevels++;
 			}
 
 			// Counts levels with a nonzero score, not their stars.
-			openedLevelData.Conches[s] = starsForLevel;
+			openedLevelData.Conches[s] = scoredLevels;
 		}
 
 		openedLevelData.OpenedLevel = openedLevel;
@@ -1507,7 +1507,7 @@ public class UserDataHolder
 		ResetProgress();
         _userData.Lives = 5;
         int nExtraProgress = levelToOpen;
-        int ifierLevel = 0;
+        int markedLevels = 0;
 
 		for (int seasonIndex = 0; seasonIndex < _userData.Seasons.Length; seasonIndex++)
 		{
@@ -1515,15 +1515,15 @@ public class UserDataHolder
 			{
 				_userData.Seasons[seasonIndex].Levels[j].Stars = 2;
 				_userData.Seasons[seasonIndex].Levels[j].Score = 27700;
-				ifierLevel++;
+				markedLevels++;
 				_userData.Seasons[seasonIndex].IsOpened = true;
-				if (ifierLevel >= nExtraProgress)
+				if (markedLevels >= nExtraProgress)
 				{
 					break;
 				}
 			}
 
-			if (ifierLevel >= nExtraProgress)
+			if (markedLevels >= nExtraProgress)
 			{
 				break;
 			}
@@ -2093,14 +2093,14 @@ public class UserDataHolder
 		OpenedLevelData data = GetOpenedLevel();
 		// 166 is the last index of the 167-season array built by ResetProgress, so OpenedSeason +
 		// 1 stays in range.
-		bool flag = data.OpenedSeason < 166 && IsLevelPassed(data.OpenedSeason, 19);
-		if (flag && unlock)
+		bool needUnlock = data.OpenedSeason < 166 && IsLevelPassed(data.OpenedSeason, 19);
+		if (needUnlock && unlock)
 		{
 			Debug.Log("Unlock Season #" + (data.OpenedSeason + 1));
 			OpenSeason(data.OpenedSeason + 1);
 		}
 
-		return flag;
+		return needUnlock;
 	}
 
 	/// <summary>
@@ -2147,9 +2147,9 @@ public class UserDataHolder
 		WriteUserData();
 	}
 
-	public static void PrepareMessage(SyncHelper sh, AuthenticationMessage message)
+	public static void PrepareMessage(SyncHelper helper, AuthenticationMessage message)
 	{
-		sh.PrepareMessage(_userData, message.@params);
+		helper.PrepareMessage(_userData, message.@params);
 	}
 
 	public static void ResetProgress()
@@ -2371,8 +2371,8 @@ public class UserDataHolder
 	public static bool IsCanShowRateWindow()
 	{
 		gameSessionCounter++;
-        int seed = gameSessionCounter % 10;
-        if (gameSessionCounter > 9 && seed == 0 && _userData.RateWindowBlock < 3)
+        int sessionInTen = gameSessionCounter % 10;
+        if (gameSessionCounter > 9 && sessionInTen == 0 && _userData.RateWindowBlock < 3)
 		{
 			return true;
 		}
