@@ -93,7 +93,7 @@ public class DEllaVexController : MonoBehaviour
 
  DEllaVexEntry InstatiateSingleEntry(int x, int y, int placement, EllaVexPersonData item)
  {
-  var addedGameObject = GameObject.Instantiate(EntryGO) as GameObject;
+  var addedGameObject = GameObject.Instantiate(EntryGO);
   addedGameObject.SetActive(true);
   addedGameObject.transform.parent = ContainerArea.transform;
   addedGameObject.transform.localPosition = new Vector3(x, y, entrysZAxis);
@@ -147,7 +147,7 @@ public class DEllaVexController : MonoBehaviour
 
  DEllaVexEntry InstatiateSingleDummy(int x, int y)
  {
-  var addedGameObject = GameObject.Instantiate(EntryGO) as GameObject;
+  var addedGameObject = GameObject.Instantiate(EntryGO);
   addedGameObject.SetActive(true);
   addedGameObject.transform.parent = ContainerArea.transform;
   addedGameObject.transform.localPosition = new Vector3(x, y, entrysZAxis);

@@ -524,7 +524,7 @@ public class LevelStartWindow : BaseLevelWindow {
         eventData.event_id = "8.4";
         // The current viral id is read first, then increased, so the next share reports the next
         // id.
-        eventData.event_count = (int)app.AnalyticsSender.GetViralId();
+        eventData.event_count = app.AnalyticsSender.GetViralId();
         app.AnalyticsSender.IncreaseViralId();
 
         app.AnalyticsSender.SendEvent(eventData);

@@ -144,7 +144,7 @@ public class TextMeshController : MonoBehaviour
     private void CreateShadow()
     {
         EffectsCopies = new TextMesh[1];
-        var instance = UnityEngine.Object.Instantiate(gameObject) as GameObject;
+        var instance = UnityEngine.Object.Instantiate(gameObject);
         EffectsCopies[0] = instance.GetComponent<TextMesh>();
 
         var text = EffectsCopies[0].GetComponent<TextMeshController>();
@@ -167,7 +167,7 @@ public class TextMeshController : MonoBehaviour
 
         for (int i = 0; i < EffectsCopies.Length; i++ )
         {
-            var instance = UnityEngine.Object.Instantiate(gameObject) as GameObject;
+            var instance = UnityEngine.Object.Instantiate(gameObject);
             EffectsCopies[i] = instance.GetComponent<TextMesh>();
 
             var text = EffectsCopies[i].GetComponent<TextMeshController>();
