@@ -69,10 +69,9 @@ public class OpenSeasonWindow : BaseWindow
 
 	private void Start()
 	{
-		GameObject[] array = windowTexts;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject text in windowTexts)
 		{
-			gameObject.GetComponent<TextMeshController>().ChangeFontOfText();
+			text.GetComponent<TextMeshController>().ChangeFontOfText();
 		}
 	}
 

@@ -26,10 +26,9 @@ public class PathNotesWindow : BaseWindow
 
 	public void Start()
 	{
-		GameObject[] array = _windowTexts;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject text in _windowTexts)
 		{
-			gameObject.GetComponent<TextMeshController>().ChangeFontOfText();
+			text.GetComponent<TextMeshController>().ChangeFontOfText();
 		}
 	}
 

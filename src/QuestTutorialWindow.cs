@@ -22,10 +22,9 @@ public class QuestTutorialWindow : BaseWindow
 	{
 		_callback = callback;
 		_button = button;
-		GameObject[] array = windowTexts;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject text in windowTexts)
 		{
-			gameObject.GetComponent<TextMeshController>().ChangeFontOfText();
+			text.GetComponent<TextMeshController>().ChangeFontOfText();
 		}
 		ViralDataModel.ViralQuestData viralQuestData = ViralController.CheckViralQuest();
 		WindowsController windowsController = AppController.GetInstance().WindowsController;

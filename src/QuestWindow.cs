@@ -73,11 +73,10 @@ public class QuestWindow : BaseWindow
 
 	private void Start()
 	{
-		GameObject[] getButtonTexts = GetButtonTexts;
-		foreach (GameObject gameObject in getButtonTexts)
+		foreach (GameObject buttonText in GetButtonTexts)
 		{
-			gameObject.GetComponent<TextMeshController>().Text = string.Format(LangManager.GetText(LangElement.btn_getReward), 700);
-			gameObject.GetComponent<TextMeshController>().Commit();
+			buttonText.GetComponent<TextMeshController>().Text = string.Format(LangManager.GetText(LangElement.btn_getReward), 700);
+			buttonText.GetComponent<TextMeshController>().Commit();
 		}
 		ViralDataModel.ViralQuestData viralQuestData = ViralController.CheckViralQuest();
 		SendShowViewData(viralQuestData);
@@ -98,10 +97,9 @@ public class QuestWindow : BaseWindow
 			GetButtonTexts[1].SetActive(false);
 			UnityEngine.Object.Destroy(GetButton);
 		}
-		GameObject[] array = windowTexts;
-		foreach (GameObject gameObject2 in array)
+		foreach (GameObject text in windowTexts)
 		{
-			gameObject2.GetComponent<TextMeshController>().ChangeFontOfText();
+			text.GetComponent<TextMeshController>().ChangeFontOfText();
 		}
 	}
 
@@ -166,8 +164,7 @@ public class QuestWindow : BaseWindow
 			LevelsDone.Text = string.Format(text, "(10/10)");
 			TaskTexts[0].transform.localPosition = new Vector3(290f, TaskTexts[0].transform.localPosition.y, TaskTexts[0].transform.localPosition.z);
 			TaskTexts[0].GetComponent<TextMeshController>().TextMesh.characterSize = 5f;
-			TextMesh[] componentsInChildren = TaskTexts[0].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh in componentsInChildren)
+			foreach (TextMesh textMesh in TaskTexts[0].GetComponentsInChildren<TextMesh>())
 			{
 				textMesh.characterSize = 5f;
 			}
@@ -178,10 +175,9 @@ public class QuestWindow : BaseWindow
 			LevelsDone.Text = string.Format(text, "(" + viralQuestData.LevelsCount + "/10)");
 			TaskTexts[0].transform.localPosition = new Vector3(200f, TaskTexts[0].transform.localPosition.y, TaskTexts[0].transform.localPosition.z);
 			TaskTexts[0].GetComponent<TextMeshController>().TextMesh.characterSize = 4f;
-			TextMesh[] componentsInChildren2 = TaskTexts[0].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh2 in componentsInChildren2)
+			foreach (TextMesh textMesh in TaskTexts[0].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh2.characterSize = 4f;
+				textMesh.characterSize = 4f;
 			}
 		}
 		LevelsDone.Commit();
@@ -191,10 +187,9 @@ public class QuestWindow : BaseWindow
 			LoginButton.gameObject.SetActive(false);
 			TaskTexts[1].transform.localPosition = new Vector3(290f, TaskTexts[1].transform.localPosition.y, TaskTexts[1].transform.localPosition.z);
 			TaskTexts[1].GetComponent<TextMeshController>().TextMesh.characterSize = 5f;
-			TextMesh[] componentsInChildren = TaskTexts[1].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh3 in componentsInChildren)
+			foreach (TextMesh textMesh in TaskTexts[1].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh3.characterSize = 5f;
+				textMesh.characterSize = 5f;
 			}
 			// The friend count only shows after login; before that it is always "(0/3)".
 			if (Checked[2].activeInHierarchy)
@@ -210,10 +205,9 @@ public class QuestWindow : BaseWindow
 		{
 			TaskTexts[1].transform.localPosition = new Vector3(200f, TaskTexts[1].transform.localPosition.y, TaskTexts[1].transform.localPosition.z);
 			TaskTexts[1].GetComponent<TextMeshController>().TextMesh.characterSize = 4f;
-			TextMesh[] componentsInChildren2 = TaskTexts[1].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh4 in componentsInChildren2)
+			foreach (TextMesh textMesh in TaskTexts[1].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh4.characterSize = 4f;
+				textMesh.characterSize = 4f;
 			}
 			IngameFriends.Text = string.Format(text, "(0/3)");
 			LoginButton.gameObject.SetActive(true);
