@@ -75,8 +75,7 @@ public class QuestTutorialWindow : BaseWindow
 		_startPos = _button.transform.localPosition;
 		// Brings the button in front of the background dim. _startPos keeps the old position for
 		// the click handler.
-		float z = -251f;
-		_button.transform.localPosition = new Vector3(_startPos.x, _startPos.y, z);
+		_button.transform.localPosition = new Vector3(_startPos.x, _startPos.y, -251f);
 		background.SetActive(true);
 		// Consumed when shown, not when finished, so an abandoned tutorial does not show again.
 		UserDataHolder.QuestTutorialConsume();

@@ -246,32 +246,32 @@ public class QuestWindow : BaseWindow
 			FBIcon.SetActive(false);
 			LoginText.transform.localPosition = new Vector3(0f, LoginText.transform.localPosition.y, LoginText.transform.localPosition.z);
 		}
-		TextMeshController component = TaskTexts[1].GetComponent<TextMeshController>();
+		TextMeshController loginTaskText = TaskTexts[1].GetComponent<TextMeshController>();
 		// RU uses the login text as is. Other languages insert the network name, and None falls
 		// back to Facebook.
 		if (LangManager.CurrentLanguage == LangType.RU)
 		{
-			component.Text = LangManager.GetText(LangElement.quest_mobile_login);
+			loginTaskText.Text = LangManager.GetText(LangElement.quest_mobile_login);
 		}
 		else
 		{
 			switch (UserDataHolder.ChosenNetwork)
 			{
 			case SocialNetworkType.None:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
 				break;
 			case SocialNetworkType.OK:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "OK.ru");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "OK.ru");
 				break;
 			case SocialNetworkType.VK:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "VK.com");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "VK.com");
 				break;
 			case SocialNetworkType.Facebook:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
 				break;
 			}
 		}
-		component.Commit();
+		loginTaskText.Commit();
 	}
 
 	private void GetButton_OnClickUIItem(tk2dUIItem obj)
@@ -295,16 +295,16 @@ public class QuestWindow : BaseWindow
 	/// </summary>
 	private int GetCompletedTask(ViralDataModel.ViralQuestData data)
 	{
-		int num = 1;
+		int completedTasks = 1;
 		if (data.Levels)
 		{
-			num++;
+			completedTasks++;
 		}
 		if (data.Friends)
 		{
-			num++;
+			completedTasks++;
 		}
-		return num;
+		return completedTasks;
 	}
 
 	private void SendShowViewData(ViralDataModel.ViralQuestData data)
@@ -315,16 +315,16 @@ public class QuestWindow : BaseWindow
 		analyticsEvent.event_name = "app task";
 		analyticsEvent.event_category = "screen view";
 		// Same count as GetCompletedTask. value5 carries the quest's total of three tasks.
-		int num = 1;
+		int completedTasks = 1;
 		if (data.Levels)
 		{
-			num++;
+			completedTasks++;
 		}
 		if (data.Friends)
 		{
-			num++;
+			completedTasks++;
 		}
-		analyticsEvent.event_value = num;
+		analyticsEvent.event_value = completedTasks;
 		analyticsEvent.value5 = 3;
 		if (_fromPaywallDocking)
 		{
@@ -506,8 +506,7 @@ public class QuestWindow : BaseWindow
 		UserDataHolder.OnQuestRewardCompleted();
 		ViralController.ReportQuestRewardToken();
 		RewardWindow rewardWindow = _windowsController.ShowWindow(WindowType.Reward) as RewardWindow;
-		RewardData data = new RewardData(700, false);
-		rewardWindow.Init(data, null);
+		rewardWindow.Init(new RewardData(700, false), null);
 		SendViralQuestData();
 	}
 
