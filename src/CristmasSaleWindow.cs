@@ -199,9 +199,9 @@ public class CristmasSaleWindow : BaseInfoWindow
 				string strCoins = string.Empty;
 				strCoins = 1500 + " " + LangManager.GetText(LangElement.COINS);
 				string text = string.Format(rewardText, strCoins);
-				RewardWindow bronzeWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Reward) as RewardWindow;
+				RewardWindow rewardWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Reward) as RewardWindow;
 				string title = LangManager.GetText(LangElement.information_dialog_title);
-				bronzeWindow.Init(new RewardData(1500), null);
+				rewardWindow.Init(new RewardData(1500), null);
 				// Notifies listeners after the coins were consumed so coin counters redraw.
 				UserDataHolder.FireOnCoinsChangedEvent();
 				OnWindowClose();

@@ -32,19 +32,19 @@ public class EllaVexController : MonoBehaviour
         // The bound is Length + 1, so every friend is used; 5 friends fill slots 1 to 5.
         if (others != null && others.Length>1)
         {
-            int checker = 0;
+            int slotCount = 0;
 
             if (others.Length == 2)
             {
-                checker = others.Length + 1;
+                slotCount = others.Length + 1;
             }
             else
             {
-                checker = others.Length + 1;
+                slotCount = others.Length + 1;
             }
 
 
-            for (int i = 1; i < checker; i++)
+            for (int i = 1; i < slotCount; i++)
             {
 
 
@@ -173,10 +173,10 @@ public class EllaVexPersonData : IComparable
     {
         if (obj is EllaVexPersonData)
         {
-            EllaVexPersonData secondPerson = obj as EllaVexPersonData;
+            EllaVexPersonData other = obj as EllaVexPersonData;
 
 
-            return (secondPerson.Score - Score);
+            return (other.Score - Score);
         }
 
         return 0;
@@ -185,7 +185,7 @@ public class EllaVexPersonData : IComparable
     public void InitWithFriendProgress(FriendProgress progress)
     {
         Name = progress.profile.FirstName;
-        Score = (progress).Score;
+        Score = progress.Score;
         PictureUrl = progress.profile.PictureUrl;
         Id = progress.profile.Uid;
     }

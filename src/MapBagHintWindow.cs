@@ -20,15 +20,15 @@ public class MapBagHintWindow : BaseWindow {
 
 
     /// <summary>
-    /// startsText must be "gathered/total" with two integers. For example, "7/12" gives 7 gathered
+    /// starsText must be "gathered/total" with two integers. For example, "7/12" gives 7 gathered
     /// and 5 left. Other text throws from int.Parse or the index. Only the closed bag shows the
     /// stars left.
     /// </summary>
-    public void Init(bool openBag, string startsText, int bagIndex, int season)
+    public void Init(bool openBag, string starsText, int bagIndex, int season)
     {
         _season = season;
         _bagIndex = bagIndex;
-        string[] parsedText = startsText.Split('/');
+        string[] parsedText = starsText.Split('/');
         _gatheredStars = int.Parse(parsedText[0]);
         int starsLeft = (int.Parse(parsedText[1]) - _gatheredStars);
 
@@ -52,7 +52,7 @@ public class MapBagHintWindow : BaseWindow {
         }
         Header.Commit();
 
-        StarsCounter.Text = startsText;
+        StarsCounter.Text = starsText;
         StarsCounter.Commit();
 
         foreach (var text in windowTexts)

@@ -8,8 +8,8 @@ public class TimerHelper
     /// </summary>
     public static string FormatTimerHours(TimeSpan span)
     {
-        int hourse = (int)span.TotalHours;
-        return string.Format("{0}:{1}:{2}", hourse.ToString("D2"), span.Minutes.ToString("D2"), span.Seconds.ToString("D2"));
+        int totalHours = (int)span.TotalHours;
+        return string.Format("{0}:{1}:{2}", totalHours.ToString("D2"), span.Minutes.ToString("D2"), span.Seconds.ToString("D2"));
     }
 
     public static string FormatTimerDaysAndTime(TimeSpan span)

@@ -212,9 +212,9 @@ public class ValentineSaleWindow : BaseInfoWindow
 				string strCoins = string.Empty;
 				strCoins = 300 + " " + LangManager.GetText(LangElement.COINS);
 				string text = string.Format(rewardText, strCoins);
-				RewardWindow bronzeWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Reward) as RewardWindow;
+				RewardWindow rewardWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Reward) as RewardWindow;
 				string title = LangManager.GetText(LangElement.information_dialog_title);
-				bronzeWindow.Init(new RewardData(300), null);
+				rewardWindow.Init(new RewardData(300), null);
 				UserDataHolder.FireOnCoinsChangedEvent();
 				OnWindowClose();
 			}

@@ -46,14 +46,14 @@ namespace FlowerEvent
 			chestAnimation.AnimationName = ANIMATION_KEY;
 
             int index = 0;
-			var rewards = FlowerEventController.Instance.GetCheckpointsInfo()[checkpointIndex];
-		    if (rewards.rewards.ContainsKey(FlowerEventRewardType.UnlimMinutes))
+			var checkpoint = FlowerEventController.Instance.GetCheckpointsInfo()[checkpointIndex];
+		    if (checkpoint.rewards.ContainsKey(FlowerEventRewardType.UnlimMinutes))
 		    {
-                rewardNodes[index].UpdateGUI(FlowerEventRewardType.UnlimMinutes, rewards.rewards[FlowerEventRewardType.UnlimMinutes]);
+                rewardNodes[index].UpdateGUI(FlowerEventRewardType.UnlimMinutes, checkpoint.rewards[FlowerEventRewardType.UnlimMinutes]);
                 index++;
             }
 
-			foreach (var reward in rewards.rewards)
+			foreach (var reward in checkpoint.rewards)
 		    {
 		        if (reward.Key == FlowerEventRewardType.UnlimMinutes)
 		        {
