@@ -72,9 +72,9 @@ public class InviteWindow : BaseInfoWindow
 		_rows.Add(item, friend);
 	}
 
-	private void OnInviteButtonPressed(tk2dUIItem obj)
+	private void OnInviteButtonPressed(tk2dUIItem button)
 	{
-		SocialProfile friend = _rows[obj];
+		SocialProfile friend = _rows[button];
 		InviteData invite = new InviteData(LangManager.GetText(LangElement.InviteHeader), LangManager.GetText(LangElement.AppRequestText1), new[] { friend.Uid });
 		AppController.GetInstance().SocialWorker.Invite(invite);
 		SendInviteAnalytics();

@@ -25,9 +25,9 @@ public class LanguageSelectWindow : BaseInfoWindow
 		}
 	}
 
-	private void OnLanguageButtonPressed(tk2dUIItem obj)
+	private void OnLanguageButtonPressed(tk2dUIItem button)
 	{
-		LangType lang = obj.gameObject.GetComponent<LanguageButton>().language;
+		LangType lang = button.gameObject.GetComponent<LanguageButton>().language;
 		LangManager.ChangeLanguage(lang);
 		// The language is read back from LangManager rather than from the button, so the saved
 		// option matches what LangManager actually applied.

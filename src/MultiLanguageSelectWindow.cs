@@ -16,7 +16,7 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
 
     public tk2dUIItem[] buttons;
 
-    private float activeTransform;
+    private float maxScrollOffset;
 
     protected override void OnEnable()
     {
@@ -39,23 +39,23 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
     }
 
 
-        void SetContainerTransform(float setPos)
+        void SetContainerTransform(float offset)
         {
-            // Moves the content by setPos and clamps y to the range 0 to activeTransform. For
+            // Moves the content by offset and clamps y to the range 0 to maxScrollOffset. For
             // example, y 50 moved by -80 snaps to 0.
-            float result = containerToScroll.transform.localPosition.y + setPos;
+            float result = containerToScroll.transform.localPosition.y + offset;
             if (result < 0)
             {
                 containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, 0, containerToScroll.transform.localPosition.z);
                 return;
             }
 
-            if (result > activeTransform)
+            if (result > maxScrollOffset)
             {
-                containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, activeTransform, containerToScroll.transform.localPosition.z);
+                containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, maxScrollOffset, containerToScroll.transform.localPosition.z);
                 return;
             }
-            containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, containerToScroll.transform.localPosition.y + setPos, containerToScroll.transform.localPosition.z);
+            containerToScroll.transform.localPosition = new Vector3(containerToScroll.transform.localPosition.x, containerToScroll.transform.localPosition.y + offset, containerToScroll.transform.localPosition.z);
         }
 
 
@@ -64,10 +64,10 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
     {
          // The largest scroll offset, content length minus visible length. It is set before the Up
          // and Down handlers are attached, so their clamp has its bound.
-         activeTransform = scrolableArea.ContentLength - scrolableArea.VisibleAreaLength;
+         maxScrollOffset = scrolableArea.ContentLength - scrolableArea.VisibleAreaLength;
 
         // Integer division drops the half, so a buttonSize of 75 gives 37.
-        float TempVal = buttonSize/2;
+        float halfButtonSize = buttonSize/2;
 
 
         // The list starts from the top, so a reopened window shows the current language again. With
@@ -82,57 +82,57 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
 
                 case LangType.EN:
                 {
-                    SetContainerTransform(TempVal);
+                    SetContainerTransform(halfButtonSize);
                     break;
                 }
 
                 case LangType.ES:
                 {
-                    SetContainerTransform(TempVal + buttonSize);
+                    SetContainerTransform(halfButtonSize + buttonSize);
                     break;
 
                 }
 
                 case LangType.AR:
                 {
-                    SetContainerTransform( TempVal + buttonSize * 2);
+                    SetContainerTransform( halfButtonSize + buttonSize * 2);
                     break;
 
                 }
 
                 case LangType.JA:
                 {
-                    SetContainerTransform( TempVal + buttonSize * 3);
+                    SetContainerTransform( halfButtonSize + buttonSize * 3);
                     break;
 
                 }
 
                 case LangType.KR:
                 {
-                    SetContainerTransform( TempVal + buttonSize * 4);
+                    SetContainerTransform( halfButtonSize + buttonSize * 4);
                     break;
 
                 }
                 case LangType.DE:
                 {
-                    SetContainerTransform( TempVal + buttonSize * 5);
+                    SetContainerTransform( halfButtonSize + buttonSize * 5);
                     break;
                 }
                 case LangType.FR:
                 {
-                    SetContainerTransform( TempVal + buttonSize * 6);
+                    SetContainerTransform( halfButtonSize + buttonSize * 6);
                     break;
                 }
                 case LangType.IT:
-                    SetContainerTransform(activeTransform);
+                    SetContainerTransform(maxScrollOffset);
                     break;
 
                 case LangType.PT:
-                    SetContainerTransform(activeTransform);
+                    SetContainerTransform(maxScrollOffset);
                     break;
 
                 case LangType.TR:
-                    SetContainerTransform(activeTransform);
+                    SetContainerTransform(maxScrollOffset);
                     break;
             }
     
@@ -165,9 +165,9 @@ public class MultiLanguageSelectWindow : BaseInfoWindow
         SetContainerTransform(buttonSize);
     }
 
-    private void OnLanguageButtonPressed(tk2dUIItem obj)
+    private void OnLanguageButtonPressed(tk2dUIItem button)
     {
-        LangType chosenLang = obj.gameObject.GetComponent<LanguageButton>().language;
+        LangType chosenLang = button.gameObject.GetComponent<LanguageButton>().language;
 
         LangManager.ChangeLanguage(chosenLang);
         // What is saved is the language LangManager ends up with, not necessarily the one clicked.
