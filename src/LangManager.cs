@@ -156,9 +156,9 @@ public class LangManager : MonoBehaviour
     /// </summary>
     public static void SetTextForAll()
     {
-        var gos = GameObject.FindGameObjectsWithTag("localizedText");
+        var textObjects = GameObject.FindGameObjectsWithTag("localizedText");
 
-        foreach (GameObject go in gos)
+        foreach (GameObject go in textObjects)
         {
             GUILocalizedText text = go.GetComponent<GUILocalizedText>();
 
@@ -166,9 +166,9 @@ public class LangManager : MonoBehaviour
                 text.UpdateText(LangManager.GetText(text.Element));
         }
 
-        var goss = GameObject.FindGameObjectsWithTag("localizedImage");
+        var imageObjects = GameObject.FindGameObjectsWithTag("localizedImage");
 
-        foreach (GameObject go in goss)
+        foreach (GameObject go in imageObjects)
         {
             GUILocalizedImage img = go.GetComponent<GUILocalizedImage>();
 
@@ -240,17 +240,17 @@ public class LangManager : MonoBehaviour
     private static void InitElements(string line)
     {
         List<ElementData> data = new List<ElementData>();
-        string[] result = line.Split('\t');
+        string[] columns = line.Split('\t');
 
         ElementData elementData = new ElementData();
         elementData.Text = new Dictionary<LangType, string>();
 
-        for (int j = 1; j < result.Length; j++)
+        for (int j = 1; j < columns.Length; j++)
         {
-            if (result[j].Length > 0)
+            if (columns[j].Length > 0)
             {
-				elementData.Element = (LangElement)Enum.Parse(typeof(LangElement), result[0]);
-                elementData.Text.Add((LangType)j, result[j]);
+				elementData.Element = (LangElement)Enum.Parse(typeof(LangElement), columns[0]);
+                elementData.Text.Add((LangType)j, columns[j]);
 
                 data.Add(elementData);
             }

@@ -83,8 +83,8 @@ public class TextMeshController : MonoBehaviour
         string result = string.Empty;
         for (int i = 0; i < words.Length; i++)
         {
-            string checkSpace = line + words[i];
-            if (line.Length > 0 && WordWrapPixelWidth <= WidthText(checkSpace))
+            string lineWithWord = line + words[i];
+            if (line.Length > 0 && WordWrapPixelWidth <= WidthText(lineWithWord))
             {
                 result += line.Trim() + "\n";
                 line = words[i] + " ";
@@ -147,13 +147,13 @@ public class TextMeshController : MonoBehaviour
         var instance = UnityEngine.Object.Instantiate(gameObject);
         EffectsCopies[0] = instance.GetComponent<TextMesh>();
 
-        var text = EffectsCopies[0].GetComponent<TextMeshController>();
-        var loc = EffectsCopies[0].GetComponent<GUILocalizedText>();
+        var copyController = EffectsCopies[0].GetComponent<TextMeshController>();
+        var copyLocalizer = EffectsCopies[0].GetComponent<GUILocalizedText>();
 
-        if (loc != null)
-            UnityEngine.Object.DestroyImmediate(loc);
+        if (copyLocalizer != null)
+            UnityEngine.Object.DestroyImmediate(copyLocalizer);
 
-        UnityEngine.Object.DestroyImmediate(text);
+        UnityEngine.Object.DestroyImmediate(copyController);
 
         EffectsCopies[0].transform.parent = transform;
         // Local offset, so the shadow follows this text's scale.
@@ -170,13 +170,13 @@ public class TextMeshController : MonoBehaviour
             var instance = UnityEngine.Object.Instantiate(gameObject);
             EffectsCopies[i] = instance.GetComponent<TextMesh>();
 
-            var text = EffectsCopies[i].GetComponent<TextMeshController>();
-            var loc = EffectsCopies[i].GetComponent<GUILocalizedText>();
+            var copyController = EffectsCopies[i].GetComponent<TextMeshController>();
+            var copyLocalizer = EffectsCopies[i].GetComponent<GUILocalizedText>();
 
-            if(loc != null)
-                UnityEngine.Object.DestroyImmediate(loc);
+            if(copyLocalizer != null)
+                UnityEngine.Object.DestroyImmediate(copyLocalizer);
 
-            UnityEngine.Object.DestroyImmediate(text);
+            UnityEngine.Object.DestroyImmediate(copyController);
         }
 
         // Parenting happens after all cloning, so later clones don't contain earlier copies as
