@@ -368,9 +368,9 @@ public class LevelStartWindow : BaseLevelWindow {
 
        if (!swork.NeverLoginedBefore())
        {
-           foreach (var gameObject in RewardGroup)
+           foreach (var rewardSymbol in RewardGroup)
            {
-               gameObject.SetActive(false);
+               rewardSymbol.SetActive(false);
            }
        }
 
@@ -385,15 +385,15 @@ public class LevelStartWindow : BaseLevelWindow {
         // instead.
         if (Application.internetReachability != NetworkReachability.NotReachable)
         {
-            var wind = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Auth) as AuthWindow;
-            wind.Init(OnLoginWindowClosed, AuthWindowDocking.StartGame, OnLoginDialogueClosed); 
+            var authWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Auth) as AuthWindow;
+            authWindow.Init(OnLoginWindowClosed, AuthWindowDocking.StartGame, OnLoginDialogueClosed); 
             UserDataHolder.loginReason = AuthWindowDocking.StartGame;
-            wind.OnSocialNetworkButtonPressed(targetType);
+            authWindow.OnSocialNetworkButtonPressed(targetType);
         }
         else
         {
-            var wind = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Info) as InfoWindow;
-            wind.Init(LangElement.NoInternetHeader,LangElement.NoInternetMessage);
+            var infoWindow = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Info) as InfoWindow;
+            infoWindow.Init(LangElement.NoInternetHeader,LangElement.NoInternetMessage);
         }
     }
 
@@ -473,9 +473,7 @@ public class LevelStartWindow : BaseLevelWindow {
 
         if (socialWorker.GetCurrentType() == SocialNetworkType.VK)
         {
-            var app = AppController.GetInstance();
-            WindowType window = WindowType.VkInvite;
-            app.WindowsController.ShowWindow(window);
+            AppController.GetInstance().WindowsController.ShowWindow(WindowType.VkInvite);
 
         }
 

@@ -63,10 +63,10 @@ public class LooseWindow : BaseWindow
             }
             else
             {
-                BuyLivesWindow wind =
+                BuyLivesWindow buyLivesWindow =
                  AppController.GetInstance().WindowsController.ShowWindow(WindowType.BuyLives) as
                      BuyLivesWindow;
-                wind.Init(BuyLivesReason.Retry,
+                buyLivesWindow.Init(BuyLivesReason.Retry,
                     () =>
                     {
                         if (UserDataHolder.GetLives() > 0)
