@@ -16,7 +16,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 	public BaseShareIndication Indication;
 	public TextMeshController Price;
 
-	private SocialWorker sw;
+	private SocialWorker _socialWorker;
 	private bool _fromCheckpoint;
 	private PostWallData _postWallData;
 
@@ -77,10 +77,10 @@ public class CristmasSaleWindow : BaseInfoWindow
 		base.OnEnable();
 
 		// The worker is cached here because OnDisable unsubscribes from this same instance.
-		sw = AppController.GetInstance().SocialWorker;
+		_socialWorker = AppController.GetInstance().SocialWorker;
 		PurchaseButton.OnClickUIItem += OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem += OnShareButtonPressed;
-		sw.OnPostFinished += OnPostFinished;
+		_socialWorker.OnPostFinished += OnPostFinished;
 		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded += OnItemPurchased;
 		foreach (GameObject it in windowTexts)
 		{
@@ -94,7 +94,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 
 		PurchaseButton.OnClickUIItem -= OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem -= OnShareButtonPressed;
-		sw.OnPostFinished -= OnPostFinished;
+		_socialWorker.OnPostFinished -= OnPostFinished;
 		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded -= OnItemPurchased;
 	}
 
@@ -144,7 +144,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 	{
 		// Frees unused assets before the share picture is loaded.
 		Resources.UnloadUnusedAssets();
-		string imgPath = PostWallPictures.GetCristmasSalePicture(sw.GetCurrentType());
+		string imgPath = PostWallPictures.GetCristmasSalePicture(_socialWorker.GetCurrentType());
 
 		// Localized strings hold a literal backslash-n, which is turned into a real line break for
 		// the per-network messages.
@@ -164,7 +164,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		pd.PictureSet.Add(SocialNetworkType.OK, PostWallPictures.GetCristmasSalePicture(SocialNetworkType.OK));
 		pd.PictureSet.Add(SocialNetworkType.VK, PostWallPictures.GetCristmasSalePicture(SocialNetworkType.VK));
 		pd.CaptionSet.Add(SocialNetworkType.Facebook, LangManager.GetText(LangElement.CristmasSalePostTitleFacebook));
-		sw.PostWall(pd);
+		_socialWorker.PostWall(pd);
 		Indication.StartShare();
 	}
 
@@ -299,7 +299,7 @@ public class CristmasSaleWindow : BaseInfoWindow
 		eventData.event_category = "wall post";
 		string scr = string.Empty;
 		// Any network other than the three listed leaves the screen name empty.
-		switch (sw.GetCurrentType())
+		switch (_socialWorker.GetCurrentType())
 		{
 			case SocialNetworkType.Facebook:
 				scr = "fb";

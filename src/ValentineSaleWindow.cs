@@ -8,7 +8,7 @@ using System;
 public class ValentineSaleWindow : BaseInfoWindow
 {
 	private bool _fromCheckpoint;
-	private SocialWorker sw;
+	private SocialWorker _socialWorker;
 	private PostWallData _postWallData;
 
 	public tk2dUIItem PurchaseButton;
@@ -33,10 +33,10 @@ public class ValentineSaleWindow : BaseInfoWindow
 	{
 		base.OnEnable();
 
-		sw = AppController.GetInstance().SocialWorker;
+		_socialWorker = AppController.GetInstance().SocialWorker;
 		PurchaseButton.OnClickUIItem += OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem += OnShareButtonPressed;
-		sw.OnPostFinished += OnPostFinished;
+		_socialWorker.OnPostFinished += OnPostFinished;
 		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded += OnItemPurchased;
 		// Empty entries in windowTexts are skipped here.
 		foreach (GameObject it in windowTexts)
@@ -54,7 +54,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 
 		PurchaseButton.OnClickUIItem -= OnPurchaseButtonPressed;
 		ShareButton.OnClickUIItem -= OnShareButtonPressed;
-		sw.OnPostFinished -= OnPostFinished;
+		_socialWorker.OnPostFinished -= OnPostFinished;
 		AppController.GetInstance().PaymentController.OnShopItemPurchaseSucceded -= OnItemPurchased;
 	}
 
@@ -165,7 +165,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 	{
 		// Frees unused assets before the share picture is loaded.
 		Resources.UnloadUnusedAssets();
-		string imgPath = PostWallPictures.GetValentineSalePicture(sw.GetCurrentType());
+		string imgPath = PostWallPictures.GetValentineSalePicture(_socialWorker.GetCurrentType());
 
 		string messageStr = LangManager.GetText(LangElement.ValentineSalePostMessage).Replace("\\n", '\n'.ToString());
 
@@ -183,7 +183,7 @@ public class ValentineSaleWindow : BaseInfoWindow
 		pd.PictureSet.Add(SocialNetworkType.OK, PostWallPictures.GetValentineSalePicture(SocialNetworkType.OK));
 		pd.PictureSet.Add(SocialNetworkType.VK, PostWallPictures.GetValentineSalePicture(SocialNetworkType.VK));
 		pd.CaptionSet.Add(SocialNetworkType.Facebook, LangManager.GetText(LangElement.ValentineSalePostTitleFacebook));
-		sw.PostWall(pd);
+		_socialWorker.PostWall(pd);
 		Indication.StartShare();
 	}
 
