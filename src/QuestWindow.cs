@@ -73,11 +73,10 @@ public class QuestWindow : BaseWindow
 
 	private void Start()
 	{
-		GameObject[] getButtonTexts = GetButtonTexts;
-		foreach (GameObject gameObject in getButtonTexts)
+		foreach (GameObject buttonText in GetButtonTexts)
 		{
-			gameObject.GetComponent<TextMeshController>().Text = string.Format(LangManager.GetText(LangElement.btn_getReward), 700);
-			gameObject.GetComponent<TextMeshController>().Commit();
+			buttonText.GetComponent<TextMeshController>().Text = string.Format(LangManager.GetText(LangElement.btn_getReward), 700);
+			buttonText.GetComponent<TextMeshController>().Commit();
 		}
 		ViralDataModel.ViralQuestData viralQuestData = ViralController.CheckViralQuest();
 		SendShowViewData(viralQuestData);
@@ -98,10 +97,9 @@ public class QuestWindow : BaseWindow
 			GetButtonTexts[1].SetActive(false);
 			UnityEngine.Object.Destroy(GetButton);
 		}
-		GameObject[] array = windowTexts;
-		foreach (GameObject gameObject2 in array)
+		foreach (GameObject text in windowTexts)
 		{
-			gameObject2.GetComponent<TextMeshController>().ChangeFontOfText();
+			text.GetComponent<TextMeshController>().ChangeFontOfText();
 		}
 	}
 
@@ -166,8 +164,7 @@ public class QuestWindow : BaseWindow
 			LevelsDone.Text = string.Format(text, "(10/10)");
 			TaskTexts[0].transform.localPosition = new Vector3(290f, TaskTexts[0].transform.localPosition.y, TaskTexts[0].transform.localPosition.z);
 			TaskTexts[0].GetComponent<TextMeshController>().TextMesh.characterSize = 5f;
-			TextMesh[] componentsInChildren = TaskTexts[0].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh in componentsInChildren)
+			foreach (TextMesh textMesh in TaskTexts[0].GetComponentsInChildren<TextMesh>())
 			{
 				textMesh.characterSize = 5f;
 			}
@@ -178,10 +175,9 @@ public class QuestWindow : BaseWindow
 			LevelsDone.Text = string.Format(text, "(" + viralQuestData.LevelsCount + "/10)");
 			TaskTexts[0].transform.localPosition = new Vector3(200f, TaskTexts[0].transform.localPosition.y, TaskTexts[0].transform.localPosition.z);
 			TaskTexts[0].GetComponent<TextMeshController>().TextMesh.characterSize = 4f;
-			TextMesh[] componentsInChildren2 = TaskTexts[0].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh2 in componentsInChildren2)
+			foreach (TextMesh textMesh in TaskTexts[0].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh2.characterSize = 4f;
+				textMesh.characterSize = 4f;
 			}
 		}
 		LevelsDone.Commit();
@@ -191,10 +187,9 @@ public class QuestWindow : BaseWindow
 			LoginButton.gameObject.SetActive(false);
 			TaskTexts[1].transform.localPosition = new Vector3(290f, TaskTexts[1].transform.localPosition.y, TaskTexts[1].transform.localPosition.z);
 			TaskTexts[1].GetComponent<TextMeshController>().TextMesh.characterSize = 5f;
-			TextMesh[] componentsInChildren = TaskTexts[1].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh3 in componentsInChildren)
+			foreach (TextMesh textMesh in TaskTexts[1].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh3.characterSize = 5f;
+				textMesh.characterSize = 5f;
 			}
 			// The friend count only shows after login; before that it is always "(0/3)".
 			if (Checked[2].activeInHierarchy)
@@ -210,10 +205,9 @@ public class QuestWindow : BaseWindow
 		{
 			TaskTexts[1].transform.localPosition = new Vector3(200f, TaskTexts[1].transform.localPosition.y, TaskTexts[1].transform.localPosition.z);
 			TaskTexts[1].GetComponent<TextMeshController>().TextMesh.characterSize = 4f;
-			TextMesh[] componentsInChildren2 = TaskTexts[1].GetComponentsInChildren<TextMesh>();
-			foreach (TextMesh textMesh4 in componentsInChildren2)
+			foreach (TextMesh textMesh in TaskTexts[1].GetComponentsInChildren<TextMesh>())
 			{
-				textMesh4.characterSize = 4f;
+				textMesh.characterSize = 4f;
 			}
 			IngameFriends.Text = string.Format(text, "(0/3)");
 			LoginButton.gameObject.SetActive(true);
@@ -252,32 +246,32 @@ public class QuestWindow : BaseWindow
 			FBIcon.SetActive(false);
 			LoginText.transform.localPosition = new Vector3(0f, LoginText.transform.localPosition.y, LoginText.transform.localPosition.z);
 		}
-		TextMeshController component = TaskTexts[1].GetComponent<TextMeshController>();
+		TextMeshController loginTaskText = TaskTexts[1].GetComponent<TextMeshController>();
 		// RU uses the login text as is. Other languages insert the network name, and None falls
 		// back to Facebook.
 		if (LangManager.CurrentLanguage == LangType.RU)
 		{
-			component.Text = LangManager.GetText(LangElement.quest_mobile_login);
+			loginTaskText.Text = LangManager.GetText(LangElement.quest_mobile_login);
 		}
 		else
 		{
 			switch (UserDataHolder.ChosenNetwork)
 			{
 			case SocialNetworkType.None:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
 				break;
 			case SocialNetworkType.OK:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "OK.ru");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "OK.ru");
 				break;
 			case SocialNetworkType.VK:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "VK.com");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "VK.com");
 				break;
 			case SocialNetworkType.Facebook:
-				component.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
+				loginTaskText.Text = string.Format(LangManager.GetText(LangElement.quest_mobile_login), "Facebook");
 				break;
 			}
 		}
-		component.Commit();
+		loginTaskText.Commit();
 	}
 
 	private void GetButton_OnClickUIItem(tk2dUIItem obj)
@@ -301,16 +295,16 @@ public class QuestWindow : BaseWindow
 	/// </summary>
 	private int GetCompletedTask(ViralDataModel.ViralQuestData data)
 	{
-		int num = 1;
+		int completedTasks = 1;
 		if (data.Levels)
 		{
-			num++;
+			completedTasks++;
 		}
 		if (data.Friends)
 		{
-			num++;
+			completedTasks++;
 		}
-		return num;
+		return completedTasks;
 	}
 
 	private void SendShowViewData(ViralDataModel.ViralQuestData data)
@@ -321,16 +315,16 @@ public class QuestWindow : BaseWindow
 		analyticsEvent.event_name = "app task";
 		analyticsEvent.event_category = "screen view";
 		// Same count as GetCompletedTask. value5 carries the quest's total of three tasks.
-		int num = 1;
+		int completedTasks = 1;
 		if (data.Levels)
 		{
-			num++;
+			completedTasks++;
 		}
 		if (data.Friends)
 		{
-			num++;
+			completedTasks++;
 		}
-		analyticsEvent.event_value = num;
+		analyticsEvent.event_value = completedTasks;
 		analyticsEvent.value5 = 3;
 		if (_fromPaywallDocking)
 		{
@@ -512,8 +506,7 @@ public class QuestWindow : BaseWindow
 		UserDataHolder.OnQuestRewardCompleted();
 		ViralController.ReportQuestRewardToken();
 		RewardWindow rewardWindow = _windowsController.ShowWindow(WindowType.Reward) as RewardWindow;
-		RewardData data = new RewardData(700, false);
-		rewardWindow.Init(data, null);
+		rewardWindow.Init(new RewardData(700, false), null);
 		SendViralQuestData();
 	}
 
