@@ -5,7 +5,7 @@ public class AdTest : MonoBehaviour
 {
     private float _buttonSize;
 
-    private Rect Button;
+    private Rect _buttonRect;
 
     private void Start()
     {
@@ -23,7 +23,7 @@ public class AdTest : MonoBehaviour
         _buttonSize = Screen.width/9;
 
 
-        Button = new Rect(0, 0, _buttonSize * 2, _buttonSize);
+        _buttonRect = new Rect(0, 0, _buttonSize * 2, _buttonSize);
     }
 
     private void OnGUI()
@@ -35,7 +35,7 @@ public class AdTest : MonoBehaviour
         }
         // The label only reflects readiness; pressing still calls Show whether or not an ad is
         // ready.
-        if (GUI.Button(Button, text))
+        if (GUI.Button(_buttonRect, text))
         {
             ShowOptions options = new ShowOptions();
             // Pauses the game while the ad plays.
