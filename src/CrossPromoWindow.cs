@@ -25,7 +25,7 @@ public class CrossPromoWindow : BaseWindow
 
     private bool leftApp;
 
-    private static Action<bool> adk;
+    private static Action<bool> _sendPromoEvent;
 
     private string _url;
 
@@ -53,11 +53,11 @@ public class CrossPromoWindow : BaseWindow
     {
         _url = CrossPromo.Instance.Url;
         _bundleId = CrossPromo.Instance.BundleId;
-        adk = clickPlay =>
+        _sendPromoEvent = clickPlay =>
         {
             if (callback != null) callback(clickPlay, _bundleId);
         };
-        adk(false);
+        _sendPromoEvent(false);
     }
 
     private void OnEnable()
@@ -107,8 +107,7 @@ public class CrossPromoWindow : BaseWindow
     {
         UserDataHolder.ConsumeCrossPromo(crossPromoType);
 
-        adk(true);
-        string bundleId = _bundleId;
+        _sendPromoEvent(true);
         // If the launch intent can't be obtained or started, including off Android, the exception
         // sends the player to Url instead.
         try
@@ -116,7 +115,7 @@ public class CrossPromoWindow : BaseWindow
             using (AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             using (AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity"))
             using (AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager"))
-            using (AndroidJavaObject launchIntent = pm.Call<AndroidJavaObject>("getLaunchIntentForPackage", bundleId))
+            using (AndroidJavaObject launchIntent = pm.Call<AndroidJavaObject>("getLaunchIntentForPackage", _bundleId))
             currentActivity.Call("startActivity", launchIntent);
         }
         catch (Exception)
