@@ -316,9 +316,9 @@ public class CrossPromo : MonoBehaviour
                     fileStream.Read(bytes, 0, (int) fileStream.Length);
                 }
 
-                var f = banner.ToJSON("Format");
+                var format = banner.ToJSON("Format");
                 // LoadImage replaces this size with the decoded image's own.
-                tempTexture = new Texture2D(f.ToInt("Width"), f.ToInt("Height"), TextureFormat.RGB24, false);
+                tempTexture = new Texture2D(format.ToInt("Width"), format.ToInt("Height"), TextureFormat.RGB24, false);
                 // A file that doesn't decode, e.g. one cut short by a failed write, is downloaded
                 // again.
                 readFromCache = tempTexture.LoadImage(bytes);
