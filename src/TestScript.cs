@@ -88,19 +88,19 @@ public class TestScript : MonoBehaviour
                 yield break;
             }
 
-            var loadAssetBundle = www.assetBundle;
+            var bundle = www.assetBundle;
 
-            if (loadAssetBundle != null)
+            if (bundle != null)
             {
-                UnityEngine.Object lordEvo = loadAssetBundle.LoadAsset("MapBackground30");
+                UnityEngine.Object mapBackground = bundle.LoadAsset("MapBackground30");
 
-                if (lordEvo != null)
+                if (mapBackground != null)
                 {
-                    tk2dSpriteCollectionData data = ((GameObject)lordEvo).GetComponent<tk2dSpriteCollectionData>();
+                    tk2dSpriteCollectionData data = ((GameObject)mapBackground).GetComponent<tk2dSpriteCollectionData>();
 
                     // Shader.Find returns null if the shader is not in the build.
                     data.materials[0].shader = Shader.Find("tk2d/BlendVertexColor");
-                    Instantiate(lordEvo);
+                    Instantiate(mapBackground);
 
                     TST.SetSprite(data, 0);
 
@@ -108,7 +108,7 @@ public class TestScript : MonoBehaviour
 
                 // Unload(false) frees only the bundle data; the loaded prefab and its instances
                 // stay usable.
-                loadAssetBundle.Unload(false);
+                bundle.Unload(false);
             }
         }	
             
@@ -298,9 +298,7 @@ public class TestScript : MonoBehaviour
 
                 string encodeText = Encoding.UTF8.GetString(byteBuffer);
                 var filePlane = Convert.FromBase64String(encodeText);
-                string result = Encoding.UTF8.GetString(filePlane);
-
-                return result;
+                return Encoding.UTF8.GetString(filePlane);
             }
         }
 
@@ -352,7 +350,7 @@ public class TestScript : MonoBehaviour
     /// </summary>
     ParticleSystem.Particle PrepareLineParticle(int rotation, Vector3 pos, Vector3 vel)
     {
-        var testParticle = new ParticleSystem.Particle()
+        return new ParticleSystem.Particle()
         {
             position = pos,
             rotation = rotation,
@@ -362,8 +360,6 @@ public class TestScript : MonoBehaviour
             remainingLifetime = LineEffect.startLifetime,
             velocity = vel * LineEffect.startSpeed
         };
-
-        return testParticle;
     }
 
     void EmmitLineEffect(ParticleSystem.Particle particle)
