@@ -99,11 +99,11 @@ public class OpenIABShopController : BaseShopController
 
         if (Items.Any(x => x.Type == type))
         {
-            ShopItem foundos = Items.FirstOrDefault(x => x.Type == type);
-            if (foundos != null)
+            ShopItem item = Items.FirstOrDefault(x => x.Type == type);
+            if (item != null)
             {
                 _currentItem = type;
-                OpenIAB.purchaseProduct(foundos.Id);
+                OpenIAB.purchaseProduct(item.Id);
                 return;
             }
         }
