@@ -91,26 +91,26 @@ public class PaymentController : MonoBehaviour
         _shopController.OnQueryInventoryFinished -= OnQueryInventoryFinished;
     }
 
-    void OnQueryInventoryFinished(bool obj)
+    void OnQueryInventoryFinished(bool success)
     {
         // No subscriber means a null delegate, so the result is dropped.
         if (OnQueryInventorySucceded != null)
-            OnQueryInventorySucceded(obj);
+            OnQueryInventorySucceded(success);
     }
 
     void OnItemCheckFailed(PurchaseData obj)
     {
     }
 
-    void OnItemPurchaseFailed(PurchaseType obj)
+    void OnItemPurchaseFailed(PurchaseType type)
     {
         InfoWindow wnd = AppController.GetInstance().WindowsController.ShowWindow(WindowType.Info) as InfoWindow;
         wnd.Init(LangElement.information_dialog_title, LangElement.PurchaseFailedMessage);
 
         // The failure notice, the UserDataHolder record and the analytics all come before
         // OnPurchase(false) is raised.
-        UserDataHolder.PurchaseFail(obj);
-        SendFailedTransactionAnalytics(obj);
+        UserDataHolder.PurchaseFail(type);
+        SendFailedTransactionAnalytics(type);
 
         if (OnPurchase != null)
             OnPurchase(false);
@@ -479,9 +479,9 @@ public class PaymentController : MonoBehaviour
     /// Sends the 6.5 success event, then the AppsFlyer "Buy coins" event with the price valued
     /// through the store-then-default fallback.
     /// </summary>
-    private void SendSuccessTransactionAnalytics(PurchaseData obj)
+    private void SendSuccessTransactionAnalytics(PurchaseData purchaseData)
     {
-        PurchaseType shType = obj.Type;
+        PurchaseType shType = purchaseData.Type;
 
         AppController appController = AppController.GetInstance();
         AnalyticsEvent ev = new AnalyticsEvent();
@@ -602,12 +602,12 @@ public class PaymentController : MonoBehaviour
                     break;
             }
 
-            if (obj.TransactionID != null)
+            if (purchaseData.TransactionID != null)
             {
                 // String.Trim strips characters from this set only at the two ends, never inside.
                 // For example "GPA.1234-5678" becomes "1234-5678". Lowercase letters and digits at
                 // either end are kept.
-                ev.screen = obj.TransactionID.Trim("ABCDEFGHIKLMNOPQRSTVXYZ.".ToCharArray());
+                ev.screen = purchaseData.TransactionID.Trim("ABCDEFGHIKLMNOPQRSTVXYZ.".ToCharArray());
             }
             else
             {
@@ -640,7 +640,7 @@ public class PaymentController : MonoBehaviour
 
         appController.AnalyticsSender.SendEvent(ev);
 
-        PurchaseType type = obj.Type;
+        PurchaseType type = purchaseData.Type;
         double estimatedPrice = GetPriceValueForPackage(type);
         var afParameters = new System.Collections.Generic.Dictionary<string, string>();
         // The "0.##" format gives at most two decimals, with a dot in any culture. For example 0.99
