@@ -516,11 +516,11 @@ namespace UnityEngine
 				_coroutines.Remove(co);
 				return;
 			}
-			object y = co.Routine.Current;
-			co.Waiting = y;
+			object yielded = co.Routine.Current;
+			co.Waiting = yielded;
 			co.Child = null;
 			co.ResumeFrame = _inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
-			switch (y)
+			switch (yielded)
 			{
 				case WaitForSeconds w:
 					co.ResumeTime = Time.time + w.Seconds;
