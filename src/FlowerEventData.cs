@@ -40,9 +40,9 @@ public class FlowerEventData
         DateTime currentTime = DateTime.UtcNow;
         if (DateTime.TryParse(flowerEventData.ToString(TIMER_START_KEY), out startPoint))
         {
-            // Duration is stored in seconds and converted to ticks at 10,000,000 per second.
-            TimeSpan duration = new TimeSpan(flowerEventData.ToInt(EVENT_DURATION_KEY) * 10000000L);
-            TimeSpan repeatPeriod = new TimeSpan(flowerEventData.ToInt(EVENT_DAYS_PERIOD_KEY) * (long)TimeSpan.TicksPerDay);
+            // Duration is stored in seconds.
+            TimeSpan duration = new TimeSpan(flowerEventData.ToInt(EVENT_DURATION_KEY) * TimeSpan.TicksPerSecond);
+            TimeSpan repeatPeriod = new TimeSpan(flowerEventData.ToInt(EVENT_DAYS_PERIOD_KEY) * TimeSpan.TicksPerDay);
 
             // Steps the start forward by the repeat period until the current or next run has not
             // ended; with a zero period the start stays, and a past run stays ended.
@@ -93,7 +93,7 @@ public class FlowerEventData
             if (flowerEvent != null)
             {
                 flowerEventData.id = flowerEvent.ToInt(ID_KEY);
-                flowerEventData.TimeLeft = new TimeSpan(flowerEvent.ToInt(SECONDS_LEFT_KEY) * (long)TimeSpan.TicksPerSecond);
+                flowerEventData.TimeLeft = new TimeSpan(flowerEvent.ToInt(SECONDS_LEFT_KEY) * TimeSpan.TicksPerSecond);
                 flowerEventData.EndTime = DateTime.UtcNow + flowerEventData.TimeLeft;
             }
         }
@@ -108,7 +108,7 @@ public class FlowerEventData
         newData.id = json.ToInt(ID_KEY);
         // An unparsable end time leaves EndTime at its default value.
         DateTime.TryParse(json.ToString(TIMER_END_KEY), out newData.EndTime);
-        newData.TimeLeft = new TimeSpan(json.ToInt(SECONDS_LEFT_KEY) * 10000000L);
+        newData.TimeLeft = new TimeSpan(json.ToInt(SECONDS_LEFT_KEY) * TimeSpan.TicksPerSecond);
         newData.LevelsCompleted = json.ToInt(LEVELS_COMPLETED_KEY);
         newData.EventInfoShowStage = json.ToInt(BRIEFING_SHOWN_KEY);
         

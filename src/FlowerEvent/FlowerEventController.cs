@@ -1,5 +1,4 @@
 using UnityEngine;
-using Timespan = System.TimeSpan;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,7 +36,7 @@ namespace FlowerEvent
 
 		private Coroutine _timerCoroutine;
 
-		public event Action<Timespan> OnTimerTick;
+		public event Action<TimeSpan> OnTimerTick;
 
 		void Awake()
 		{
@@ -277,7 +276,7 @@ namespace FlowerEvent
 				deltaTime += Time.deltaTime;
 				// Frame time in seconds becomes ticks at 10,000,000 per second, e.g. 0.016 s is
 				// 160,000 ticks.
-				_dataHolder.Data.TimeLeft = _dataHolder.Data.TimeLeft.Subtract(new Timespan((long)(Time.deltaTime * 10000000)));
+				_dataHolder.Data.TimeLeft = _dataHolder.Data.TimeLeft.Subtract(new TimeSpan((long)(Time.deltaTime * TimeSpan.TicksPerSecond)));
 				if(deltaTime >= 1)
 				{
 					FireOnTimerTick(_dataHolder.Data.TimeLeft);
@@ -287,13 +286,13 @@ namespace FlowerEvent
 				}
 			}
 			// Clamps the final negative overshoot to zero before the last tick.
-			_dataHolder.Data.TimeLeft = new Timespan(0);
+			_dataHolder.Data.TimeLeft = new TimeSpan(0);
 			FireOnTimerTick(_dataHolder.Data.TimeLeft);
 			
 			_timerCoroutine = null;
 		}
 
-		private void FireOnTimerTick(Timespan timeSpan)
+		private void FireOnTimerTick(TimeSpan timeSpan)
 		{
 			if (OnTimerTick != null)
 			{

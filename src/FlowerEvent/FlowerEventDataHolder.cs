@@ -22,10 +22,10 @@ namespace FlowerEvent
 			{
 				Data = FlowerEventData.CreateDataFromPlayerPrefs(
 					new JsonObject.JSON(Decrypt(PlayerPrefs.GetString(FLOWER_EVENT_DATA_KEY))));
-				var oldEndTime = Data.EndTime - DateTime.UtcNow;
-				if (oldEndTime < Data.TimeLeft)
+				var timeToEnd = Data.EndTime - DateTime.UtcNow;
+				if (timeToEnd < Data.TimeLeft)
 				{
-					Data.TimeLeft = oldEndTime;
+					Data.TimeLeft = timeToEnd;
 				}
 				Data.EndTime = DateTime.UtcNow + Data.TimeLeft;
 				if (Data.TimeLeft.TotalSeconds < 0)
@@ -170,10 +170,10 @@ namespace FlowerEvent
 				}
 				else
 				{
-					var passedTime = Data.EndTime - DateTime.UtcNow;
-					if (Data.TimeLeft > passedTime)
+					var timeToEnd = Data.EndTime - DateTime.UtcNow;
+					if (Data.TimeLeft > timeToEnd)
 					{
-						Data.TimeLeft = passedTime;
+						Data.TimeLeft = timeToEnd;
 					}
 					else
 					{
@@ -200,10 +200,10 @@ namespace FlowerEvent
 				}
 				else
 				{
-					var passedTime = Data.EndTime - DateTime.UtcNow;
-					if (Data.TimeLeft > passedTime)
+					var timeToEnd = Data.EndTime - DateTime.UtcNow;
+					if (Data.TimeLeft > timeToEnd)
 					{
-						Data.TimeLeft = passedTime;
+						Data.TimeLeft = timeToEnd;
 					}
 					else
 					{
